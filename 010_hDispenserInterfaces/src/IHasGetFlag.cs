@@ -1,0 +1,14 @@
+using System.ComponentModel;
+
+namespace hDispenserInterfaces
+{
+    public interface IHasGetFlag
+        :
+        INotifyPropertyChanged
+    {
+        /// <summary>
+        /// pFlag is an integer flag identifier chosen by the implementer.
+        /// </summary>
+        bool GetFlag(int pFlag);
+    }
+}

@@ -1,0 +1,16 @@
+using hStorageManagementPCL;
+
+namespace hDispenserInterfaces
+{
+    public interface IPlaceCanSettings
+        :
+        IHasAdvancedDataValidationItem
+    {
+        /// <summary>
+        /// How long, in seconds, to wait for a can to be placed.
+        /// </summary>
+        int TimeOutSec { get; set; }
+
+        ICanSensorSynchSettings CanSensorSynchSettings { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using hStorageManagementPCL;
+
+namespace hDispenserInterfaces
+{
+    public interface IRemoveCanSettings
+        :
+        IHasAdvancedDataValidationItem
+    {
+        /// <summary>
+        /// How long, in seconds, to wait for a can to be removed.
+        /// </summary>
+        int TimeOutSec { get; set; }
+
+        ICanSensorSynchSettings CanSensorSynchSettings{ get; }
+    }
+}

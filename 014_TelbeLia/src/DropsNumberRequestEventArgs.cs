@@ -1,0 +1,26 @@
+using SelbeBex;
+using VelvoVex;
+
+namespace TelbeLia
+{
+    /// <summary>
+    /// Does not derive from EventArgs. Both values are settable through their properties.
+    /// </summary>
+    public class DropsNumberRequestEventArgs
+    {
+        private int _DropsNumber;
+        private double _PalOzMicroliter;
+
+        public int DropsNumber
+        {
+            get { return _DropsNumber; }
+            set { _DropsNumber = value; }
+        }
+
+        public double PalOzMicroliter
+        {
+            get { return _PalOzMicroliter; }
+            set { _PalOzMicroliter = value; }
+        }
+    }
+}

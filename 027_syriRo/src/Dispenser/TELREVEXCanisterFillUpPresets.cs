@@ -1,0 +1,15 @@
+using hDispenserInterfaces;
+
+namespace syriRo.Dispenser
+{
+    public class TELREVEXCanisterFillUpPresets
+        : hCanisterFillUpPresets
+    {
+        public override ICanisterFillUpPreset GetNewPresetInstance()
+        {
+            // Parent is set so FillUpUnit can walk back up to the dispenser.
+            ICanisterFillUpPreset lRet = new TELREVEXCanisterFillUpPreset(){Parent = this};
+            return lRet;
+        }
+    }
+}

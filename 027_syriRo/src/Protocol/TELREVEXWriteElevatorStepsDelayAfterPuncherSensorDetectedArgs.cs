@@ -1,0 +1,151 @@
+using hCommunicationProtocol.TELREVEX;
+using System;
+using System.Xml.Linq;
+
+namespace syriRo.Protocol
+{
+    /// <summary>
+    /// Parameter block stored as a 2-byte signed value at board address 409 in the
+    /// DISPENSER_GENERIC_ARGS EEPROM section, saved to ElevatorStepsPuncherSensorDelay.xml.
+    /// </summary>
+    public class TELREVEXWriteElevatorStepsDelayAfterPuncherSensorDetectedArgs : TELREVEXBaseRefreshableWriteableSerializableArea, IHasEEPromSection
+    {
+        private Int16 _Steps;
+
+        public TELREVEXWriteElevatorStepsDelayAfterPuncherSensorDetectedArgs() : this(null) { }
+
+        public TELREVEXWriteElevatorStepsDelayAfterPuncherSensorDetectedArgs(hTELREVEXBoardCmdDrv pRefreshDrv)
+        : base()
+        {
+            FileName = "ElevatorStepsPuncherSensorDelay.xml";
+
+            if (pRefreshDrv != null)
+                RefreshDrv = pRefreshDrv;
+        }
+
+        public Int16 Steps
+        {
+            get
+            {
+                var _res = (short)0;
+
+                // With children the value is read from them: one child gives its value, several
+                // give -1.
+                if (HasChilds)
+                {
+                    if (Childs.Count == 1)
+                        _res = ((TELREVEXWriteElevatorStepsDelayAfterPuncherSensorDetectedArgs)Childs[0]).Steps;
+                    else
+                        _res = -1;
+                }
+                else
+                    _res = _Steps;
+
+                return _res;
+            }
+            set
+            {
+                // Any value is accepted and copied to every child before notifying.
+                if (_Steps != value)
+                {
+                    _Steps = value;
+                    if (HasChilds)
+                        foreach (ISAETCmdResult _pump in Childs)
+                            ((TELREVEXWriteElevatorStepsDelayAfterPuncherSensorDetectedArgs)_pump).Steps = value;
+
+
+                    OnPropertyChanged("Steps");
+                }
+            }
+        }
+
+        public override bool FromXElement(XElement pArgs)
+        {
+            bool _res = false;
+
+            try
+            {
+                XElement _myElem = pArgs;
+                // Accepts either this block's own element or a parent containing it.
+                if (!pArgs.Name.LocalName.Equals(ClassName))
+                    _myElem = pArgs.Element(ClassName);
+
+                // A missing element makes the cast throw, which is logged and returns false.
+                Steps = (short)_myElem.Element("Steps");
+
+                _res = true;
+            }
+            catch (Exception ex)
+            {
+                _Log.Error("Runtime error", ex);
+                _res = false;
+            }
+            return _res;
+        }
+
+        public override XElement ToXElement()
+        {
+            XElement _res = null;
+
+            try
+            {
+                // Writes the local field, not the property, so child values are not serialized.
+                _res = new XElement(ClassName,
+                    new XElement("Steps", _Steps));
+            }
+            catch (Exception ex)
+            {
+                _Log.Error("Runtime error", ex);
+                _res = null;
+            }
+
+            return _res;
+        }
+
+        public override bool FromTELREVEXByteArray(TelrevexSTMReadAreaResult pTELREVEXResult)
+        {
+            Boolean _res = false;
+
+            try
+            {
+                // Loads the field directly, with no propagation to children and no change
+                // notification.
+                _Steps = pTELREVEXResult.GetInt16FromSubByteArray(0, SAETNOfBytes);
+                _res = true;
+            }
+            catch
+            {
+                _res = false;
+            }
+
+            return _res;
+        }
+
+        public override void PopulateWriteAreaByteArray(TelrevexSTMWriteAreaArgs pArgs)
+        {
+            try
+            {
+                pArgs.SetInt16InSubByteArray(_Steps, 0, SAETNOfBytes);
+            }
+            catch
+            {
+                throw;
+            }
+        }
+
+        public override int TELREVEXAddress
+        {
+            get { return 409; }
+        }
+
+        public override int SAETNOfBytes
+        {
+            get { return 2; }
+        }
+
+        public E_TelrevexSTMEEPromSections EEPromSection
+        {
+            get { return E_TelrevexSTMEEPromSections.DISPENSER_GENERIC_ARGS; }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace syriRo.ViewModels
+{
+    /// <summary>
+    /// Image shown during a fill-up; Scale is zero, so the default.
+    /// </summary>
+    public enum E_XFFillUpImage
+    {
+        Scale,
+        BottleOnScale,
+        DoFillUp,
+        NoFillUp
+    }
+}

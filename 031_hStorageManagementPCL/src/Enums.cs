@@ -1,0 +1,59 @@
+namespace hStorageManagementPCL
+{
+
+    /// <summary>
+    /// Sync state of an item; values run from New = 0 upward in declared order, so reordering
+    /// shifts stored or mapped numbers.
+    /// </summary>
+    public enum E_SynchronizableItemStatus : int
+    {
+        /// <summary>
+        /// ##### ATTENTION. MODIFICA IL CONTENUTO DELLE ENUM ### ATTENTION #####
+        /// Se modifichi il vettore di chars nel metodo GetObjectStatusChar() !!!!!!!!!!
+        /// </summary>
+        New = 0
+        , LoadingFrom
+        , DefaultDataFileNotFound
+        , LoadFailed
+        , Modified
+        , Synchronized
+    }
+
+
+    /// <summary>
+    /// Stat di caricamento dei parametri integrati di restrizione dati
+    /// </summary>
+    /// <remarks>si sfrutta la prima caratteristica che viene chiamata solo all'inizializzazione della applicazione.
+    /// ##### ATTENTION. MODIFICA IL CONTENUTO DELLE ENUM ### ATTENTION #####
+    /// Se modifichi il vettore di chars nel metodo GetObjectStatusChar() !!!!!!!!!!
+    /// </remarks>
+    public enum E_AdvancedDataValidationLoadStatus : int
+    {
+        /// <summary>
+        /// Load progress of the advanced validation parameters; Undefined = 0 is the default before
+        /// loading starts.
+        /// </summary>
+        Undefined = 0
+        , Started
+        , Completed
+    }
+
+    /// <summary>
+    /// Azione da invocare in presenza di un avviso 
+    /// </summary>
+    public enum E_AdvancedDataValidationThresholdRequiredActionType : int
+    {
+        /// <summary>
+        /// Severity of a validation advice, ordered None = 0, Info, Warn, Error.
+        /// </summary>
+        None = 0
+        , Info
+        , Warn
+        , @Error
+    }
+
+
+
+
+
+}

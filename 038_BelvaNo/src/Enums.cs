@@ -1,0 +1,100 @@
+namespace BelvaNo
+{
+    #region External interface enums
+
+    /// <summary>
+    /// Values are set explicitly because these enums cross the external interface; renumbering
+    /// would break callers that store the numbers.
+    /// </summary>
+    public enum E_DriverUnitMode
+    {
+        UnitText = 0,
+        hUnit = 1
+    }
+
+    public enum E_POSDevelopedDrivers
+    {
+        PCPInternalDriver = 0,
+        NewtonInternalDriver = 1,
+        ManualInternalDriver = 2,
+        TextFileInternalDriver = 3,
+        PCPEthernetDriver = 4,
+        XF100Driver = 5
+    }
+
+    /// <summary>
+    /// Before and after modes act per can; the all-at-once modes act on every can of the formula
+    /// together.
+    /// </summary>
+    public enum E_LabelPrintMode
+    {
+        Never = 0,
+        BeforeEachDispensing = 1,
+        AfterEachDispensing = 2,
+        AllAtOnceBeforeDispensing = 3,
+        AllAtOnceAfterDispensing = 4
+    }
+
+    #endregion External interface enums
+
+    /// <summary>
+    /// SimulationMode lets the program run with no dispenser attached.
+    /// </summary>
+    public enum E_ConnectionState
+    {
+        Connected,
+        Disconnected,
+        SimulationMode
+    };
+
+    /// <summary>
+    /// Values follow declaration order from zero; this order can serve as an index into
+    /// LoginAvailableOptions, so new entries go at the end.
+    /// </summary>
+    public enum E_LoginPermissions
+    {
+        ShowMachineParameters,
+        AllowChangeMachineParameters,
+        ShowManualCommands,
+        ShowMaintenance,
+        ShowData,
+        ShowOptions,
+        CanistersAllowChangeLevelDirectly,
+        CanistersAllowChangeLevelsAlarms,
+        CanistersShowFullEmptyButtons,
+        CanistersShowAdvancedOptions,
+        CanistersAllowCalibration,
+        CanistersAllowChangeComponentTankAssociation,
+        CanistersAllowChangeTankCapacity,
+        CanistersAllowChangeStepsAlarm,
+        CanistersAllowChangePurgeAlarm,
+        AllowIgnorePurgeAlarm,
+        AllowManageCustomFormulas,
+        ShowNewEditFormulaButtons,
+        AllowChangeLogoInformations,
+        AllowCustomizeComponents,
+        AllowCustomizePails,
+        AllowAdvancedSettings,
+        AllowExportData,
+        ShowPriceButton,
+        ShowLabelButton,
+        AllowManageDispenseQueue,
+        AllowDispenseWithGravimetricAutocalibration,
+        AllowCreateAdvancedSearch,
+        AllowUseAdvancedSearch,
+        AllowStandardDatabaseManagement,
+        AllowManagePurgeAdvancedSettings,
+        AllowPriceCostSelection,
+        AllowDoublePriceSelection,
+        AllowEditStandardFormulaButton
+    }
+
+    /// <summary>
+    /// Chooses whether the host or the driver manages dispensing reports.
+    /// </summary>
+    public enum E_ReportManagementMode
+    {
+        TintWise_Mode,
+        Driver_Mode
+    }
+}
