@@ -1,0 +1,26 @@
+using System;
+
+namespace velveVex
+{
+	/// <summary>
+	/// The logger every part writes to; handed out by LogManager.
+	/// </summary>
+	public interface ILog
+	{
+		void Debug(object message);
+		void Debug(object message, Exception exception);
+		void DebugFormat(string format, params object[] args);
+
+		void Info(object message);
+		void Info(object message, Exception exception);
+		void InfoFormat(string format, params object[] args);
+
+		void Warn(object message);
+		void Warn(object message, Exception exception);
+		void WarnFormat(string format, params object[] args);
+
+		void Error(object message);
+		void Error(object message, Exception exception);
+		void ErrorFormat(string format, params object[] args);
+	}
+}
