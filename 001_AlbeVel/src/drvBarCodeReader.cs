@@ -159,8 +159,7 @@ namespace AlbeVel
 		/// </summary>
 		public string buffer
 		{
-			// The setter builds NewBarCodeEventArgs but never raises it; OnNewBarCode is called
-			// separately with a new instance.
+			// The setter raises NewBarCode with the text and its numeric form.
 			get { return _Buffer; }
 			set
 			{
@@ -177,6 +176,7 @@ namespace AlbeVel
 				{
 					oArgs.Lbuffer = -1;
 				}
+				this.OnNewBarCode(oArgs);
 			}
 		}
 		/// <summary>
@@ -240,9 +240,9 @@ namespace AlbeVel
 		{
             if (NewBarCode != null)
             {
-                // Case-insensitive match against Code; Result is only updated when someone listens
-                // to NewBarCode.
-                if (buffer.ToUpper() == Code.ToUpper())
+                // Case-insensitive match against any of the ';'-separated codes in Code; Result is
+                // only updated when someone listens to NewBarCode.
+                if (Array.Exists(Code.Split(';'), c => c.Trim().ToUpper() == buffer.Trim().ToUpper()))
                 {   
                     Result = true;
                 }
@@ -327,7 +327,6 @@ namespace AlbeVel
 			if (BufferValidate(GTimeredBuffer.MsgString))
 			{
 				buffer = GTimeredBuffer.MsgString;
-				this.OnNewBarCode(new NewBarCodeEventArgs(buffer));
 			}
 		}
 

@@ -434,6 +434,10 @@ namespace AlbeVel
                             {
                                 _Frm.Message = "Invalid BarCode";
                             }
+                            else
+                            {
+                                _BarCodeArgs.CheckBarCodeResult = E_BarCodeResult.MANUAL_DETECTED_OK;
+                            }
                             _KeepOnGoing = !_Result;
                             break;
                         case DialogResult.Cancel:

@@ -9,7 +9,17 @@ namespace hDefaultScalePCL
     public enum E_ScaleMode
     {
         Disconnected,
-        Connected
+        Connected,
+        NotConnected = Disconnected,
+        NotAssigned = Disconnected,
+        WithDevice = Connected,
+        ConnectedMode = Connected,
+        Operational = Connected,
+        Continuous = Connected,
+        Poll = Connected,
+        Serial = Connected,
+        Silver = Connected,
+        UsedForDispensing = Connected
     }
 
     public enum E_ScaleStatus
@@ -20,10 +30,18 @@ namespace hDefaultScalePCL
         WaitingForSteadyWeight,
         CommunicationTimeOut,
         DataError,
+        Ready = StandBy,
+        Normal = StandBy,
+        Stopped = StandBy,
+        SettingZero = TareInProgress,
+        GettingSteadyWeight = WaitingForSteadyWeight,
+        COMunication_Error = CommunicationTimeOut,
+        Data_Error = DataError,
         /// <summary>
         /// Pinned to UInt16.MaxValue so that adding new states never changes its value.
         /// </summary>
-        Unknown = UInt16.MaxValue
+        Unknown = UInt16.MaxValue,
+        Unknow = Unknown
     }
 
     /// <summary>
@@ -32,6 +50,13 @@ namespace hDefaultScalePCL
     public enum E_TareResult
     {
         Ok,
-        Failed
+        Failed,
+        OK = Ok,
+        Ack = Ok,
+        Success = Ok,
+        Successful = Ok,
+        TareDone = Ok,
+        AutoTare = Ok,
+        Nak = Failed
     }
 }

@@ -10,7 +10,10 @@ namespace hDispenserInterfaces
         /// </summary>
         Volatile,
         SoftwareManaged,
-        FlagSource
+        FlagSource,
+        // values the callers use
+        Board,
+        InMachine
     }
 
     /// <summary>
@@ -24,7 +27,14 @@ namespace hDispenserInterfaces
         Off,
         ResettedNotRecognized,
         OnRecognized,
-        On
+        On,
+        // names used by the callers for the same states
+        OnIssued = On,
+        OffIssued = Off,
+        Activated = On,
+        Disactivated = Off,
+        Acknowledged = OnRecognized,
+        WaitingPickup = ResettedNotRecognized
     }
 
     /// <summary>
@@ -38,7 +48,13 @@ namespace hDispenserInterfaces
         Undefined,
         Info,
         Warning,
-        Critical
+        Critical,
+        // values the callers use
+        Advise,
+        Error,
+        Hardware,
+        // names the callers use for the same values
+        Information = Info
     }
 
     /// <summary>
@@ -56,7 +72,10 @@ namespace hDispenserInterfaces
     public enum E_CanisterFillUpDefaultAmountBehaviour
     {
         PreviousAmount,
-        FixedAmount
+        FixedAmount,
+        // values the callers use
+        LASTUSEDMLAMOUNT,
+        SETTINGSMLAMOUNT
     }
 
     /// <summary>
@@ -76,7 +95,16 @@ namespace hDispenserInterfaces
         Unknown,
         Ok,
         Warning,
-        Alarm
+        Alarm,
+        // values the callers use
+        Alert,
+        Empty,
+        Error_NotEnough,
+        Low,
+        Normal,
+        Warning_GoingToFinish,
+        // names the callers use for the same values
+        Unkown = Unknown
     }
 
 
@@ -99,7 +127,28 @@ namespace hDispenserInterfaces
         Disconnected,
         Standby,
         Maintenance,
-        Dispensing
+        Dispensing,
+        // values the callers use
+        Agitation,
+        Authorized,
+        Automatic,
+        Free,
+        Idle,
+        ImmediateClosingValveProcessesActivation,
+        Low,
+        Manual,
+        NotInitialized,
+        Offline,
+        Prime,
+        ServiceMode,
+        Stabilization,
+        Unknown,
+        fault,
+        // names the callers use for the same values
+        Dispense = Dispensing,
+        StandBy = Standby,
+        dispensing = Dispensing,
+        normal = Standby
     }
 
     /// <summary>
@@ -126,7 +175,97 @@ namespace hDispenserInterfaces
         /// <summary>
         /// Undefined is the last member, not the default.
         /// </summary>
-        Undefined
+        Undefined,
+        // values the callers use
+        AbortRequested,
+        AbortedByDispenser,
+        AnotherOperationInExecution,
+        BlockedByGeneralAlarm,
+        BoardCommunicationError,
+        BoardError,
+        BoardIsBusy,
+        CanIsNotPresent,
+        CanNotPresent,
+        CanSensorInterrupted,
+        Canceled,
+        CapMoveFailed,
+        CapOpened,
+        CapSensorinterrupted,
+        CmdAborted,
+        CmdFailed,
+        CmdObstacle,
+        CmdUnsupported,
+        CommandNotExecuted,
+        CommunicationProblems,
+        CommunicationTimeout,
+        DemoMode,
+        DevicePushedAlarmFlag,
+        DispErrNoStatus,
+        DispenserRunningNetworkTimeoutError,
+        DriverCommunicationError,
+        ERROR_CAP_SENSOR,
+        ElevatorMoveFailed,
+        Error,
+        Failed,
+        FailedDriversDisconnected,
+        FailedDriversNotConnected,
+        FailedRecirculationValveNotSwitched,
+        FailedRecirculationValveStatusWrong,
+        FailedRecirculationValveWrongCommunication,
+        FailedSequenceLogicalStatusRefreshFailed,
+        Generic,
+        GenericCommunicationError,
+        GenericDeviceError,
+        GenericError,
+        HardwareFault,
+        HostCyclicNodeError,
+        HostMissingStatusSupervisionEvent,
+        ImmediateValveObstructed,
+        ImpossibleToConnectWithHardware,
+        InvalidCircuitCommand,
+        LostCommunication,
+        ManuallyInterruptedPartialDispense,
+        MethodCalledWhileBusy,
+        NONE,
+        NO_WAITING_CAN,
+        NotImplemented,
+        NotSet,
+        NotSupportedByDevice,
+        OperationAbortedExternally,
+        OperationActionNotAvailable,
+        OperationFailed,
+        OperationNoLongerInProgress,
+        OperationNotPermittedInActualStatus,
+        Passed,
+        Processing,
+        PuncherMoveFailed,
+        RecirculationValveTimeout,
+        RejectedByDevice,
+        ReservedByAnotherSource,
+        RetrivingDetailedStatusFailed,
+        RetrivingGeneralStatusFailed,
+        ScaleCommunicationError,
+        ScaleConnectionError,
+        ScaleTareError,
+        ScaleTareTimeOut,
+        TimedOut,
+        TimeoutExpired,
+        TimeoutOpenCap,
+        UNKNOWN,
+        UnknownCommand,
+        UnprotectedRangeEventDetected,
+        UserAborted,
+        ValveObstructed,
+        WaitingForQueueThread,
+        eCancelled,
+        eScaleBusy,
+        // names the callers use for the same values
+        CompletedOk = Ok,
+        OK = Ok,
+        RuntimeError = RunTimeError,
+        SUCCESS = Ok,
+        Success = Ok,
+        eSuccess = Ok
     }
 
     /// <summary>
@@ -156,7 +295,64 @@ namespace hDispenserInterfaces
         InterruptedByCommunicationError,
         InterruptedByScaleError,
         InterruptedByRuntimeError,
-        InterruptedByUndefinedError 
+        InterruptedByUndefinedError,
+        // values the callers use
+        Aborted,
+        BoardCommunicationError,
+        BoardError,
+        CanNotPresent,
+        Canceled,
+        CapOpened,
+        Dispensed,
+        DispenserCommunicationProblems,
+        DispenserScaleCommunicationProblems,
+        DispensingInProgress,
+        Empty,
+        FillUpCan,
+        Finish_Empty,
+        Finish_Empty_Minus,
+        Finish_Empty_Minus_Adjust,
+        Finish_Minus,
+        Finish_Minus_Adjust,
+        Finish_Ok,
+        Finsih_Plus,
+        Finsih_Plus_Adjust,
+        Generic,
+        ImpossibleToConnectWithDriver,
+        MUST_RESTART,
+        NoEmpty,
+        NoWeightIncreasingDuringGravimetricDispense,
+        NotReady,
+        OperationAbortedExternally,
+        Present,
+        Ready,
+        ReadyButBottleRemoved,
+        ReadyToBeDispense,
+        ReadyToDispenseNext,
+        ReservedByAnotherSource,
+        ScaleTareProblems,
+        ScaleTareTimeOut,
+        Started,
+        TerminatedOk,
+        TimedOut,
+        Unknown,
+        WAITING,
+        eAlarm,
+        eAlreadyDispensedError,
+        eCIRRecalc,
+        eError,
+        eInProgress,
+        eNoFlow,
+        eOKButOverrun,
+        eOperationCancelled,
+        eOverrunCheck,
+        eR8Overrun,
+        eRecipeRenewed,
+        eSTPRemix,
+        eScaleBusy,
+        eStopped,
+        eSuccess,
+        eWaiting
     }
 
     /// <summary>
@@ -198,7 +394,121 @@ namespace hDispenserInterfaces
         ReadyToProceed,
 
         // job done
-        Completed
+        Completed,
+        // values the callers use
+        Aborted,
+        AspirationTimeout,
+        CanEmpty,
+        Canceled,
+        ClosureTimeout,
+        Dispensed,
+        DispensedCompleted,
+        DispensedMaxAttempts,
+        DispensedOverFlow,
+        DispensedUnderFlow,
+        DispenserCanSensorCheck,
+        DispenserCapSensorCheck,
+        DispenserReady,
+        DispensingCompleted,
+        DispensingError_ConnectionNotAvailable,
+        DispensingError_DeviceCommunicationError,
+        DispensingError_EmptySupply,
+        DispensingError_LinkError,
+        DispensingError_PreviousDispenseWasNotRetired,
+        DispensingError_UnknownHardwareError,
+        DispensingInProgress,
+        Done,
+        Error,
+        ExecutingNetworkCommand,
+        FastFilling,
+        Finalization,
+        Finish_Empty,
+        Finish_Empty_Minus,
+        Finish_Empty_Minus_Adjust,
+        Finish_Minus,
+        Finish_Minus_Adjust,
+        Finish_Ok,
+        Finish_Plus,
+        Finish_Plus_Adjust,
+        GenericError,
+        Initializing,
+        InterruptedByScaleFault,
+        InterruptedByTareError,
+        NoDispenseRunning,
+        NotDispensedMaxAttempts,
+        NotInitialized,
+        Null,
+        Ok,
+        OperationError,
+        OverpressionStandby,
+        PressStew,
+        Processed,
+        PumpsMotion,
+        Purged,
+        ReadyForDispensing,
+        RefillNeeded,
+        Remained_More_Colorant,
+        Removed,
+        Repositioning,
+        SpecialWaitMovementOnSlowZone,
+        Stand_By,
+        StirrerStarting,
+        Terminated,
+        Timeout,
+        Unexpected,
+        WaitingForNotification,
+        WaitingForUserInteraction,
+        WaitingMotionCommand,
+        WaitingMotorsStop,
+        WaitingMoveFromPosition,
+        WaitingMoveToPosition,
+        WaitingNextCommand,
+        WaitingRFIDAssociation,
+        WaitingValveMovement,
+        abortedNotOut,
+        abortedOnClose,
+        abortedOut,
+        completedDiscardedNotOut,
+        completedOnClose,
+        completedOut,
+        discardedAffectedFromAbortNotOutOnClose,
+        dispensing,
+        doneJustDispensed,
+        eCIRRecalculation,
+        eError,
+        eErrorNoFlow,
+        eFailed,
+        eIncomplete,
+        eNothingToDispense,
+        eOKButOverrun,
+        eOverrunCheckError,
+        ePaused,
+        ePumpsStopBadMixture,
+        eQuantityAlreadyDispensedError,
+        eR8OverrunSucces,
+        eScaleBusy,
+        eStoppedByAdjust,
+        eSuccess,
+        eSwitchA,
+        failedAlarmNotOut,
+        failedAlarmOut,
+        failedIvalidActuatorsConf,
+        failedNeedToDiscard,
+        failedVolTooHigh,
+        failedVolTooHighFault,
+        failedVolTooLow,
+        failedVolTooLowFault,
+        forcedNextFormula,
+        forcedNextFormulaAbortedOnClose,
+        forcedNextFormulaAbortedOut,
+        noOperationsToDo,
+        partialOut,
+        readyToDispense,
+        softwareExceptionFault,
+        succeed,
+        unknown,
+        waitingCompletationCommand,
+        waitingFormulaEnd
     }
 
     /// <summary>
@@ -207,7 +517,9 @@ namespace hDispenserInterfaces
     public enum E_DispensingOrder
     {
         VolumetricFirst,
-        GravimetricFirst
+        GravimetricFirst,
+        // values the callers use
+        Standard
     }
 
     /// <summary>
@@ -222,7 +534,29 @@ namespace hDispenserInterfaces
         Undefined,
         Volumetric,
         Gravimetric,
-        Combined
+        Combined,
+        // values the callers use
+        Amount,
+        BaseCalibration,
+        GravimetricAndVolumetric,
+        GravimetricLimitedToCan,
+        GravimetricLimitedToScale,
+        Mixed,
+        NoLimited,
+        NotConfigured,
+        NotSet,
+        Other,
+        Percentage,
+        Purge,
+        ScaleInZeroVariation,
+        SystemConfigured,
+        Unknown,
+        VolumetricLimitedToCan,
+        WithoutFlushing,
+        // names the callers use for the same values
+        None = Undefined,
+        Volume = Volumetric,
+        Weight = Gravimetric
     }
 
     /// <summary>
@@ -231,7 +565,10 @@ namespace hDispenserInterfaces
     public enum E_FillUpDuringDispenseReservationAmountType
     {
         Dynamic,
-        Static
+        Static,
+        // values the callers use
+        FillUpStaticAmount,
+        Volume
     }
 
     /// <summary>
@@ -244,7 +581,13 @@ namespace hDispenserInterfaces
         /// </summary>
         None,
         ByQuantityAscendent,
-        ByQuantityDescendent 
+        ByQuantityDescendent,
+        // values the callers use
+        OneDispensingCylinderAtTime,
+        // names the callers use for the same values
+        eDecreasingVolume = ByQuantityDescendent,
+        eIncreasingVolume = ByQuantityAscendent,
+        eNone = None
     }
 
     /// <summary>
@@ -253,7 +596,13 @@ namespace hDispenserInterfaces
     public enum E_InPlaceCanOpenCapBehaviour
     {
         BeforePlaceCanRequest,
-        AfterPlaceCanRequest
+        AfterPlaceCanRequest,
+        // values the callers use
+        CAP_OPEN_AFTER,
+        CAP_OPEN_BEFORE,
+        DoNotOpen,
+        LeaveCapUneffected,
+        OpenCapBeforeDispense
     }
 
     /// <summary>
@@ -262,7 +611,10 @@ namespace hDispenserInterfaces
     public enum E_InProductionCapBehaviour
     {
         OpenCloseOnce,
-        OpenCloseEveryCan
+        OpenCloseEveryCan,
+        // values the callers use
+        LEAVE_CAP_IN_TRANSFER_POSITION,
+        MOVE_CAP_TO_PARK_POSITION
     }
 
     /// <summary>
@@ -275,7 +627,11 @@ namespace hDispenserInterfaces
         /// </summary>
         DoNotMoveElevator,
         MediumPosition,
-        ToDownSensor
+        ToDownSensor,
+        // values the callers use
+        DO_NOTHING,
+        MOVE_TO_PRIMARY_DISPENSING_POSITION,
+        MOVE_TO_ZERO_POSITION
     }
 
     /// <summary>
@@ -287,7 +643,12 @@ namespace hDispenserInterfaces
         /// Here too DoNotMoveElevator is the default value (zero).
         /// </summary>
         DoNotMoveElevator,
-        AfterInsertCan
+        AfterInsertCan,
+        // values the callers use
+        DO_NOTHING,
+        ElevatorMovesUp,
+        ElevatorNotMovesUp,
+        MOVE_ELEVATOR_TO_TOP
     }
 
     /// <summary>
@@ -296,7 +657,10 @@ namespace hDispenserInterfaces
     public enum E_InRemoveCanCloseCapBehaviour
     {
         BeforeRemoveCanRequest,
-        AfterRemoveCanExecuted
+        AfterRemoveCanExecuted,
+        // values the callers use
+        CAP_CLOSE_AFTER,
+        CAP_CLOSE_BEFORE
     }
 
     /// <summary>
@@ -312,6 +676,21 @@ namespace hDispenserInterfaces
         MaintenanceNeeded,
         CanisterLevel,
         NotAssociated,
-        Undefined
+        Undefined,
+        // values the callers use
+        AlreadyPrepared,
+        CanStatusNotStable,
+        CommandNotManaged,
+        Error,
+        ItemNotManaged,
+        NoItemsAvailable,
+        NoItemsAvailableForMaintenanceSettings,
+        OkWithWarning,
+        ProductNotEnough,
+        Warning,
+        WarningCanisterToPurge,
+        // names the callers use for the same values
+        NotDefined = Undefined,
+        OK = Ok
     }
 }

@@ -4,7 +4,7 @@ namespace hDispenserInterfaces
 {
     public interface IRemoveCanSettings
         :
-        IHasAdvancedDataValidationItem
+        IHasAdvancedDataValidationItem, IXElementSerializableItem
     {
         /// <summary>
         /// How long, in seconds, to wait for a can to be removed.

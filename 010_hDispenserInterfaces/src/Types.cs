@@ -11,6 +11,8 @@ namespace hDispenserInterfaces
         Unknown,
         Internal,
         ManagedByPC,
+        // values the callers use
+        OS2300PlusSample
     }
 
     /// <summary>
@@ -22,6 +24,19 @@ namespace hDispenserInterfaces
         Local,
         Settings,
         Calibration,
+        // values the callers use
+        CircuitsConfiguration,
+        Configuration,
+        ConfigurationData,
+        ConfigurationFiles,
+        Device,
+        ModifiableData,
+        SaveAndLoad,
+        Sessions,
+        TELREVEX,
+        TestSubFolder,
+        Calibrations,
+        Configurations
     }
 
     public enum E_StorableItemSectionOwner
@@ -30,7 +45,15 @@ namespace hDispenserInterfaces
         Dispenser,
         Canisters,
         Circuits,
-        Maintenance
+        Maintenance,
+        // values the callers use
+        DispenserImplementor,
+        FileSystem,
+        Project,
+        Pump,
+        Station,
+        Circuit,
+        ParentDispenser
     }
 
     public enum E_PrintLabelMode
@@ -40,6 +63,16 @@ namespace hDispenserInterfaces
         AfterEachDispense,
         AllAtOnceBeforeToDispense,
         AllAtOnceAfterDispensed,
+        // values the callers use
+        automatic,
+        onDone,
+        onOnlyFailed,
+        onOnlySucceed,
+        // names the callers use for the same values
+        AfterDispensing = AfterEachDispense,
+        BeforeDispensing = BeforeEachDispense,
+        None = Never,
+        none = Never
     }
 
     public enum E_ToleranceMode
@@ -53,6 +86,13 @@ namespace hDispenserInterfaces
         None,
         Ascendent,
         Descendent,
+        // values the callers use
+        ByBoardIndex,
+        // names the callers use for the same values
+        Ascending = Ascendent,
+        Descending = Descendent,
+        SortAscending = Ascendent,
+        SortDescending = Descendent
     }
 
     /// <summary>

@@ -374,6 +374,10 @@ namespace hDispenserInterfaces
 		/// <param name="pSettings">P settings.</param>
 		/// <param name="pLocalData">P local data.</param>
 		/// <param name="pAssociation">P association.</param>
+		public bool Save(bool pSettings, bool pLocalData) {
+			return Save (pSettings, pLocalData, false);
+		}
+
 		public bool Save(bool pSettings, bool pLocalData, bool pAssociation) {
 			bool l_bRet = true;
 

@@ -754,7 +754,7 @@ namespace hDispenserInterfaces
                 // The file name uses the one-based canister number. Example: index 0 gives "L1"
                 // plus the extension.
                 this.FileName = "L" + (_Parent.Index + 1).ToString() + _FileExtension;
-                this.FilePath = this._Parent.Parent.Parent.GetPathForSection(E_StorableItemSection.Local, E_StorableItemSectionOwner.Canisters);
+                this.FilePath = this._Parent.Parent.Parent.GetPathForSection(E_StorableItemSection.Local, E_StorableItemSectionOwner.Canisters, true);
 
                 _Log.DebugFormat("New instance: Local data of canister {0}", _Parent.Index + 1);
             }

@@ -139,7 +139,7 @@ namespace hDispenserInterfaces
 		#region IObjectManagement
 		public virtual ICircuit GetNewInstance()
 		{
-			return new hCircuit();
+			return new hCircuit(_Parent, Count);
 		}
 
 		public bool LoadAll()

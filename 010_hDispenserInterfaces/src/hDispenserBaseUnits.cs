@@ -38,7 +38,7 @@ namespace hDispenserInterfaces
             // 3600000 = 60 * 60 * 1000, the number of milliseconds in an hour. Fraction 60 matches
             // the number of minutes in an hour.
             HoursMinutesUnit = new FractionUnit { Factor = 3600000, Fraction = 60, IntegerSymbol = "h", Symbol = "min" };
-            DaysUnit = new SingleBlockUnit { Factor = 864000000, Symbol = "d" };
+            DaysUnit = new SingleBlockUnit { Factor = 86400000, Symbol = "d" };
             // 86400000 = 24 * 60 * 60 * 1000, the number of milliseconds in a day. Fraction 24
             // matches the number of hours in a day.
             DaysHoursUnit = new FractionUnit { Factor = 86400000, Fraction = 24, IntegerSymbol = "d", Symbol = "h" };

@@ -223,6 +223,14 @@ namespace hDispenserInterfaces
         /// </summary>
         public virtual async Task DoDispenseAsynch(IDispensingCan pCan)
         {
+            await ManageCanDispensing(pCan);
+        }
+
+        /// <summary>
+        /// Dispenses the can's items. To be implemented in children.
+        /// </summary>
+        public virtual async Task ManageCanDispensing(IDispensingCan pCan)
+        {
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using SelbeBex;
+using Statics = SelbeBex.Statics;
 using System.IO;
 using LorleTor;
 using System.Windows.Forms;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using hAMSLicense;
-using SelbeBex.Miscellaneous;
 
 namespace HERO_License
 {

@@ -438,6 +438,13 @@ namespace HERO_License
                 }
             }
         }
+        /// <summary>
+        /// The enum naming the flag indexes of this licence; the base licence names none.
+        /// </summary>
+        public virtual Type TypeOfFlagsEnum
+        {
+            get { return null; }
+        }
         public virtual int Flags
         {
             get
@@ -1919,7 +1926,7 @@ namespace HERO_License
                         {
                             // The status field holds the Failed status when the service rejects
                             // the request. The request is still saved, so it can be seen later.
-                            _PendingRequest.RequestType = (Int32)E_RequestStatus.Failed;
+                            _PendingRequest.RequestStatus = (Int32)E_RequestStatus.Failed;
                             SavePendingRequest(_PendingRequest);
                         }
                     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
-using hAMSLicense.SystemMessaging;
 
 namespace HERO_License
 {
@@ -49,11 +48,10 @@ namespace HERO_License
 				List<byte> lstBytes = new List<byte>();
 				byte[] bfResult = new byte[_Des.BlockSize / 8];
 				int n = pSourceBytes.Length;
-				CryptoAPITransform Transformer = null;
+				ICryptoTransform Transformer = null;
 
-				Transformer = (CryptoAPITransform)(_Des.CreateEncryptor());
+				Transformer = _Des.CreateEncryptor();
 				int byteCount = Transformer.InputBlockSize;
-				System.IntPtr key = Transformer.KeyHandle;
 
 				try
 				{
@@ -84,7 +82,7 @@ namespace HERO_License
 				}
 				if (!Transformer.CanReuseTransform)
 				{
-					Transformer.Clear();
+					Transformer.Dispose();
 				}
 				return lstBytes.ToArray();
 			}
@@ -100,11 +98,10 @@ namespace HERO_License
 				List<byte> lstBytes = new List<byte>();
 				byte[] bfResult = new byte[_Des.BlockSize / 8];
 				int n = pSourceBytes.Length;
-				CryptoAPITransform Transformer = null;
+				ICryptoTransform Transformer = null;
 
-				Transformer = (CryptoAPITransform)(_Des.CreateDecryptor());
+				Transformer = _Des.CreateDecryptor();
 				int byteCount = Transformer.InputBlockSize;
-				System.IntPtr key = Transformer.KeyHandle;
 
 				try
 				{
@@ -135,7 +132,7 @@ namespace HERO_License
 				}
 				if (!Transformer.CanReuseTransform)
 				{
-					Transformer.Clear();
+					Transformer.Dispose();
 				}
 
 				//just in case we have added the first eight bytes twice

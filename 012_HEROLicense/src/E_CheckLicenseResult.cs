@@ -10,6 +10,7 @@ namespace HERO_License
         /// NotChecked means no check has run yet; the Matricola and DispenserIndex setters re-check
         /// only when the result differs from this value.
         /// </summary>
-        NotChecked=4
+        NotChecked=4,
+        BadProtection=5
     }
 }

@@ -70,5 +70,5 @@ namespace HERO_ProcessManager
     /// NeverStarted is the default value, so a new ProcessManager starts with it and IsRunning is
     /// false.
     /// </summary>
-    public enum E_ProcessStatus { NeverStarted, StandBy, Busy, Hidden, Exited }
+    public enum E_ProcessStatus { NeverStarted, StandBy, Busy, Hidden, Exited, Starting, Stopping, Unknown, Running = StandBy, RIMInstance = Busy, Stopped = Exited }
 }

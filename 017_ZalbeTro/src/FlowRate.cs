@@ -1,6 +1,6 @@
 namespace ZalbeTro
 {
-    using ALNONOR_UnitText;
+    using HERO_UnitText;
     using System;
 
     /// <summary>

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using DrareLix = HERO_UnitText;
 
 namespace ZalbeTro
 {

@@ -250,8 +250,9 @@ namespace ZalbeTro
                 base.OnInizialize();
 
                 // A threshold of one byte raises DataReceived for every arrival; the handler
-                // reassembles full lines in the buffer.
-                _Port.ReceivedBytesThreshold = 1;
+                // reassembles full lines in the buffer. One byte is also the port's default, which
+                // stays where the runtime (Mono) does not implement the setting.
+                try { _Port.ReceivedBytesThreshold = 1; } catch (NotImplementedException) { }
                 // Handlers are attached on every initialize call, so initializing twice on the
                 // same port would process each line twice.
                 _Port.DataReceived += new SerialDataReceivedEventHandler(_Port_DataReceived);

@@ -146,7 +146,7 @@ namespace HERO_StarterUtilities
                 StreamReader tStreamReader = new StreamReader(pFilePath);
                 TintWiseLanguage tTintWiseLanguage = new TintWiseLanguage();
                 int tLine_Number = 0;
-                tStreamReader.Read();
+                tStreamReader.ReadLine();
 
 
                 while (!tStreamReader.EndOfStream)

@@ -729,8 +729,8 @@ namespace HERO_UpgradeUtilities
             {
                 // Subscribers see the new status before any install prompt that it may cause.
                 this.OnUpdateStatusChanged(e);
-                // Only UpdateSetupReady leads to an action here, moving on to the install prompt
-                // or to install; the other states are only passed on to subscribers.
+                // UpdateSetupReady moves on to the install prompt or to install, UploadingReadReceipt
+                // sends the receipt; the other states are only passed on to subscribers.
                 switch (_Downloader.UpdateStatus)
                 {
                     case E_DownloadUpdateStatus.Unknown:
@@ -755,6 +755,9 @@ namespace HERO_UpgradeUtilities
                     case E_DownloadUpdateStatus.UpToDate:
                         break;
                     case E_DownloadUpdateStatus.ProcessClosingRequired:
+                        break;
+                    case E_DownloadUpdateStatus.UploadingReadReceipt:
+                        _Downloader.UploadReadReceipt();
                         break;
                 }
             }

@@ -18,7 +18,10 @@ namespace HERO_UpgradeUtilities
 		InstallingUpdate,
 		UpToDate,
 		UploadingReadReceipt,
-		ProcessClosingRequired
+		ProcessClosingRequired,
+		None = Unknown, CheckForUpdate = GettingInfo, Checked = InfoFileReady, AvailableDownloading = DownloadingUpdateFile,
+		AvailableAlreadyDownloaded = DownloadUpdateFileComplete, PreviouslyDownloadedUnzipping = UnzippingUpdateFile,
+		UpdateDownloaded = UpdateSetupReady, Installing = InstallingUpdate, UpdateSuccessful = UpToDate, InstallPreviouslyDownloaded = ProcessClosingRequired
 	}
 
 	
@@ -27,7 +30,8 @@ namespace HERO_UpgradeUtilities
 	{
 		AskBeforeDownload = 0,
 		AskBeforeInstall = 1,
-		Automatic = 2
+		Automatic = 2,
+		AutomaticallyClose = Automatic
 	}
 
 	public enum E_UploadUpdateStatus
@@ -47,7 +51,8 @@ namespace HERO_UpgradeUtilities
 		Undo,
 		Ok,
 		RemindMeLater,
-		RemindMeTomorrow
+		RemindMeTomorrow,
+		Yes = Ok
 	}
 
 	public enum E_CheckForUpdateMode
@@ -61,7 +66,9 @@ namespace HERO_UpgradeUtilities
 	{
 		DownloadUpdateRequest,
 		InstallUpdateRequest,
-		Unknown
+		Unknown,
+		AvailableVersion,
+		AlreadyDownloaded = DownloadUpdateRequest, PreviouslyDownloaded = InstallUpdateRequest
 	}
 	#endregion
 
@@ -164,6 +171,8 @@ namespace HERO_UpgradeUtilities
             }
 		}
         public HERO_UpgradeUtilities.E_UpdateRequestReply RequestReply = E_UpdateRequestReply.Undo;
+        public E_UpdateDownloadManagerRequest RequestType { get { return Request; } set { Request = value; } }
+        public E_UpdateRequestReply Reply { get { return RequestReply; } set { RequestReply = value; } }
         #endregion
 	}
 
@@ -185,6 +194,9 @@ namespace HERO_UpgradeUtilities
 				this._Password = value;
 			}
 		}
+		public String CheckPassword { get { return Password; } set { Password = value; } }
+		/// <summary>Stays true (refused) until the right password is given.</summary>
+		public bool Cancel = true;
 		#endregion
 	}
 	#endregion

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using System.Windows.Forms;
 using SelbeBex;
 using LorleTor;
-using HERO_Controls;
 using HERO_UnitText;
 
 namespace VelvoVex

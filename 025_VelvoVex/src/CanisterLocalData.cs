@@ -1,4 +1,5 @@
 using System;
+using hDispenserInterfaces;
 using System.Xml.Serialization;
 using SelbeBex;
 using System.Runtime.InteropServices;

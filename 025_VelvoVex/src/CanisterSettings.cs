@@ -1,4 +1,5 @@
 using System;
+using hDispenserInterfaces;
 using System.Linq;
 using System.IO;
 using System.Xml.Serialization;

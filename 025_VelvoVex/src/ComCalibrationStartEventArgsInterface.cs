@@ -1,3 +1,4 @@
+using hDispenserInterfaces;
 using System.Runtime.InteropServices;
 
 namespace VelvoVex

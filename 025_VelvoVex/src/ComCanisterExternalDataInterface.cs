@@ -1,4 +1,5 @@
 using System;
+using hDispenserInterfaces;
 using System.Runtime.InteropServices;
 
 namespace VelvoVex

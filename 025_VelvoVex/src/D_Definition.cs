@@ -1,4 +1,5 @@
 using System;
+using hDispenserInterfaces;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.IO;
@@ -7,9 +8,7 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Security.Cryptography;
 
-using HERO_Language;
 using SelbeBex;
-using HERO_Controls;
 
 namespace VelvoVex
 {

@@ -1,3 +1,4 @@
+using hDispenserInterfaces;
 using System.Collections.Generic;
 
 namespace VelvoVex {

@@ -61,7 +61,7 @@ namespace VelvoVex
             {
                 this._StringMode = pStringMode;
                 this._MsgString = pMsgString;
-                this._MsgByteArray = this.GetMsgByteArray(this._MsgString, this._StringMode);
+                this._MsgByteArray = SPMessage.GetMsgByteArray(this._MsgString, this._StringMode);
             }
             catch (Exception ex)
             {

@@ -1,7 +1,7 @@
 using System;
+using hDispenserInterfaces;
 using System.Collections.Generic;
 
-using HERO.Utility;
 using LorleTor;
 
 

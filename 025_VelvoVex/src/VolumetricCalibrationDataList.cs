@@ -158,6 +158,17 @@ namespace VelvoVex
             return result;
         }
 
+        /// <summary>Maximum pump speed and default steps per ml of the driver's calibration.</summary>
+        public virtual double MaxSpeed
+        {
+            get { return (Count > 0) ? this[0].MaxSpeed : 0; }
+        }
+
+        public virtual double DefaultVolumetricCalibration
+        {
+            get { return (Count > 0) ? this[0].DefaultVolumetricCalibration : 0; }
+        }
+
         /// <summary>
         /// Circuit numbers are 1-based; 0 or more than Count throws ArgumentOutOfRangeException.
         /// </summary>

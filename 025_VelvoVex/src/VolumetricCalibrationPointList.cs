@@ -1,4 +1,5 @@
 using System;
+using hDispenserInterfaces;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 

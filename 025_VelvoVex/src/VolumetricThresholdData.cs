@@ -1,4 +1,5 @@
 using System;
+using hDispenserInterfaces;
 
 using HERO_UnitText;
 using Microsoft.VisualBasic;

@@ -1,10 +1,10 @@
 using System;
+using hDispenserInterfaces;
 using System.Collections.Generic;
 
 using System.Xml.Serialization;
 
 
-using HERO.Utility;
 using HERO_UnitText;
 using LorleTor;
 
@@ -78,6 +78,17 @@ namespace VelvoVex
         }
 
         [XmlIgnore]
+        /// <summary>Maximum pump speed and default steps per ml, from the circuit calibration.</summary>
+        public virtual double MaxSpeed
+        {
+            get { return (_Parent != null) ? _Parent.MaxSpeed : 0; }
+        }
+
+        public virtual double DefaultVolumetricCalibration
+        {
+            get { return (_Parent != null) ? _Parent.DefaultVolumetricCalibration : 0; }
+        }
+
         public virtual double FastCalibrationML
         {
             get

@@ -21,7 +21,7 @@ namespace hStorageManagementPCL
         #endregion
 
         #region AbstractWithChildsClass Data Members
-        protected static ILog _Log;
+        protected ILog _Log;
 
         protected ObservableCollection<T> _Childs;
         #endregion
@@ -90,7 +90,7 @@ namespace hStorageManagementPCL
         #region INotifyPropertyChannged Members
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public virtual bool OnPropertyChanged(string pPropertyName)
+        public virtual bool OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string pPropertyName = null)
         {
             if (PropertyChanged != null)
             {

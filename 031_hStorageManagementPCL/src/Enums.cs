@@ -17,6 +17,35 @@ namespace hStorageManagementPCL
         , LoadFailed
         , Modified
         , Synchronized
+        // names used by the callers: the same states under other spellings ...
+        , Syncronized = Synchronized
+        , NewItem = New
+        , Added = New
+        , Loading = LoadingFrom
+        , NotFound = DefaultDataFileNotFound
+        , LoadedWithErrors = LoadFailed
+        , Loaded = Synchronized
+        // ... and states of their own
+        , Unknown
+        , NotInitialized
+        , Error
+        , Sync
+        , NotInSync
+        , Outdated
+        , Updating
+        , Updated
+        , ToBeUpdated
+        , ToBeSentToHost
+        , Implemented
+        , ImplementationRequired
+        , ConfigurationRequired
+        , OnlyLocalHasTheItem
+        , LoadedDefaultData
+        , RestoredDefaultData
+        , _ProcessingRestoredDefaultData
+        , RestoredToDefaultAfterLoadFailed
+        , skipNextChange
+        , RegisterForOverWrite
     }
 
 
@@ -34,6 +63,7 @@ namespace hStorageManagementPCL
         /// loading starts.
         /// </summary>
         Undefined = 0
+        , None = Undefined
         , Started
         , Completed
     }
@@ -50,6 +80,9 @@ namespace hStorageManagementPCL
         , Info
         , Warn
         , @Error
+        , ManageInfo = Info
+        , ManageWarn = Warn
+        , ManageError = @Error
     }
 
 

@@ -1,4 +1,3 @@
-using velveVexManagementPCL;
 
 namespace hStorageManagementPCL
 {

@@ -1,10 +1,8 @@
-using velveVexManagementPCL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.ComponentModel;
-using hCommonPCL;
 using System.Globalization;
 
 namespace hStorageManagementPCL

@@ -1,4 +1,3 @@
-using velveVexManagementPCL;
 using System;
 using System.Linq;
 using System.Xml.Linq;

@@ -1,9 +1,7 @@
-using velveVexManagementPCL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using hCommonPCL;
 
 namespace hStorageManagementPCL
 {

@@ -1,8 +1,6 @@
-using velveVexManagementPCL;
 using System;
 using System.Xml.Linq;
 using System.ComponentModel;
-using hCommonPCL;
 using System.IO;
 
 namespace hStorageManagementPCL

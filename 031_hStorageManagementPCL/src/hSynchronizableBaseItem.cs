@@ -724,7 +724,19 @@ namespace hStorageManagementPCL
             }
         }
 
-        public override Boolean OnPropertyChanged(String pPropertyName)
+        /// <summary>
+        /// Sets the field and raises the change when the value differs; returns whether it did.
+        /// </summary>
+        protected bool SetProperty<TV>(ref TV pField, TV pValue, [System.Runtime.CompilerServices.CallerMemberName] string pPropertyName = null)
+        {
+            if (EqualityComparer<TV>.Default.Equals(pField, pValue))
+                return false;
+            pField = pValue;
+            OnPropertyChanged(pPropertyName);
+            return true;
+        }
+
+        public override Boolean OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] String pPropertyName = null)
         {
             Boolean myResult = true;
 

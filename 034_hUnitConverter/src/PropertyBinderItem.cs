@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using hUnitConverter.Internals;
 
 namespace hUnitConverter
 {

@@ -1,4 +1,3 @@
-using hUnitConverter.Internals;
 
 namespace hUnitConverter
 {

@@ -204,10 +204,10 @@ namespace DravaRia
                             // Waits out the rest of _MinPauseBetweenPacketsMSec since the last
                             // reply; with it at 0 the delay is never positive. Example: pause 50,
                             // last reply 20 ms ago, waits 30 ms.
-                            int delayMSec = (int)Math.Round(_MinPauseBetweenPacketsMSec - (DateTime.Now - _LatestPacketSent).TotalMilliseconds, 0);
+                            double delayMSec = Math.Round(_MinPauseBetweenPacketsMSec - (DateTime.Now - _LatestPacketSent).TotalMilliseconds, 0);
                             if (delayMSec > 0)
                             {
-                                Task.Delay(delayMSec).Wait();
+                                Task.Delay((int)delayMSec).Wait();
                             }
                             #endregion
                             if (Send(pByteArray))

@@ -4,6 +4,7 @@ using velveVex;
  using System.Linq;
  using System.Threading;
  using System.Threading.Tasks;
+ using E_TelrevexSTMPacketErrorCodes = hCommunicationProtocol.TELREVEX.E_TelrevexSTMErrorCodes;
  
  namespace hCommunicationProtocol.TELREVEX
  {

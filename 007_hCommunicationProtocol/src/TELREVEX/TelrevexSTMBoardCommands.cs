@@ -8,6 +8,7 @@ namespace hCommunicationProtocol.TELREVEX
         Undefined,
         PCPSequential,
         PCPSimultaneous,
+        TELREVEX_Board_Simultaneous = PCPSimultaneous,
     }
     #endregion
 
@@ -46,6 +47,24 @@ namespace hCommunicationProtocol.TELREVEX
         AnalogDataAndFreeRunningCounter = 5,
         FreeBytes = 6,
         MotorsPowerData = 7,
+        // The same sections under the names the callers use
+        AA40_MAIN = IOAndAgitation,
+        AA40_CAL20V = CapAndElevator,
+        AA40_CAL20V1 = AnalogInputAndPumps,
+        AA40_CAL40V = EthernetSettings,
+        AA40_CAL40V1 = AnalogDataAndFreeRunningCounter,
+        AA40_CAL200V = FreeBytes,
+        AA40_CAL200V1 = MotorsPowerData,
+        Section1 = IOAndAgitation,
+        MixerConfigAndCalibration = IOAndAgitation,
+        General_TELREVEX_STM_Configurations = CapAndElevator,
+        ConfigProducts = AnalogInputAndPumps,
+        Setup = AnalogInputAndPumps,
+        CONTROLLER_CONFIGURATION = EthernetSettings,
+        Sensors = AnalogDataAndFreeRunningCounter,
+        DISPENSER_GENERIC_ARGS = AnalogDataAndFreeRunningCounter,
+        Dispensing = MotorsPowerData,
+        All = Broadcast,
         /// <summary>
         /// 255 addresses all sections at once.
         /// </summary>
@@ -68,6 +87,15 @@ namespace hCommunicationProtocol.TELREVEX
         ReplyNotMatch = 0x0005,
         NoAnswerReceived = 0x0006,
         CommunicationLost = 0x0007,
+        GenericError = 0x0008,
+        SectionOutdated = 0x0009,
+        // The same codes under the names the callers use
+        Ok = NormalCompletation,
+        OK = NormalCompletation,
+        NoError = NormalCompletation,
+        Successful = NormalCompletation,
+        NO_RESPONSE = NoAnswerReceived,
+        RuntimeError = RunTimeError,
         /// <summary>
         /// Used when an exception was caught while handling a request.
         /// </summary>

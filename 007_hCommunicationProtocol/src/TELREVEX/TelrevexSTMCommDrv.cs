@@ -508,7 +508,7 @@ namespace hCommunicationProtocol.TELREVEX
                         // Enum.GetValues returns the members sorted by value, so sections are
                         // saved in that order. The loop stops at the first failure, sections saved
                         // before it stay saved, and the result is the last section's code.
-                        Array l_Values = Enum.GetValues(typeof(E_TelrevexSTMEEPromSections));
+                        Array l_Values = Enum.GetValues(typeof(E_TelrevexSTMEEPromSections)).Cast<E_TelrevexSTMEEPromSections>().Distinct().ToArray();
                         E_TelrevexSTMEEPromSections l_CurrItem = E_TelrevexSTMEEPromSections.Broadcast;
                         for (int i = 0; i < l_Values.Length; ++i)
                             {

@@ -714,15 +714,21 @@ namespace HERO_License.SoftwareLicenses
         XF100 = 24,
         [Description("A110")]
         A110 = 25,
+        Gammax2, Gammax2Performance, GammaxPerformance, GammaxPerformance8, GammaxS, GammaxS8,
+        Newton200, Newton300, Newton20X, PCP200, PCP30x, PCP31x, PCP320, PCP40x, PCP41x, PCP50x, ANGEL,
+        Eureka300, Eureka300SS, Eureka500, Eureka600, Eureka600SS, EurekaH, EurekaV, SmartEureka300, SmartEureka500,
+        None, undefinited,
     }
 
     public enum E_TintWisePosLicenseFlags { OnlyDemo = 0, 
         AutomaticSoftwareUpdate = 1, 
-        AutomaticDatabaseUpdate = 2 }
+        AutomaticDatabaseUpdate = 2,
+        Update = AutomaticSoftwareUpdate, UpdateDownload = AutomaticDatabaseUpdate, NewPos = 3 }
 
     public enum E_TintWiseDispenserFamily { Archimede = 0, Eureka = 1, Unknown = 2 }
 
-    public enum E_TintWiseLicenseUsageType { Unknown = 0, Dispenser, Technician, Demo }
+    public enum E_TintWiseLicenseUsageType { Unknown = 0, Dispenser, Technician, Demo,
+        SingleDispenser = Dispenser, Universal = Technician, ForCalibrationVehicle = Demo }
 
     public enum E_TintWiseLabLicenseFlags { FinishedColorManagement = 0, 
                                             BarCodeManagement = 1, DatabasePublisher = 2 }

@@ -48,9 +48,11 @@ namespace ZalbeTro.Scales
         {
             try
             {
-                ProcessNewScaleWeightArgs pResult = base.ManageScaleInformation(pInfo);
-                // Steadiness is taken only from the "WTST" marker anywhere in the line; the weight
-                // itself comes from the generic parser.
+                // The frame's commas separate fields: read as spaces, so the generic parser does not
+                // take the leading ',' for the weight; the raw line is kept for display.
+                ProcessNewScaleWeightArgs pResult = base.ManageScaleInformation(pInfo.Replace(',', ' '));
+                pResult.ScaleCompleteInformation = pInfo;
+                // Steadiness is taken only from the "WTST" marker anywhere in the line.
                 pResult.FromScaleIsSteady = pInfo.Contains("WTST");
                 return pResult;
             }

@@ -293,7 +293,7 @@ namespace SelbeBex.HeroSocket
 				        }
 			        }
 
-			        OnClientConnecting(myClData);
+			        OnClientDisconnecting(myClData);
 
 			        // Disconnect the client and remove it from the clients list
 			        _Clients[myClientIndex].Close();
@@ -497,7 +497,7 @@ namespace SelbeBex.HeroSocket
 		/// Raises the ClientDisconnecting Event
 		/// </summary>
 		/// <param name="e"></param>
-        protected virtual void OnClientConnecting(SocketClientConnectionEventArgs e)
+        protected virtual void OnClientDisconnecting(SocketClientConnectionEventArgs e)
         {
 	        if ((ClientDisconnecting != null))
 	        {
@@ -518,6 +518,7 @@ namespace SelbeBex.HeroSocket
 	        if ((ClientDisconnected != null))
 	        {
             ClientDisconnected(this, e);
+	        }
 		        try
 		        {
 			        if (!this._AcceptingNewClients)
@@ -528,13 +529,11 @@ namespace SelbeBex.HeroSocket
 					        _ServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 					        _ServerSocket.Bind(_LocalEndPoint);
 					        _ServerSocket.Listen(_ServerListenBackLog);
-					        _ServerSocket.Listen(_ServerListenBackLog);
 					        _ServerSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
 				        }
                     }
 		        }
 		        catch {}
-	        }
         }
 
         #endregion Functions

@@ -14,7 +14,9 @@ namespace SelbeBex.Statics
         {
             NeverStart = 0,
             Running = 1,
-            Exited = 2
+            Exited = 2,
+            NeverStarted = NeverStart,
+            Alive = Running
         }
 
         /// <summary>

@@ -724,9 +724,7 @@ namespace SelbeBex.Statics
             {
                 try
                 {
-                    // The language string returned by TintWiseINIConfigurationLanguage is used as
-                    // the INI file name here.
-                    return INIFile.ReadINIValue(TintWiseINIConfigurationLanguage ,"Settings" , "FormName", "TintWise");
+                    return INIFile.ReadINIValue(TintWiseINIConfigurationPath ,"Settings" , "FormName", "TintWise");
                 }
                 catch (Exception ex)
                 {
@@ -737,7 +735,7 @@ namespace SelbeBex.Statics
             {
                 try
                 {
-                    INIFile.WriteINIValue(TintWiseINIConfigurationLanguage, "Settings", "FormName", value);
+                    INIFile.WriteINIValue(TintWiseINIConfigurationPath, "Settings", "FormName", value);
                 }
                 catch (Exception ex)
                 {

@@ -32,6 +32,14 @@ namespace SelbeBex.Statics
         private static extern int _WritePrivateProfileString(string lpApplicationName, string lpKeyName, string lpString, string lpFileName);
 
         /// <summary>
+        /// Reads a value with no default: "" when the key is absent.
+        /// </summary>
+        public static string ReadINIValue(string pFilename, string pSection, string pKey)
+        {
+            return ReadINIValue(pFilename, pSection, pKey, "");
+        }
+
+        /// <summary>
         /// Read int or string value from an INI file
         /// </summary>
         /// <param name="pFilename">INI file name (with complete path)</param>

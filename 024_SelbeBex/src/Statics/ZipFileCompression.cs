@@ -135,11 +135,11 @@ namespace SelbeBex.Statics
                 if (!Directory.Exists(pDestinationPath))
                     Directory.CreateDirectory(pDestinationPath);
 
-                // A trailing '\' is kept on the full path so that a sibling such as "C:\out2" does
-                // not pass the prefix check for "C:\out".
+                // A trailing separator ('\' on Windows) is kept on the full path so that a sibling
+                // such as "C:\out2" does not pass the prefix check for "C:\out".
                 string vDestinationFullPath = Path.GetFullPath(pDestinationPath);
-                if (!vDestinationFullPath.EndsWith("\\"))
-                    vDestinationFullPath += "\\";
+                if (!vDestinationFullPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    vDestinationFullPath += Path.DirectorySeparatorChar;
 
                 ZipStorer vZipStorer = ZipStorer.Open(pZipFullFileName, FileAccess.Read);
                 List<ZipStorer.ZipFileEntry> vZipEntryList = vZipStorer.ReadCentralDir();

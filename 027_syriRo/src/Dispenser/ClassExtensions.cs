@@ -4,6 +4,11 @@ namespace syriRo.Dispenser
 
     internal static class ClassExtensions
     {
+        internal static bool IsNull(this object pValue)
+        {
+            return pValue == null;
+        }
+
         /// <summary>
         /// Convert an int to a Boolean
         /// </summary>

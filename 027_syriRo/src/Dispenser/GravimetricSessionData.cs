@@ -5,7 +5,6 @@ using System.Xml.Linq;
 
 using velveVex;
 
-using hCommunicationProtocol.Communication;
 
 using hStorageManagementPCL;
 

@@ -12,8 +12,10 @@ using hStorageManagementPCL;
 using hDispenserInterfaces;
 using hCommunicationProtocol;
 using hCommunicationProtocol.TELREVEX;
+using hCommunicationProtocol.Virtual;
 using hTimers;
 using hUnitConverter;
+using Common = hStorageManagementPCL.Common;
 using hDefaultScalePCL;
 using velveVex;
 using hTELREVEXConnectionHelper;
@@ -73,8 +75,6 @@ namespace syriRo.Dispenser
         private TELREVEXDispenserLocalData _DispenserLocalData;
         private TELREVEXMaintenance _Maintenance;
 
-        private hDispenserBaseUnits _BaseUnits;
-        private hDispenserCustomizableUnits _SpecificUnits;
 
         private TELREVEXUserAvailableOperationsManagement _UserAvailableOperationsManagement;
 
@@ -2850,6 +2850,16 @@ namespace syriRo.Dispenser
                 _Log.Error("Runtime error", ex);
                 throw;
             }
+        }
+
+        /// <summary>
+        /// A circuit's share weight when several canisters dispense one colorant together: its
+        /// pump's theoretical ml-per-step factor, so a high-flow pump takes twice the share.
+        /// </summary>
+        private Double GetCircuitMulticanisterWeight(ICircuit pCircuit, hAmount pAmount)
+        {
+            TELREVEXDispenserSpecificCircuitSettings mySettings = pCircuit?.Settings?.DispenserSpecificSettings as TELREVEXDispenserSpecificCircuitSettings;
+            return mySettings != null ? mySettings.ThreoreticalCalibrationFactor : 1d;
         }
 
         private void PrepareCanItemToVolumetricMulticanisterDispense(IDispensingCanItem pCanItem, hAmount pAmount, IEnumerable<ICanister> pCanisters, List<ICircuit> pCircuits, Boolean pIgnoreCanisterLevels, Boolean pIgnoreMaintenances)

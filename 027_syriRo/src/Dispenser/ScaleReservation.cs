@@ -11,7 +11,8 @@ namespace syriRo.Dispenser
     {
         public enum E_ScaleReservationType
         {
-            GenericConnection, BoardConnection
+            GenericConnection, BoardConnection,
+            None,
         }
         public ScaleReservation()
         {

@@ -263,7 +263,7 @@ namespace syriRo.Dispenser
                 if ( ReservationList != null && ScaleDrv != null && ScaleDrv.ScaleMode == E_ScaleMode.ConnectedMode )
                 {
                     // Rev1: Parallel.ForEach : not limited with QuadCore I7 processor ( 8 task in parallle )
-                    Parallel.ForEach( ReservationList.Where( item => { return item.ReservationType != E_ScaleReservationType.None; } ),
+                    Parallel.ForEach( ReservationList.Where( item => { return item.ReservationType != ScaleReservation.E_ScaleReservationType.None; } ),
                                                                             item =>
                         {
                              TELREVEXGravimetricDispensingItemCircuit aSingleBoardGravimetricDispensingItem = null;

@@ -7,23 +7,12 @@ using System.Linq;
 
 using System.Xml.Linq;
 
-using GenericUtilities;
 using hStorageManagementPCL;
-using hMegaDispenser;
 
-using hCommunicationProtocol.Enumerations;
-using hCommunicationProtocol.Commands;
-using hCommunicationProtocol.Helper;
 
 using hUnitConverter;
 
-using TELREVEX;
-using TELREVEX.Dispenser;
-using TELREVEX.Dispenser.Options;
-using HelpersLib;
 using hDispenserInterfaces;
-using hTELREVEXConnectionHelper.Command.Management;
-using hSharedStrings;
 
 namespace syriRo.Dispenser
 {

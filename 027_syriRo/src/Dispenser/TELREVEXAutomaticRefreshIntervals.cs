@@ -1,8 +1,6 @@
-using Logger;
 using hStorageManagementPCL;
 using System;
 using System.Xml.Linq;
-using CommunicationProtocol;
 
 namespace syriRo.Dispenser
 {

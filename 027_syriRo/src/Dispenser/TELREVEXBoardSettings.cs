@@ -153,6 +153,11 @@ namespace syriRo.Dispenser
             }
         }
 
+        /// <summary>
+        /// The driver completes, after a dispense, a suck-back the board left undone.
+        /// </summary>
+        public bool HasSuckback { get; set; } = true;
+
         public bool HasOptionalPumpsBoard
         {
             get { return _HasOptionalPumpsBoard; }

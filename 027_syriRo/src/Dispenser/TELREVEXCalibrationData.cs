@@ -300,7 +300,7 @@ namespace syriRo.Dispenser
                         {
                             // This pump type skips the tolerance band, so any non-zero factor is
                             // accepted.
-                            case E_CircuitType.NR_USED:
+                            case E_PumpsType.Undefined:
                                 {
                                     isInRange = (pFactor != 0);
                                     break;

@@ -23,7 +23,7 @@ namespace syriRo.Dispenser
         /// CurrentLevel. A positive change must keep the level at or below Capacity, a negative one
         /// at or above zero, and zero is always rejected.
         /// </summary>
-        public bool IsAmountMlValidForFillUp(double pMl, bool pIsSetAmount)
+        public bool IsAmountMlValidForFillUp(double pMl, bool pIsSetAmount = false)
         {
             bool ret = false;
             try

@@ -5,7 +5,6 @@ using syriRo.Protocol;
 using hStorageManagementPCL;
 using System.Xml.Linq;
 using System.Collections;
-using syriRo.hCommunication.TELREVEX;
 
 namespace syriRo.Dispenser
 {

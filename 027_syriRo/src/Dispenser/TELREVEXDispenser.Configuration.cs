@@ -5,7 +5,7 @@ using velveVex;
 using syriRo.Protocol;
 using hCommunicationProtocol.TELREVEX;
 using hUnitConverter;
-using HSAETC = hTELREVEXConnectionHelper.Common;
+using Common = hStorageManagementPCL.Common;
 using hDispenserInterfaces;
 using hStorageManagementPCL;
 using System.IO;

@@ -322,7 +322,6 @@ namespace syriRo.Dispenser
         /// </returns>
         public async Task<E_DispenserOperationResult> SetRecirculationValvesBeforeVolumetricDispensingAsync(TELREVEXWriteVolumetricDispenseDataArgs pArgs)
         {
-            var myOperations = (TELREVEXDispenserOperations)_Parent.DispenserOperations;
             // A batch without recirculation components needs no valve change and counts as
             // successful.
             if (!pArgs.CompsControlWord.Any(write => write.IsRecirculation))
@@ -330,7 +329,7 @@ namespace syriRo.Dispenser
                 return E_DispenserOperationResult.Generic;
             }
 
-            E_DispenserOperationResult result = await myOperations.OpenRecirculationValveAsync(pArgs);
+            E_DispenserOperationResult result = await AutoRecirculationValveSwitch(pArgs);
             if (result != E_DispenserOperationResult.Generic)
             {
                 foreach (var myComp in pArgs.CompsControlWord.Where(write => write.RelatedDispensingCanItemCircuit != null))
@@ -352,31 +351,12 @@ namespace syriRo.Dispenser
         }
 
         /// <summary>
-        /// Dispenses a single dispensing item. The dispenser will allocate the dispensing can item where it choses and will select independently the priority.
-        /// </summary>
-        /// <param name="pArgs">The dispensing can components to be dispensed.</param>
-        ///  <returns>
-        /// The result of the operation.
-        /// </returns>
-        public async Task<E_DispenserOperationResult> DispenseSingleBoardVolumetricFormulaAsync(TELREVEXWriteVolumetricDispenseDataArgs pArgs)
-        {
-            var myOperations = (TELREVEXDispenserOperations)_Parent.DispenserOperations;
-            E_DispenserOperationResult result = await myOperations.DispenseAsync(pArgs);
-            // Results are saved whatever the dispense outcome, so partly dispensed amounts are
-            // still recorded.
-            myOperations.SaveVolumetricResults(pArgs);
-
-            return result;
-        }
-
-        /// <summary>
         /// Performs the suckback if needed.
         /// </summary>
         /// <param name="pArgs">The arguments to send to DPC (should be flow meter write args).</param>
         /// <param name="pCurrentResult">Previous result of the operation.</param>
         private async Task PerformSuckbackIfNeeded(object pArgs, E_DispenserOperationResult pCurrentResult)
         {
-            var myOperations = (TELREVEXDispenserOperations)_Parent.DispenserOperations;
             var myBoardFormula = (TELREVEXWriteVolumetricDispenseDataArgs)pArgs;
 
             // BoardSettings is indexed by BoardIndex, so the board index must be a valid position
@@ -385,7 +365,7 @@ namespace syriRo.Dispenser
             {
                 if (pCurrentResult == E_DispenserOperationResult.Generic)
                 {
-                    await myOperations.PerformSuckbackOperationAsync(myBoardFormula);
+                    await DoSuckBackAsync(myBoardFormula, pCurrentResult);
                 }
             }
         }
@@ -516,8 +496,7 @@ namespace syriRo.Dispenser
         /// </returns>
         public async Task<E_DispenserOperationResult> SetRecirculationValvesBeforeGravimetricDispensingAsync(TELREVEXGravimetricDispensingItem pArgs)
         {
-            var myOperations = (TELREVEXDispenserOperations)_Parent.DispenserOperations;
-            E_DispenserOperationResult result = await myOperations.OpenRecirculationValveAsync(pArgs);
+            E_DispenserOperationResult result = await RecirculationIfNecessary(pArgs);
             if (result != E_DispenserOperationResult.Generic)
             {
                 if (pArgs.ParentDispensingCanItem != null)
@@ -538,8 +517,7 @@ namespace syriRo.Dispenser
         /// </returns>
         public async Task<E_DispenserOperationResult> DispenseSingleBoardGravimetricCompAsync(TELREVEXGravimetricDispensingItem pArgs)
         {
-            var myOperations = (TELREVEXDispenserOperations)_Parent.DispenserOperations;
-            E_DispenserOperationResult result = await myOperations.DispenseAsync(pArgs);
+            E_DispenserOperationResult result = await DispenseGravimetricCompAsync(pArgs);
             pArgs.SaveGravimetricResults();
             // Any non-Generic dispense result is reported as a communication problem on the parent
             // item.
@@ -563,15 +541,7 @@ namespace syriRo.Dispenser
         /// </returns>
         public override async Task<E_DispenserOperationResult> PerformBeforePlaceCanOperationsAsync(IDispensingCan pCan)
         {
-            // Null cans and cans without components skip the valve handling; the result is always
-            // Generic.
-            if (pCan?.Components.Count > 0)
-            {
-                var myOperations = (TELREVEXDispenserOperations)_Parent.DispenserOperations;
-                await myOperations.ReCloseAllValvesAfterPossibleSuckbackAsync();
-            }
-
-            return E_DispenserOperationResult.Generic;
+            return await BeforePlaceCanOperations(pCan);
         }
 
         /// <summary>
@@ -583,28 +553,7 @@ namespace syriRo.Dispenser
         /// </returns>
         public override async Task<E_DispenserOperationResult> PerformAfterPlaceCanOperationsAsync(IDispensingCan pCan)
         {
-            if (pCan?.Components.Count > 0)
-            {
-                var myOperations = (TELREVEXDispenserOperations)_Parent.DispenserOperations;
-                foreach (TELREVEXBoardSettings mySetting in _Parent.CastedDispenserFeatures.BoardSettings)
-                {
-                    EstimatedDispensingTimeBase myEstimation = null;
-                    // A board gets the place-can valve sequence only when the can has a
-                    // non-recirculation component whose time-estimation factor belongs to that
-                    // board.
-                    if (pCan.Components.OfType<TELREVEXVolumetricCompControlWord>().Any(myCont => !myCont.IsRecirculation && myCont.RelatedDispensingCanItemCircuit?.Parent?.Parent?.TimeEstimationFactor != null && myCont.RelatedDispensingCanItemCircuit?.Parent?.Parent?.TimeEstimationFactor.BoardIndex == mySetting.BoardIndex))
-                    {
-                        myEstimation = new EstimatedDispensingTimeVolumetric();
-                    }
-
-                    if (myEstimation != null)
-                    {
-                        await myOperations.PlaceCanAndCloseAllValvesAfterPossibleSuckbackAsync(mySetting.BoardIndex, pCan as TELREVEXDispensingCan, true);
-                    }
-                }
-            }
-
-            return E_DispenserOperationResult.Generic;
+            return await AfterPlaceCanOperations(pCan);
         }
     }
 }

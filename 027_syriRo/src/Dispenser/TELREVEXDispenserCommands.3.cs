@@ -10,18 +10,14 @@ namespace syriRo.Dispenser
 {
     public partial class TELREVEXDispenserCommands : hDispenserCommands, IDisposable
     {
-        private static object _AbortCancellationTokenLockObj = new object();
 
         public override async Task<E_DispenserOperationResult> PerformBeforeRemoveCanOperationsAsync(IDispensingCan pCan)
         {
-                       
-
-            return E_DispenserOperationResult.NotImplemented;
+            return await BeforeRemoveCanOperations(pCan);
         }
         public override async Task<E_DispenserOperationResult> PerformAfterRemoveCanOperationsAsync(IDispensingCan pCan)
         {
-
-            return E_DispenserOperationResult.NotImplemented;
+            return await AfterRemoveCanOperations(pCan);
         }
 
         /// <summary>

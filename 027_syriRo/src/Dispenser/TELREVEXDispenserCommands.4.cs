@@ -11,7 +11,7 @@ namespace syriRo.Dispenser
     public partial class TELREVEXDispenserCommands : hDispenserCommands, IDisposable
     {
         #region Open
-        public async Task<E_DispenserOperationResult> OpenCapAsync()
+        public override async Task<E_DispenserOperationResult> OpenCapAsync()
         {
             E_DispenserOperationResult ret = E_DispenserOperationResult.Error;
             try
@@ -197,7 +197,7 @@ namespace syriRo.Dispenser
         #endregion Open
 
         #region Close
-        public async Task<E_DispenserOperationResult> CloseCapAsync()
+        public override async Task<E_DispenserOperationResult> CloseCapAsync()
         {
             E_DispenserOperationResult ret = E_DispenserOperationResult.Error;
             try

@@ -10,7 +10,6 @@ namespace syriRo.Dispenser
     using syriRo.Protocol;
     using hStorageManagementPCL;
     using hUnitConverter;
-    using SharedStringsPCL.Resources.Languages;
 
     public partial class TELREVEXDispenserCommands : hDispenserCommands, IDisposable
     {
@@ -222,7 +221,7 @@ namespace syriRo.Dispenser
         /// Volumetric circuits go first and gravimetric items second. The second stage runs only if
         /// the first returned success. The returned value is the result of the last stage that ran.
         /// </summary>
-        private async Task<E_DispenserOperationResult> DispenseCanItemCircuitsAsync(IEnumerable<IDispensingCanItemCircuit> pArgs)
+        public override async Task<E_DispenserOperationResult> DispenseCanItemCircuitsAsync(IEnumerable<IDispensingCanItemCircuit> pArgs)
         {
             E_DispenserOperationResult myReturn = E_DispenserOperationResult.eSuccess;
 
@@ -243,7 +242,7 @@ namespace syriRo.Dispenser
                             // so it points at whichever circuit was dispensed last with it.
                             myVolumetrics = myVolumetricsToDispenses.Select(myItem => { TELREVEXVolumetricCompControlWord myNew = myItem.DispenserCalibrationInfo as TELREVEXVolumetricCompControlWord; myNew.RelatedDispensingCanItemCircuit = myItem; return myNew; }).ToList();
 
-                            myReturn = await DispenseVolumetricCompsAsync(myVolumetrics);
+                            myReturn = await ShowStackedComps(myVolumetrics);
 
                             myCanProceed = myReturn == E_DispenserOperationResult.eSuccess;
                         }

@@ -1,8 +1,5 @@
 using syriRo.Dispenser;
 using syriRo.Protocol;
-using syriRo.Protocol.S100;
-using syriRo.Protocol.S21;
-using syriRo.Protocol.S300MK1;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,5 @@
 namespace syriRo.Dispenser
 {
-    using hDispenserInterfaces.Status;
-    using syriRo.Dispenser.Status.Reports;
-    using syriRo.Drivers.TELREVEXBoardsCmdDrv;
     using syriRo.Protocol;
     using hTELREVEXConnectionHelper;
     using hUnitConverter;
@@ -112,7 +109,7 @@ namespace syriRo.Dispenser
                             await Task.Delay(lCompCw.WaitingTimeBeforeSuckBackDsec * 100);
                             // WaitingTimeBeforeSuckBackDsec is in tenths of a second: 5 gives a
                             // 500 ms delay.
-                            lCompCw.SuckBackDispensedSteps = lCompCw.SuckBackDispensedSteps;
+                            lCompCw.SuckBackDispensedSteps = lCompCw.SuckBackSteps;
                         }
 
                         if (lDemoCancellationTokenSource.IsCancellationRequested)

@@ -6,11 +6,8 @@ namespace syriRo.Dispenser
     using System.Threading.Tasks;
     using velveVex;
     using syriRo.Protocol;
-    using HSharedStorageManagement;
     using hDispenserInterfaces;
     using hTimers;
-    using hTimers.ManagedTimers;
-    using velveVex.PrefixManagement;
     using hTELREVEXConnectionHelper;
     using System.Diagnostics;
     using System.Threading;
@@ -104,7 +101,7 @@ namespace syriRo.Dispenser
         {
             try
             {
-                this._MaxSimultaneousManager = new MaxSimultaneousManager();
+                this._MaxSimultaneousManager = new MaxSimultaneousManager(pParent);
 
                 // initialize the managed areas
                 this._CommandsCW = new TELREVEXWriteCommandsControlWordArgs(pParent);
@@ -238,7 +235,7 @@ namespace syriRo.Dispenser
                             TELREVEXPurgeDispensingCan myCan = pCan as TELREVEXPurgeDispensingCan;
                             // The caller is appended only when one was given, so the entry has one
                             // or two brace groups.
-                            if (myCan.CastedInfo.Caller != TELREVEXPurgeCaller.NoValueGiven)
+                            if (myCan.CastedInfo.Caller != E_TELREVEXPurgeCaller.Undefined)
                             {
                                 cNewLogEntry += "{" + $"{myCan.CastedInfo.Caller}" + "}";
                             }
@@ -422,7 +419,7 @@ namespace syriRo.Dispenser
                                             // The board sub-item is matched by pump address; when
                                             // there is no match or no board report the step field
                                             // is left empty, giving "number;ml;;".
-                                            var mySubItem = myInfo.BoardsCurrentSubItems.FirstOrDefault(obj => obj.Eb70Address == myCanItemCircuit.Circuit.Settings.PumpAddress);
+                                            var mySubItem = myInfo.BoardsCurrentSubItems.FirstOrDefault(obj => obj.Any(myCirc => myCirc.ParentDispensingCanItemCircuit == myCanItemCircuit));
                                             if (mySubItem?.BoardReport != null)
                                             {
                                                 u32TotalSteps = mySubItem.BoardReport.TotalSteps;
@@ -434,17 +431,15 @@ namespace syriRo.Dispenser
                                 }
                                 else
                                 {
-                                    var myCircuitGroups = item.GroupBy(obj => (int)obj.Circuit.Settings.GroupNumber);
+                                    var myCircuitGroups = item.GroupBy(obj => obj.Circuit.Settings.PumpIndex / TELREVEXBoardIndexCircuits.PumpsPerBoard);
                                     if (myCircuitGroups != null)
                                     {
                                         foreach (var myGroup in myCircuitGroups)
                                         {
                                             var myCanItemCircuitsSum = Math.Round(myGroup.Sum(obj => obj.Amount.DispensedAmount.Ml), iMaxDigitsCount);
-                                            // Each circuit adds its quantity, rounded to two
-                                            // decimals with banker's rounding, times StepKoff. For
-                                            // example, 1.005 times 200 adds 1.00 × 200 = 200
-                                            // steps, because 1.005 rounds to even.
-                                            var steps = myGroup.Sum(obj => (Math.Round(obj.DispenserCalibrationInfo.Qty, iMaxDigitsCount, MidpointRounding.ToEven) * obj.Circuit.StepKoff).Round2());
+                                            // Each circuit adds the steps its control word
+                                            // reports as dispensed.
+                                            var steps = myGroup.Sum(obj => (long)((obj.DispenserCalibrationInfo as TELREVEXVolumetricCompControlWord)?.DispensedSteps ?? 0u));
                                             cNewLogEntry += $"{myGroup.Key};{myCanItemCircuitsSum};{steps};";
                                         }
                                     }
@@ -526,30 +521,6 @@ namespace syriRo.Dispenser
             }
         }
 
-        public async Task<bool> RefreshAllAsync()
-        {
-            try
-            {
-                bool myReturn = true;
-
-                var myEnumerable = this.GetRefrashableWriteableEnumerable();
-
-                await Task.WhenAll(myEnumerable.Select(async (myItem) =>
-                {
-                    bool result = await myItem.RefreshAsync();
-
-                    if (result == false)
-                        myReturn = false;
-                }));
-                return myReturn;
-            }
-            catch (Exception exc)
-            {
-                this._Log?.Error("Runtime error", exc);
-                throw;
-            }
-        }
-
         public bool WriteAll()
         {
             try
@@ -573,32 +544,6 @@ namespace syriRo.Dispenser
             catch (Exception exc)
             {
                 this._Log.Error("Runtime error", exc);
-                throw;
-            }
-        }
-
-        public async Task<bool> WriteAllAsync()
-        {
-            try
-            {
-                bool myReturn = true;
-
-                var myEnumerable = this.GetRefrashableWriteableEnumerable();
-
-                await Task.WhenAll(myEnumerable.Select(async (myItem) =>
-                {
-                    var result = await myItem.WriteOnDeviceAsync();
-                    if (result is null || result.CmdExecuted == false)
-                    {
-                        myReturn = false;
-                    }
-                }));
-
-                return myReturn;
-            }
-            catch (Exception exc)
-            {
-                this._Log?.Error("Runtime error", exc);
                 throw;
             }
         }
@@ -643,446 +588,7 @@ namespace syriRo.Dispenser
 
         }
 
-        #region OpenCloseCap
-
-        /// <summary>
-        /// Runs on the thread pool and blocks there on .Result and Wait. When not connected it
-        /// tries to connect once, waits 2 s, then tries again before checking the connection. When
-        /// the cap is already open it returns OK without writing a command.
-        /// </summary>
-        public override async Task<E_DispenserOperationResult> OpenCapAsync()
-        {
-            try
-            {
-                hDispenserOperationManager oRet = new hDispenserOperationManager(this);
-
-                await Task.Run(() =>
-                {
-                    this._Log?.Info("OpenCapAsync START");
-                    if (this.ParentIDispenser.IsConnected == false)
-                    {
-                        #region Test Connection Request
-
-                        /// Now i perform a sleeping wait for 2 seconds, i don't want to risk to report a disconnenction immediately but
-                        /// be sure that event is not generated during swith page
-                        Task convertedMethod = Task.Delay(2000);
-                        this.ParentIDispenser.ConnectAsync();
-                        convertedMethod.Wait();
-                        this.ParentIDispenser.ConnectAsync();
-
-                        #endregion Test Connection Request
-                    }
-                    if (this.ParentIDispenser.IsConnected)
-                    {
-                        bool isCapOpen = false;
-                        // A failed read leaves isCapOpen false, so the open command is still sent
-                        // when the cap state is unknown.
-                        var isCapOpenResult = IsCapOpenAsync().Result;
-
-                        if (isCapOpenResult.ReadResult == E_DispenserReadingOperationResult.OK)
-                            isCapOpen = isCapOpenResult.Value;
-
-                        if (isCapOpen == false)
-                        {
-                            this._Log?.Info("Cap is closed, proceed with requested command");
-
-                            this.CommandsCW.OpenCapCmd = true;
-                            TELREVEXOperationResult isCapOpen_Res = new TELREVEXOperationResult(500, 60000, "IsCapOpen", this._Log);
-                            TELREVEXOperationResult oFinalResult = new TELREVEXOperationResult(500, 60000, "OpenCap", this._Log);
-
-                            oRet.AddOperationResult(isCapOpenResult);
-                            // Writes the command word and waits up to one minute for the device to
-                            // read the flag back as false, which shows that the command was taken.
-                            oRet.AddOperationResult(this.CommandsCW.WriteOnDeviceUntilReadEquals(false, new TimeSpan(0, 1, 0), true));
-
-                            if (oRet.ContieneErrori == false)
-                            {
-                                isCapOpenResult = this.IsCapOpenAsync().Result;
-
-                                // Polls once a second until the cap reads open or a read fails.
-                                // isCapOpen_Res is never updated inside the loop, so the loop has
-                                // no time limit of its own.
-                                while (((isCapOpenResult.ReadResult == E_DispenserReadingOperationResult.OK) && (isCapOpenResult.Value == false)) && (isCapOpen_Res.ContieneErrori == false))
-                                {
-                                    Task convertedMethod = Task.Delay(1000);
-                                    convertedMethod.Wait();
-                                    isCapOpenResult = this.IsCapOpenAsync().Result;
-                                    oRet.AddOperationResult(isCapOpenResult);
-                                }
-                                if (oRet.ContieneErrori == false)
-                                {
-                                    oFinalResult.ElapsedMilliSeconds = oRet.ElapsedMilliseconds;
-                                    oFinalResult.OperationExecuted();
-                                    this._Log?.Info("OpenCapAsync END (OK)");
-                                }
-                                else
-                                {
-                                    oFinalResult.HasErrors = true;
-                                    oFinalResult.ElapsedMilliSeconds = oRet.ElapsedMilliseconds;
-                                    oFinalResult.ThrowExceptionMessage = "Met an error while reading Cap status";
-                                    this._Log?.Error("OpenCapAsync END " + oFinalResult);
-                                }
-                            }
-                            else
-                            {
-                                oFinalResult.HasErrors = true;
-                                oFinalResult.ElapsedMilliSeconds = oRet.ElapsedMilliseconds;
-                                oFinalResult.ThrowExceptionMessage = "Met an error while send command open cap";
-                                this._Log?.Error("OpenCapAsync END " + oFinalResult);
-                            }
-                            oRet.AddOperationResult(oFinalResult);
-                        }
-                        else
-                        {
-                            this._Log?.Info("OpenCapAsync END (Cap is already open)");
-                        }
-                    }
-                    else
-                    {
-                        TELREVEXOperationResult oFinalResult = new TELREVEXOperationResult(200, 10000, "OpenCap", this._Log)
-                        {
-                            HasErrors = true
-                        };
-                        oFinalResult.ThrowExceptionMessage = "Cap is closed but no communication when we tried to open it.In addition, dispenser is not connected, we can not open it!";
-
-                        oRet.AddOperationResult(oFinalResult);
-                        this._Log?.Error("OpenCapAsync END " + oFinalResult);
-                    }
-                });
-                // On failure the message of the second recorded result is converted into the
-                // return code; this relies on the order in which results were added.
-                return oRet.HasBeenSuccessfull ? E_DispenserOperationResult.OK : (oRet.Commands?.Count > 1 ? oRet.Commands[1].ThrowExceptionMessage : E_DispenserOperationResult.Unknown.ToString()).ConvertToDispenserOperationResult();
-            }
-            catch (Exception exc)
-            {
-                this._Log?.Error("Runtime error", exc);
-                throw;
-            }
-        }
-
-        /// <summary>
-        /// Mirrors OpenCapAsync: it sends the close command only when the cap reads open, and when
-        /// the read fails it treats the cap as closed and returns without acting.
-        /// </summary>
-        public override async Task<E_DispenserOperationResult> CloseCapAsync()
-        {
-            try
-            {
-                hDispenserOperationManager oRet = new hDispenserOperationManager(this);
-
-                await Task.Run(() =>
-                {
-                    this._Log?.Info("CloseCapAsync START");
-                    if (this.ParentIDispenser.IsConnected == false)
-                    {
-                        #region Test Connection Request
-
-                        /// Now i perform a sleeping wait for 2 seconds, i don't want to risk to report a disconnenction immediately but
-                        /// be sure that event is not generated during swith page
-                        Task convertedMethod = Task.Delay(2000);
-                        this.ParentIDispenser.ConnectAsync();
-                        convertedMethod.Wait();
-                        this.ParentIDispenser.ConnectAsync();
-
-                        #endregion Test Connection Request
-                    }
-                    if (this.ParentIDispenser.IsConnected)
-                    {
-                        bool isCapOpen = false;
-                        var isCapOpenResult = IsCapOpenAsync().Result;
-
-                        if (isCapOpenResult.ReadResult == E_DispenserReadingOperationResult.OK)
-                            isCapOpen = isCapOpenResult.Value;
-
-                        if (isCapOpen == true)
-                        {
-                            this._Log?.Info("Cap is open, proceed with requested command");
-                            this.CommandsCW.CloseCapCmd = true;
-                            TELREVEXOperationResult isCapClosed_Res = new TELREVEXOperationResult(500, 60000, "IsCapClosed", this._Log);
-                            TELREVEXOperationResult oFinalResult = new TELREVEXOperationResult(500, 60000, "CloseCap", this._Log);
-
-                            oRet.AddOperationResult(isCapOpenResult);
-                            oRet.AddOperationResult(this.CommandsCW.WriteOnDeviceUntilReadEquals(false, new TimeSpan(0, 1, 0), true));
-
-                            if (oRet.ContieneErrori == false)
-                            {
-                                isCapOpenResult = this.IsCapOpenAsync().Result;
-                                while (((isCapOpenResult.ReadResult == E_DispenserReadingOperationResult.OK) && (isCapOpenResult.Value == true)) && (isCapClosed_Res.ContieneErrori == false))
-                                {
-                                    Task convertedMethod = Task.Delay(1000);
-                                    convertedMethod.Wait();
-                                    isCapOpenResult = this.IsCapOpenAsync().Result;
-                                    oRet.AddOperationResult(isCapOpenResult);
-                                }
-                                if (oRet.ContieneErrori == false)
-                                {
-                                    oFinalResult.ElapsedMilliSeconds = oRet.ElapsedMilliseconds;
-                                    oFinalResult.OperationExecuted();
-                                    this._Log?.Info("CloseCapAsync END (OK)");
-                                }
-                                else
-                                {
-                                    oFinalResult.HasErrors = true;
-                                    oFinalResult.ElapsedMilliSeconds = oRet.ElapsedMilliseconds;
-                                    oFinalResult.ThrowExceptionMessage = "Met an error while reading Cap status";
-                                    this._Log?.Error("CloseCapAsync END " + oFinalResult);
-                                }
-                            }
-                            else
-                            {
-                                oFinalResult.HasErrors = true;
-                                oFinalResult.ElapsedMilliSeconds = oRet.ElapsedMilliseconds;
-                                // This message is shared with the open path, so a failed close
-                                // write reports the open-cap text.
-                                oFinalResult.ThrowExceptionMessage = "Met an error while send command open cap";
-                                this._Log?.Error("CloseCapAsync END " + oFinalResult);
-                            }
-                            oRet.AddOperationResult(oFinalResult);
-                        }
-                        else
-                        {
-                            this._Log?.Info("CloseCapAsync END (Cap is already closed)");
-                        }
-                    }
-                    else
-                    {
-                        TELREVEXOperationResult oFinalResult = new TELREVEXOperationResult(200, 10000, "CloseCap", this._Log)
-                        {
-                            HasErrors = true
-                        };
-                        oFinalResult.ThrowExceptionMessage = "Cap is open but no communication when we try to close it.In addition, dispenser is not connected, we can not close it!";
-
-                        oRet.AddOperationResult(oFinalResult);
-                        this._Log?.Error("CloseCapAsync END " + oFinalResult);
-                    }
-                });
-                return oRet.HasBeenSuccessfull ? E_DispenserOperationResult.OK : (oRet.Commands?.Count > 1 ? oRet.Commands[1].ThrowExceptionMessage : E_DispenserOperationResult.Unknown.ToString()).ConvertToDispenserOperationResult();
-            }
-            catch (Exception exc)
-            {
-                this._Log?.Error("Runtime error", exc);
-                throw;
-            }
-        }
-
-        #endregion OpenCloseCap
-
-        #region Elevator
-
-        /// <summary>
-        /// Raises the elevator under a watchdog with a 60 s limit. The command bit is inverted when
-        /// the conversion settings mark the elevator actuator as inverted.
-        /// </summary>
-        public override async Task<E_DispenserOperationResult> MoveElevatorUpAsync()
-        {
-            try
-            {
-                hDispenserOperationManager oRet = new hDispenserOperationManager(this);
-
-                await Task.Run(() =>
-                {
-                    this._Log?.Info("MoveElevatorUpAsync START");
-                    E_DispenserOperationResult oFinalResult;
-                    using (OperationWatchDog myEnergyOn = new OperationWatchDog(180, 60000, "ElevatorUp", this._Log))
-                    {
-                        // .Value is taken without checking the read result, so a failed read makes
-                        // the state default to whatever Value holds.
-                        if (this.IsElevatorUpAsync().Result.Value == false)
-                        {
-                            this._Log?.Info("Elevator is not up, proceed with requested command");
-                            if (this._Parent.Settings.ConversionSettings.ConvertInvertedActuator[TELREVEXControlWordActuatorsFlags.ElevatorUp.ToString()])
-                            {
-                                this.CommandsCW.ElevatorUpCmd = false;
-                            }
-                            else
-                            {
-                                this.CommandsCW.ElevatorUpCmd = true;
-                            }
-                            // Keeps writing the command and reading the elevator state until the
-                            // watchdog reports an error; the loop does not stop when the elevator
-                            // reaches the top.
-                            while (myEnergyOn.ContieneErrori == false)
-                            {
-                                oRet.AddOperationResult(this.CommandsCW.WriteOnDevice());
-                                oRet.AddOperationResult(this.IsElevatorUpAsync().Result);
-                                oRet.AddOperationResult(myEnergyOn);
-                            }
-                            oFinalResult = oRet.HasBeenSuccessfull ? E_DispenserOperationResult.OK : myEnergyOn.ThrowExceptionMessage.ConvertToDispenserOperationResult();
-                            this._Log?.Info("MoveElevatorUpAsync END " + oFinalResult);
-                        }
-                        else
-                        {
-                            oFinalResult = E_DispenserOperationResult.OK;
-                            this._Log?.Info("MoveElevatorUpAsync END (Elevator is already up)");
-                        }
-                    }
-                });
-                // Returns the message of the last recorded result, which is normally the watchdog,
-                // instead of oFinalResult.
-                return oRet.HasBeenSuccessfull ? E_DispenserOperationResult.OK : (oRet.Commands?.Count > 0 ? oRet.Commands[oRet.Commands.Count - 1].ThrowExceptionMessage : E_DispenserOperationResult.Unknown.ToString()).ConvertToDispenserOperationResult();
-            }
-            catch (Exception exc)
-            {
-                this._Log?.Error("Runtime error", exc);
-                throw;
-            }
-        }
-
-        /// <summary>
-        /// Mirror of MoveElevatorUpAsync with the command bit reversed, and with the same
-        /// inverted-actuator rule.
-        /// </summary>
-        public override async Task<E_DispenserOperationResult> MoveElevatorDownAsync()
-        {
-            try
-            {
-                hDispenserOperationManager oRet = new hDispenserOperationManager(this);
-
-                await Task.Run(() =>
-                {
-                    this._Log?.Info("MoveElevatorDownAsync START");
-                    E_DispenserOperationResult oFinalResult;
-                    using (OperationWatchDog myEnergyOn = new OperationWatchDog(180, 60000, "ElevatorDown", this._Log))
-                    {
-                        if (this.IsElevatorUpAsync().Result.Value)
-                        {
-                            this._Log?.Info("Elevator is up, proceed with requested command");
-                            if (this._Parent.Settings.ConversionSettings.ConvertInvertedActuator[TELREVEXControlWordActuatorsFlags.ElevatorUp.ToString()])
-                            {
-                                this.CommandsCW.ElevatorUpCmd = true;
-                            }
-                            else
-                            {
-                                this.CommandsCW.ElevatorUpCmd = false;
-                            }
-                            while (myEnergyOn.ContieneErrori == false)
-                            {
-                                oRet.AddOperationResult(this.CommandsCW.WriteOnDevice());
-                                oRet.AddOperationResult(this.IsElevatorUpAsync().Result);
-                                oRet.AddOperationResult(myEnergyOn);
-                            }
-                            oFinalResult = oRet.HasBeenSuccessfull ? E_DispenserOperationResult.OK : myEnergyOn.ThrowExceptionMessage.ConvertToDispenserOperationResult();
-                            this._Log?.Info("MoveElevatorDownAsync END " + oFinalResult);
-                        }
-                        else
-                        {
-                            oFinalResult = E_DispenserOperationResult.OK;
-                            this._Log?.Info("MoveElevatorDownAsync END (Elevator is already down)");
-                        }
-                    }
-                });
-                return oRet.HasBeenSuccessfull ? E_DispenserOperationResult.OK : (oRet.Commands?.Count > 0 ? oRet.Commands[oRet.Commands.Count - 1].ThrowExceptionMessage : E_DispenserOperationResult.Unknown.ToString()).ConvertToDispenserOperationResult();
-            }
-            catch (Exception exc)
-            {
-                this._Log?.Error("Runtime error", exc);
-                throw;
-            }
-        }
-
-        #endregion Elevator
-
         #region Dispense - purge
-
-        /// <summary>
-        /// Dispenses the circuits in order, switching the circuit group whenever it changes. It
-        /// runs only when the cap reading succeeds and the elevator reading is OK and up. Its
-        /// cancellation source is registered for Abort and removed at the end.
-        /// </summary>
-        public override async Task<E_DispenserOperationResult> DispenseCanItemCircuitsAsync(IEnumerable<IDispensingCanItemCircuit> pArgs)
-        {
-            var myAbortTokenSource = new CancellationTokenSource();
-            this.AddAbortCancellationToken(myAbortTokenSource);
-            var dispenserOperationManager = new hDispenserOperationManager(this);
-            // These reads block with .Result inside an async method.
-            var isCapOpen = IsCapOpenAsync().Result;
-            var elevatorStatus = IsElevatorUpAsync().Result;
-
-            // Elevator success is checked through OutputData, while the cap is checked through
-            // ReadResult.
-            if (isCapOpen.ReadResult == E_DispenserReadingOperationResult.OK &&
-                elevatorStatus.OutputData == E_DispenserReadingOperationResult.OK)
-            {
-                dispenserOperationManager.AddOperationResult(isCapOpen);
-                dispenserOperationManager.AddOperationResult(CommandsCW.ResetAllCommands(false));
-
-                bool isAnyErrorPresent = dispenserOperationManager.Commands.FirstOrDefault(i => i?.HasErrors == true) != null;
-                if (isAnyErrorPresent == false && elevatorStatus.Value)
-                {
-                    E_TELREVEXCircuitGroup? currentGroup = null;
-
-                    await CommandsCW.DispenseStartAsync();
-
-                    foreach (var myCanItemCircuit in pArgs)
-                    {
-                        try
-                        {
-                            // Circuits whose remaining amount is below the configured rounding
-                            // threshold are skipped, so tiny leftovers never trigger a group
-                            // switch.
-                            if (myCanItemCircuit.Amount.RemainingToDispenseAmount.Ml >= this._Parent.Settings.GeneralSettings.RoundToMlDigitsCount.ConvertToDouble(1))
-                            {
-                                // The group is selected only on the first dispensed circuit or
-                                // when the group changes, so keeping circuits of one group
-                                // together avoids repeated switches.
-                                if (currentGroup == null || myCanItemCircuit.Circuit.Settings.GroupNumber != currentGroup)
-                                {
-                                    if (this._Parent.ConnectionSettings.IsDemoMode)
-                                    {
-                                        /// When demo mode group switching is instant
-                                        await Task.Delay(MinOperationWaitingTime);
-                                    }
-
-                                    dispenserOperationManager.AddOperationResult(CommandsCW.ResetAllCommands(false));
-                                    dispenserOperationManager.AddOperationResult(await SelectCircuitGroupAsync(myCanItemCircuit.Circuit.Settings.GroupNumber, myCanItemCircuit.Circuit.Settings.GroupName));
-
-                                    currentGroup = myCanItemCircuit.Circuit.Settings.GroupNumber;
-
-                                    // The mixing system runs only for Group2 and never in demo
-                                    // mode.
-                                    CommandsCW.MixingSystemCmd = (myCanItemCircuit.Circuit.Settings.GroupNumber == E_TELREVEXCircuitGroup.Group2 && this._Parent.ConnectionSettings.IsDemoMode == false);
-                                }
-
-                                dispenserOperationManager.AddOperationResult(await DispenseSingleCircuitAsync(myCanItemCircuit, dispenserOperationManager));
-                            }
-
-                            // The first recorded error stops the remaining circuits; the stop and
-                            // reset commands below are still sent.
-                            if (dispenserOperationManager.ContieneErrori)
-                            {
-                                break;
-                            }
-                        }
-                        catch (Exception exc)
-                        {
-                            // An exception for one circuit is logged and the loop moves on to the
-                            // next circuit.
-                            this._Log?.Error("Runtime error", exc);
-                        }
-                    }
-                    CommandsCW.DispenseStop();
-                    CommandsCW.ResetAllCommands(false);
-                }
-            }
-            else
-            {
-                // When the preconditions fail, every circuit is left marked as DispenseRequested
-                // and a failing result is recorded.
-                foreach (var aggr in pArgs)
-                {
-                    aggr.Status = E_DispenserCircuitAmountReportItemDispenseStatus.DispenseRequested;
-                }
-                dispenserOperationManager.AddOperationResult(
-                    new TELREVEXOperationResult(200, 15000, "IsCapOpenAndElevatorUpAndContainersIsFull", this._Log)
-                    {
-                        HasErrors = true
-                    });
-            }
-            // This is skipped if anything above throws, which leaves the source in the abort list.
-            this.RemoveAbortCancellationToken(myAbortTokenSource);
-
-            return dispenserOperationManager.HasBeenSuccessfull ? E_DispenserOperationResult.OK : (dispenserOperationManager.Commands?.Count > 1 ? dispenserOperationManager.Commands[1].ThrowExceptionMessage : E_DispenserOperationResult.Unknown.ToString()).ConvertToDispenserOperationResult();
-        }
 
         /// <summary>
         /// The list is created lazily and kept under a static lock, so the lock is shared by every
@@ -1170,41 +676,6 @@ namespace syriRo.Dispenser
                 this._Log.Error("Runtime error", exc);
                 throw;
             }
-        }
-
-        /// <summary>
-        /// Components at index 0 to 8 are encoded as a bit in the first start command; for example,
-        /// index 3 gives CompNumber 8. Components at index 9 or above are sent in a second start
-        /// with offset index − 9. Only the first start's result is returned.
-        /// </summary>
-        public async Task<E_DispenserOperationResult> DispenseVolumetricCompsAsync(IEnumerable<TELREVEXVolumetricCompControlWord> pArgs)
-        {
-            List<TELREVEXVolumetricCompControlWord> myCompsForSecondGroup = new List<TELREVEXVolumetricCompControlWord>();
-
-            var myReturn = await this.CommandsCW.DispenseStartAsync((myItem) =>
-            {
-                var getComponentIndex = this._Parent.Settings.GetVolumetricCompIndexByCollorantCode(myItem.CompName);
-                if (getComponentIndex < 9)
-                {
-                    myItem.CompNumber = 1 << getComponentIndex;
-                    myItem.NumberOfTurns = 1;
-
-                    return true;
-                }
-                else
-                {
-                    myItem.ComponentNumberOffset = getComponentIndex - 9;
-
-                    myCompsForSecondGroup.Add(myItem);
-                }
-
-                return false;
-            }, pArgs);
-
-            if (myCompsForSecondGroup.Count() > 0)
-                await this.CommandsCW.DispenseStartAsync(myCompsForSecondGroup);
-
-            return myReturn;
         }
 
         #endregion Dispense - purge

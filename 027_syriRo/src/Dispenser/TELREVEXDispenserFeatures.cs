@@ -1737,8 +1737,8 @@ namespace syriRo.Dispenser
                 AddChild(_CapSettings as TELREVEXCapSettings);
                 AddChild(_PuncherSettings);
                 AddChild(_MultiCircuitsThresholds);
-                AddChild(_PlaceCanSettings);
-                AddChild(_RemoveCanSettings);
+                AddChild(_PlaceCanSettings as TELREVEXPlaceCanSettings);
+                AddChild(_RemoveCanSettings as TELREVEXRemoveCanSettings);
 
                 // Dispensers of type XFDispenser always start with the gravimetric tail
                 // order-of-magnitude check turned on; for every other parent it stays false unless
@@ -1959,11 +1959,11 @@ namespace syriRo.Dispenser
                 //Can?
                 XElement myPlaceCanSettingsElement = myArgs.Element(nameof(PlaceCanSettings));
                 if (myPlaceCanSettingsElement != null)
-                    myResult = myResult && PlaceCanSettings.FromXElement(myPlaceCanSettingsElement);
+                    myResult = myResult && ((TELREVEXPlaceCanSettings)PlaceCanSettings).FromXElement(myPlaceCanSettingsElement);
 
                 XElement myRemoveCanSettingsElement = myArgs.Element(nameof(RemoveCanSettings));
                 if (myRemoveCanSettingsElement != null)
-                    myResult = myResult && RemoveCanSettings.FromXElement(myRemoveCanSettingsElement);
+                    myResult = myResult && ((TELREVEXRemoveCanSettings)RemoveCanSettings).FromXElement(myRemoveCanSettingsElement);
                 // Boards load only when everything before succeeded, and All stops at the first
                 // board that fails.
                 myResult = myResult && _BoardSettings.All(item => item.Load());
@@ -2044,18 +2044,18 @@ namespace syriRo.Dispenser
                     _Log.Info($"Saving multi circuits thresholds settings: Status={MultiCircuitsThresholds.Status},GravimetricMinMlPerCircuit={MultiCircuitsThresholds.GravimetricMinMlPerCircuit}," +
                         $"VolumetricMinMlPerCircuit={MultiCircuitsThresholds.VolumetricMinMlPerCircuit}");
                 }
-                if (PlaceCanSettings.SaveNeeded)
+                if (((TELREVEXPlaceCanSettings)PlaceCanSettings).SaveNeeded)
                 {
-                    _Log.Info($"Saving place can settings: Status={PlaceCanSettings.Status},TimeOutSec={PlaceCanSettings.TimeOutSec}");
+                    _Log.Info($"Saving place can settings: Status={((TELREVEXPlaceCanSettings)PlaceCanSettings).Status},TimeOutSec={PlaceCanSettings.TimeOutSec}");
                     if (PlaceCanSettings.CanSensorSynchSettings.SaveNeeded)
                     {
                         _Log.Info($"Saving place can synch settings: Status={PlaceCanSettings.CanSensorSynchSettings.Status},Enabled={PlaceCanSettings.CanSensorSynchSettings.Enabled}," +
                             $"FilterSec={PlaceCanSettings.CanSensorSynchSettings.FilterSec}");
                     }
                 }
-                if (RemoveCanSettings.SaveNeeded)
+                if (((TELREVEXRemoveCanSettings)RemoveCanSettings).SaveNeeded)
                 {
-                    _Log.Info($"Saving remove can settings: Status={RemoveCanSettings.Status},TimeOutSec={RemoveCanSettings.TimeOutSec}");
+                    _Log.Info($"Saving remove can settings: Status={((TELREVEXRemoveCanSettings)RemoveCanSettings).Status},TimeOutSec={RemoveCanSettings.TimeOutSec}");
                     if (RemoveCanSettings.CanSensorSynchSettings.SaveNeeded)
                     {
                         _Log.Info($"Saving remove can synch settings: Status={RemoveCanSettings.CanSensorSynchSettings.Status},Enabled={RemoveCanSettings.CanSensorSynchSettings.Enabled}," +
@@ -2114,8 +2114,8 @@ namespace syriRo.Dispenser
                     new XElement("MaxCombinedItemAliveMinutes", MaxCombinedItemAliveMinutes),
                     new XElement("CombinedOnRefillMode", CombinedOnRefillMode),
                     new XElement("CombinedMode", CombinedMode),
-                    new XElement(nameof(PlaceCanSettings), PlaceCanSettings.ToXElement()),
-                    new XElement(nameof(RemoveCanSettings), RemoveCanSettings.ToXElement()));
+                    new XElement(nameof(PlaceCanSettings), ((TELREVEXPlaceCanSettings)PlaceCanSettings).ToXElement()),
+                    new XElement(nameof(RemoveCanSettings), ((TELREVEXRemoveCanSettings)RemoveCanSettings).ToXElement()));
                 // ValidateData runs after the XML is built, so IO changes and an inferred HasCap
                 // appear in board files but not in this element until the next save.
                 ValidateData();

@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using hCommunicationProtocol.TELREVEX;
 using hDispenserInterfaces;
 using syriRo.Protocol;
-using syriRo.Rev1.Status;
 using hSharedStringsPCL.Properties;
 using hStorageManagementPCL;
 using hTimers;

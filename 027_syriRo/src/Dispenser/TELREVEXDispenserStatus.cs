@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using hCommunicationProtocol.TELREVEX;
 using velveVex;
 using syriRo.Protocol;
-using hTELREVEXConnectionHelper.TransactionResult;
 using hTimers;
 using hDispenserInterfaces;
 

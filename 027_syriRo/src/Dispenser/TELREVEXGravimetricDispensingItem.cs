@@ -271,6 +271,24 @@ namespace syriRo.Dispenser
             }
         }
 
+        /// <summary>
+        /// Records on each circuit's local data what it dispensed: the amount of its can item
+        /// circuit, and the steps of the board report once it has been read.
+        /// </summary>
+        public void SaveGravimetricResults()
+        {
+            foreach (TELREVEXGravimetricDispensingItemCircuit myItem in this)
+            {
+                if (myItem?.Circuit?.LocalData != null && myItem.ParentDispensingCanItemCircuit?.Amount != null)
+                {
+                    myItem.Circuit.LocalData.HasDispensed(
+                        myItem.ParentDispensingCanItemCircuit.Amount.DispensedAmount.Ml,
+                        myItem.ParentDispensingCanItemCircuit.Amount.DispensedAmount.G,
+                        BoardReport != null ? BoardReport.TotalSteps : 0u);
+                }
+            }
+        }
+
         public void PrepareDispenseData()
         {
             try

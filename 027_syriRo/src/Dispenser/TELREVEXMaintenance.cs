@@ -3,7 +3,6 @@ using System.Linq;
 using hStorageManagementPCL;
 using System.ComponentModel;
 
-using syriRo.Transaction;
 using hCommunicationProtocol.TELREVEX;
 using hTimers;
 using velveVex;

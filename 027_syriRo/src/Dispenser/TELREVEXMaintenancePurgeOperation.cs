@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using hStorageManagementPCL;
 
-using syriRo.Transaction;
 using hCommunicationProtocol.TELREVEX;
 using hTimers;
 using velveVex;

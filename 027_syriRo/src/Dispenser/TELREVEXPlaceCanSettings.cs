@@ -1,4 +1,3 @@
-using CommunicationProtocol;
 using hDispenserInterfaces;
 using hStorageManagementPCL;
 using System;

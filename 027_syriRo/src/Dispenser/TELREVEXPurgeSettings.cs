@@ -26,6 +26,13 @@ namespace syriRo.Dispenser
         {
             Initialize(pParent);
         }
+
+        private void Initialize(ICircuit pParent)
+        {
+            _Parent = pParent;
+            _CapOpenedPurgeAlarm = new TELREVEXCapOpenedPurgeAlarm(this);
+            _MinimumScheduledDispense = new TELREVEXMinimumScheduledDispense(this);
+        }
         public TELREVEXCapOpenedPurgeAlarm CapOpenedPurgeAlarm
         {
             get { return _CapOpenedPurgeAlarm; }

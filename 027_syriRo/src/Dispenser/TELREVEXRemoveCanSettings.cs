@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Linq;
-using CommunicationProtocol;
 using hStorageManagementPCL;
 using hDispenserInterfaces;
 namespace syriRo.Dispenser

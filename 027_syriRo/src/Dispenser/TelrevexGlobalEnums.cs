@@ -25,6 +25,10 @@ namespace syriRo.Dispenser
         ConfirmCircuitStatus = 4,
         VolumetricTest = 5,
         GravimetricTest = 6,
+        Calibration = Calibrated,
+        CalibrationPerformed = Calibrated,
+        VolumetricDispenseTest = VolumetricTest,
+        GravimetricDispenseTest = GravimetricTest,
     }
 
     public enum E_CalibrationSessionInvolvedElement
@@ -100,6 +104,7 @@ namespace syriRo.Dispenser
         
         Warning = 4,
         Error = 5,
+        MultiBoardSynchError = 6,
     }
 
     public enum E_PumpsType
@@ -111,6 +116,12 @@ namespace syriRo.Dispenser
         HF_Water_ELROVAN_TP1 = 4,
         HF_Water_ELROVAN_F1 = 5,
         HF_Solvent_ELROVAN_XF1 = 6,
+        Std_Water_HEROFENE_TP1 = Std_Water_ELROVAN_TP1,
+        Std_Water_HEROFENE_F1 = Std_Water_ELROVAN_F1,
+        Std_Solvent_HEROFENE_XF1 = Std_Solvent_ELROVAN_XF1,
+        HF_Water_HEROFENE_TP1 = HF_Water_ELROVAN_TP1,
+        HF_Water_HEROFENE_F1 = HF_Water_ELROVAN_F1,
+        HF_Solvent_HEROFENE_XF1 = HF_Solvent_ELROVAN_XF1,
     }
 
     public enum E_PurgeBackwardAmountType
@@ -197,6 +208,8 @@ namespace syriRo.Dispenser
         User_OnlyInAlmCanisters = 5,
 
         Formula = 6,
+        CanisterDispensingFailure = 7,
+        CanisterManagementWindow = 8,
     }
 
     public enum E_TelrevexCombinedMode

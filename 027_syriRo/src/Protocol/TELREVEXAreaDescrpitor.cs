@@ -10,7 +10,7 @@ using velveVex;
 using syriRo.Dispenser;
 using hSharedStringsPCL;
 using hStorageManagementPCL;
-using ISAETCmdResult = syriRo.Dispenser.ISAETCmdResult;
+using ISAETCmdResult = syriRo.Protocol.ISAETCmdResult;
 using hDispenserInterfaces;
 using hUnitConverter;
 using syriRo.Protocol;

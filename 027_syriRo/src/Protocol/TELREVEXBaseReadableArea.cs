@@ -89,7 +89,7 @@ namespace syriRo.Protocol
         }
 
         //---------------------------------------------------------------------
-        public override bool OnPropertyChanged(string pPropertyName)
+        public override bool OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string pPropertyName = null)
         {
             bool retValue = base.OnPropertyChanged(pPropertyName);
             

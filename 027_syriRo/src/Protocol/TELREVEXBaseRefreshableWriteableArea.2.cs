@@ -71,6 +71,13 @@ namespace syriRo.Protocol
 
         #region Methods
 
+        /// <summary>
+        /// Fills the payload bytes of the write arguments; each writeable area lays out its own.
+        /// </summary>
+        public virtual void PopulateWriteAreaByteArray(TelrevexSTMWriteAreaArgs pArgs)
+        {
+        }
+
         public virtual TelrevexSTMWriteAreaArgs ToTELREVEXWriteAreaArgs()
         {
             try

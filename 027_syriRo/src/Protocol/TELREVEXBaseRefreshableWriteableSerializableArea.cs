@@ -26,6 +26,11 @@ namespace syriRo.Protocol
 
         #region Properties
 
+        public abstract bool FromXElement(XElement pArgs);
+
+        public abstract XElement ToXElement();
+
+
         public E_SynchronizableItemStatus Status
         {
             get

@@ -668,5 +668,21 @@ namespace syriRo.Protocol
         }
     }
 
+    /// <summary>
+    /// ByteBitFlagConversion's flag read and write on a status or command word.
+    /// </summary>
+    public static class ByteArrayFlagExtensions
+    {
+        public static bool GetFlag(this byte[] pByteArray, int pFlag)
+        {
+            return ByteBitFlagConversion.GetFlag(pByteArray, pFlag);
+        }
+
+        public static byte[] SetFlag(this byte[] pByteArray, int pFlag, bool pValue)
+        {
+            return ByteBitFlagConversion.SetFlag(pByteArray, pFlag, pValue);
+        }
+    }
+
     #endregion
 }

@@ -4,7 +4,6 @@ using hSharedStringsPCL;
 using hDispenserInterfaces;
 using hStorageManagementPCL;
 using hCommunicationProtocol.TELREVEX;
-using strings = syriRo.Languages.syriRo;
 
 namespace syriRo.Protocol
 {

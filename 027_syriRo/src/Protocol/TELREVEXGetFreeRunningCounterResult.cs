@@ -5,7 +5,6 @@ using System.Linq;
 using hDispenserInterfaces;
 using hStorageManagementPCL;
 using hCommunicationProtocol.TELREVEX;
-using strings = syriRo.Languages.syriRo;
 
 namespace syriRo.Protocol
 {

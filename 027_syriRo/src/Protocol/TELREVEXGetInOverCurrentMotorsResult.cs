@@ -6,7 +6,6 @@ using hDispenserInterfaces;
 using hStorageManagementPCL;
 using hCommunicationProtocol.TELREVEX;
 using System.Collections.Generic;
-using strings = syriRo.Languages.syriRo;
 
 namespace syriRo.Protocol
 {

@@ -1,9 +1,6 @@
 using hCommunicationProtocol.TELREVEX;
-using hDispenser.MessageHandling;
 using hDispenserInterfaces;
 using syriRo.Dispenser;
-using hSharedStrings;
-using hSharedStrings.Localization;
 using System;
 
 namespace syriRo.Protocol

@@ -113,7 +113,7 @@ namespace syriRo.Protocol
             }
             catch (Exception e)
             {
-                AbstractWithChildsClass<ISAETCmdResult>._Log.Error("Runtime error", e);
+                _Log.Error("Runtime error", e);
                 lReturn = null;
             }
             return lReturn;

@@ -162,6 +162,7 @@ namespace syriRo.Protocol
         ResetInitializationRequired = 14,
 
         ForceDispenseEnabled = 15,
+        AutomaticSync = 16,
     }
 
     /// <summary>
@@ -319,6 +320,12 @@ namespace syriRo.Protocol
 
         OElevatorCmd = 8,
         OElevatorDirection = 9,
+        IIAlarm = 10,
+        OCircuitBoardActive = 11,
+        OAlarmsPage = 12,
+        OTimersPagVolumetricControlWordeNum = 13,
+        ODispensePage = 14,
+        OAdcChannel = 15,
     }
 
     /// <summary>

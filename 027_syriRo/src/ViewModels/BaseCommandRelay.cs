@@ -71,7 +71,7 @@ namespace syriRo.ViewModels
         /// Wraps the parameterless delegates so both constructor families share the same fields; a
         /// null action leaves _ExecuteAction null.
         /// </summary>
-        public BaseCommandRelay(Action pExecuteAction, Func<bool> pCanExecuteEvaluator, SynchronizationContext pSynchronizationContext)
+        public BaseCommandRelay(Action pExecuteAction, Func<bool> pCanExecuteEvaluator, SynchronizationContext pSynchronizationContext = null)
         {
             if (pExecuteAction != null)
             {
@@ -148,7 +148,7 @@ namespace syriRo.ViewModels
         {
             // Raised directly when already on the target context, otherwise posted, so handlers
             // run on that context but a posted raise happens later, not before this returns.
-            if (SynchronizationContext.Current == this._synchronizationContext)
+            if (SynchronizationContext.Current == this._synchronizationContext || this._synchronizationContext == null)
                 RaiseCollectionChanged(param);
             else
                 this._synchronizationContext.Post(RaiseCollectionChanged, param);

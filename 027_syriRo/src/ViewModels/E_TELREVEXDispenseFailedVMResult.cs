@@ -13,5 +13,6 @@ namespace syriRo.ViewModels
 
         Ignore,
         DoFormulaCompletation,
+        JumpHalfOrCompleteDispensing,
     }
 }

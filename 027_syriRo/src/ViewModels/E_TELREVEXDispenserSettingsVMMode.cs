@@ -6,6 +6,7 @@ namespace syriRo.ViewModels
     public enum E_TELREVEXDispenserSettingsVMMode
     {
         Base,
-        Advanced
+        Advanced,
+        Simple = Base,
     }
 }

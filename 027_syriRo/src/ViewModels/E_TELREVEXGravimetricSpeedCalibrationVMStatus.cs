@@ -9,6 +9,7 @@ namespace syriRo.ViewModels
         EmptyCanRequired,
         RefillCanisterRequest,
         RefillCanisterOperation,
-        Dispense
+        Dispense,
+        ContainerLoaded,
     }
 }

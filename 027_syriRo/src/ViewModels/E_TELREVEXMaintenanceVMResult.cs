@@ -7,5 +7,6 @@ namespace syriRo.ViewModels
     {
         Ok,
         Failed,
+        doOnlyFurtherOperationRequest,
     }
 }

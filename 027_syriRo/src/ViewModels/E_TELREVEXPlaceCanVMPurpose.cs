@@ -7,6 +7,8 @@ namespace syriRo.ViewModels
     {
         StandardDispense,
         Calibration,
-        DispenseTest
+        DispenseTest,
+        AutoSettingCanPosition,
+        ColorantReplaceControl,
     }
 }

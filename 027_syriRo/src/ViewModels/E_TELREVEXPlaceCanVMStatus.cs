@@ -7,6 +7,7 @@ namespace syriRo.ViewModels
     {
         Undefined,
         Initializing,
-        PlaceCan
+        PlaceCan,
+        NotInitialized = Undefined,
     }
 }

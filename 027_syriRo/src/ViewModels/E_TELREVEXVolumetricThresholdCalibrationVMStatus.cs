@@ -11,6 +11,7 @@ namespace syriRo.ViewModels
         RefillCanisterOperation,
         Tare,
         Dispense,
-        GetScaleWeight
+        GetScaleWeight,
+        None = Undefined,
     }
 }

@@ -4,10 +4,8 @@ using System.Linq;
 using syriRo.Dispenser;
 using hDispenserInterfaces;
 using hUnitConverter;
-using hCommon;
 using System.Threading;
 using hStorageManagementPCL;
-using hDefaultScale;
 using hTimers;
 
 namespace syriRo.ViewModels

@@ -1,6 +1,5 @@
 namespace syriRo.ViewModels
 {
-    using hDefaultScalePCL.Scale;
     using hDispenserInterfaces;
     using syriRo.Dispenser;
     using hStorageManagementPCL;
@@ -9,6 +8,7 @@ namespace syriRo.ViewModels
     {
         Save,
         Undo,
+        ConfirmGlobalFactor = Save,
     }
 
     public enum E_TELREVEXCalibrationCheckThresholdsFactorVMResult
@@ -35,6 +35,8 @@ namespace syriRo.ViewModels
     {
         Proceed,
         Cancel,
+        Ok = Proceed,
+        Refill = Proceed,
     }
 
     /// <summary>
@@ -44,6 +46,7 @@ namespace syriRo.ViewModels
     {
         Retry,
         Abort,
+        Undefined,
     }
 
     /// <summary>
@@ -109,6 +112,7 @@ namespace syriRo.ViewModels
         RemoveCan = 13,
 
         ShowResult = 14,
+        FirstStatus = Undefined,
     }
 
     /// <summary>

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Diagnostics;
-using hCommunicationProtocol.Main_Supervisor;
 using hSharedStringsPCL.Properties;
 namespace syriRo.ViewModels
 {

@@ -26,5 +26,6 @@ namespace syriRo.ViewModels
         Dispensing,
         DispenseFailed,
         RemoveCan,
+        Start = None,
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using hDispenserInterfaces;
 using System.Threading;
+using System.ComponentModel;
 
 namespace syriRo.ViewModels
 {

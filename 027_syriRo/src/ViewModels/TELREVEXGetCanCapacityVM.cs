@@ -1,5 +1,3 @@
-using hDefaultScalePCL.Helpers;
-using hDefaultScalePCL.ViewModels;
 using hDispenserInterfaces;
 using syriRo.Dispenser;
 using hUnitConverter;

@@ -1,9 +1,5 @@
-using hPCP;
 using syriRo.Dispenser;
-using syriRo.Resources;
 using hTELREVEXConnectionHelper;
-using hSharedStrings;
-using hStorageManagement;
 using hTimers;
 using hUnitConverter;
 using System.Collections.Generic;

@@ -123,7 +123,7 @@ namespace syriRo.ViewModels
                     // one-based, hence Index + 1.
                     l_DispensingCanPrepared[0][0].DispenserCalibrationInfo = new TELREVEXVolumetricCompControlWord
                     {
-                        Circuit = (uint)(_Circuit.Settings.Index + 1),
+                        Circuit = (int)(_Circuit.Settings.Index + 1),
                         DispenseDirection = E_TELREVEXMotorDirection.Forward,
                         DispenseSpeedPerc = _Circuit.CastedCalibration.DropCalibration.CalibrationSpeedPerc,
                         DispenseSteps = 400,

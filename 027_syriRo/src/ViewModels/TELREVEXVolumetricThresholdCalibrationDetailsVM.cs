@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Input;
 using velveVex;
-using syriRo.GenericModels;
 using syriRo.ViewModels;
 using hTimers;
 using hDispenserInterfaces;
