@@ -3,16 +3,21 @@ namespace AlbeVel
     using System;
     using System.Collections.Generic;
     using System.Text;
+    using System.Windows.Forms;
 
     /// <summary>
     /// Collects the bytes of a bar code as they arrive. A pause of TimeOutMSec after the last byte
-    /// ends the code: it becomes MsgString and BufferChanged is raised (on a timer thread), unless
-    /// it is shorter than MinBytes, in which case it is dropped.
+    /// ends the code: it becomes MsgString and BufferChanged is raised, unless it is shorter than
+    /// MinBytes, in which case it is dropped. Bytes added on a thread that runs a message loop (keys
+    /// typed on a form) are timed by a form timer, so the event comes on that thread; others (the
+    /// serial port's) by a timer thread, which raises the event.
     /// </summary>
     public class TimeredBuffer
     {
         private readonly List<byte> _Bytes = new List<byte>();
         private readonly System.Timers.Timer _Timer = new System.Timers.Timer();
+        private System.Windows.Forms.Timer _FormTimer;
+        private double _TimeOutMSec = 250;
         private string _MsgString = "";
         private int _MinBytes = 1;
         private bool _AllowAlphanumericChars = true;
@@ -22,7 +27,6 @@ namespace AlbeVel
         public TimeredBuffer()
         {
             _Timer.AutoReset = false;
-            _Timer.Interval = 250;
             _Timer.Elapsed += (s, e) => EndOfMessage();
         }
 
@@ -39,8 +43,8 @@ namespace AlbeVel
 
         public double TimeOutMSec
         {
-            get { return _Timer.Interval; }
-            set { _Timer.Interval = value; }
+            get { return _TimeOutMSec; }
+            set { _TimeOutMSec = value; }
         }
 
         /// <summary>
@@ -57,8 +61,23 @@ namespace AlbeVel
             lock (_Bytes)
             {
                 _Bytes.Add(pByte);
-                _Timer.Stop();
-                _Timer.Start();
+                if (Application.MessageLoop)
+                {
+                    if (_FormTimer == null)
+                    {
+                        _FormTimer = new System.Windows.Forms.Timer();
+                        _FormTimer.Tick += (s, e) => { _FormTimer.Stop(); EndOfMessage(); };
+                    }
+                    _FormTimer.Stop();
+                    _FormTimer.Interval = (int)_TimeOutMSec;
+                    _FormTimer.Start();
+                }
+                else
+                {
+                    _Timer.Stop();
+                    _Timer.Interval = _TimeOutMSec;
+                    _Timer.Start();
+                }
             }
         }
 

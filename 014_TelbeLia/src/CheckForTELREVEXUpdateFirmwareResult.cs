@@ -2,6 +2,7 @@ namespace TelbeLia
 {
   using System;
   using System.Collections.Generic;
+  using HERO_MPUSBDrv;
 
   /// <summary>
   /// Result of a firmware update check; Boards holds one result per board when the machine has

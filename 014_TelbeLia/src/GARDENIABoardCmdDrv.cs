@@ -3,7 +3,6 @@ using VelvoVex ;
 using System.Collections.Generic ;
 
 using SelbeBex;
-using SelbeBex.Euro;
 using LorleTor; 
 namespace TelbeLia
 {

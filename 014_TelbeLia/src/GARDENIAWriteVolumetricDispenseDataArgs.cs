@@ -340,7 +340,7 @@ namespace TelbeLia
 						{
 							// Counter-clockwise valves send negated suck-back steps, so the sign
 							// carries the direction.
-							if (_CompControlWord[wInd].Direction == E_ValveDirection.CounterClockWise)
+							if (_CompControlWord[wInd].Direction == E_GARDENIAMotorDirection.Reverse)
 							{
 								wResult.AddDoubleWord(-_SuckBackSteps[wInd]);
 							}
@@ -413,7 +413,7 @@ namespace TelbeLia
 							// bytes), the signed suck-back steps at +4 (4 bytes) and the speed at
 							// +8 (2 bytes).
 							wResult.SetIntInSubByteArray(_SuckBackWaitingTime[wInd], wInd * 10, 4);
-							if (_CompControlWord[wInd].Direction == E_ValveDirection.CounterClockWise)
+							if (_CompControlWord[wInd].Direction == E_GARDENIAMotorDirection.Reverse)
 							{
 								wResult.SetIntInSubByteArray(-_SuckBackSteps[wInd], 4 + wInd * 10, 4);
 							}

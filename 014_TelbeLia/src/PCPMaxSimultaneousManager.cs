@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ALNONOR_MPUSBDrv;
 using ZalbeTro;
-using ZalbeTro.Args;
-using ALNONOR_UnitText;
 using VelvoVex;
 
 namespace TelbeLia

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ALNONOR_MPUSBDrv;
+using HERO_MPUSBDrv;
 using VelvoVex;
 
 namespace TelbeLia

@@ -1,5 +1,5 @@
 using VelvoVex;
-using ALNONOR_MPUSBDrv;
+using HERO_MPUSBDrv;
 using System.Windows.Forms;
 using SelbeBex;
 
@@ -19,22 +19,16 @@ namespace TelbeLia
     #region ------------- INTERFACCE -------------
     public interface ITelrevexGardeniaWriteableArea
     {
-        bool GARDENIAAvailable { get; set; }
-        bool TELREVEXAvailable { get; set; }
+        bool GARDENIAAvailable { get; }
+        bool TELREVEXAvailable { get; }
 
-        int ModBusStartingAddress { get; set; }
+        int ModBusStartingAddress { get; }
         int ModBusNOfWords { get; }
-        byte[] ModBusWordsToByteArray();
         MemoryWordList ToGARDENIAMemoryWordList();
-        MemoryWordList ToGARDENIAMemoryWordList(int pOffset);
-        ModBusWriteAreaArgs ModBusWriteAreaArgs { get; }
 
-        int TELREVEXAddress { get; set; }
-        int SAETNOfBytes { get; set; }
-        byte[] TelrevexByteArray { get; set; }
-        byte[] TELREVEXByteArray { get; }
+        int TELREVEXAddress { get; }
+        int SAETNOfBytes { get; }
         MPUSBWriteAreaArgs ToMPUSBWriteAreaArgs();
-        MPUSBWriteAreaArgs TelrevexArgs { get; }
     }
 
     /// <summary>
@@ -42,8 +36,8 @@ namespace TelbeLia
     /// </summary>
     public interface IGetTelrevexGardeniaAddress : IGetGARDENIAAddress, IGetTELREVEXAddress
     {
-        bool GARDENIAAvailable { get; set; }
-        bool TELREVEXAvailable { get; set; }
+        bool GARDENIAAvailable { get; }
+        bool TELREVEXAvailable { get; }
     }
 
     public interface IGetGARDENIAAddress

@@ -1370,10 +1370,6 @@ namespace VelvoVex
                         vRet = this.OpenConnection(this.PortNumber);
                         break;
                 }
-
-                // This overload returns true whenever no exception was thrown, whatever the inner
-                // OpenConnection returned.
-                vRet=true;   
             }
             catch
             {

@@ -171,5 +171,23 @@ namespace Tintwise.Tests
             drv.Close();
             Assert.False(drv.SaveOnEEProm());
         }
+
+        [Fact]
+        public void ProgramDeviceSendsTheHexFileToTheBoard()
+        {
+            string dir = NewBoards(1);
+            TELREVEXModBusRedirector drv = OpenRedirector();
+            string hex = Path.Combine(dir, "sequential V1.12.hex");
+            // Upper address 0x0001, then 4 bytes at 0x0010 (so 0x010010), then the end record.
+            File.WriteAllLines(hex, new[] { ":020000040001F9", ":04001000DEADBEEFB4", ":00000001FF" });
+            Assert.True(drv.ProgramDevice(hex));
+            byte[] flash = File.ReadAllBytes(Path.Combine(dir, "board0.flash"));
+            Assert.Equal(new byte[] { 0xDE, 0xAD, 0xBE, 0xEF }, flash.Skip(0x010010).ToArray());
+
+            File.WriteAllLines(hex, new[] { ":04001000DEADBEEFB5" });
+            Assert.False(drv.ProgramDevice(hex));
+            Assert.Throws<FileNotFoundException>(() => drv.ProgramDevice(Path.Combine(dir, "none.hex")));
+            drv.Close();
+        }
     }
 }

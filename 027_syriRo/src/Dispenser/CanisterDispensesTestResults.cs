@@ -608,4 +608,34 @@ namespace syriRo.Dispenser {
         }
         #endregion
     }
+
+    /// <summary>
+    /// The dispense test results of one canister: a group of result rows a test run.
+    /// </summary>
+    public class CanisterDispensesTestResults : System.Collections.ObjectModel.ObservableCollection<DispenseTestResultGroup>
+    {
+        public CanisterDispensesTestResults(ICanister pCanister)
+        {
+            Canister = pCanister;
+        }
+
+        public ICanister Canister { get; private set; }
+
+        /// <summary>
+        /// The canister's display name, or its number when it has none.
+        /// </summary>
+        public String CanisterName
+        {
+            get
+            {
+                if (Canister == null)
+                {
+                    return "";
+                }
+
+                String myName = Canister.Settings?.DisplayName;
+                return String.IsNullOrEmpty(myName) ? Canister.Number.ToString() : myName;
+            }
+        }
+    }
 }

@@ -189,7 +189,7 @@ namespace syriRo.Dispenser
 
                     // Each entry of myBoardsFormulas runs in parallel with the others, and its
                     // batches run in order. A batch whose valve setup or dispense does not return
-                    // Generic stops that entry's later batches.
+                    // Ok stops that entry's later batches.
                     Parallel.ForEach(
                         myBoardsFormulas,
                         myItem =>
@@ -198,17 +198,17 @@ namespace syriRo.Dispenser
                             {
                                 // Blocks the worker thread on the async valve-and-dispense
                                 // sequence. Dispensing runs only if the valve step returned
-                                // Generic.
+                                // Ok.
                                 if (Task.Run(async () =>
                                 {
                                     E_DispenserOperationResult myResult = await SetRecirculationValvesBeforeVolumetricDispensingAsync(myBoardFormula);
-                                    if (myResult == E_DispenserOperationResult.Generic)
+                                    if (myResult == E_DispenserOperationResult.Ok)
                                     {
                                         myResult = await DispenseSingleBoardVolumetricFormulaAsync(myBoardFormula);
                                     }
 
                                     return myResult;
-                                }).Result != E_DispenserOperationResult.Generic)
+                                }).Result != E_DispenserOperationResult.Ok)
                                 {
                                     break;
                                 }
@@ -245,9 +245,9 @@ namespace syriRo.Dispenser
                     {
                         if (myTotalVolumetricInLiters > 0)
                         {
-                            if (myAnswer == E_DispenserOperationResult.Generic || myAnswer == E_DispenserOperationResult.ValveObstructed || myAnswer == E_DispenserOperationResult.ImmediateValveObstructed)
+                            if (myAnswer == E_DispenserOperationResult.Ok || myAnswer == E_DispenserOperationResult.ValveObstructed || myAnswer == E_DispenserOperationResult.ImmediateValveObstructed)
                             {
-                                if (myAnswer != E_DispenserOperationResult.Generic)
+                                if (myAnswer != E_DispenserOperationResult.Ok)
                                 {
                                     // After an obstruction only part of the formula ran, so the
                                     // total is recomputed from the amounts actually dispensed
@@ -326,16 +326,21 @@ namespace syriRo.Dispenser
             // successful.
             if (!pArgs.CompsControlWord.Any(write => write.IsRecirculation))
             {
-                return E_DispenserOperationResult.Generic;
+                return E_DispenserOperationResult.Ok;
             }
 
             E_DispenserOperationResult result = await AutoRecirculationValveSwitch(pArgs);
-            if (result != E_DispenserOperationResult.Generic)
+            // The valve switch reports its success as OperationNoLongerInProgress.
+            if (result == E_DispenserOperationResult.OperationNoLongerInProgress)
+            {
+                result = E_DispenserOperationResult.Ok;
+            }
+            if (result != E_DispenserOperationResult.Ok)
             {
                 foreach (var myComp in pArgs.CompsControlWord.Where(write => write.RelatedDispensingCanItemCircuit != null))
                 {
                     // Only communication and connection failures change the item status. Other
-                    // non-Generic results are returned without changing it.
+                    // non-Ok results are returned without changing it.
                     if (result == E_DispenserOperationResult.CommunicationProblems || result == E_DispenserOperationResult.DriverCommunicationError)
                     {
                         myComp.RelatedDispensingCanItemCircuit.CanItemStatus = E_DispensingCanItemStatus.DispenserCommunicationProblems;
@@ -363,7 +368,7 @@ namespace syriRo.Dispenser
             // in that list.
             if (_Parent.CastedDispenserFeatures.BoardSettings[myBoardFormula.BoardIndex].HasSuckback)
             {
-                if (pCurrentResult == E_DispenserOperationResult.Generic)
+                if (pCurrentResult == E_DispenserOperationResult.Ok)
                 {
                     await DoSuckBackAsync(myBoardFormula, pCurrentResult);
                 }
@@ -380,7 +385,7 @@ namespace syriRo.Dispenser
         public async Task<E_DispenserOperationResult> DispenseGravimetricDispensingItemAsync(TELREVEXGravimetricDispensingItem pArgs)
         {
             E_DispenserOperationResult result = await SetRecirculationValvesBeforeGravimetricDispensingAsync(pArgs);
-            if (result == E_DispenserOperationResult.Generic)
+            if (result == E_DispenserOperationResult.Ok)
             {
                 result = await DispenseSingleBoardGravimetricCompAsync(pArgs);
             }
@@ -448,7 +453,7 @@ namespace syriRo.Dispenser
                             }
 
                             //condizione aggiunta il 26022019, prima la gravimetrica sbagliata finiva nel buffer anche se il risultato complessivo era in errore.
-                            if (myAnswer == E_DispenserOperationResult.Generic && pArgs.ParentDispensingCanItem.DispensingType == E_DispensingType.ScaleInZeroVariation && pArgs.ParentDispensingCanItem.IsInTolerance && pArgs.ParentDispensingCanItem.Parent.CompletationCounter == 0)
+                            if (myAnswer == E_DispenserOperationResult.Ok && pArgs.ParentDispensingCanItem.DispensingType == E_DispensingType.ScaleInZeroVariation && pArgs.ParentDispensingCanItem.IsInTolerance && pArgs.ParentDispensingCanItem.Parent.CompletationCounter == 0)
                             {
                                 _Parent.CombinedBuffer.DeleteExpiredItems();
                                 _Parent.CombinedBuffer.AddGravimetricResultDispensingCanItem(pArgs.ParentDispensingCanItem);
@@ -497,7 +502,12 @@ namespace syriRo.Dispenser
         public async Task<E_DispenserOperationResult> SetRecirculationValvesBeforeGravimetricDispensingAsync(TELREVEXGravimetricDispensingItem pArgs)
         {
             E_DispenserOperationResult result = await RecirculationIfNecessary(pArgs);
-            if (result != E_DispenserOperationResult.Generic)
+            // The valve switch reports its success as Passed.
+            if (result == E_DispenserOperationResult.Passed)
+            {
+                result = E_DispenserOperationResult.Ok;
+            }
+            if (result != E_DispenserOperationResult.Ok)
             {
                 if (pArgs.ParentDispensingCanItem != null)
                 {
@@ -519,9 +529,9 @@ namespace syriRo.Dispenser
         {
             E_DispenserOperationResult result = await DispenseGravimetricCompAsync(pArgs);
             pArgs.SaveGravimetricResults();
-            // Any non-Generic dispense result is reported as a communication problem on the parent
+            // Any non-Ok dispense result is reported as a communication problem on the parent
             // item.
-            if (result != E_DispenserOperationResult.Generic)
+            if (result != E_DispenserOperationResult.Ok)
             {
                 if (pArgs.ParentDispensingCanItem != null)
                 {

@@ -1,0 +1,38 @@
+using System;
+using hDispenserInterfaces;
+
+namespace syriRo.Dispenser
+{
+    /// <summary>
+    /// Raised while the driver tries to restore a lost connection: a listener sets TryToRestore to
+    /// have it try again.
+    /// </summary>
+    public class ConnectionLostDetectedEventArgs : EventArgs
+    {
+        public bool TryToRestore { get; set; }
+    }
+
+    /// <summary>
+    /// A dispense test asked from the calibration page: the production to dispense.
+    /// </summary>
+    public class DispenseTestFromCalibrationEventArgs : EventArgs
+    {
+        public hDispensingProduction Production { get; set; }
+    }
+
+    /// <summary>
+    /// Asks the host to save one canister's dispense test results.
+    /// </summary>
+    public class SaveCanisterDispensesTestOnFilesEventArgs : EventArgs
+    {
+        public CanisterDispensesTestResults Results { get; set; }
+    }
+
+    /// <summary>
+    /// Asks the host to save the dispense test results of every canister.
+    /// </summary>
+    public class SaveAllCanistersDispensesTestOnFilesEventArgs : EventArgs
+    {
+        public DispenseTestResults Results { get; set; }
+    }
+}
