@@ -461,10 +461,12 @@ namespace HERO_ProcessManager
                     _ExeProcess.StartInfo.UseShellExecute = false;
                     _ExeProcess.StartInfo.Arguments = pArguments;
 
-                    // Needed for the Process.Exited event to fire and reach _ExeProcess_Exited.
-                    _ExeProcess.EnableRaisingEvents = true;
-                                    
                     Start = _ExeProcess.Start();
+
+                    // Needed for the Process.Exited event to fire and reach _ExeProcess_Exited. Set
+                    // once started: before, it would watch the previous, exited run of this reused
+                    // Process object, whose late Exited could drop the watch on the new run.
+                    _ExeProcess.EnableRaisingEvents = true;
                     if (Start)
                     {
                         // The status is only settled by a delayed Refresh, so ProcessStarted and

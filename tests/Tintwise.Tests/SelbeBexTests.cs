@@ -392,6 +392,8 @@ namespace Tintwise.Tests
             try
             {
                 Assert.Equal(CheckProcess.E_ProcessAliveStatus.Alive, CheckProcess.GetProcessAliveStatus(vProcess));
+                // Right after the start the child may not carry its program's name yet.
+                WaitFor(() => { vProcess.Refresh(); return vProcess.ProcessName == "sleep"; });
                 Assert.True(CheckProcess.IsProcessRunning(vProcess.ProcessName));
             }
             finally
@@ -432,7 +434,9 @@ namespace Tintwise.Tests
                 T vForm = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
                 if (vForm == null) return;
                 vTimer.Stop();
-                pAct(vForm);
+                // A form the action can't answer is closed, so its test fails instead of hanging.
+                try { pAct(vForm); }
+                catch { vForm.Close(); }
             };
             vTimer.Start();
             return vTimer;
@@ -479,8 +483,8 @@ namespace Tintwise.Tests
             vForm.Controls.Add(vLabel);
             vForm.Shown += (s, e) => new Thread(() =>
             {
-                SafeThreadServices.WriteText(vLabel, "from worker");
-                SafeThreadServices.CloseForm(vForm);
+                try { SafeThreadServices.WriteText(vLabel, "from worker"); }
+                finally { SafeThreadServices.CloseForm(vForm); }
             }).Start();
             vForm.ShowDialog();
             Assert.Equal("from worker", vLabel.Text);

@@ -1,0 +1,36 @@
+using System;
+using HERO_MPUSBDrv;
+
+namespace TelbeLia
+{
+    /// <summary>Fixed values of the GARDENIA/TELREVEX pump boards.</summary>
+    public static class GARDENIADefault
+    {
+        /// <summary>The speed field of a control word has 12 bits (Speed0..Speed11).</summary>
+        public const int MaxSpeed = 4095;
+
+        /// <summary>Millilitres a pump step gives before a canister is calibrated.</summary>
+        public const double DefaultVolumetricCalibration = 0.001;
+
+        /// <summary>The board weighs in hundredths of a gram.</summary>
+        public static int ConvertGramsToTELREVEXDeviceWeight(double pGrams)
+        {
+            return (int)Math.Round(pGrams * 100.0);
+        }
+
+        public static double ConvertTELREVEXDeviceWeightToGrams(double pDeviceWeight)
+        {
+            return pDeviceWeight / 100.0;
+        }
+
+        public static double GetHardwareVersion(double pFileVersion, double pBoardHardwareVersion)
+        {
+            return MPUSBConstants.GetHardwareVersion(pFileVersion, pBoardHardwareVersion);
+        }
+
+        public static bool IsCompatibleHardwareVersion(double pFileHardwareVersion, double pBoardHardwareVersion)
+        {
+            return MPUSBConstants.IsCompatibleHardwareVersion(pFileHardwareVersion, pBoardHardwareVersion);
+        }
+    }
+}
