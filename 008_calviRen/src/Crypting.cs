@@ -52,9 +52,8 @@ namespace calviRen
             List<byte> lTmp = new List<byte>();
             byte[] lTmpResA = new byte[_Des.BlockSize / 8];
             int lTmpLenA = pSourceBytes.Length;
-            CryptoAPITransform trans = (CryptoAPITransform)_Des.CreateEncryptor();
+            ICryptoTransform trans = _Des.CreateEncryptor();
             int _InputBlockSize = trans.InputBlockSize;
-            IntPtr hKey = trans.KeyHandle;
             try
             {
                 // This implemenation of the encryptor can 
@@ -82,7 +81,7 @@ namespace calviRen
             {
                 throw Ex;
             }
-            if (!trans.CanReuseTransform) { trans.Clear(); }
+            if (!trans.CanReuseTransform) { trans.Dispose(); }
             return lTmp.ToArray();
         }
 
@@ -92,9 +91,8 @@ namespace calviRen
             List<byte> lTmp = new List<byte>();
             byte[] lTmpResD = new byte[_Des.BlockSize / 8];
             int lTmpLenD = pSourceBytes.Length;
-            CryptoAPITransform transD = (CryptoAPITransform)_Des.CreateDecryptor();
+            ICryptoTransform transD = _Des.CreateDecryptor();
             int _InputBlockSizeD = transD.InputBlockSize;
-            IntPtr hKeyD = transD.KeyHandle;
             try
             {
                 // This implemenation of the decryptor can 
@@ -122,7 +120,7 @@ namespace calviRen
             {
                 throw Ex;
             }
-            if (!transD.CanReuseTransform) { transD.Clear(); }
+            if (!transD.CanReuseTransform) { transD.Dispose(); }
             for (int i = 8; i < 16; i++)
             {
                 if(lTmp.Count > 8) { lTmp.RemoveAt(8); }

@@ -130,25 +130,25 @@ namespace hDispenserInterfaces
         Dispensing,
         // values the callers use
         Agitation,
-        Authorized,
-        Automatic,
-        Free,
-        Idle,
         ImmediateClosingValveProcessesActivation,
-        Low,
-        Manual,
         NotInitialized,
-        Offline,
-        Prime,
         ServiceMode,
         Stabilization,
         Unknown,
         fault,
         // names the callers use for the same values
-        Dispense = Dispensing,
+        Offline = Disconnected,
+        Manual = Standby,
+        Free = Standby,
+        Idle = Standby,
         StandBy = Standby,
+        normal = Standby,
+        Automatic = Dispensing,
+        Authorized = Dispensing,
+        Dispense = Dispensing,
+        Low = Dispensing,
         dispensing = Dispensing,
-        normal = Standby
+        Prime = Maintenance
     }
 
     /// <summary>
@@ -678,7 +678,6 @@ namespace hDispenserInterfaces
         NotAssociated,
         Undefined,
         // values the callers use
-        AlreadyPrepared,
         CanStatusNotStable,
         CommandNotManaged,
         Error,
@@ -691,6 +690,7 @@ namespace hDispenserInterfaces
         WarningCanisterToPurge,
         // names the callers use for the same values
         NotDefined = Undefined,
-        OK = Ok
+        OK = Ok,
+        AlreadyPrepared = Ok
     }
 }

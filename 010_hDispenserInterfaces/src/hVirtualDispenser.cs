@@ -222,8 +222,9 @@ namespace hDispenserInterfaces
 
         /// <summary>
         /// Prepares every item of the can (ManageCanItemBeforePrepare, then
-        /// PrepareCanItemToDispense); the can's result is the first item result that is not Ok.
-        /// The other flags are hints a driver may read in its overrides.
+        /// PrepareCanItemToDispense); the can's result is the first item result that is not Ok,
+        /// and a can prepared Ok is assigned to the device. The other flags are hints a driver may
+        /// read in its overrides.
         /// </summary>
         public virtual E_PrepareCanToDispenseResult PrepareCanToDispense(IDispensingCan pCan, bool pIgnoreCanisterLevels = false, bool pIgnoreMaintenances = false, bool highAmount = false, bool ignoreVolumetricCheck = false, bool ignoreDensityCheck = false, bool priming = false, bool fullFormula = false)
         {
@@ -248,6 +249,8 @@ namespace hDispenserInterfaces
                 myReturn = E_PrepareCanToDispenseResult.Undefined;
             }
             pCan.CurrentPrepareCanToDispenseResult = myReturn;
+            // A prepared can is handed to the device; DispenseCanAsync dispenses only such a can.
+            pCan.Status = myReturn == E_PrepareCanToDispenseResult.Ok ? E_DispensingCanStatus.AssignedToDevice : E_DispensingCanStatus.NotDispensable;
             return myReturn;
         }
 

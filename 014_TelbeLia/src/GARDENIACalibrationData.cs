@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using SelbeBex;
 using VelvoVex;
+using hDispenserInterfaces;
 using ZalbeTro;
+using GARDENIAMachineStatusEnum = TelbeLia.E_GARDENIAStatus;
 
 
 namespace TelbeLia
@@ -27,6 +29,27 @@ namespace TelbeLia
             #endregion
 
         #endregion
+
+        /// <summary>Millilitres the calibration can holds, and what was dispensed into it since it was emptied.</summary>
+        public double CalibrationCanCapacityML = 500;
+        private double _PailMl;
+
+        /// <summary>
+        /// Before pMl more go into the calibration can: when they would not fit, CalibrationCan asks
+        /// for the can to be emptied (UndoCalibration stops the calibration).
+        /// </summary>
+        private bool ControlPail(double pMl)
+        {
+            if (_PailMl + pMl > CalibrationCanCapacityML)
+            {
+                CalibrationCanEventArgs e = new CalibrationCanEventArgs(CalibrationCanCapacityML, _PailMl);
+                OnCalibrationCan(e);
+                if (e.UndoCalibration) return false;
+                _PailMl = 0;
+            }
+            _PailMl += pMl;
+            return true;
+        }
 
         public GARDENIACalibrationData() { }
         public GARDENIACalibrationData(GARDENIACalibrationDataList pParent, int pCircuit)
@@ -542,7 +565,7 @@ namespace TelbeLia
                                             // A drop count of zero or less would divide by zero
                                             // below, so the request is repeated until it gives a
                                             // positive count or the user cancels.
-                                            while (rn.Drops <= 0 && rn.Succesful)
+                                            while (rn.DropsNumber <= 0 && rn.Succesful)
                                                 OnDropsNumberRequest(rn);
                                             if (rn.Succesful)
                                             {
@@ -550,8 +573,8 @@ namespace TelbeLia
                                                 // dispense. Weight 0.5 g with pSW 1.25 and 20
                                                 // counted drops gives 0.5 / 1.25 / 20 = 0.02 ml per
                                                 // drop, and 400 / 20 = 20 steps per drop.
-                                                _OneDropMl = swe.eventResult.Weight / pSW / rn.Drops;
-                                                _OneDropSteps = 400.0 / rn.Drops;
+                                                _OneDropMl = swe.eventResult.Weight / pSW / rn.DropsNumber;
+                                                _OneDropSteps = 400.0 / rn.DropsNumber;
                                                 // Half a drop, in grams, is the smallest error the
                                                 // dispenser can resolve. With 0.02 ml and pSW 1.25
                                                 // that is 0.0125 g, so the maximum tolerance is

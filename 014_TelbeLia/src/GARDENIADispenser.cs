@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using System.Threading;
 
 using VelvoVex;
+using hDispenserInterfaces;
+using HERO_MPUSBDrv;
 using ZalbeTro;
 using hDefaultScalePCL;
 
@@ -61,7 +63,7 @@ namespace TelbeLia
                 {
                     if (_Settings != null)
                     {
-                        return _Settings.DispensingType;
+                        return (E_DispensingType)Enum.Parse(typeof(E_DispensingType), _Settings.DispensingType.ToString());
                     }
                     else
                     {
@@ -309,7 +311,7 @@ namespace TelbeLia
             }
             // The status is captured before the refresh, so the report holds the state at the end
             // of dispensing.
-            returnFormula.LastStatus = _Status;
+            returnFormula.LastStatus = _Status.ToString();
             RefreshStatus();
             OnStatusRefreshed();
             // The live-dosing state is cleared so later status refreshes stop updating quantities.

@@ -88,17 +88,25 @@ namespace TelbeLia
 
     public class GARDENIAGetPumpsStatusWordResult : GARDENIAReadResultBase
     {
-        public override int ModBusAECVStartingAddress { get { return 10; } }
-        public override int ModBusNOfWords { get { return 1; } }
+        public override int ModBusAECVStartingAddress { get { return 1; } }
+        public override int ModBusNOfWords { get { return 2; } }
         public override int TELREVEXAddress { get { return 94; } }
         public override int SAETNOfBytes { get { return 2; } }
-        public bool GetPumpStatus(int pPumpIndex) { return BoardBit(pPumpIndex); }
+        /// <summary>Whether the pump of a circuit (from 1, sixteen a board) is running.</summary>
+        public bool GetPumpStatus(int pCircuit) { return BoardBit(pCircuit - 1); }
+
+        public int GetPumpsRunningCount(int pBoardIndex)
+        {
+            int n = 0;
+            for (int i = 0; i < 16; i++) if (BoardBit(pBoardIndex * 16 + i)) n++;
+            return n;
+        }
     }
 
     public class GARDENIAGetLevelsStatusWordResult : GARDENIAReadResultBase
     {
-        public override int ModBusAECVStartingAddress { get { return 11; } }
-        public override int ModBusNOfWords { get { return 1; } }
+        public override int ModBusAECVStartingAddress { get { return 2; } }
+        public override int ModBusNOfWords { get { return 2; } }
         public override int TELREVEXAddress { get { return 96; } }
         public override int SAETNOfBytes { get { return 2; } }
         public bool GetLevelStatus(int pCanisterIndex) { return BoardBit(pCanisterIndex); }
@@ -106,25 +114,25 @@ namespace TelbeLia
 
     public class GARDENIAGetBoardIndexResult : GARDENIAReadResultBase
     {
-        public override int ModBusAECVStartingAddress { get { return 12; } }
-        public override int ModBusNOfWords { get { return 1; } }
+        public override int ModBusAECVStartingAddress { get { return 3; } }
+        public override int ModBusNOfWords { get { return 2; } }
         public override int TELREVEXAddress { get { return 126; } }
         public override int SAETNOfBytes { get { return 1; } }
-        public int BoardIndex { get { return (int)(Value(0, 1) & (_Words.Count > 0 ? 0xFFFF : 0xFF)); } }
+        public int BoardIndex { get { return (int)Value(0, 1); } }
     }
 
     public class GARDENIAGetActualDispensingCompResult : GARDENIAReadResultBase
     {
-        public override int ModBusAECVStartingAddress { get { return 13; } }
-        public override int ModBusNOfWords { get { return 1; } }
+        public override int ModBusAECVStartingAddress { get { return 6; } }
+        public override int ModBusNOfWords { get { return 2; } }
         public override int TELREVEXAddress { get { return 247; } }
         public override int SAETNOfBytes { get { return 1; } }
-        public int ActualDispensingComp { get { return (int)(Value(0, 1) & (_Words.Count > 0 ? 0xFFFF : 0xFF)); } }
+        public int ActualDispensingComp { get { return (int)Value(0, 1); } }
     }
 
     public class GARDENIAGetActualDispensingPumpStepsResult : GARDENIAReadResultBase
     {
-        public override int ModBusAECVStartingAddress { get { return 14; } }
+        public override int ModBusAECVStartingAddress { get { return 7; } }
         public override int ModBusNOfWords { get { return 2; } }
         public override int TELREVEXAddress { get { return 252; } }
         public override int SAETNOfBytes { get { return 4; } }
@@ -133,11 +141,12 @@ namespace TelbeLia
 
     public class GARDENIAGetPumpStepsResult : GARDENIAReadResultBase
     {
-        public override int ModBusAECVStartingAddress { get { return 15; } }
-        public override int ModBusNOfWords { get { return 2; } }
-        public override int TELREVEXAddress { get { return 252; } }
-        public override int SAETNOfBytes { get { return 4; } }
-        public int PumpSteps { get { return (int)Value(0, 2); } }
+        public override int ModBusAECVStartingAddress { get { return 136; } }
+        public override int ModBusNOfWords { get { return 32; } }
+        public override int TELREVEXAddress { get { return 180; } }
+        public override int SAETNOfBytes { get { return 64; } }
+        /// <summary>The steps counted by a pump of the board (from 1).</summary>
+        public int PumpSteps(int pPumpNumberOnBoard) { return (int)Value(2 * (pPumpNumberOnBoard - 1), 2); }
     }
 
     /// <summary>PCP reads: only the USB (TELREVEX) boards have them.</summary>
@@ -181,13 +190,18 @@ namespace TelbeLia
     {
         public override int TELREVEXAddress { get { return 14; } }
         public override int SAETNOfBytes { get { return 4; } }
-        public int CurrentElevatorPosition { get { return (int)Value(0, 2); } }
+        public int Steps { get { return (int)Value(0, 2); } }
     }
 
     public class PCPGetGravimetricReportResult : PCPReadJustTelrevexResultBase
     {
         public override int TELREVEXAddress { get { return 21; } }
-        public override int SAETNOfBytes { get { return 12; } }
+        public override int SAETNOfBytes { get { return 16; } }
+        /// <summary>Weight dispensed, in the board's weight unit (see GARDENIADefault).</summary>
+        public int WeightTotal { get { return (int)Value(0, 2); } }
+        public int StepsTotal { get { return (int)Value(2, 2); } }
+        public int StepsStartRamp { get { return (int)Value(4, 2); } }
+        public int StepsStartDrops { get { return (int)Value(6, 2); } }
     }
 
     /// <summary>A plain ModBus address and length (IGetGARDENIAAddress).</summary>

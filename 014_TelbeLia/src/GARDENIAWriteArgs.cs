@@ -134,11 +134,11 @@ namespace TelbeLia
         public int Speed;
         public E_GARDENIAMotorDirection Direction = E_GARDENIAMotorDirection.Forward;
 
-        /// <summary>Circuits count from 1, sixteen a board.</summary>
+        /// <summary>Circuits count from 1, sixteen a board; the pump on the board counts from 1 too.</summary>
         public int Circuit
         {
             get { return _Circuit; }
-            set { _Circuit = value; BoardIndex = Math.Max(0, value - 1) / 16; PumpNumberOnBoard = Math.Max(0, value - 1) % 16; }
+            set { _Circuit = value; GARDENIABoardIndexCircuits b = new GARDENIABoardIndexCircuits(value); BoardIndex = b.BoardIndex; PumpNumberOnBoard = b.PumpNumberOnBoard; }
         }
 
         public double SpeedPerc
@@ -149,7 +149,7 @@ namespace TelbeLia
 
         public int ToMPUSBControlWord()
         {
-            return (PumpNumberOnBoard & 0xF) | ((Math.Min(Speed, 0xFFF) & 0xFFF) << 4) | (Direction == E_GARDENIAMotorDirection.Reverse ? 1 << 16 : 0);
+            return ((PumpNumberOnBoard - 1) & 0xF) | ((Math.Min(Speed, 0xFFF) & 0xFFF) << 4) | (Direction == E_GARDENIAMotorDirection.Reverse ? 1 << 16 : 0);
         }
 
         public MemoryWordList ToGARDENIAMemoryWordList()
@@ -192,22 +192,56 @@ namespace TelbeLia
 
     public class PCPWriteScaleWeightArgs : PCPBaseWriteJustTelrevexArgs
     {
-        public int Weight;
+        public int DeviceWeight;
+        public bool IsWeightSteady;
         public PCPWriteScaleWeightArgs() { }
         public PCPWriteScaleWeightArgs(int pBoardIndex) { BoardIndex = pBoardIndex; }
         public override int TELREVEXAddress { get { return 62; } }
-        public override int SAETNOfBytes { get { return 4; } }
-        protected override int[] Values { get { return new int[] { Weight }; } }
+        public override int SAETNOfBytes { get { return 8; } }
+        protected override int[] Values { get { return new int[] { DeviceWeight, IsWeightSteady ? 1 : 0 }; } }
     }
 
+    /// <summary>A gravimetric dispense on the board's own scale input: speeds, ramps and weights (board unit).</summary>
     public class PCPWriteGravimetricDispenseDataArgs : PCPBaseWriteJustTelrevexArgs
     {
-        public int PumpNumberOnBoard, Speed, TargetWeight, SlowDownWeight, SlowSpeed;
+        private int _PumpMask;
+        public uint TotalWeight, ToleratedWeigh, StartRampWeight, StopRampWeight, StartDropsWeight;
+        public int StartSpeed, StopRampSpeed, DropSpeed, DropMinSteps, DropWaitingTime, DropSteadyWeightNeededThreshold;
+        public int HighSpeedIncreaseMinWeight, HighSpeedIncreaseTimeOutSec, LowSpeedIncreaseMinWeight, LowSpeedIncreaseTimeOutSec;
+        public int PrimaryPump = -1;
+
         public PCPWriteGravimetricDispenseDataArgs() { }
         public PCPWriteGravimetricDispenseDataArgs(int pBoardIndex) { BoardIndex = pBoardIndex; }
+
+        /// <summary>The pump (from 0 on the board) that dispenses; it is also in the pump mask.</summary>
+        public void SetPrimaryPump(int pPump) { PrimaryPump = pPump; _PumpMask |= 1 << pPump; }
+        /// <summary>A further pump of the same colorant that runs with the primary one.</summary>
+        public void SetSecondaryPump(int pPump) { _PumpMask |= 1 << pPump; }
+        public int PumpMask { get { return _PumpMask; } }
+
+        /// <summary>Puts the weights in falling order and the speeds within the board's range.</summary>
+        public void ValidateData()
+        {
+            ToleratedWeigh = Math.Min(ToleratedWeigh, TotalWeight);
+            StartDropsWeight = Math.Min(StartDropsWeight, TotalWeight);
+            StopRampWeight = Math.Min(StopRampWeight, StartDropsWeight == 0 ? TotalWeight : StartDropsWeight);
+            StartRampWeight = Math.Min(StartRampWeight, StopRampWeight == 0 ? TotalWeight : StopRampWeight);
+            StartSpeed = Math.Max(0, Math.Min(StartSpeed, GARDENIADefault.MaxSpeed));
+            StopRampSpeed = Math.Max(0, Math.Min(StopRampSpeed, GARDENIADefault.MaxSpeed));
+            DropSpeed = Math.Max(0, Math.Min(DropSpeed, GARDENIADefault.MaxSpeed));
+        }
+
         public override int TELREVEXAddress { get { return 100; } }
-        public override int SAETNOfBytes { get { return 20; } }
-        protected override int[] Values { get { return new int[] { PumpNumberOnBoard, Speed, TargetWeight, SlowDownWeight, SlowSpeed }; } }
+        public override int SAETNOfBytes { get { return 4 * 17; } }
+        protected override int[] Values
+        {
+            get
+            {
+                return new int[] { _PumpMask, PrimaryPump, (int)TotalWeight, (int)ToleratedWeigh, (int)StartRampWeight, (int)StopRampWeight, (int)StartDropsWeight,
+                    StartSpeed, StopRampSpeed, DropSpeed, DropMinSteps, DropWaitingTime, DropSteadyWeightNeededThreshold,
+                    HighSpeedIncreaseMinWeight, HighSpeedIncreaseTimeOutSec, LowSpeedIncreaseMinWeight, LowSpeedIncreaseTimeOutSec };
+            }
+        }
     }
 
     public class PCPWriteGravimetricStartDispenseArgs : PCPBaseWriteJustTelrevexArgs

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using VelvoVex;
+using hDispenserInterfaces;
 using SelbeBex;
 
 namespace TelbeLia

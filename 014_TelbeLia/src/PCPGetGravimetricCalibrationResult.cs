@@ -1,4 +1,5 @@
 using VelvoVex;
+using hDispenserInterfaces;
 using velveVex;
 using System;
 using System.Collections.Generic;

@@ -15,7 +15,8 @@ namespace TelbeLia
         ElevatorMovingDown,
         VolumetricDispensing,
         Alarm,
-        GravimetricDispensing
+        GravimetricDispensing,
+        Unknown
     }
 
     /// <summary>

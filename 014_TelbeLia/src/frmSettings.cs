@@ -6,6 +6,7 @@ using SelbeBex;
 using ZalbeTro;
 using System.IO.Ports;
 using VelvoVex;
+using hDispenserInterfaces;
 
 using LorleTor;
 using hDefaultScalePCL;

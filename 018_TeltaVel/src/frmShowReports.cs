@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using TeltaVel.Properties;
 using SolviVio;
-using DrareLix;
+using HERO_UnitText;
 
 namespace TeltaVel
 {

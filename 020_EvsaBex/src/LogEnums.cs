@@ -25,7 +25,6 @@ namespace EvsaBex
         Successful,
         Disconnected,
         TintWiseStarted,
-        TintWiseClosed,
         DatabaseConnection,
         StartFormula,
         Dispensed,
@@ -40,8 +39,7 @@ namespace EvsaBex
     {
         Unknown,
         Ok,
-        Failed,
-        Aborted
+        Failed
     }
 
     public enum E_ExportStatisticSelectionType

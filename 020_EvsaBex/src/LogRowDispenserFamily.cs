@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using NFI = SelbeBex.Statics.StringConversions;
+using SelbeBex.Statics;
 
 namespace EvsaBex
 {
@@ -37,7 +37,7 @@ namespace EvsaBex
         internal static double ParseQty(string pValue)
         {
             double Result = 0;
-            double.TryParse(pValue.Replace(',', '.'), System.Globalization.NumberStyles.Float, NFI.NFI, out Result);
+            double.TryParse(pValue.Replace(',', '.'), System.Globalization.NumberStyles.Float, StringConversions.NFI, out Result);
             return Result;
         }
     }
@@ -99,7 +99,7 @@ namespace EvsaBex
         {
             base.OnCalculatingAdditionalInformation();
             _OnFileInformation = _BaseCode;
-            _OnFileAddition = "ML=" + _BaseMl.ToString(NFI.NFI) + ";G=" + _BaseG.ToString(NFI.NFI)
+            _OnFileAddition = "ML=" + _BaseMl.ToString(StringConversions.NFI) + ";G=" + _BaseG.ToString(StringConversions.NFI)
                 + ";KEYS=" + String.Join("|", _Keys) + ";SF=" + String.Join("|", _SFLevels);
         }
 
@@ -169,7 +169,7 @@ namespace EvsaBex
             List<string> Items = new List<string>();
             foreach (FormulaComponent Component in _DispensedFormula)
             {
-                Items.Add(Component.Code + "=" + Component.QtyMl.ToString(NFI.NFI) + "/" + Component.QtyG.ToString(NFI.NFI));
+                Items.Add(Component.Code + "=" + Component.QtyMl.ToString(StringConversions.NFI) + "/" + Component.QtyG.ToString(StringConversions.NFI));
             }
             _OnFileInformation = String.Join(";", Items);
         }

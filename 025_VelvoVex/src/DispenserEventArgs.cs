@@ -9,17 +9,20 @@ namespace VelvoVex
     public enum E_CanHeightItemNotFoundResult { Ignore, Cancel, NewCanCalibrated, CalibrateCanHeight }
 
     /// <summary>Answer of a steady-weight or tare request to the host's scale.</summary>
-    public class SteadyWeightRequestResult
+    public class GetSteadyWeightResult
     {
         public bool Succesful = false;
         public bool IsInTimeOut = false;
         public double Weight = 0;
         public double SteadyTime = 0;
+
+        public GetSteadyWeightResult() { }
+        public GetSteadyWeightResult(double pWeight) { Weight = pWeight; }
     }
 
     public class SteadyWeightRequestEventArgs : EventArgs
     {
-        public SteadyWeightRequestResult eventResult = new SteadyWeightRequestResult();
+        public GetSteadyWeightResult eventResult = new GetSteadyWeightResult();
     }
 
     public class PlaceCanEventArgs : EventArgs

@@ -54,6 +54,8 @@ namespace VelvoVex
             XmlPath = pXmlPath;
         }
 
+        public VCanHeightManagementSettings(VDispenser pParent) : this(pParent.DataPath == null ? "" : Path.Combine(pParent.DataPath, "Settings")) { }
+
         public void AddCan(CanHeightItem pItem)
         {
             pItem.IsNewCan = false;
@@ -123,6 +125,7 @@ namespace VelvoVex
         public double MinMlToSplit = 0;
         public bool AllowGravimetric = true;
         public double GravimetricSecurityML = 0;
+        public double GravimetricThresholdML = 0;
         [XmlIgnore]
         public IVolumetricCalibrationDataList Parent;
 

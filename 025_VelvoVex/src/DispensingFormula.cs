@@ -128,7 +128,7 @@ namespace VelvoVex
         private double Sw { get { return (Parent != null && Parent.Parent != null && Parent.Parent.Sw > 0) ? Parent.Parent.Sw : 1.0; } }
 
         public double ReqG { get { return ReqMl * Sw; } }
-        public double DispG { get { return DispMl * Sw; } }
+        public double DispG { get { return DispMl * Sw; } set { DispMl = value / Sw; } }
 
         public double ReqQty
         {
@@ -279,6 +279,8 @@ namespace VelvoVex
     public class DispensingFormulaReport : DispensingFormula
     {
         public E_DispenseResult eResult = E_DispenseResult.Ok;
+        public bool IsTotalFromScale;
+        public double TotalDispG;
 
         public DispensingFormulaReport()
         {

@@ -14,6 +14,10 @@ namespace VelvoVex
         public double SW = 1.0;
         public int Steps;
         public int OriginalSteps;
+        public double DetG;
+        public double DetML;
+        public bool DetInTolerance;
+        public bool RecalculatedSteps;
     }
 
     /// <summary>

@@ -2735,7 +2735,7 @@ namespace hPCPEthDispenserRev01PosIntegrator
                     {
                         foreach (IRequiredFormulaComponent myRequiredComponent in pDispensingFormula.Components)
                         {
-                            IEnumerable<hDispensingCanItem>     myDispensedComponents = pProduction[i].Where(item => item.ComponentInfo.ColorantCode.Equals(myRequiredComponent.ColorantCode));
+                            IEnumerable<hDispensingCanItem>     myDispensedComponents = pProduction[i].Where(item => item.ComponentInfo.ColorantCode.Equals(myRequiredComponent.ColorantCode)).Cast<hDispensingCanItem>();
                             // A component found exactly once in the can is reported with its real
                             // amounts. A missing or duplicated component is reported with its
                             // required amounts and zero dispensed.

@@ -1,6 +1,7 @@
 using syriRo.Dispenser;
 using hTELREVEXConnectionHelper;
 using SelbeBex;
+using Statics = SelbeBex.Statics;
 using System;
 using System.Collections.Generic;
 using System.IO;

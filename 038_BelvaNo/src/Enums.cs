@@ -9,7 +9,17 @@ namespace BelvaNo
     public enum E_DriverUnitMode
     {
         UnitText = 0,
-        hUnit = 1
+        hUnit = 1,
+        Millilitres = 2,
+        DrivenSystem = 3
+    }
+
+    /// <summary>
+    /// The driver type a plug-in reports to the host; the host reads 3 as an external driver.
+    /// </summary>
+    public enum E_POSDriverType : short
+    {
+        DriverV2 = 3
     }
 
     public enum E_POSDevelopedDrivers
@@ -32,7 +42,12 @@ namespace BelvaNo
         BeforeEachDispensing = 1,
         AfterEachDispensing = 2,
         AllAtOnceBeforeDispensing = 3,
-        AllAtOnceAfterDispensing = 4
+        AllAtOnceAfterDispensing = 4,
+        None = Never,
+        Automatic = 5,
+        OnDone = 6,
+        OnOnlySucceed = 7,
+        OnOnlyFailed = 8
     }
 
     #endregion External interface enums
@@ -44,7 +59,11 @@ namespace BelvaNo
     {
         Connected,
         Disconnected,
-        SimulationMode
+        SimulationMode,
+        Demo = SimulationMode,
+        ON = Connected,
+        OFF = Disconnected,
+        DEMO = SimulationMode
     };
 
     /// <summary>
@@ -86,7 +105,16 @@ namespace BelvaNo
         AllowManagePurgeAdvancedSettings,
         AllowPriceCostSelection,
         AllowDoublePriceSelection,
-        AllowEditStandardFormulaButton
+        AllowEditStandardFormulaButton,
+        showFullRangeSpeed,
+        showPackAvailabilityOnCansDelete,
+        activeAllStepsOfCanisterManipulation,
+        canistersSetAssociation = CanistersAllowChangeComponentTankAssociation,
+        allowIgnorePurgeAlarm = AllowIgnorePurgeAlarm,
+        showCompleteEmptyButtonsInRefillWin = CanistersShowFullEmptyButtons,
+        showPurgeModeSettings = AllowManagePurgeAdvancedSettings,
+        showCanistersAdvancedSettings = CanistersShowAdvancedOptions,
+        setLevel = CanistersAllowChangeLevelDirectly
     }
 
     /// <summary>
@@ -95,6 +123,8 @@ namespace BelvaNo
     public enum E_ReportManagementMode
     {
         TintWise_Mode,
-        Driver_Mode
+        Driver_Mode,
+        External = TintWise_Mode,
+        DriverSelfManaged = Driver_Mode
     }
 }

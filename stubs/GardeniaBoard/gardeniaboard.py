@@ -8,11 +8,12 @@
 # GARDENIAModBusAddressConversion), its high word first.
 # Writing 1 to the start command (AECV 21) dispenses the components of the volumetric blocks
 # (AECV 9: count + control words, AECV 30: steps): the status word (AECV 8) shows AutomaticDosing,
-# the pump steps run, each canister's level (steps left) falls and its level bit (AECV 2) is set
-# when it runs low. stdin commands: "alarm" (DispenserInStop alarm), "quit".
+# the running pump's bit (AECV 1) and step counter (AECV 136 on) run, each canister's level (steps left) falls and its level bit (AECV 2) is set
+# when it runs low. stdin commands: "alarm" (DispenserInStop alarm), "reg A" (prints AECV double
+# word A), "quit".
 import json, os, subprocess, sys, tempfile, termios, threading, time
 
-STATUS, LEVELS, ACTCOMP, ACTSTEPS, PUMPSTEPS = 8, 2, 6, 7, 20
+STATUS, PUMPS, LEVELS, ACTCOMP, ACTSTEPS, PUMPSTEPS = 8, 1, 2, 6, 7, 136
 START, SETTINGS, BLOCK_CW, BLOCK_STEPS = 21, 22, 9, 30
 B_AUTODOSING, B_INSTOP, B_PRESENCE24 = 12, 15, 17
 STEPS_A_SECOND, LOW_LEVEL = 20000, 1000
@@ -75,11 +76,13 @@ class Board:
                     done += d
                     self.levels[pump] = max(0, self.levels[pump] - d)
                     self.set_dw(ACTSTEPS, done)
-                    self.set_dw(PUMPSTEPS, done)
+                    self.set_dw(PUMPSTEPS + pump, self.block(PUMPSTEPS + pump, 1)[0] + d)
+                    self.set_dw(PUMPS, 1 << pump)
                     lv = sum(1 << p for p in range(16) if self.levels[p] < LOW_LEVEL)
                     self.set_dw(LEVELS, lv)
         with self.lock:
             self.set_dw(START, 0)
+            self.set_dw(PUMPS, 0)
             self.status_bit(B_AUTODOSING, False)
 
     def answer(self, f):
@@ -88,7 +91,6 @@ class Board:
             if fn == 3:
                 start, count = int.from_bytes(f[2:4], 'big'), int.from_bytes(f[4:6], 'big')
                 data = b''.join(self.reg.get(start + i, 0).to_bytes(2, 'big') for i in range(count))
-                open("/tmp/gard_err.txt", "a").write("rd %d %d %s\n" % (start, count, data.hex()))
                 return bytes([1, 3, len(data)]) + data
             if fn == 16:
                 start, count = int.from_bytes(f[2:4], 'big'), int.from_bytes(f[4:6], 'big')
@@ -136,6 +138,9 @@ def main():
         if cmd == 'alarm':
             with board.lock:
                 board.status_bit(B_INSTOP, True)
+        elif cmd.startswith('reg '):
+            with board.lock:
+                print(board.block(int(cmd[4:]), 1)[0], flush=True)
         elif cmd == 'quit':
             break
     socat.terminate()

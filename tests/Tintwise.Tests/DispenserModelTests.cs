@@ -301,24 +301,34 @@ namespace Tintwise.Tests
         }
 
         [Fact]
-        public void DispensingACanRunsOnlyInDispensingModeAndReachesTheDriversDispensing()
+        public void APreparedCanIsDispensedOnlyInDispensingModeAndReachesTheDriversDispensing()
         {
             var drv = new Dispenser(NewDataPath(), 1);
             var commands = new RecordingCommands(drv);
-            var can = new hDispensingCan { Status = E_DispensingCanStatus.AssignedToDevice };
-            can.Add(new hDispensingCanItem(can));
+            var can = new hDispensingCan();
+            var item = new hDispensingCanItem(can);
+            can.Add(item);
 
+            Assert.Equal(E_PrepareCanToDispenseResult.NotAssociated, drv.PrepareCanToDispense(can));
+            Assert.Equal(E_DispensingCanStatus.NotDispensable, can.Status);
+            drv.SetMode(E_DispenserMode.Dispense);
+            commands.DispenseCan(can);
+            Assert.Null(commands.Dispensed);
+
+            item.Add(new hDispensingCanItemCircuit(item) { Circuit = drv.Circuits[0] });
+            drv.SetMode(E_DispenserMode.Disconnected);
+            Assert.Equal(E_PrepareCanToDispenseResult.Ok, drv.PrepareCanToDispense(can, pIgnoreCanisterLevels: true));
+            Assert.Equal(E_DispensingCanStatus.AssignedToDevice, can.Status);
             commands.DispenseCan(can);
             Assert.Equal(E_DispensingCanStatus.DeviceNotReadyToStart, can.Status);
 
-            can.Status = E_DispensingCanStatus.AssignedToDevice;
-            drv.SetMode(E_DispenserMode.Standby);
+            drv.PrepareCanToDispense(can);
+            drv.SetMode(E_DispenserMode.Manual);
             commands.DispenseCan(can);
             Assert.Equal(E_DispensingCanStatus.DeviceModeNotSet, can.Status);
-            Assert.Null(commands.Dispensed);
 
-            can.Status = E_DispensingCanStatus.AssignedToDevice;
-            drv.SetMode(E_DispenserMode.Dispense);
+            drv.PrepareCanToDispense(can);
+            drv.SetMode(E_DispenserMode.Automatic);
             commands.DispenseCan(can);
             Assert.Same(can, commands.Dispensed);
             Assert.Equal(E_DispensingCanStatus.Completed, can.Status);

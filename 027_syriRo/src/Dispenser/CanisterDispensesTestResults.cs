@@ -622,6 +622,11 @@ namespace syriRo.Dispenser {
         public ICanister Canister { get; private set; }
 
         /// <summary>
+        /// When the first test of this canister started.
+        /// </summary>
+        public DateTime StartingDT { get; set; } = DateTime.Now;
+
+        /// <summary>
         /// The canister's display name, or its number when it has none.
         /// </summary>
         public String CanisterName

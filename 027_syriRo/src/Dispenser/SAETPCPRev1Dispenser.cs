@@ -59,6 +59,18 @@ namespace syriRo.Dispenser
             Calibration,
             Service,
             DispensesTest,
+            Connections = Connection,
+            Commands = ManualCommands,
+            AdvancedDispenserSettings = AdvDispenserSettings,
+            AdvancedSettings = AdvDispenserSettings,
+            DispenserSettings = StdDispenserSettings,
+            Settings = StdDispenserSettings,
+            CansSettings = Canisters,
+            CansSettingsOldV349 = AdvancedCanistersSettings,
+            Dispense = DispenseProduction,
+            Production = DispenseProduction,
+            DisplayStatus = DispenserStatus,
+            Status = DispenserStatus,
         }
         #endregion
 

@@ -21,11 +21,24 @@ namespace syriRo.Dispenser
     }
 
     /// <summary>
-    /// Asks the host to save one canister's dispense test results.
+    /// Asks the host to save one canister's dispense test results in a text file and in a file
+    /// for a spreadsheet.
     /// </summary>
     public class SaveCanisterDispensesTestOnFilesEventArgs : EventArgs
     {
-        public CanisterDispensesTestResults Results { get; set; }
+        public CanisterDispensesTestResults CanisterTestResults { get; set; }
+
+        public ICanister InvolvedCanister { get; set; }
+
+        public String TxtFilePath { get; set; }
+
+        public String ExcelFilePath { get; set; }
+
+        /// <summary>
+        /// The spreadsheet file is written as standard CSV (comma separated) rather than with the
+        /// list separator.
+        /// </summary>
+        public bool ExcelOnCsvStandard { get; set; }
     }
 
     /// <summary>
@@ -33,6 +46,12 @@ namespace syriRo.Dispenser
     /// </summary>
     public class SaveAllCanistersDispensesTestOnFilesEventArgs : EventArgs
     {
-        public DispenseTestResults Results { get; set; }
+        public DispenseTestResults TestResults { get; set; }
+
+        public String TxtFilePath { get; set; }
+
+        public String ExcelFilePath { get; set; }
+
+        public bool ExcelOnCsvStandard { get; set; }
     }
 }

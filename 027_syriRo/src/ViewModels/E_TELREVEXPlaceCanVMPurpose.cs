@@ -10,5 +10,6 @@ namespace syriRo.ViewModels
         DispenseTest,
         AutoSettingCanPosition,
         ColorantReplaceControl,
+        TestColorant = DispenseTest,
     }
 }

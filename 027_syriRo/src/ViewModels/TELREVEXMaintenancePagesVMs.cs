@@ -170,7 +170,7 @@ namespace syriRo.ViewModels
         {
             _DispenserParent = pDispenserParent;
             _DispenserParent.DispensesTestData.Load();
-            SaveAllCommand = new BaseCommandRelay(() => _DispenserParent.OnSaveAllDispensesTestResultsOnFileRequired(new SaveAllCanistersDispensesTestOnFilesEventArgs() { Results = Results }), pSynchronizationContext);
+            SaveAllCommand = new BaseCommandRelay(SaveAll, pSynchronizationContext);
             OpenFolderCommand = new BaseCommandRelay(() => _DispenserParent.OnOpenDispensesTestFolderRequired(), pSynchronizationContext);
         }
 
@@ -192,5 +192,21 @@ namespace syriRo.ViewModels
 
         public ICommand SaveAllCommand { get; private set; }
         public ICommand OpenFolderCommand { get; private set; }
+
+        /// <summary>
+        /// Asks the host to write all results in the dispenses test folder, named by the time the
+        /// tests started.
+        /// </summary>
+        public void SaveAll()
+        {
+            string myName = System.IO.Path.Combine(_DispenserParent.DispensesTestData.FilePath ?? "", "DispensesTest_" + Results.StartingDT.ToString("yyyyMMdd_HHmmss"));
+            _DispenserParent.OnSaveAllDispensesTestResultsOnFileRequired(new SaveAllCanistersDispensesTestOnFilesEventArgs()
+            {
+                TestResults = Results,
+                TxtFilePath = myName + ".txt",
+                ExcelFilePath = myName + ".csv",
+                ExcelOnCsvStandard = true,
+            });
+        }
     }
 }
