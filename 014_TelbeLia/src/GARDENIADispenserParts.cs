@@ -14,6 +14,28 @@ namespace TelbeLia
         public GARDENIACalibrationDataList(GARDENIADispenser pParent) : base(pParent) { }
 
         public new GARDENIACalibrationData GetItemFromCircuit(int pCircuit) { return (GARDENIACalibrationData)base.GetItemFromCircuit(pCircuit); }
+
+        /// <summary>One GARDENIACalibrationData a canister (at least 24), each loaded from its file.</summary>
+        public override bool LoadAll(int pNumberOfCanisters)
+        {
+            try
+            {
+                Clear();
+                bool result = true;
+                for (int i = 0; i < Math.Max(24, pNumberOfCanisters); i++)
+                {
+                    GARDENIACalibrationData c = new GARDENIACalibrationData(this, i + 1);
+                    c.SetParent(this);
+                    Add(c);
+                    if (!c.Load()) result = false;
+                }
+                return result && _MultiCanister.Load();
+            }
+            catch
+            {
+                return false;
+            }
+        }
     }
 
     /// <summary>A GARDENIA threshold: the volumetric data, its suck-back wait and its gravimetric data.</summary>
@@ -25,11 +47,28 @@ namespace TelbeLia
         public PCPGravimentricCalibrationData GravimetricCalibrationData = new PCPGravimentricCalibrationData();
 
         public GARDENIAVolumetricThresholdData() : base() { }
+
+        public GARDENIAVolumetricThresholdData(double pML, double pSpeedPerc, double pTolerancePerc, double pFactor, bool pHasPoints)
+            : base(pML, pSpeedPerc, pTolerancePerc, pFactor, pHasPoints) { }
     }
 
     public class GARDENIAVolumetricThresholdDataList : VolumetricThresholdDataList
     {
+        public GARDENIAVolumetricThresholdDataList() : base(null) { }
         public GARDENIAVolumetricThresholdDataList(GARDENIACalibrationData pParent) : base(pParent) { }
+
+        /// <summary>Every threshold of the list is a GARDENIA one: a plain threshold (a default) is taken over as one.</summary>
+        public override void Add(IVolumetricThresholdData item) { base.Add(ToGARDENIA(item)); }
+        public override void Insert(int index, IVolumetricThresholdData item) { base.Insert(index, ToGARDENIA(item)); }
+
+        private static GARDENIAVolumetricThresholdData ToGARDENIA(IVolumetricThresholdData item)
+        {
+            GARDENIAVolumetricThresholdData g = item as GARDENIAVolumetricThresholdData;
+            if (g != null || item == null) return g;
+            g = new GARDENIAVolumetricThresholdData(item.ML, item.SpeedPerc, item.TolerancePerc, item.Factor, item.HasPoints);
+            foreach (VolumetricCalibrationPoint p in item.Points) g.Points.Add(p);
+            return g;
+        }
         public new GARDENIAVolumetricThresholdData this[int index] { get { return (GARDENIAVolumetricThresholdData)base[index]; } set { base[index] = value; } }
         public new GARDENIAVolumetricThresholdData GlobalThreshold { get { return (GARDENIAVolumetricThresholdData)base.GlobalThreshold; } }
         public new GARDENIAVolumetricThresholdData GetThresholdFromML(double pML) { return (GARDENIAVolumetricThresholdData)base.GetThresholdFromML(pML); }

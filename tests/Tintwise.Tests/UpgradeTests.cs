@@ -60,6 +60,11 @@ namespace Tintwise.Tests
     /// <summary>Each test's own folder on the server, under its HTTP and FTP addresses.</summary>
     sealed class ServerSite { public string Url, FtpUrl, Folder; }
 
+    /// <summary>Mono's WinForms takes one UI thread at a time: the tests with forms run alone.</summary>
+    [CollectionDefinition("UpgradeForms", DisableParallelization = true)]
+    public class UpgradeFormsCollection { }
+
+    [Collection("UpgradeForms")]
     public class UpgradeTests : IClassFixture<UpdateServerStandIn>, IDisposable
     {
         private readonly ServerSite _Server;
@@ -256,6 +261,8 @@ namespace Tintwise.Tests
             string installed = Path.Combine(_Work, "temp", "installed.txt");
             WaitFor(() => File.Exists(installed), "the launcher ran the setup");
             Assert.Equal("/SILENT", File.ReadAllText(installed));
+            string log = Path.Combine(_Work, "temp", "HERO_UpgradeLauncher.log");
+            WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("restarted"), "the launcher started the program again");
         }
 
         [Fact]
