@@ -303,7 +303,6 @@ namespace hDispenserInterfaces
         CanNotPresent,
         Canceled,
         CapOpened,
-        Dispensed,
         DispenserCommunicationProblems,
         DispenserScaleCommunicationProblems,
         DispensingInProgress,
@@ -333,15 +332,12 @@ namespace hDispenserInterfaces
         ScaleTareProblems,
         ScaleTareTimeOut,
         Started,
-        TerminatedOk,
         TimedOut,
         Unknown,
-        WAITING,
         eAlarm,
         eAlreadyDispensedError,
         eCIRRecalc,
         eError,
-        eInProgress,
         eNoFlow,
         eOKButOverrun,
         eOperationCancelled,
@@ -351,8 +347,13 @@ namespace hDispenserInterfaces
         eSTPRemix,
         eScaleBusy,
         eStopped,
-        eSuccess,
-        eWaiting
+        // names the callers use for the same values
+        eWaiting = WaitingStart,
+        WAITING = WaitingStart,
+        eInProgress = Dispensing,
+        Dispensed = Completed,
+        TerminatedOk = Completed,
+        eSuccess = Completed
     }
 
     /// <summary>

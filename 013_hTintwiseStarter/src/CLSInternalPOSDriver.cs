@@ -2,6 +2,7 @@ using System;
 using hTintWiseLogDrv;
 using System.Collections.Generic;
 using BelvaNo;
+using Hero_TintWiseCL;
 
 namespace hTintwiseStarter
 {

@@ -93,7 +93,7 @@ namespace hTintwiseStarter
                     var flgNewton = false;
                     if (SelectedDriver != null)
                     {
-                        if (SelectedDriver.POSDriverType == E_TintWiseDriverID.Newton)
+                        if ((E_TintWiseDriverID)SelectedDriver.POSDriverType == E_TintWiseDriverID.Newton)
                             flgNewton = true;
                     }
                     else if (DispenserType == E_TintWisePosSubID.Newton300 || DispenserType == E_TintWisePosSubID.Newton200)
@@ -456,7 +456,7 @@ namespace hTintwiseStarter
                     // Stores the numeric driver ID as the machine type read by the dispenser INI
                     // handling.
                     Statics.GalraTo.TintWiseINIMachineType = (int)SelectedDriver.POSDriverType;
-                    switch (SelectedDriver.POSDriverType)
+                    switch ((E_TintWiseDriverID)SelectedDriver.POSDriverType)
                     {
                         case E_TintWiseDriverID.PCP:
                             {
@@ -465,7 +465,10 @@ namespace hTintwiseStarter
                                 if (DispenserType == E_TintWisePosSubID.PCP320 || DispenserType == E_TintWisePosSubID.Newton20X || DispenserType == E_TintWisePosSubID.PCP200 || DispenserType == E_TintWisePosSubID.PCP30x || DispenserType == E_TintWisePosSubID.PCP31x || DispenserType == E_TintWisePosSubID.PCP40x || DispenserType == E_TintWisePosSubID.PCP41x || DispenserType == E_TintWisePosSubID.ANGEL)
                                     Statics.GalraTo.TintWiseINIIsEureka = false;
                                 else
+                                {
                                     Statics.GalraTo.TintWiseINIIsEureka = true;
+                                    Statics.GalraTo.TintWiseINIMachineType = (int)HE_MachineType.TintWiseMT3;
+                                }
                                 break;
                             }
                         case E_TintWiseDriverID.Manual:
@@ -486,7 +489,7 @@ namespace hTintwiseStarter
 
                 // The speed limits are written whenever the selected driver is not Newton; for a
                 // Newton driver they are written only once a serial number (Matricola) is set.
-                if (HasAllInformation() || SelectedDriver.POSDriverType != E_TintWiseDriverID.Newton)
+                if (HasAllInformation() || (E_TintWiseDriverID)SelectedDriver.POSDriverType != E_TintWiseDriverID.Newton)
                 {
                     double _fltMdsp = 0;
                     double _fltMcsp = 0;
@@ -549,7 +552,7 @@ namespace hTintwiseStarter
                     }
                     // Only an external driver that is not internal receives the limits directly.
                     // When no rule matched, it is sent 0 and 0.
-                    if (SelectedDriver != null && SelectedDriver.POSDriverType == E_TintWiseDriverID.External && pTwDrv != null && !pTwDrv.IsInternal)
+                    if (SelectedDriver != null && (E_TintWiseDriverID)SelectedDriver.POSDriverType == E_TintWiseDriverID.External && pTwDrv != null && !pTwDrv.IsInternal)
                     {
                         pTwDrv.SetDispenserMaximumSpeeds(_fltMdsp, _fltMcsp);
                     }

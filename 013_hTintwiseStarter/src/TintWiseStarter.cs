@@ -177,7 +177,7 @@ namespace hTintwiseStarter
                 {
                     if(_Settings.Instances[0].License.PendingRequestFileExists && _Settings.Instances[0].InternetActive)
                     {
-                        bool myReturn = _Settings.Instances[0].License.CheckOnlineLicenseStatus().Result;
+                        bool myReturn = _Settings.Instances[0].License.CheckOnlineLicenseStatus().Result.requestStatus == (int)hAMSLicense.E_RequestStatus.Accepted;
                     }
                 }
 
@@ -2590,7 +2590,7 @@ namespace hTintwiseStarter
                     bool cFreeOfProcess = false;
                     for (int i = 0; i < _Instances.Count && !cFreeOfProcess; i++)
                     {
-                        cFreeOfProcess = true;
+                        cFreeOfProcess = _Instances[i].Status == E_ProcessStatus.RIMInstance;
                     }
                     _SoftwareUpdateManager.IsProcessBusy = cFreeOfProcess;
                 }

@@ -4,11 +4,9 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using HERO_UpgradeUtilities;
 using System.Windows.Media.Animation;
-using velveVex_DRV;
 using LorleTor;
 using SelbeBex;
 using SelbeBex.Statics;
-using HERO_LicenseDLL;
 
 namespace hTintwiseStarter
 {

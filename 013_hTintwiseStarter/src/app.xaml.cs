@@ -1,7 +1,4 @@
 using velveVex;
-using HERO_Main.Manager;
-using HERO_Main.ViewModel;
-using HERO_UpgradeUtilities.Data;
 using SelbeBex.Statics;
 using System;
 using System.Diagnostics;

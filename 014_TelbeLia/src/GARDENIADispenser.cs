@@ -188,7 +188,7 @@ namespace TelbeLia
 
             set
             {
-                _Drv.DemoMode = true;
+                _Drv.DemoMode = value;
             }
         }
 

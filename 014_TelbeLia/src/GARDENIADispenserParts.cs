@@ -59,6 +59,7 @@ namespace TelbeLia
 
         /// <summary>Every threshold of the list is a GARDENIA one: a plain threshold (a default) is taken over as one.</summary>
         public override void Add(IVolumetricThresholdData item) { base.Add(ToGARDENIA(item)); }
+        public void Add(GARDENIAVolumetricThresholdData item) { base.Add(item); }
         public override void Insert(int index, IVolumetricThresholdData item) { base.Insert(index, ToGARDENIA(item)); }
 
         private static GARDENIAVolumetricThresholdData ToGARDENIA(IVolumetricThresholdData item)

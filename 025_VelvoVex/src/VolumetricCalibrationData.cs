@@ -75,6 +75,7 @@ namespace VelvoVex
         public virtual DispensingTolerance MaximumTolerance { get { return _MaximumTolerance; } set { _MaximumTolerance = value; } }
         public virtual DispensingTolerance AdviseTolerance { get { return _AdviseTolerance; } set { _AdviseTolerance = value; } }
         public virtual double VolumetricMinML { get { return _VolumetricMinML; } set { _VolumetricMinML = value; } }
+        [System.Xml.Serialization.XmlIgnore]
         public virtual IVolumetricThresholdDataList VolumetricThresholds { get { return _VolumetricThresholds; } set { _VolumetricThresholds = value; } }
         public virtual double GravimetricVolumetricSecurityPerc { get { return _GravimetricVolumetricSecurityPerc; } set { _GravimetricVolumetricSecurityPerc = value; } }
         public virtual double GravimetricAutoCalibrationThrG { get { return _GravimetricAutoCalibrationThrG; } set { _GravimetricAutoCalibrationThrG = value; } }

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using syriRo.ViewModels;
-using syriRo.Configurations;
 
 namespace syriRo.UserControls
 {

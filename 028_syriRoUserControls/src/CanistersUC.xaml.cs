@@ -7,7 +7,6 @@ using System.Windows.Data;
 
 using System.ComponentModel;
 using syriRo.ViewModels;
-using syriRo.Configurations;
 
 namespace syriRo.UserControls
 {

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using hDispenserInterfaces;
 using syriRo.Dispenser;
 using syriRo.ViewModels;
-using hStorageManagementPCL.StationManagers;
 
 namespace syriRo.UserControls
 {

@@ -43,7 +43,7 @@ namespace syriRo.UserControls {
                 if (this.DataContext != null && this.DataContext is TELREVEXDispenseFailedVM) {
                     TELREVEXDispenseFailedVM _CastedDataContext = this.DataContext as TELREVEXDispenseFailedVM;
 
-                    ucDispensedColorants = new DispensingColorantsUC() { DataContext = new TELREVEXDispensingColorantsVM(_CastedDataContext.DispenserParent) { Can = _CastedDataContext.Can } };
+                    ucDispensedColorants.DataContext = new TELREVEXDispensingColorantsVM(_CastedDataContext.DispenserParent) { Can = _CastedDataContext.Can };
 
                     _CastedDataContext.InitializationCompletedRequiredAction = () => {
                         UCsUtilities.SetFocus(this.Dispatcher, btnIgnore);

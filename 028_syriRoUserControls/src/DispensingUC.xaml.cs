@@ -45,7 +45,7 @@ namespace syriRo.UserControls {
 
                     // The parent must be an hVirtualDispenser; any other type throws here, and the
                     // error is only logged.
-                    ucDispensingColorants = new DispensingColorantsUC() { DataContext = new TELREVEXDispensingColorantsVM((hVirtualDispenser)_CastedDataContext.DispenserParent) { Can = _CastedDataContext.Can } };
+                    ucDispensingColorants.DataContext = new TELREVEXDispensingColorantsVM((hVirtualDispenser)_CastedDataContext.DispenserParent) { Can = _CastedDataContext.Can };
                 }
             }
             catch (System.Exception lException) {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using hWPFControls;
-using syriRo.Configurations;
 
 namespace syriRo.UserControls
 {

@@ -37,6 +37,7 @@ namespace syriRo.UserControls
             try
             {
                 UserControl lUC = null;
+                UCsUtilities.LoadResources();
 
                 // The view model is requested for every screen before the switch, even
                 // DisplayStatus, which binds to the driver itself.

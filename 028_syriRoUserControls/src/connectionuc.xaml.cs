@@ -6,7 +6,6 @@ using System.Management;
 using System.Windows;
 using System.Windows.Controls;
 using velveVex;
-using syriRo.Globals;
 using syriRo.ViewModels;
 
 namespace syriRo.UserControls

@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Management;
 using System.Windows.Controls;
 using velveVex;
-using syriRo.Globals;
 using syriRo.ViewModels;
 
 namespace syriRo.UserControls

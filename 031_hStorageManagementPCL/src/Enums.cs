@@ -24,9 +24,10 @@ namespace hStorageManagementPCL
         , Loading = LoadingFrom
         , NotFound = DefaultDataFileNotFound
         , LoadedWithErrors = LoadFailed
+        , RestoredDefaultData = DefaultDataFileNotFound
         , Loaded = Synchronized
         // ... and states of their own
-        , Unknown
+        , Unknown = Synchronized + 1
         , NotInitialized
         , Error
         , Sync
@@ -41,7 +42,6 @@ namespace hStorageManagementPCL
         , ConfigurationRequired
         , OnlyLocalHasTheItem
         , LoadedDefaultData
-        , RestoredDefaultData
         , _ProcessingRestoredDefaultData
         , RestoredToDefaultAfterLoadFailed
         , skipNextChange

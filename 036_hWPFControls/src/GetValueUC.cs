@@ -53,6 +53,12 @@ namespace hWPFControls
 
 		// ************************ CONSTRUCTOR
 		/// <summary>Constructor</summary>
+		static GetValueUC()
+		{
+			// The default template (Themes/Generic.xaml) shows the unit blocks.
+			DefaultStyleKeyProperty.OverrideMetadata(typeof(GetValueUC), new FrameworkPropertyMetadata(typeof(GetValueUC)));
+		}
+
 		public GetValueUC()
 		{
 			try

@@ -29,7 +29,11 @@ namespace BelvaNo
         ManualInternalDriver = 2,
         TextFileInternalDriver = 3,
         PCPEthernetDriver = 4,
-        XF100Driver = 5
+        XF100Driver = 5,
+        PCP = PCPInternalDriver,
+        NEWTON = NewtonInternalDriver,
+        MANUAL = ManualInternalDriver,
+        TEXTFILE = TextFileInternalDriver
     }
 
     /// <summary>

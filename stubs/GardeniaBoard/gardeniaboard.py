@@ -114,6 +114,8 @@ def main():
     while not (os.path.exists(dev) and os.path.exists(port)):
         time.sleep(0.02)
     fd = os.open(dev, os.O_RDWR | os.O_NOCTTY)
+    # The port's end is held open too (never read), so socat does not end when the driver closes it.
+    keep = os.open(port, os.O_RDWR | os.O_NOCTTY)
     a = termios.tcgetattr(fd)  # 9600 8E1 on the board's end
     a[2] = (a[2] & ~(termios.CSIZE | termios.PARODD | termios.CSTOPB)) | termios.CREAD | termios.CS8 | termios.PARENB
     a[4] = a[5] = termios.B9600

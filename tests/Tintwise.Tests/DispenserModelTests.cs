@@ -319,6 +319,7 @@ namespace Tintwise.Tests
             drv.SetMode(E_DispenserMode.Disconnected);
             Assert.Equal(E_PrepareCanToDispenseResult.Ok, drv.PrepareCanToDispense(can, pIgnoreCanisterLevels: true));
             Assert.Equal(E_DispensingCanStatus.AssignedToDevice, can.Status);
+            Assert.Equal(E_DispensingCanItemStatus.WaitingStart, item[0].CanItemStatus);
             commands.DispenseCan(can);
             Assert.Equal(E_DispensingCanStatus.DeviceNotReadyToStart, can.Status);
 

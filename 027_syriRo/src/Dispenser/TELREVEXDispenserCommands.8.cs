@@ -407,6 +407,20 @@ namespace syriRo.Dispenser
                             }
                         }
 
+                        // As in demo mode, a dispense the board terminated marks its can item
+                        // circuits dispensed.
+                        if (lUpSyncResult == E_DispenserOperationResult.Ok)
+                        {
+                            for (int i = 0; i < pArgs.NumberOfComponents; ++i)
+                            {
+                                IDispensingCanItemCircuit lCanItemCircuit = pArgs.CompsControlWord[i]?.RelatedDispensingCanItemCircuit;
+                                if (lCanItemCircuit != null)
+                                {
+                                    lCanItemCircuit.CanItemStatus = E_DispensingCanItemStatus.Dispensed;
+                                }
+                            }
+                        }
+
                         lCmdCw = null;
 
                         lAutomaticRequest = null;
