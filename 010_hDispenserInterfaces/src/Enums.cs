@@ -399,18 +399,15 @@ namespace hDispenserInterfaces
         // values the callers use
         Aborted,
         AspirationTimeout,
-        CanEmpty,
         Canceled,
         ClosureTimeout,
         Dispensed,
-        DispensedCompleted,
         DispensedMaxAttempts,
         DispensedOverFlow,
         DispensedUnderFlow,
         DispenserCanSensorCheck,
         DispenserCapSensorCheck,
         DispenserReady,
-        DispensingCompleted,
         DispensingError_ConnectionNotAvailable,
         DispensingError_DeviceCommunicationError,
         DispensingError_EmptySupply,
@@ -418,7 +415,6 @@ namespace hDispenserInterfaces
         DispensingError_PreviousDispenseWasNotRetired,
         DispensingError_UnknownHardwareError,
         DispensingInProgress,
-        Done,
         Error,
         ExecutingNetworkCommand,
         FastFilling,
@@ -489,7 +485,6 @@ namespace hDispenserInterfaces
         eR8OverrunSucces,
         eScaleBusy,
         eStoppedByAdjust,
-        eSuccess,
         eSwitchA,
         failedAlarmNotOut,
         failedAlarmOut,
@@ -509,7 +504,13 @@ namespace hDispenserInterfaces
         succeed,
         unknown,
         waitingCompletationCommand,
-        waitingFormulaEnd
+        waitingFormulaEnd,
+        // names the callers use for the same values
+        eSuccess = Completed,
+        CanEmpty = Completed,
+        Done = Completed,
+        DispensingCompleted = Completed,
+        DispensedCompleted = Completed
     }
 
     /// <summary>

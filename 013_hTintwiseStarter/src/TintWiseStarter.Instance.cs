@@ -57,6 +57,8 @@ namespace hTintwiseStarter
                     _TintWiseCL.ShowWaitWindowRequest += _TintWiseCL_ShowWaitWindowRequest;
                     _TintWiseCL.CancelWaitWindowRequest += _TintWiseCL_CancelWaitWindowRequest;
                     _TintWiseCL.TintWiseUIStarted += _TintWiseCL_TintWiseUIStarted;
+                    // TintWise runs in this process: its end stands for the instance's process exit (restart or exit).
+                    _TintWiseCL.Terminated += () => Instance_ProcessExited(cInstance, EventArgs.Empty);
                 }
 
                 if (_TwDrv == null)

@@ -24,6 +24,9 @@ namespace TelbeLia
       return new GARDENIAPurgeSettings((GARDENIAPurgeSettingsList)pParent);
     }
 
+    protected override IPurgeStepList GetNewStepList() { return new GARDENIAPurgeStepList(); }
+    protected override IPurgeStep GetNewStep() { return new GARDENIAPurgeStep(); }
+
     /// <summary>
     /// Casts each entry to GARDENIAPurgeStepList, which the Add and Insert overrides keep true.
     /// </summary>

@@ -73,6 +73,12 @@ namespace TelbeLia
             set { base.XmlPath = value; }
         }
 
+        public override bool Save()
+        {
+            _XmlPath = XmlPath;
+            return base.Save();
+        }
+
         [XmlIgnore]
         public int PumpBoostTimeCount { get { return PumpBoostTime.Count; } }
 
@@ -326,6 +332,12 @@ namespace TelbeLia
         {
             get { return _Parent != null && _Parent.DataPath != null ? System.IO.Path.Combine(_Parent.DataPath, "Settings") : base.XmlPath; }
             set { base.XmlPath = value; }
+        }
+
+        public override bool Save()
+        {
+            _XmlPath = XmlPath;
+            return base.Save();
         }
 
         /// <summary>Automatic agitation runs in standby only; dispensing stops it.</summary>

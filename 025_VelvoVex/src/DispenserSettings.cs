@@ -362,7 +362,7 @@ namespace VelvoVex
             try
             {
                 string file = GetXmlFullFileName();
-                if (!File.Exists(file)) return false;
+                if (!File.Exists(file)) { ValidateData(); return false; }
                 XElement x = XElement.Load(file);
                 Clear();
                 foreach (XElement le in x.Elements("PurgeStepList"))

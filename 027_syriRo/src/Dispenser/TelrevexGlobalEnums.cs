@@ -63,6 +63,7 @@ namespace syriRo.Dispenser
 
         Dispense = 1,
         Pause = 2,
+        Valid = Dispense,
     }
 
     public enum E_DispenseTestSaveType
@@ -246,6 +247,11 @@ namespace syriRo.Dispenser
         StoppedByUser = 16,
         NotDefinedError = 32,
         NotSupported = 128,
+        commandExecuted = Ok,
+        internalError = NotDefinedError,
+        commandFormatNotValid = NotSupported,
+        wrongData = NoFormula,
+        outOfTolerance = 256,
     }
 
     public enum E_SuckbackAmountType
@@ -261,6 +267,7 @@ namespace syriRo.Dispenser
 
         Yes = 1,
         No = 2,
+        yes = Yes,
     }
 
     public enum E_VolumetricCalibrationThresholdsMode

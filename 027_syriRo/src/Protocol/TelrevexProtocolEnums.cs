@@ -11,6 +11,7 @@ namespace syriRo.Protocol
         Closing = 3,
         Opened = 4,
         StoppedAtMiddlePosition = 5,
+        MiddlePosition = StoppedAtMiddlePosition,
     }
 
     public enum E_DispensingCompStatus

@@ -7,6 +7,9 @@ namespace syriRo.ViewModels
     {
         Undefined,
         FillUpAmountInserted,
-        SaveAvailable
+        SaveAvailable,
+        FillUpAll,
+        FillUpSelected,
+        Save = SaveAvailable
     }
 }

@@ -8,6 +8,10 @@ namespace syriRo.ViewModels
         Scale,
         BottleOnScale,
         DoFillUp,
-        NoFillUp
+        NoFillUp,
+        OnScale = Scale,
+        Present = BottleOnScale,
+        NotPresent = DoFillUp,
+        Disconnected = NoFillUp
     }
 }

@@ -147,6 +147,7 @@ namespace syriRo.ViewModels
         Drops,
         Volumetric,
         Gravimetric,
+        VolumetricThresholds,
     }
 
     public enum E_TELREVEXCalibrationSettingsVMResult

@@ -24,6 +24,8 @@ namespace syriRo.ViewModels
             Next,
             Retry,
             Save,
+            Forward = Next,
+            Redo = Retry,
         }
         public enum E_XFFillUpCanisterVMRefillType
         {

@@ -18,6 +18,7 @@ namespace syriRoUC
             { typeof(TELREVEXCapMaintenanceOperationVM), vm => new CapMaintenanceOperationUC(vm) },
             { typeof(TELREVEXCalibrationOptionsVM), vm => new CalibrationOptionsUC(vm) },
             { typeof(TELREVEXCalibrationProcessVM), vm => new CalibrationProcessUC(vm) },
+            { typeof(TELREVEXCalibrationSettingsVM), vm => new CalibrationSettingsUC(vm) },
             { typeof(TELREVEXCalibrationTareStepVM), vm => new CalibrationTareStepUC(vm) },
             { typeof(TELREVEXCalibrationGetWeightStepVM), vm => new CalibrationGetSteadyWeightStepUC(vm) },
             { typeof(TELREVEXCalibrationEmptyCanCheckingCanisterRefillVM), vm => new CalibrationEmptyCanCheckingCanisterRefillUC(vm) },
