@@ -144,12 +144,18 @@ namespace TelbeLia
         {
             GARDENIABoardCmdDrv drv = _Parent.BoardCmdDrv;
             ArrangePumpBoostTimeList();
-            GARDENIAWriteAccelerationRampStartStopSpeedArgs acc = new GARDENIAWriteAccelerationRampStartStopSpeedArgs();
-            acc.BoardIndex = -1;
-            acc.AccelerationRamp = AccelerationRamp;
-            acc.StartStopSpeedPerc = StartStopSpeedPerc;
-            GARDENIACmdResult r = drv.WriteGARDENIAAccelerationRampStartStopSpeed(acc);
-            if (r.eResult == E_MessageResult.Ok)
+            GARDENIACmdResult r = new GARDENIACmdResult(E_MessageResult.Ok);
+            // The ramps are GARDENIA (ModBus) registers only: their args have no USB address.
+            bool modBus = drv.SPDrv.Count > 0 && drv.SPDrv[0].CommunicationType == E_TelrevexGardeniaCommunicationType.GARDENIA_ModBus;
+            if (modBus)
+            {
+                GARDENIAWriteAccelerationRampStartStopSpeedArgs acc = new GARDENIAWriteAccelerationRampStartStopSpeedArgs();
+                acc.BoardIndex = -1;
+                acc.AccelerationRamp = AccelerationRamp;
+                acc.StartStopSpeedPerc = StartStopSpeedPerc;
+                r = drv.WriteGARDENIAAccelerationRampStartStopSpeed(acc);
+            }
+            if (modBus && r.eResult == E_MessageResult.Ok)
             {
                 GARDENIAWriteDecelerationRampDefaultBoostTimeArgs dec = new GARDENIAWriteDecelerationRampDefaultBoostTimeArgs();
                 dec.BoardIndex = -1;

@@ -9,6 +9,8 @@ namespace Tintwise.Tests
         [Fact]
         public void LoggerFromLogManagerWritesThroughLog4netToTheFile()
         {
+            // Before registration (another test may have registered a manager already).
+            velveVex.LogManager.SetPlatformSpecificLogManager(null);
             Assert.IsType<velveVex.DebugLogger>(velveVex.LogManager.GetLogger("before"));
 
             // App's part: the shipped config, its placeholder rewritten under the data path.

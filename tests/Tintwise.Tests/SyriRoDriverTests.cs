@@ -27,6 +27,9 @@ namespace Tintwise.Tests
         public const int CommandWord = 770, LogicalStatus = 453, PhysicalInputs = 457, Alarms = 467, CurrentComp = 477, PumpsData = 478,
             ElevatorPosition = 718, VolumetricData = 847;
         public int VolumetricDispenses;
+        /// <summary>A started volumetric dispense runs until the command word clears it.</summary>
+        public bool HoldDispense;
+        private bool _StartWasSet;
 
         public SyriRoBoard()
         {
@@ -64,20 +67,44 @@ namespace Tintwise.Tests
         {
             if (pAddress > CommandWord + 1 || pAddress + pCount <= CommandWord) return;
 
-            if (GetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartVolumetricDispense))
+            // A dispense starts when the start bit goes from 0 to 1; the driver clears the bit when
+            // it has seen the dispense terminated.
+            bool l_Start = GetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartVolumetricDispense);
+            bool l_Rising = l_Start && !_StartWasSet;
+            _StartWasSet = l_Start;
+            if (HoldDispense)
             {
+                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing, l_Start);
+            }
+            else if (l_Rising)
+            {
+                // The dispense runs for a moment: the pumps' counters take the steps and the
+                // dispense is flagged terminated when it ends.
                 int n = Ram[VolumetricData];
+                List<uint[]> l_Comps = new List<uint[]>();
                 for (int i = 0; i < n; i++)
                 {
                     int l_Comp = VolumetricData + 1 + 15 * i;
-                    int l_Pump = Ram[l_Comp] - 1;
-                    SetUInt(PumpsData + 10 * l_Pump, GetUInt(l_Comp + 1));
-                    SetUInt(PumpsData + 10 * l_Pump + 4, GetUInt(l_Comp + 9));
+                    l_Comps.Add(new uint[] { (uint)(Ram[l_Comp] - 1), GetUInt(l_Comp + 1), GetUInt(l_Comp + 9) });
                 }
                 Ram[CurrentComp] = (byte)n;
                 VolumetricDispenses++;
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, true);
-                SetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartVolumetricDispense, false);
+                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, false);
+                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing, true);
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    Thread.Sleep(300);
+                    lock (Sync)
+                    {
+                        foreach (uint[] l_Comp in l_Comps)
+                        {
+                            SetUInt(PumpsData + 10 * (int)l_Comp[0], l_Comp[1]);
+                            SetUInt(PumpsData + 10 * (int)l_Comp[0] + 4, l_Comp[2]);
+                        }
+                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing, false);
+                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, true);
+                    }
+                });
             }
             if (GetBit(CommandWord, (int)E_TELREVEXCmdFlags.OpenCap))
             {
@@ -114,6 +141,7 @@ namespace Tintwise.Tests
         {
             try { _Drv?.CloseConnection(); } catch { }
             foreach (SyriRoBoard board in _Boards) board.Dispose();
+            try { Directory.Delete(_DataPath, true); } catch { }
         }
 
         /// <summary>
@@ -240,6 +268,384 @@ namespace Tintwise.Tests
             Assert.True(Connect());
             Assert.NotEmpty(_Drv.Canisters);
             Assert.All(_Drv.Canisters, canister => Assert.IsType<XFCanister>(canister));
+        }
+
+        private Task<E_DispenserOperationResult> StartHeldDispense()
+        {
+            lock (_Boards[0].Sync)
+            {
+                _Boards[0].HoldDispense = true;
+                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+            }
+            TELREVEXWriteVolumetricDispenseDataArgs formula = new TELREVEXWriteVolumetricDispenseDataArgs { BoardIndex = 0, NumberOfComponents = 1 };
+            formula.CompsControlWord[0].Circuit = 1;
+            formula.CompsControlWord[0].DispenseSteps = 5000;
+            formula.CompsControlWord[0].DispenseSpeedPerc = 50;
+            Task<E_DispenserOperationResult> dispense = _Drv.CastedDispenserCommands.DispenseSingleBoardVolumetricFormulaAsync(formula);
+            Assert.True(WaitUntil(() => _Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
+            return dispense;
+        }
+
+        [Fact]
+        public void AbortStopsADispenseInProgress()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            Task<E_DispenserOperationResult> dispense = StartHeldDispense();
+
+            _Drv.Commands.Abort();
+
+            Assert.True(dispense.Wait(15000));
+            Assert.Equal(E_DispenserOperationResult.Aborted, dispense.Result);
+            Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.StartVolumetricDispense));
+        }
+
+        [Fact]
+        public void AnAlarmDuringTheDispenseBlocksIt()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            Task<E_DispenserOperationResult> dispense = StartHeldDispense();
+
+            lock (_Boards[0].Sync)
+                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CumulativeBlockingAlarms, true);
+
+            Assert.True(dispense.Wait(15000));
+            Assert.Equal(E_DispenserOperationResult.BlockedByGeneralAlarm, dispense.Result);
+        }
+
+        [Fact]
+        public void SettingsAreWrittenToTheBoardAndSavedOnEEProm()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            _Drv.CastedDispenserFeatures.CastedCapSettings.MovementTimeoutDSec = 250;
+
+            _Drv.CastedDispenserFeatures.UpdateDispenserConfiguration(true);
+
+            Assert.Equal(250, _Boards[0].Ram[199] | _Boards[0].Ram[200] << 8);
+            Assert.Contains((byte)hCommunicationProtocol.TELREVEX.E_TelrevexSTMEEPromSections.General_TELREVEX_STM_Configurations, _Boards[0].SavedSections);
+        }
+
+        [Fact]
+        public void ABoardThatStopsAnsweringIsReportedAsALostConnection()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            bool lost = false;
+            _Drv.ConnectionLostDetected += (sender, args) => { lost = true; args.TryToRestore = false; };
+
+            lock (_Boards[0].Sync) _Boards[0].MuteNextRequests = int.MaxValue;
+
+            Assert.True(WaitUntil(() => lost, 30000));
+        }
+
+        [Fact]
+        public void TheConnectionPageConnectsTheDriver()
+        {
+            MakeDriver(1);
+            TELREVEXConnectionVM vm = new TELREVEXConnectionVM(_Drv, null);
+            bool closed = false;
+            vm.CloseRequired += (sender, args) => closed = true;
+
+            Assert.True(WaitUntil(() => closed, 60000));
+            Assert.Equal(E_TELREVEXConnectingVMResult.Connected, vm.Result);
+            Assert.True(_Boards[0].RequestCount > 1);
+        }
+
+        [Fact]
+        public void AConnectionProblemOffersARetryInDemoMode()
+        {
+            MakeDriver(1);
+            _Boards[0].Dispose();
+            TELREVEXConnectionVM vm = new TELREVEXConnectionVM(_Drv, null);
+            bool closed = false;
+            vm.CloseRequired += (sender, args) => closed = true;
+
+            Assert.True(WaitUntil(() => vm.PopupViewModel is TELREVEXManageConnectionProblemsVM, 60000));
+            (vm.PopupViewModel as TELREVEXManageConnectionProblemsVM).RetryDemoModeCommand.Execute(null);
+
+            Assert.True(WaitUntil(() => closed, 60000));
+            Assert.Equal(E_TELREVEXConnectingVMResult.Connected, vm.Result);
+            Assert.True(_Drv.ConnectionSettings.IsDemoMode);
+        }
+
+        [Fact]
+        public void DispensesAPreparedCanVolumetrically()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            lock (_Boards[0].Sync)
+                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+            ICanister canister = _Drv.Canisters[0];
+            canister.Settings.Circuits.Add(_Drv.Circuits[0]);
+            _Drv.Circuits[0].ParentCanister = canister;
+            canister.Association.SetAssociation(7, "W1", "White", 1.2);
+            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
+
+            hDispensingCan can = new hDispensingCan();
+            hDispensingCanItem item = new hDispensingCanItem();
+            item.ComponentInfo.ColorantID = 7;
+            item.ComponentInfo.ColorantCode = "W1";
+            item.Amount.RequiredAmount.Ml = 2;
+            item.DispensingType = E_DispensingType.VolumetricLimitedToCan;
+            can.Add(item);
+
+            Assert.Equal(E_PrepareCanToDispenseResult.Ok, _Drv.PrepareCanToDispense(can));
+            Assert.Equal(E_PrepareCanToDispenseResult.Ok, item.CurrentPrepareCanToDispenseResult);
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            _Drv.Commands.DispenseCanAsync(can).Wait(30000);
+
+            Assert.Equal(1, _Boards[0].VolumetricDispenses);
+            Assert.True(_Boards[0].PumpDispensedSteps(0) > 0);
+            Assert.Equal(E_DispensingCanStatus.eSuccess, can.Status);
+            Assert.Equal(2, item[0].Amount.DispensedAmount.Ml, 3);
+        }
+
+        [Fact]
+        public void SetCanistersAmountSetsTheLevelOfTheAssociatedCanistersAndSavesThem()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            ICanister canister = _Drv.Canisters[0];
+            canister.Association.SetAssociation(7, "W1", "White", 1.2);
+            TELREVEXSetCanistersAmountVM vm = new TELREVEXSetCanistersAmountVM(null) { Owner = _Drv.Canisters };
+            bool closed = false;
+            vm.CloseRequired += (sender, args) => closed = true;
+
+            vm.FillAmount = 1234;
+            vm.SaveCommand.Execute(null);
+            Assert.Equal(1234, canister.LocalData.CurrentLevel, 3);
+            vm.SaveCommand.Execute(null);
+
+            Assert.True(closed);
+            Assert.False(canister.LocalData.SaveNeeded);
+        }
+
+        [Fact]
+        public void DispenserSettingsApplyWritesTheBoardAndUndoReloadsTheSavedValue()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            TELREVEXDispenserSettingsVM vm = (TELREVEXDispenserSettingsVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.AdvDispenserSettings, null);
+
+            _Drv.CastedDispenserFeatures.CastedCapSettings.MovementTimeoutDSec = 321;
+            Assert.True(vm.ApplyCommand.CanExecute(null));
+            vm.ApplyCommand.Execute(null);
+            Assert.True(WaitUntil(() => (_Boards[0].Ram[199] | _Boards[0].Ram[200] << 8) == 321));
+            Assert.False(_Drv.CastedDispenserFeatures.SaveNeeded);
+
+            bool closed = false;
+            vm.CloseRequired += (sender, args) => closed = true;
+            _Drv.CastedDispenserFeatures.CastedCapSettings.MovementTimeoutDSec = 99;
+            vm.UndoCommand.Execute(null);
+            Assert.True(closed);
+            Assert.Equal(321, _Drv.CastedDispenserFeatures.CastedCapSettings.MovementTimeoutDSec);
+        }
+
+        [Fact]
+        public void ManualCommandsStartAndStopAPumpAtItsManualSpeed()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            TELREVEXManualCommandsVM vm = (TELREVEXManualCommandsVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.ManualCommands, null);
+            vm.PumpManualSpeeds[2].SpeedRpm = 120;
+            vm.PumpManualSpeeds[2].Direction = E_TELREVEXMotorDirection.Reverse;
+
+            vm.StartPumpCommand.Execute(2);
+            Assert.True(_Boards[0].GetBit(772, 2));
+            Assert.Equal(-120, (short)(_Boards[0].Ram[775 + 4] | _Boards[0].Ram[775 + 5] << 8));
+
+            vm.StopPumpCommand.Execute(2);
+            Assert.False(_Boards[0].GetBit(772, 2));
+        }
+
+        [Fact]
+        public void AnAgitationGroupStartedFromTheCanistersPageStopsAfterItsTime()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            TELREVEXAgitationItemConfiguration group = _Drv.CastedDispenserFeatures.AgitationGroups.First();
+            TELREVEXAgitationGroupBindableItem item = new TELREVEXAgitationGroupBindableItem(_Drv, group, true) { RequiredTimerValueS = 1 };
+            int flag = group.Index + 1;
+
+            item.StartCmd.Execute(null);
+            Assert.True(_Boards[0].GetBit(11, flag));
+            Assert.True(item.BindingBool.IsWorking);
+
+            Assert.True(WaitUntil(() => !_Boards[0].GetBit(11, flag), 5000));
+            Assert.False(item.BindingBool.IsWorking);
+            item.Dispose();
+        }
+
+        [Fact]
+        public void AMaintenanceOperationIsHandedToTheHostAndRecordedAsDone()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            TELREVEXMaintenanceVM vm = (TELREVEXMaintenanceVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.Maintenance, null);
+            Assert.NotEmpty(vm.Operations);
+            TELREVEXMaintenanceOperation operation = vm.Operations[0];
+            operation.ExecutionRequired = true;
+            TELREVEXMaintenanceOperation handed = null;
+            vm.MaintenanceOperationRequired += (sender, args) => handed = args.Operation;
+
+            vm.SelectedOperation = operation;
+            vm.ExecuteOperationCommand.Execute(null);
+
+            Assert.Same(operation, handed);
+            Assert.False(operation.ExecutionRequired);
+            Assert.True((DateTime.Now - operation.LastExecutionDT).TotalMinutes < 1);
+        }
+
+        [Fact]
+        public void FillingUpACanisterAddsTheAmountToItsLevelAndSavesIt()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            ICanister canister = _Drv.Canisters[0];
+            canister.Association.SetAssociation(7, "W1", "White", 1.2);
+            canister.LocalData.CurrentLevel = 1000;
+            TELREVEXFillUpCanisterVM vm = new TELREVEXFillUpCanisterVM(null) { Owner = canister };
+
+            vm.FillAmount = 500;
+            vm.SaveCommand.Execute(null);
+            Assert.Equal(1500, canister.LocalData.CurrentLevel, 3);
+            vm.SaveCommand.Execute(null);
+
+            Assert.False(canister.LocalData.SaveNeeded);
+        }
+
+        [Fact]
+        public void ACircuitIsAssociatedWithAnotherCanisterAndSaved()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            TELREVEXCircuit circuit = (TELREVEXCircuit)_Drv.Circuits[0];
+            TELREVEXChangeCircuitAssociationVM vm = new TELREVEXChangeCircuitAssociationVM(_Drv, circuit, null);
+            bool closed = false;
+            vm.CloseRequired += (sender, args) => closed = true;
+
+            vm.CurrentAssociation = "2";
+            vm.SaveCommand.Execute(null);
+
+            Assert.True(closed);
+            Assert.Equal(2, circuit.Settings.ParentCanisterNumber);
+            Assert.False(circuit.Settings.SaveNeeded);
+        }
+
+        [Fact]
+        public void ABoardThatServesNoCircuitCannotBeSavedUntilItIsRemoved()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            TELREVEXDispenserBoardsConfigurationVM vm = new TELREVEXDispenserBoardsConfigurationVM(_Drv, null);
+            Assert.Single(vm.Boards);
+
+            vm.AddBoardCommand.Execute(null);
+            Assert.Equal(2, vm.Boards.Count);
+            Assert.False(vm.SaveEnabled);
+
+            vm.RemoveBoardCommand.Execute(null);
+            Assert.Single(vm.Boards);
+            Assert.True(vm.SaveEnabled);
+            vm.SaveCommand.Execute(null);
+            Assert.Equal(1, _Drv.CastedDispenserFeatures.NOfBoards);
+            Assert.Single(_Drv.ConnectionSettings.BoardSettings);
+        }
+
+        [Fact]
+        public void TheDispensesTestPageAsksTheHostToSaveItsResultsInTheTestFolder()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            TELREVEXDispensesTestVM vm = (TELREVEXDispensesTestVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.DispensesTest, null);
+            Assert.Equal(_Drv.Canisters.Count, vm.AvailableCanisters.Count);
+            SaveAllCanistersDispensesTestOnFilesEventArgs asked = null;
+            _Drv.SaveAllDispensesTestResultsOnFileRequired += (sender, args) => asked = args;
+
+            vm.SaveAllCommand.Execute(null);
+
+            Assert.NotNull(asked);
+            Assert.Same(vm.Results, asked.TestResults);
+            Assert.StartsWith(_Drv.DispensesTestData.FilePath, asked.TxtFilePath);
+            Assert.True(Directory.Exists(_Drv.DispensesTestData.FilePath));
+            Assert.EndsWith(".csv", asked.ExcelFilePath);
+        }
+
+        [Fact]
+        public void PurgesOneCanisterWithItsPurgeProgram()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            lock (_Boards[0].Sync)
+                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+            ICanister canister = _Drv.Canisters[0];
+            canister.Settings.Circuits.Add(_Drv.Circuits[0]);
+            _Drv.Circuits[0].ParentCanister = canister;
+            canister.Association.SetAssociation(7, "W1", "White", 1.2);
+            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
+
+            TELREVEXPurgeSettings purge = ((TELREVEXDispenserSpecificCircuitSettings)_Drv.Circuits[0].Settings.DispenserSpecificSettings).PurgeSettings;
+            purge.CreateDefaultSettings();
+            TELREVEXPurgeDispensingCan can = ((TELREVEXCircuits)_Drv.Circuits).GetCanisterPurgeDispensingCan(canister);
+            Assert.NotNull(can);
+            _Drv.PrepareCanToDispense(can);
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            _Drv.Commands.DispenseCanAsync(can).Wait(30000);
+
+            Assert.Equal(E_DispensingCanStatus.eSuccess, can.Status);
+            Assert.True(_Boards[0].VolumetricDispenses > 0);
+            Assert.True(_Boards[0].PumpDispensedSteps(0) > 0);
+        }
+
+        [Fact]
+        public void TheProductionPageDispensesACanFromPlaceToRemove()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            lock (_Boards[0].Sync)
+                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+            ICanister canister = _Drv.Canisters[0];
+            canister.Settings.Circuits.Add(_Drv.Circuits[0]);
+            _Drv.Circuits[0].ParentCanister = canister;
+            canister.Association.SetAssociation(7, "W1", "White", 1.2);
+            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
+            hDispensingCan can = new hDispensingCan();
+            hDispensingCanItem item = new hDispensingCanItem();
+            item.ComponentInfo.ColorantID = 7;
+            item.ComponentInfo.ColorantCode = "W1";
+            item.Amount.RequiredAmount.Ml = 2;
+            item.DispensingType = E_DispensingType.VolumetricLimitedToCan;
+            can.Add(item);
+            can.Info.TotalCan = 1;
+            hDispensingProduction production = new hDispensingProduction { can };
+
+            TELREVEXDispenseProductionPageHostVM host = (TELREVEXDispenseProductionPageHostVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.Production, production);
+            bool terminated = false;
+            host.Terminated += (sender, args) => terminated = true;
+            host.Start();
+            HashSet<object> done = new HashSet<object>();
+            Assert.True(WaitUntil(() =>
+            {
+                object page = host.CurrentViewModel;
+                if (page is TELREVEXPlaceCanVM place && !done.Contains(place) && place.OkCommand != null && place.OkCommand.CanExecute(null))
+                {
+                    done.Add(place);
+                    place.OkCommand.Execute(null);
+                }
+                if (page is TELREVEXDispenseCanVM dispense && dispense.CurrentViewModel is TELREVEXRemoveCanVM remove && !done.Contains(remove)
+                    && remove.ProceedCommand != null && remove.ProceedCommand.CanExecute(null))
+                {
+                    done.Add(remove);
+                    remove.ProceedCommand.Execute(null);
+                }
+                return terminated;
+            }, 60000));
+
+            Assert.Equal(1, _Boards[0].VolumetricDispenses);
+            Assert.Equal(2, item[0].Amount.DispensedAmount.Ml, 3);
         }
     }
 }

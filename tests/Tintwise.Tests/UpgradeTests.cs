@@ -259,8 +259,8 @@ namespace Tintwise.Tests
 
             Assert.Equal(E_DownloadUpdateStatus.ProcessClosingRequired, downloader.UpdateStatus);
             string installed = Path.Combine(_Work, "temp", "installed.txt");
-            WaitFor(() => File.Exists(installed), "the launcher ran the setup");
-            Assert.Equal("/SILENT", File.ReadAllText(installed));
+            // The setup may have created the file and not yet written its arguments.
+            WaitFor(() => File.Exists(installed) && File.ReadAllText(installed) == "/SILENT", "the launcher ran the setup with its arguments");
             string log = Path.Combine(_Work, "temp", "HERO_UpgradeLauncher.log");
             WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("restarted"), "the launcher started the program again");
         }
