@@ -30,11 +30,14 @@ static char *trim(char *s)
 /* Reads the whole file into lines; returns the number of lines (0 if missing). */
 static int read_lines(const char *file, char ***lines)
 {
-    char *path = unix_path(file), buf[4096];
-    FILE *f = fopen(path, "r");
+    char *path, buf[4096];
+    FILE *f;
     int n = 0, cap = 16;
-    free(path);
     *lines = malloc(cap * sizeof(char *));
+    if (!file) return 0;
+    path = unix_path(file);
+    f = fopen(path, "r");
+    free(path);
     if (!f) return 0;
     while (fgets(buf, sizeof buf, f)) {
         buf[strcspn(buf, "\r\n")] = 0;
@@ -124,7 +127,7 @@ int WritePrivateProfileStringA(const char *section, const char *key, const char 
     char **lines, *path, line[8192];
     int n, sec, end, at, out = 0;
     FILE *f;
-    if (!section) return 0;
+    if (!section || !file) return 0;
     n = read_lines(file, &lines);
     at = find(lines, n, section, key, &sec, &end);
     if (key && value) snprintf(line, sizeof line, "%s=%s", key, value);

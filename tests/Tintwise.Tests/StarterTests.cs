@@ -1,0 +1,285 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using HERO_License;
+using HERO_License.SoftwareLicenses;
+using Hero_TintWiseCL;
+using hTintwiseStarter;
+using Microsoft.Win32;
+using SelbeBex.Statics;
+using Xunit;
+
+namespace Tintwise.Tests
+{
+    /// <summary>
+    /// The starter (013) as App starts it: TintWiseStarter built with the command arguments on a
+    /// HERO_SW data folder (registry PData/PFile -> temp folders), with TintWise as the
+    /// stubs/Hero_TintWiseCL stand-in. No test reaches ExitProgram (Environment.Exit).
+    /// </summary>
+    [Collection("HERO_SW registry")]
+    public class StarterTests : IDisposable
+    {
+        private const string PathKey = @"HKEY_LOCAL_MACHINE\Software\HERO_SW\Path";
+        private readonly string _Dir = Path.Combine(Path.GetTempPath(), "twstarter" + Guid.NewGuid().ToString("N"));
+        private TintWiseStarter _Starter;
+
+        public StarterTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_Dir, "data"));
+            Directory.CreateDirectory(Path.Combine(_Dir, "bin"));
+            Registry.SetValue(PathKey, "PData", Path.Combine(_Dir, "data"));
+            Registry.SetValue(PathKey, "PFile", Path.Combine(_Dir, "bin"));
+            // App's part: the log manager the libraries get their loggers from.
+            velveVex.LogManager.SetPlatformSpecificLogManager(new log4net.InstanceLogManager());
+            // The board-check tool the starter runs from its own folder (stubs/CheckTelrevexBoards).
+            _CheckTool = Path.Combine(Application.StartupPath, "HERO_CheckTelrevexBoards.exe");
+            if (!File.Exists(_CheckTool))
+                File.Copy(Path.Combine(Path.GetDirectoryName(new Uri(typeof(StarterTests).Assembly.CodeBase).LocalPath), "HERO_CheckTelrevexBoards.exe"), _CheckTool);
+            else
+                _CheckTool = null;
+        }
+
+        private readonly string _CheckTool;
+
+        public void Dispose()
+        {
+            if (_Starter != null)
+            {
+                NotifyIcon icon = Field<NotifyIcon>("_Icon");
+                if (icon != null) { icon.Visible = false; icon.Dispose(); }
+                foreach (InstanceSettings instance in _Starter.Settings.Instances)
+                    instance.License.ResetLicense();
+            }
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\HERO_SW\Path"))
+            {
+                key.DeleteValue("PData", false);
+                key.DeleteValue("PFile", false);
+            }
+            try { Directory.Delete(_Dir, true); } catch { }
+            velveVex.LogManager.SetPlatformSpecificLogManager(null);
+            if (_CheckTool != null)
+                File.Delete(_CheckTool);
+        }
+
+        private T Field<T>(string pName)
+        {
+            return (T)typeof(TintWiseStarter).GetField(pName, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_Starter);
+        }
+
+        /// <summary>Writes StarterSettings.xml and Instances\Instance1.xml as the starter saves them.</summary>
+        private StarterSettings SaveSettings(int pSelectedDriverIndex, int pMatricola)
+        {
+            StarterSettings settings = new StarterSettings(false);
+            settings.InstancesCount = 1;
+            settings.Instances[0].SelectedDriverIndex = pSelectedDriverIndex;
+            settings.Instances[0].Matricola = pMatricola;
+            Assert.True(settings.Save());
+            return settings;
+        }
+
+        [Fact]
+        public void StartsTheTrialInstanceOnTintWiseWithTheArgumentsAndItsDriver()
+        {
+            SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
+
+            _Starter = new TintWiseStarter(new[] { "/I", "ONLYDEMO:1" });
+
+            Assert.False(_Starter._ShuttingDown);
+            InstanceSettings instance = _Starter.Settings.Instances.Single();
+            Assert.Equal(E_SoftwareLicenseType.Trial, instance.License.LicenseType);
+            Assert.IsType<PCPInternalPOSDriver>(instance.SelectedDriver);
+
+            TintWiseCL tintWise = Field<TintWiseCL>("_TintWiseCL");
+            Assert.NotNull(tintWise);
+            Assert.True(tintWise.UIStarted);
+            Assert.True(tintWise.StartInfo.ForceDemoMode);
+            Assert.True(tintWise.StartInfo.ExternalCommandsSilent == false);
+            Assert.Equal((short)POSDriverTypes.POSDrv_INTERNAL, tintWise.StartInfo.DispenserDriverType);
+        }
+
+        [Fact]
+        public void AnExpiredInstanceIsNotRun()
+        {
+            int matricola = new Random().Next(1, int.MaxValue);
+            StarterSettings settings = SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, matricola);
+            TintWisePosLicense lic = settings.Instances[0].License;
+            lic.CheckLicense();
+            Crypting crypting = new Crypting(Common.ActivationKey);
+            StoreTrialValue(lic, "TDL", crypting.EncodeInt(2));
+            StoreTrialValue(lic, "TLCD", crypting.EncodeDateTime(DateTime.Now.AddDays(-3)));
+
+            _Starter = new TintWiseStarter(new[] { "/I" });
+
+            Assert.Equal(E_SoftwareLicenseType.Expired, _Starter.Settings.Instances[0].License.LicenseType);
+            Assert.Null(Field<TintWiseCL>("_TintWiseCL"));
+        }
+
+        [Fact]
+        public void TheTrayMenuIsBuiltWhenTintWiseReportsItsUIStarted()
+        {
+            SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
+            _Starter = new TintWiseStarter(new[] { "/I" });
+            Assert.Null(Field<ContextMenu>("_Menu"));
+
+            // TintWise's language list, and its configuration naming one of them.
+            Directory.CreateDirectory(Path.Combine(_Dir, "data", "Translation"));
+            File.WriteAllText(Path.Combine(_Dir, "data", "Translation", "TintWiseLanguageCodes.txt"), "Name\tNativeName\tEnglishName\tDisplayName\tTintWiseName\r\n"
+                + "en-GB\tEnglish (UK)\tEnglish (United Kingdom)\tEnglish\tENG\r\n");
+            TintWiseCL tintWise = Field<TintWiseCL>("_TintWiseCL");
+            tintWise.Config.Language = "ENG";
+
+            tintWise.RaiseTintWiseUIStarted();
+
+            ContextMenu menu = Field<ContextMenu>("_Menu");
+            Assert.NotNull(menu);
+            Assert.Same(menu, Field<NotifyIcon>("_Icon").ContextMenu);
+            string[] items = menu.MenuItems.Cast<MenuItem>().Select(m => m.Text).ToArray();
+            Assert.Contains(_Starter.Settings.Instances[0].Description, items);
+            Assert.Contains(items, t => t.StartsWith("License"));
+            Assert.Contains(items, t => t.StartsWith("Software Update"));
+
+            // The License item opens the licence dialog with the instance's trial.
+            string[] shown = null;
+            Timer closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "frmLicense");
+                if (dialog == null) return;
+                closer.Stop();
+                shown = dialog.Controls.OfType<ListBox>().Single().Items.Cast<object>().Select(o => o.ToString()).ToArray();
+                dialog.Close();
+            };
+            closer.Start();
+            menu.MenuItems.Cast<MenuItem>().First(m => m.Text.StartsWith("License")).PerformClick();
+            closer.Dispose();
+            Assert.NotNull(shown);
+            Assert.Contains("Trial", Assert.Single(shown));
+        }
+
+        /// <summary>
+        /// A driver plug-in for the dispense test, built into HEROBinPath\Main\Plugins\TestDriver: it
+        /// records what the starter asks and reports every colorant dispensed as required.
+        /// </summary>
+        private const string TestDriverSource = @"
+using System; using System.Collections.Generic; using BelvaNo;
+public class TestDriver : CyleLia
+{
+    public List<string> Calls = new List<string>();
+    public List<int> AssociatedDispenserIndexes { get { return new List<int>(); } }
+    public short POSDriverType { get { return 3; } }
+    public string DriverName { get { return ""TestDriver""; } }
+    public bool IsInternal { get { return false; } }
+    public int DevelopedDriverIndex { get { return (int)E_POSDevelopedDrivers.PCPEthernetDriver; } }
+    public E_ReportManagementMode ReportManagement { get { return E_ReportManagementMode.External; } }
+    public E_DriverUnitMode UnitMode { get { return default(E_DriverUnitMode); } }
+    public ILoginInfo CurrentLoginAvailableOptions { get; set; }
+    public ICollection<IAvailableColorant> AvailableColorants { get; set; }
+    public ICollection<ICanister> Canisters { get { return new List<ICanister>(); } }
+    public IPOSSharedSettings POSSharedSettings { get; set; }
+    public string FirmwareVersion { get { return """"; } }
+    public bool HasAutoDiagnosticPage { get { return false; } }
+    public bool HasDispenserSettingsPage { get { return false; } }
+    public bool HasExportationISS { get { return false; } }
+    public bool HasMaintenancePage { get { return false; } }
+    public bool HasManualCommandsPage { get { return false; } }
+    public bool HasReportPage { get { return false; } }
+    public bool HasSeparatedCalibrationPage { get { return false; } }
+    public bool HasTestPage { get { return false; } }
+    public bool HasStatusPage { get { return false; } }
+    public E_ConnectionState ConnectionState { get; set; }
+    public bool CanManageExternalCommands { get { return false; } }
+    public bool IsSilent { get; set; }
+    public bool IsInvisible { get; set; }
+    public event PrintLabelRequiredEventHandler PrintLabelRequired;
+    public event EventHandler RestartApplicationNeeded;
+    public void SetDispenserMaximumSpeeds(double a, double b) { }
+    public bool Initialize() { Calls.Add(""Initialize""); return true; }
+    public bool OpenConnection(bool pDemoMode) { Calls.Add(""OpenConnection "" + pDemoMode); ConnectionState = pDemoMode ? E_ConnectionState.DEMO : E_ConnectionState.ON; return true; }
+    public bool CloseConnection() { Calls.Add(""CloseConnection""); return true; }
+    public IDispensingReport DispenseFormula(IDispensingFormula pFormula)
+    {
+        DispensedCan can = new DispensedCan() { CanNumber = 1, Result = true };
+        foreach (IRequiredFormulaComponent c in pFormula.Components)
+        {
+            Calls.Add(""Dispense "" + c.ColorantCode + "" "" + c.RequiredMl);
+            can.Colorants.Add(new DispensedFormulaComponent() { ColorantCode = c.ColorantCode, RequiredMl = c.RequiredMl, DispensedMl = c.RequiredMl });
+        }
+        DispensingReport report = new DispensingReport();
+        report.Cans.Add(can);
+        return report;
+    }
+    public void AskRestart() { RestartApplicationNeeded(this, EventArgs.Empty); }
+    public void ShowCanisters() { }
+    public bool ShowMaintenance(bool pOnlyIfNeeded) { return true; }
+    public void ShowManualCommands() { }
+    public void ShowSettings() { }
+    public void ShowSettings(int pDispenserIndex) { }
+    public void ShowDispenserTests() { }
+    public void ShowDispenserStatus(bool pHideAutomatically) { }
+    public void HideDispenserStatus() { }
+    public string GetExportationIssFileFullPath() { return """"; }
+    public void ShowReport() { }
+    public string GetExternalCommandsOutputFile(string pInputFile) { return """"; }
+    public string GetExternalCommandsOutputFile(string pInputFile, IDispensingFormula pFormula) { return """"; }
+    public string GetExternalCommandsOutputFile(string pInputFile, IDispensingFormula pFormula, ref IDispensingReport pReport) { return """"; }
+    public void ShowAutodiagnosticPage() { }
+    public void ShowCalibrationPage() { }
+    public void Dispose() { }
+}";
+
+        private void BuildTestDriverPlugin()
+        {
+            string folder = Path.Combine(_Dir, "bin", "Main", "Plugins", "TestDriver");
+            Directory.CreateDirectory(folder);
+            System.CodeDom.Compiler.CompilerParameters parameters = new System.CodeDom.Compiler.CompilerParameters(
+                new[] { "System.dll", new Uri(typeof(BelvaNo.CyleLia).Assembly.CodeBase).LocalPath }, Path.Combine(folder, "TestDriver.dll"));
+            System.CodeDom.Compiler.CompilerResults results = new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(parameters, TestDriverSource);
+            Assert.False(results.Errors.HasErrors, string.Join("\n", results.Errors.Cast<System.CodeDom.Compiler.CompilerError>().Select(e => e.ToString())));
+        }
+
+        [Fact]
+        public void ThePlugInFromThePluginsFolderIsConnectedAndADispenseRequestReachesIt()
+        {
+            BuildTestDriverPlugin();
+            SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPEthernetDriver, new Random().Next(1, int.MaxValue));
+
+            _Starter = new TintWiseStarter(new[] { "/I", "ONLYDEMO:1" });
+
+            InstanceSettings instance = _Starter.Settings.Instances[0];
+            Assert.Equal(new[] { "PCP dispenser driver rev0 (USB)", "Newton driver", "Manual driver", "Text-file driver", "TestDriver" },
+                instance.AvailableDrivers.Select(d => d.DriverName).ToArray());
+            BelvaNo.CyleLia driver = Field<BelvaNo.CyleLia>("_TwDrv");
+            Assert.Same(instance.SelectedDriver, driver);
+            Assert.Equal(BelvaNo.E_ConnectionState.DEMO, driver.ConnectionState);
+            TintWiseCL tintWise = Field<TintWiseCL>("_TintWiseCL");
+            Assert.Equal((short)3, tintWise.StartInfo.DispenserDriverType);
+
+            TWDispenseRequestArgs request = new TWDispenseRequestArgs();
+            request.pFormula = "[FORMULA]\r\nCANS=1\r\n[COMPONENTS]\r\nNUMBER=2\r\n01_CODE=W1\r\n01_ML=12.5\r\n02_CODE=R2\r\n02_ML=3\r\n";
+            tintWise.RaiseDispenseFormulaRequest(ref request);
+
+            System.Collections.Generic.List<string> calls = (System.Collections.Generic.List<string>)driver.GetType().GetField("Calls").GetValue(driver);
+            Assert.Equal(new[] { "Initialize", "OpenConnection True", "Dispense W1 12.5", "Dispense R2 3" }, calls);
+            Assert.Contains("01_CODE=W1", request.rReport);
+            Assert.Contains("01_DISPENSEDML=12.5", request.rReport);
+
+            // The driver asks for a restart: TintWise is closed, and its end starts the instance again.
+            tintWise.RaiseTintWiseUIStarted();
+            driver.GetType().GetMethod("AskRestart").Invoke(driver, null);
+            Assert.True(tintWise.Closed);
+            for (int i = 0; i < 50 && !tintWise.UIStarted; i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.True(tintWise.UIStarted);
+        }
+
+        private static void StoreTrialValue(TintWisePosLicense pLic, string pName, byte[] pEncoded)
+        {
+            string value = Common.GetStringFromByteArray(pEncoded);
+            INIFile.WriteINIValue(pLic.LicenseFileCompletePath, "Trial", pName, value);
+            Registry.SetValue(pLic.RegistryCurrentUserFullPath, "Trial_" + pName, value);
+            Registry.SetValue(pLic.RegistryLocalMachineFullPath, "Trial_" + pName, value);
+        }
+    }
+}
