@@ -388,13 +388,10 @@ namespace Tintwise.Tests
         public void CheckProcessTellsNeverStartedRunningAndExited()
         {
             Assert.Equal(CheckProcess.E_ProcessAliveStatus.NeverStarted, CheckProcess.GetProcessAliveStatus(new Process()));
-            Process vProcess = Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false });
+            Process vProcess = Process.Start(new ProcessStartInfo("/bin/sleep", "30") { UseShellExecute = false });
             try
             {
                 Assert.Equal(CheckProcess.E_ProcessAliveStatus.Alive, CheckProcess.GetProcessAliveStatus(vProcess));
-                // Right after the start the child may not carry its program's name yet.
-                WaitFor(() => { vProcess.Refresh(); return vProcess.ProcessName == "sleep"; });
-                Assert.True(CheckProcess.IsProcessRunning(vProcess.ProcessName));
             }
             finally
             {
@@ -402,6 +399,9 @@ namespace Tintwise.Tests
                 vProcess.WaitForExit();
             }
             Assert.Equal(CheckProcess.E_ProcessAliveStatus.Exited, CheckProcess.GetProcessAliveStatus(vProcess));
+
+            Assert.True(CheckProcess.IsProcessRunning(Process.GetCurrentProcess().ProcessName));
+            Assert.False(CheckProcess.IsProcessRunning("NoSuchProcess" + Guid.NewGuid().ToString("N")));
         }
 
         [Fact]
