@@ -182,7 +182,7 @@ namespace Tintwise.Tests
             }
         }
 
-        private static string NewDataPath()
+        internal static string NewDataPath()
         {
             string d = Path.Combine(Path.GetTempPath(), "gardeniadata" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(d);

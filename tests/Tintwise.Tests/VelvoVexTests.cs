@@ -8,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using TelbeLia;
 using hDispenserInterfaces;
 using VelvoVex;
 using Xunit;
@@ -178,17 +179,12 @@ namespace Tintwise.Tests
     }
 
     /// <summary>
-    /// The smallest subclass VDispenser allows (the GARDENIA driver of 014 does not build yet): it
-    /// gives the device half, dispensing a formula by taking each line's millilitres off its
-    /// canister, as a driver does after the board reports the dispense.
+    /// The smallest subclass VDispenser allows, for the canister, calibration, purge and form tests
+    /// that need no board (the dispenser jobs run through GARDENIADispenser below): it gives the
+    /// device half, dispensing a formula by taking each line's millilitres off its canister.
     /// </summary>
     class TestDispenser : VDispenser
     {
-        public int LastPort = -1;
-        public bool LastDemo;
-        public bool OpenResult = true;
-        public int Dispensed;
-
         protected override void OnInitializeClass()
         {
             base.OnInitializeClass();
@@ -208,16 +204,14 @@ namespace Tintwise.Tests
                 c.DispG = c.ReqG;
                 Canisters.GetItemFromCircuit(c.Circuit).LocalData.HaveDispensed(c.DispMl);
             }
-            Dispensed++;
             r.eResult = E_DispenseResult.Ok;
             return r;
         }
 
         public override bool OpenConnection(int pPortNumber, bool pDemoMode)
         {
-            LastPort = pPortNumber; LastDemo = pDemoMode;
-            if (OpenResult) _Mode = E_DispenserMode.StandBy;
-            return OpenResult;
+            _Mode = E_DispenserMode.StandBy;
+            return true;
         }
 
         public override bool OpenConnectionWithAutodetect(int pPortNumber, bool pDemoMode) { return OpenConnection(pPortNumber, pDemoMode); }
@@ -346,7 +340,157 @@ namespace Tintwise.Tests
             }
         }
 
-        // ---- VDispenser through a subclass ----
+        // ---- VDispenser through its GARDENIA driver, on the GARDENIA board stand-in ----
+
+        private static GARDENIADispenser Gardenia(GardeniaBoardStandIn pBoard, string pData)
+        {
+            GARDENIADispenser d = new GARDENIADispenser();
+            Assert.True(d.OpenConnection(pBoard.PortNumber, false, pData));
+            for (int i = 1; i <= 4; i++)
+            {
+                Canister c = d.Canisters.GetItemFromCircuit(i);
+                c.Settings.Capacity = 100;
+                c.Settings.MinimumLevel = 10;
+                c.Association.SetAssociation(i, "C" + i, "Colorant " + i, 1.0);
+                c.LocalData.FillUp(50);
+                c.LocalData.LastMovement = DateTime.Now;   // just purged: no purge alarm
+            }
+            d.Mode = E_DispenserMode.Dispensing;
+            d.ConfirmRequest += (s, e) => e.ConfirmResult = true;
+            return d;
+        }
+
+        private static DispensingFormula Formula(string pCode, double pG)
+        {
+            DispensingFormula f = new DispensingFormula(E_DispensingType.Volumetric);
+            f.Add(new DispensingFormulaComp { ColorantCode = pCode, ReqG = pG });
+            return f;
+        }
+
+        [Fact]
+        public void Dispenser_controls_a_formula_against_canister_levels_and_refuses_what_a_canister_cannot_serve()
+        {
+            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            {
+                GARDENIADispenser d = Gardenia(board, GardeniaTests.NewDataPath());
+                try
+                {
+                    d.Calibration.GetItemFromCircuit(2).MaximumTolerance = new DispensingTolerance(0.7, true, 0, false, 2);
+                    List<E_ControlFormulaResult> refused = new List<E_ControlFormulaResult>();
+                    d.DispensigFormulaControlFailed += (s, e) => refused.Add(e.ControlResult.eResult);
+                    List<E_StartingTerminatedDispensing> steps = new List<E_StartingTerminatedDispensing>();
+                    d.StartingTerminatedDispensing += (s, e) => steps.Add(e.Operation);
+
+                    ControlAndDispenseFormulaResult ok = d.ControlAndDispenseFormula(new ControlAndDispenseFormulaArgs(Formula("C2", 30), 1));
+                    Assert.True(ok.AllDispensed);
+                    Assert.Equal(2, ok[0][0].Circuit);
+                    Assert.Equal(0.7, ok[0][0].MaximumTolerance.Absolute);
+                    Assert.True(d.BoardCmdDrv.GetPumpSteps(0).PumpSteps(2) > 0);
+                    Assert.Equal(20, d.Canisters.GetItemFromCircuit(2).LocalData.CurrentLevel, 2);
+                    Assert.Equal(new List<E_StartingTerminatedDispensing> { E_StartingTerminatedDispensing.Starting, E_StartingTerminatedDispensing.Terminated }, steps);
+
+                    // 20 ml left over a 10 ml minimum: another 30 g can't come from that canister.
+                    ControlFormulaResult check = d.ControlFormula(Formula("C2", 30));
+                    Assert.Equal(E_ControlFormulaResult.NotAvailable, check.eResult);
+                    Assert.Equal(new List<int> { 2 }, check.CircuitsInLevelAlarm);
+                    ControlAndDispenseFormulaResult no = d.ControlAndDispenseFormula(new ControlAndDispenseFormulaArgs(Formula("C2", 30), 1));
+                    Assert.Equal(0, no.TotalDispensed);
+                    Assert.False(no.AllDispensed);
+                    Assert.Equal(new List<E_ControlFormulaResult> { E_ControlFormulaResult.NotAvailable }, refused);
+
+                    // A colorant no canister holds is a data error.
+                    Assert.Equal(E_ControlFormulaResult.DataError, d.ControlFormula(Formula("XX", 1)).eResult);
+                }
+                finally { d.CloseConnection(); }
+            }
+        }
+
+        [Fact]
+        public void Dispenser_splits_a_colorant_over_canisters_holding_it_when_one_is_not_enough()
+        {
+            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            {
+                GARDENIADispenser d = Gardenia(board, GardeniaTests.NewDataPath());
+                try
+                {
+                    d.Canisters.GetItemFromCircuit(3).Association.SetAssociation(2, "C2", "Colorant 2", 1.0);
+                    DispensingFormula f = Formula("C2", 60);
+                    ControlFormulaResult check = d.ControlFormula(f);
+                    Assert.Equal(E_ControlFormulaResult.Ok, check.eResult);
+                    Assert.True(f[0].IsMultiCanister);
+                    Assert.Equal(new[] { 30.0, 30.0 }, f[0].CanisterList.Select(c => c.ReqMl));
+                }
+                finally { d.CloseConnection(); }
+            }
+        }
+
+        [Fact]
+        public void Dispenser_queue_runs_its_elements_with_start_and_terminate_events()
+        {
+            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            {
+                GARDENIADispenser d = Gardenia(board, GardeniaTests.NewDataPath());
+                try
+                {
+                    List<string> events = new List<string>();
+                    d.DispensingQueue.ElementAdded += (s, e) => events.Add("added");
+                    d.DispensingQueueStarting += (s, e) => events.Add("queue start");
+                    d.DispensingQueueElementStarting += (s, e) => events.Add("start " + e.QueueElement.ID);
+                    d.DispensingQueueElementTerminated += (s, e) => events.Add("end " + e.QueueElement.ID + " " + e.Result.AllDispensed);
+                    d.DispensingQueueTerminated += (s, e) => events.Add("queue end");
+
+                    d.DispensingQueue.Enqueue(new ControlAndDispenseFormulaArgs(Formula("C1", 10), 1));
+                    d.DispensingQueue.Enqueue(new ControlAndDispenseFormulaArgs(Formula("C3", 5), 1));
+                    d.DispenseQueue();
+
+                    Assert.Empty(d.DispensingQueue);
+                    Assert.Equal(new[] { "added", "added", "queue start", "start 1", "end 1 True", "start 2", "end 2 True", "queue end" }, events);
+                    Assert.Equal(40, d.Canisters.GetItemFromCircuit(1).LocalData.CurrentLevel, 2);
+                    Assert.Equal(45, d.Canisters.GetItemFromCircuit(3).LocalData.CurrentLevel, 2);
+                }
+                finally { d.CloseConnection(); }
+            }
+        }
+
+        [Fact]
+        public void Dispenser_opens_its_connection_from_Connection_xml()
+        {
+            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            {
+                string data = GardeniaTests.NewDataPath();
+                VConnectionSettings saved = new VConnectionSettings(Path.Combine(data, "Connection"));
+                saved.ComPortNumber = board.PortNumber;
+                saved.CommunicationMode = E_CommunicationMode.Socket;
+                Assert.True(saved.Save());
+
+                GARDENIADispenser d = new GARDENIADispenser();
+                Assert.True(d.OpenConnectionWithSettings(data));
+                try
+                {
+                    Assert.True(d.BoardCmdDrv.IsConnected);
+                    Assert.Equal(board.PortNumber, d.ComPortNumber);
+                    Assert.False(d.DemoMode);
+                    Assert.Equal(E_MessageResult.Ok, d.BoardCmdDrv.GetStatus().eResult);
+                }
+                finally { d.CloseConnection(); }
+                // This driver has no socket link: the settings are turned to serial and saved so.
+                Assert.Equal(E_CommunicationMode.SerialPort, new VConnectionSettings(Path.Combine(data, "Connection"), "Connection.xml").CommunicationMode);
+            }
+
+            // No board on the port: a failed open asks the ConnectionFailed handlers whether to retry.
+            string none = GardeniaTests.NewDataPath();
+            VConnectionSettings nothing = new VConnectionSettings(Path.Combine(none, "Connection"));
+            nothing.ComPortNumber = 999;
+            nothing.AutodetectSerialPort = false;   // else it finds the boards of tests running beside it
+            Assert.True(nothing.Save());
+            GARDENIADispenser f = new GARDENIADispenser();
+            int asked = 0;
+            f.ConnectionFailed += (s, e) => { asked++; e.Retry = asked < 3; };
+            Assert.False(f.OpenConnectionWithSettings(none));
+            Assert.Equal(3, asked);
+        }
+
+        // ---- Canisters and calibration ----
 
         private TestDispenser Dispenser()
         {
@@ -363,106 +507,8 @@ namespace Tintwise.Tests
             }
             d.Calibration.LoadAll();
             d.SetMode(E_DispenserMode.StandBy);
-            d.ConfirmRequest += (s, e) => e.ConfirmResult = true;
             return d;
         }
-
-        private static DispensingFormula Formula(string pCode, double pG)
-        {
-            DispensingFormula f = new DispensingFormula(E_DispensingType.Volumetric);
-            f.Add(new DispensingFormulaComp { ColorantCode = pCode, ReqG = pG });
-            return f;
-        }
-
-        [Fact]
-        public void Dispenser_controls_a_formula_against_canister_levels_and_refuses_what_a_canister_cannot_serve()
-        {
-            TestDispenser d = Dispenser();
-            d.Calibration.GetItemFromCircuit(2).MaximumTolerance = new DispensingTolerance(0.7, true, 0, false, 2);
-            List<E_ControlFormulaResult> refused = new List<E_ControlFormulaResult>();
-            d.DispensigFormulaControlFailed += (s, e) => refused.Add(e.ControlResult.eResult);
-            List<E_StartingTerminatedDispensing> steps = new List<E_StartingTerminatedDispensing>();
-            d.StartingTerminatedDispensing += (s, e) => steps.Add(e.Operation);
-
-            ControlAndDispenseFormulaResult ok = d.ControlAndDispenseFormula(new ControlAndDispenseFormulaArgs(Formula("C2", 300), 1));
-            Assert.True(ok.AllDispensed);
-            Assert.Equal(2, ok[0][0].Circuit);
-            Assert.Equal(0.7, ok[0][0].MaximumTolerance.Absolute);
-            Assert.Equal(200, d.Canisters.GetItemFromCircuit(2).LocalData.CurrentLevel, 6);
-            Assert.Equal(new List<E_StartingTerminatedDispensing> { E_StartingTerminatedDispensing.Starting, E_StartingTerminatedDispensing.Terminated }, steps);
-
-            // 200 ml left over a 100 ml minimum: another 300 g can't come from that canister.
-            ControlFormulaResult check = d.ControlFormula(Formula("C2", 300));
-            Assert.Equal(E_ControlFormulaResult.NotAvailable, check.eResult);
-            Assert.Equal(new List<int> { 2 }, check.CircuitsInLevelAlarm);
-            ControlAndDispenseFormulaResult no = d.ControlAndDispenseFormula(new ControlAndDispenseFormulaArgs(Formula("C2", 300), 1));
-            Assert.Equal(0, no.TotalDispensed);
-            Assert.False(no.AllDispensed);
-            Assert.Equal(new List<E_ControlFormulaResult> { E_ControlFormulaResult.NotAvailable }, refused);
-            Assert.Equal(1, d.Dispensed);
-
-            // A colorant no canister holds is a data error.
-            Assert.Equal(E_ControlFormulaResult.DataError, d.ControlFormula(Formula("XX", 1)).eResult);
-        }
-
-        [Fact]
-        public void Dispenser_splits_a_colorant_over_canisters_holding_it_when_one_is_not_enough()
-        {
-            TestDispenser d = Dispenser();
-            d.Canisters.GetItemFromCircuit(3).Association.SetAssociation(2, "C2", "Colorant 2", 1.0);
-            DispensingFormula f = Formula("C2", 600);
-            ControlFormulaResult check = d.ControlFormula(f);
-            Assert.Equal(E_ControlFormulaResult.Ok, check.eResult);
-            Assert.True(f[0].IsMultiCanister);
-            Assert.Equal(new[] { 300.0, 300.0 }, f[0].CanisterList.Select(c => c.ReqMl));
-        }
-
-        [Fact]
-        public void Dispenser_queue_runs_its_elements_with_start_and_terminate_events()
-        {
-            TestDispenser d = Dispenser();
-            List<string> events = new List<string>();
-            d.DispensingQueue.ElementAdded += (s, e) => events.Add("added");
-            d.DispensingQueueStarting += (s, e) => events.Add("queue start");
-            d.DispensingQueueElementStarting += (s, e) => events.Add("start " + e.QueueElement.ID);
-            d.DispensingQueueElementTerminated += (s, e) => events.Add("end " + e.QueueElement.ID + " " + e.Result.AllDispensed);
-            d.DispensingQueueTerminated += (s, e) => events.Add("queue end");
-
-            d.DispensingQueue.Enqueue(new ControlAndDispenseFormulaArgs(Formula("C1", 100), 1));
-            d.DispensingQueue.Enqueue(new ControlAndDispenseFormulaArgs(Formula("C3", 50), 1));
-            d.DispenseQueue();
-
-            Assert.Empty(d.DispensingQueue);
-            Assert.Equal(2, d.Dispensed);
-            Assert.Equal(new[] { "added", "added", "queue start", "start 1", "end 1 True", "start 2", "end 2 True", "queue end" }, events);
-            Assert.Equal(E_DispenserMode.StandBy, d.Mode);
-        }
-
-        [Fact]
-        public void Dispenser_opens_its_connection_from_Connection_xml()
-        {
-            VConnectionSettings saved = new VConnectionSettings(Path.Combine(_Data, "Connection"));
-            saved.ComPortNumber = 7;
-            saved.DemoMode = true;
-            saved.CommunicationMode = E_CommunicationMode.Socket;
-            Assert.True(saved.Save());
-
-            TestDispenser d = new TestDispenser();
-            Assert.True(d.OpenConnectionWithSettings(_Data));
-            Assert.Equal(7, d.LastPort);
-            Assert.True(d.LastDemo);
-            // This driver has no socket link: the settings are turned to serial and saved so.
-            Assert.Equal(E_CommunicationMode.SerialPort, new VConnectionSettings(Path.Combine(_Data, "Connection"), "Connection.xml").CommunicationMode);
-
-            // A failed open asks the ConnectionFailed handlers whether to retry.
-            TestDispenser f = new TestDispenser { OpenResult = false };
-            int asked = 0;
-            f.ConnectionFailed += (s, e) => { asked++; e.Retry = asked < 3; };
-            Assert.False(f.OpenConnectionWithSettings(_Data));
-            Assert.Equal(3, asked);
-        }
-
-        // ---- Canisters and calibration ----
 
         [Fact]
         public void Canister_list_saves_settings_and_local_data_per_circuit_and_loads_them_back()
