@@ -12,20 +12,13 @@ namespace Tintwise.Tests
     /// <summary>GARDENIA jobs beyond GardeniaTests: purge, import of older calibration files, gravimetric dispense.</summary>
     public class GardeniaMoreTests
     {
-        private static string NewDataPath()
-        {
-            string d = Path.Combine(Path.GetTempPath(), "gardeniadata" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(d);
-            return d;
-        }
-
         [Fact]
         public void Dispenser_purges_a_canister_through_the_board()
         {
             using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
             {
                 GARDENIADispenser d = new GARDENIADispenser();
-                Assert.True(d.OpenConnection(board.PortNumber, false, NewDataPath()));
+                Assert.True(d.OpenConnection(board.PortNumber, false, GardeniaTests.NewDataPath()));
                 try
                 {
                     d.Mode = E_DispenserMode.Dispensing;
@@ -47,7 +40,7 @@ namespace Tintwise.Tests
         {
             // The older program's CAL folder: C<circuit>\Circuit.cal, Threshold<n>.CAL (text) and
             // Cal.mdb (Jet, not on this machine: threshold 2 names it and it is absent); its INI in ..\Settings.
-            string root = NewDataPath(), cal = Path.Combine(root, "CAL");
+            string root = GardeniaTests.NewDataPath(), cal = Path.Combine(root, "CAL");
             Directory.CreateDirectory(Path.Combine(cal, "C3"));
             Directory.CreateDirectory(Path.Combine(root, "Settings"));
             File.WriteAllText(Path.Combine(cal, "C3", "Circuit.cal"), "DropMl=0,05\r\nDropSteps=10\r\nAntiDropTimes=3\r\nMinMl=0.01\r\nNThresholds=3\r\n");
@@ -56,7 +49,7 @@ namespace Tintwise.Tests
             File.WriteAllText(Path.Combine(root, "Settings", "NIT_MLArchimede.INI"), "[Parameters]\r\nGravimetricDose=1\r\nGravDoseTollAbs=0,05\r\nGravDoseThreshold=2.5\r\nGravDoseSecurity=12\r\n");
 
             GARDENIADispenser d = new GARDENIADispenser();
-            Assert.True(d.OpenConnection(950, true, NewDataPath()));
+            Assert.True(d.OpenConnection(950, true, GardeniaTests.NewDataPath()));
             try
             {
                 GARDENIACalibrationData c = d.Calibration.GetItemFromCircuit(3);
@@ -84,7 +77,7 @@ namespace Tintwise.Tests
             using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
             {
                 GARDENIADispenser d = new GARDENIADispenser();
-                Assert.True(d.OpenConnection(board.PortNumber, false, NewDataPath()));
+                Assert.True(d.OpenConnection(board.PortNumber, false, GardeniaTests.NewDataPath()));
                 try
                 {
                     d.Mode = E_DispenserMode.Dispensing;
