@@ -539,7 +539,6 @@ namespace hDispenserInterfaces
         Combined,
         // values the callers use
         Amount,
-        BaseCalibration,
         GravimetricAndVolumetric,
         GravimetricLimitedToCan,
         GravimetricLimitedToScale,
@@ -553,11 +552,13 @@ namespace hDispenserInterfaces
         ScaleInZeroVariation,
         SystemConfigured,
         Unknown,
-        VolumetricLimitedToCan,
         WithoutFlushing,
         // names the callers use for the same values
         None = Undefined,
         Volume = Volumetric,
+        // the driver prepares volumetric items (and the drops calibration's dispense) as limited to the can
+        VolumetricLimitedToCan = Volumetric,
+        BaseCalibration = Volumetric,
         Weight = Gravimetric
     }
 

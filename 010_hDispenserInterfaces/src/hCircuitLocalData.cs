@@ -10,9 +10,8 @@ namespace hDispenserInterfaces
     /// Local data of a circuit (last dispense and movement, dispensed totals per day and overall),
     /// saved as L#.xml in the circuits local folder.
     /// </summary>
-    public class hCircuitLocalData : hStorableBaseItem, ICircuitLocalData
+    public class hCircuitLocalData : hCircuitStorableItem, ICircuitLocalData
     {
-        private ICircuit _Parent;
         private DateTime _LastDispenseDateTime = DateTime.MinValue;
         private DateTime _LastMovementDateTime = DateTime.MinValue;
         private E_CircuitStatus _CircuitStatus = E_CircuitStatus.Unknown;
@@ -21,8 +20,6 @@ namespace hDispenserInterfaces
         private int _DailyDispensedAmountListCapacity = 30;
 
         public hCircuitLocalData() : base() { }
-
-        public ICircuit Parent { get { return _Parent; } }
 
         public DateTime LastDispenseDateTime
         {
@@ -55,8 +52,7 @@ namespace hDispenserInterfaces
         public virtual void Initialize(ICircuit pParent)
         {
             _Parent = pParent;
-            FileName = "L" + (_Parent.Settings.Index + 1).ToString() + _FileExtension;
-            FilePath = _Parent.ParentDispenser.GetPathForSection(E_StorableItemSection.Local, E_StorableItemSectionOwner.Circuits, true);
+            SetCircuitFile("L", _Parent.Settings.Index, E_StorableItemSection.Local);
         }
 
         /// <summary>
@@ -149,11 +145,6 @@ namespace hDispenserInterfaces
                 res = false;
             }
             return res;
-        }
-
-        public virtual void Dispose()
-        {
-            _Parent = null;
         }
     }
 

@@ -8,9 +8,8 @@ namespace hDispenserInterfaces
     /// <summary>
     /// Settings of a circuit, saved as S#.xml in the circuits settings folder.
     /// </summary>
-    public class hCircuitSettings : hStorableBaseItem, ICircuitSettings
+    public class hCircuitSettings : hCircuitStorableItem, ICircuitSettings
     {
-        private ICircuit _Parent;
         private E_DispensingType _DispensingType;
         private int _Index;
         private int _BoardIndex;
@@ -20,8 +19,6 @@ namespace hDispenserInterfaces
         private IXElementSerializableItem _DispenserSpecificSettings;
 
         public hCircuitSettings() : base() { }
-
-        public ICircuit Parent { get { return _Parent; } }
 
         public E_DispensingType DispensingType
         {
@@ -85,8 +82,7 @@ namespace hDispenserInterfaces
             _DispenserSpecificSettings = GetDispenserSpecificSettingsNewInstance();
             if (_DispenserSpecificSettings != null)
                 AddChild(_DispenserSpecificSettings);
-            FileName = "S" + (_Index + 1).ToString() + _FileExtension;
-            FilePath = _Parent.ParentDispenser.GetPathForSection(E_StorableItemSection.Settings, E_StorableItemSectionOwner.Circuits, true);
+            SetCircuitFile("S", _Index, E_StorableItemSection.Settings);
         }
 
         public override XElement ToXElement()
@@ -127,11 +123,6 @@ namespace hDispenserInterfaces
                 res = false;
             }
             return res;
-        }
-
-        public virtual void Dispose()
-        {
-            _Parent = null;
         }
     }
 }

@@ -40,8 +40,11 @@ namespace hDispenserInterfaces
             get
             {
                 var res = new hAmount() { Parent = this, IsAmountByWeight = _RequiredAmount.IsAmountByWeight };
+                // Each setter converts the other unit by the specific weight: the unit of the
+                // required amount is set last, so it rules.
+                if (!res.IsAmountByWeight) res.G = System.Math.Max(0, _RequiredAmount.G - _DispensedAmount.G);
                 res.Ml = System.Math.Max(0, _RequiredAmount.Ml - _DispensedAmount.Ml);
-                res.G = System.Math.Max(0, _RequiredAmount.G - _DispensedAmount.G);
+                if (res.IsAmountByWeight) res.G = System.Math.Max(0, _RequiredAmount.G - _DispensedAmount.G);
                 return res;
             }
         }

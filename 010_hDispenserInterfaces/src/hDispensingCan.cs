@@ -108,7 +108,7 @@ namespace hDispenserInterfaces
         {
             CurrentPrepareCanToDispenseResult = E_PrepareCanToDispenseResult.Undefined;
             foreach (IDispensingCanItem item in this)
-                item.CurrentPrepareCanToDispenseResult = E_PrepareCanToDispenseResult.Undefined;
+                item.CurrentPrepareCanToDispenseResult = E_PrepareCanToDispenseResult.Ok;
         }
 
         public IEnumerable<IDispensingCanItem> GetDeviceInvolvedItems(object pDevice)

@@ -60,12 +60,15 @@ namespace hDispenserInterfaces
         }
 
         /// <summary>
-        /// The canisters of the circuits that dispense this item.
+        /// The canisters that can dispense this item: those of its colorant, as the dispenser found
+        /// them when it last prepared the item (even when none could); before that, those of its circuits.
         /// </summary>
         public virtual IEnumerable<ICanister> AvailableCanisters
         {
-            get { return this.Where(item => item.Circuit?.ParentCanister != null).Select(item => item.Circuit.ParentCanister).Distinct(); }
+            get { return _AvailableCanisters ?? this.Where(item => item.Circuit?.ParentCanister != null).Select(item => item.Circuit.ParentCanister).Distinct(); }
+            set { _AvailableCanisters = value; }
         }
+        private IEnumerable<ICanister> _AvailableCanisters;
 
         public IIsInToleranceResult IsInToleranceData
         {

@@ -249,12 +249,13 @@ namespace hDispenserInterfaces
                 myReturn = E_PrepareCanToDispenseResult.Undefined;
             }
             pCan.CurrentPrepareCanToDispenseResult = myReturn;
-            // A prepared can is handed to the device, its circuits waiting to start; DispenseCanAsync
+            // A prepared can is handed to the device, its circuits waiting to start (those already
+            // completed, by an earlier run or in tolerance from the start, stay so); DispenseCanAsync
             // dispenses only such a can.
             pCan.Status = myReturn == E_PrepareCanToDispenseResult.Ok ? E_DispensingCanStatus.AssignedToDevice : E_DispensingCanStatus.NotDispensable;
             if (myReturn == E_PrepareCanToDispenseResult.Ok)
                 foreach (IDispensingCanItem myItem in pCan)
-                    foreach (IDispensingCanItemCircuit myCircuit in myItem)
+                    foreach (IDispensingCanItemCircuit myCircuit in myItem.Where(myCircuit => myCircuit.CanItemStatus != E_DispensingCanItemStatus.Completed))
                         myCircuit.CanItemStatus = E_DispensingCanItemStatus.WaitingStart;
             return myReturn;
         }

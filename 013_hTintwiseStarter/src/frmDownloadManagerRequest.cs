@@ -15,6 +15,7 @@ namespace hTintwiseStarter
             Button cYes = new Button { Text = Program._Translater.GetString("Yes"), Dock = DockStyle.Bottom, DialogResult = DialogResult.Yes };
             cYes.Click += (s, e) => pArgs.EventArgs.Reply = HERO_UpgradeUtilities.E_UpdateRequestReply.Yes;
             Button cNo = new Button { Text = Program._Translater.GetString("No"), Dock = DockStyle.Bottom, DialogResult = DialogResult.No };
+            cNo.Click += (s, e) => pArgs.EventArgs.Reply = HERO_UpgradeUtilities.E_UpdateRequestReply.Undo;
             Controls.Add(cYes);
             Controls.Add(cNo);
         }

@@ -9,8 +9,9 @@ namespace TelbeLia
         /// <summary>The speed field of a control word has 12 bits (Speed0..Speed11).</summary>
         public const int MaxSpeed = 4095;
 
-        /// <summary>Millilitres a pump step gives before a canister is calibrated.</summary>
-        public const double DefaultVolumetricCalibration = 0.001;
+        /// <summary>Pump steps a millilitre takes before a canister is calibrated (CalculateSteps multiplies
+        /// the ml by it): the TELREVEX pumps' value, as syriRo's TELREVEXDefault has it.</summary>
+        public const double DefaultVolumetricCalibration = 576.05345776088;
 
         /// <summary>The board weighs in hundredths of a gram.</summary>
         public static int ConvertGramsToTELREVEXDeviceWeight(double pGrams)

@@ -9,15 +9,41 @@ using ZalbeTro;
 
 namespace TelbeLia
 {
+    /// <summary>A settings file of the dispenser, kept in the Settings folder under its data path.</summary>
+    [Serializable]
+    public abstract class GARDENIASettingsFile : BaseSerializableClass
+    {
+        protected GARDENIADispenser _Parent;
+
+        [XmlIgnore]
+        public GARDENIADispenser Parent
+        {
+            get { return _Parent; }
+            set { _Parent = value; }
+        }
+
+        /// <summary>The Settings folder under the dispenser's data path.</summary>
+        [XmlIgnore]
+        public override string XmlPath
+        {
+            get { return _Parent != null && _Parent.DataPath != null ? System.IO.Path.Combine(_Parent.DataPath, "Settings") : base.XmlPath; }
+            set { base.XmlPath = value; }
+        }
+
+        public override bool Save()
+        {
+            _XmlPath = XmlPath;
+            return base.Save();
+        }
+    }
+
     /// <summary>
     /// The GARDENIA machine settings: kept in Settings\GARDENIASettings.xml under the dispenser's data
     /// path and written to every board (ramps, timeouts, boost times, settings control word).
     /// </summary>
     [Serializable]
-    public class GARDENIASettings : BaseSerializableClass
+    public class GARDENIASettings : GARDENIASettingsFile
     {
-        private GARDENIADispenser _Parent;
-
         public int AccelerationRamp = 500;
         public int DecelerationRamp = 500;
         public double StartStopSpeedPerc = 10;
@@ -57,27 +83,6 @@ namespace TelbeLia
         public GARDENIASettings() { XmlFileName = "GARDENIASettings.xml"; }
 
         public GARDENIASettings(GARDENIADispenser pParent) : this() { Parent = pParent; }
-
-        [XmlIgnore]
-        public GARDENIADispenser Parent
-        {
-            get { return _Parent; }
-            set { _Parent = value; }
-        }
-
-        /// <summary>The Settings folder under the dispenser's data path.</summary>
-        [XmlIgnore]
-        public override string XmlPath
-        {
-            get { return _Parent != null && _Parent.DataPath != null ? System.IO.Path.Combine(_Parent.DataPath, "Settings") : base.XmlPath; }
-            set { base.XmlPath = value; }
-        }
-
-        public override bool Save()
-        {
-            _XmlPath = XmlPath;
-            return base.Save();
-        }
 
         [XmlIgnore]
         public int PumpBoostTimeCount { get { return PumpBoostTime.Count; } }
@@ -313,9 +318,8 @@ namespace TelbeLia
 
     /// <summary>The agitation: times on and off and the control word for each dispenser mode; saved in Settings\GARDENIAAgitation.xml.</summary>
     [Serializable]
-    public class GARDENIAAgitation : BaseSerializableClass
+    public class GARDENIAAgitation : GARDENIASettingsFile
     {
-        private GARDENIADispenser _Parent;
         private E_DispenserMode _Mode = E_DispenserMode.Standby;
 
         public int TimeOnMSec = 5000;
@@ -324,27 +328,6 @@ namespace TelbeLia
 
         public GARDENIAAgitation() { XmlFileName = "GARDENIAAgitation.xml"; }
         public GARDENIAAgitation(GARDENIADispenser pParent) : this() { Parent = pParent; }
-
-        [XmlIgnore]
-        public GARDENIADispenser Parent
-        {
-            get { return _Parent; }
-            set { _Parent = value; }
-        }
-
-        /// <summary>The Settings folder under the dispenser's data path.</summary>
-        [XmlIgnore]
-        public override string XmlPath
-        {
-            get { return _Parent != null && _Parent.DataPath != null ? System.IO.Path.Combine(_Parent.DataPath, "Settings") : base.XmlPath; }
-            set { base.XmlPath = value; }
-        }
-
-        public override bool Save()
-        {
-            _XmlPath = XmlPath;
-            return base.Save();
-        }
 
         /// <summary>Automatic agitation runs in standby only; dispensing stops it.</summary>
         public void SetControlWordFor(E_DispenserMode pMode) { _Mode = pMode; }

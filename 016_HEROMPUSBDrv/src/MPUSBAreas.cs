@@ -38,15 +38,11 @@ namespace HERO_MPUSBDrv
         public MPUSBReadAreaArgs(int pStartingAddress, int pNOfBytes) : base(pStartingAddress, pNOfBytes) { }
     }
 
-    /// <summary>
-    /// Bytes read from an area; multi-byte values are stored least significant byte first, as on
-    /// the board.
-    /// </summary>
-    public class MPUSBReadAreaResult
+    /// <summary>The bytes of an area from its starting address.</summary>
+    public abstract class MPUSBAreaBytes
     {
-        private int _StartingAddress;
-        private byte[] _ByteArray = new byte[0];
-        private bool _Successful;
+        protected int _StartingAddress;
+        protected byte[] _ByteArray = new byte[0];
 
         public int StartingAddress
         {
@@ -59,6 +55,15 @@ namespace HERO_MPUSBDrv
             get { return _ByteArray; }
             set { _ByteArray = value; }
         }
+    }
+
+    /// <summary>
+    /// Bytes read from an area; multi-byte values are stored least significant byte first, as on
+    /// the board.
+    /// </summary>
+    public class MPUSBReadAreaResult : MPUSBAreaBytes
+    {
+        private bool _Successful;
 
         public int NOfBytes
         {
@@ -83,29 +88,14 @@ namespace HERO_MPUSBDrv
     /// <summary>
     /// Bytes to write to an area; NOfBytes resizes the byte array.
     /// </summary>
-    public class MPUSBWriteAreaArgs
+    public class MPUSBWriteAreaArgs : MPUSBAreaBytes
     {
-        private int _StartingAddress;
-        private byte[] _ByteArray = new byte[0];
-
         public MPUSBWriteAreaArgs() { }
 
         public MPUSBWriteAreaArgs(int pStartingAddress, int pNOfBytes)
         {
             _StartingAddress = pStartingAddress;
             _ByteArray = new byte[pNOfBytes];
-        }
-
-        public int StartingAddress
-        {
-            get { return _StartingAddress; }
-            set { _StartingAddress = value; }
-        }
-
-        public byte[] ByteArray
-        {
-            get { return _ByteArray; }
-            set { _ByteArray = value; }
         }
 
         public int NOfBytes

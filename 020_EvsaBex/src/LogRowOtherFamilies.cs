@@ -143,29 +143,17 @@ namespace EvsaBex
     /// Registration row (written by the starter): the type column is the data type, information
     /// the source and addition the further data.
     /// </summary>
-    public class LogRowRegistrationFamily : LogRowBase
+    public class LogRowRegistrationFamily : LogRowDataFamily
     {
-        private string _DataSource = "";
-        private string _DataType = "";
         private string _DataAdditions = "";
 
         public LogRowRegistrationFamily() : base() { }
-
-        public LogRowRegistrationFamily(LogRowBase pLogRowBase) : this()
-        {
-            GetFromLogRowBase(pLogRowBase);
-        }
+        public LogRowRegistrationFamily(LogRowBase pLogRowBase) : base(pLogRowBase) { }
 
         public string DataSource
         {
-            get { return _DataSource; }
-            set { _DataSource = value; }
-        }
-
-        public string DataType
-        {
-            get { return _DataType; }
-            set { _DataType = value; }
+            get { return _DataValue; }
+            set { _DataValue = value; }
         }
 
         public string DataAdditions
@@ -177,24 +165,18 @@ namespace EvsaBex
         protected override void OnProcessingAdditionalInformation()
         {
             base.OnProcessingAdditionalInformation();
-            _DataType = _OnFileType;
-            _DataSource = _OnFileInformation;
             _DataAdditions = _OnFileAddition;
         }
 
         protected override void OnCalculatingAdditionalInformation()
         {
             base.OnCalculatingAdditionalInformation();
-            _OnFileType = _DataType;
-            _OnFileInformation = _DataSource;
             _OnFileAddition = _DataAdditions;
         }
 
         protected override void OnResettingAll()
         {
             base.OnResettingAll();
-            _DataSource = "";
-            _DataType = "";
             _DataAdditions = "";
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO.Ports;
+using System.Linq;
 using System.Net; 
 using System.Net.Sockets;
 
@@ -1744,7 +1745,8 @@ namespace VelvoVex
         /// <returns></returns>
         public static string[] GetPortNames()
         {
-            return SerialPort.GetPortNames();
+            // Mono lists /dev/tty*, while a "COMn" port name opens the file COMn of the working directory there: those count too.
+            return SerialPort.GetPortNames().Concat(System.IO.Directory.GetFiles(".", "COM*").Select(System.IO.Path.GetFileName)).ToArray();
         }
     }
 }

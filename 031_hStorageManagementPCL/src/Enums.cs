@@ -25,6 +25,7 @@ namespace hStorageManagementPCL
         , NotFound = DefaultDataFileNotFound
         , LoadedWithErrors = LoadFailed
         , RestoredDefaultData = DefaultDataFileNotFound
+        , LoadedDefaultData = DefaultDataFileNotFound
         , Loaded = Synchronized
         // ... and states of their own
         , Unknown = Synchronized + 1
@@ -41,7 +42,6 @@ namespace hStorageManagementPCL
         , ImplementationRequired
         , ConfigurationRequired
         , OnlyLocalHasTheItem
-        , LoadedDefaultData
         , _ProcessingRestoredDefaultData
         , RestoredToDefaultAfterLoadFailed
         , skipNextChange

@@ -9,8 +9,10 @@
 # Writing 1 to the start command (AECV 21) dispenses the components of the volumetric blocks
 # (AECV 9: count + control words, AECV 30: steps): the status word (AECV 8) shows AutomaticDosing,
 # the running pump's bit (AECV 1) and step counter (AECV 136 on) run, each canister's level (steps left) falls and its level bit (AECV 2) is set
-# when it runs low. stdin commands: "alarm" (DispenserInStop alarm), "reg A" (prints AECV double
-# word A), "quit".
+# when it runs low. A reverse component or a suck-back draws the paint back into the nozzle, the
+# next forward steps refill it first. stdin commands: "alarm" (DispenserInStop alarm), "reg A"
+# (prints AECV double word A), "pour FILE G" (the paint leaving the nozzles weighs G grams a step:
+# the grams poured so far are kept in FILE, which the scale stand-in follows), "quit".
 import json, os, subprocess, sys, tempfile, termios, threading, time
 
 STATUS, PUMPS, LEVELS, ACTCOMP, ACTSTEPS, PUMPSTEPS = 8, 1, 2, 6, 7, 136
@@ -36,6 +38,8 @@ class Board:
             self.reg = {int(k): v for k, v in json.load(open(eeprom)).items()}
         self.reg[242], self.reg[243] = 1, 0x0203       # hardware 1 (MSM01), firmware 2.3
         self.levels = [200000] * 16                      # steps left in each canister
+        self.back = [0] * 16                             # steps drawn back into each nozzle
+        self.pour, self.poured = None, 0.0               # [file, grams a step], grams poured
         self.lock = threading.Lock()
         self.set_dw(STATUS, 1 << B_PRESENCE24)
 
@@ -62,6 +66,7 @@ class Board:
         with self.lock:
             n = min(self.block(BLOCK_CW, 11)[0], 10)
             cws, steps = self.block(BLOCK_CW, 11)[1:], self.block(BLOCK_STEPS, 30)[:10]
+            sucks = [(v ^ 0x80000000) - 0x80000000 for v in self.block(BLOCK_STEPS, 30)[20:]]
             self.status_bit(B_AUTODOSING, True)
         for i in range(n):
             pump, done = cws[i] & 0xF, 0
@@ -80,10 +85,22 @@ class Board:
                     self.set_dw(PUMPS, 1 << pump)
                     lv = sum(1 << p for p in range(16) if self.levels[p] < LOW_LEVEL)
                     self.set_dw(LEVELS, lv)
+                    self.flow(pump, -d if cws[i] & (1 << 16) else d)
+            with self.lock:
+                self.flow(pump, -max(0, sucks[i]))
         with self.lock:
             self.set_dw(START, 0)
             self.set_dw(PUMPS, 0)
             self.status_bit(B_AUTODOSING, False)
+
+    def flow(self, pump, d):  # d steps forward (paint leaves once the nozzle is full) or back
+        refill = min(d, self.back[pump]) if d > 0 else d
+        self.back[pump] -= refill
+        if self.pour and d > refill:
+            self.poured += (d - refill) * self.pour[1]
+            with open(self.pour[0] + '.new', 'w') as f:
+                f.write('%.6f' % self.poured)
+            os.replace(self.pour[0] + '.new', self.pour[0])
 
     def answer(self, f):
         fn = f[1]
@@ -143,6 +160,9 @@ def main():
         elif cmd.startswith('reg '):
             with board.lock:
                 print(board.block(int(cmd[4:]), 1)[0], flush=True)
+        elif cmd.startswith('pour '):
+            with board.lock:
+                board.pour = [cmd.split()[1], float(cmd.split()[2])]
         elif cmd == 'quit':
             break
     socat.terminate()

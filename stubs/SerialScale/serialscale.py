@@ -6,6 +6,8 @@
 # built from the weight it holds. Commands on stdin, one a line:
 #   load G      put G grams (gross) on the scale; the reading is unsteady for 0.5 s
 #   flow G      dispensing: the weight grows by G grams a second (0 stops); unsteady meanwhile
+#   follow FILE the weight grows by what the grams in FILE (poured by the GARDENIA board stand-in)
+#               grow; unsteady for 0.5 s after each change
 #   silent / talk   stop / go on sending
 #   error N     send N error lines (no weight, or the model's error mark)
 #   droptare N  ignore the next N tare commands
@@ -54,7 +56,7 @@ def main():
     termios.tcsetattr(fd, termios.TCSANOW, a)
 
     st = {'gross': 0.0, 'tare': 0.0, 'flow': 0.0, 'settle': 0.0, 'silent': False, 'errors': 0,
-          'drop': 0, 'tares': 0, 'sir': model != 'mettler'}
+          'drop': 0, 'tares': 0, 'sir': model != 'mettler', 'follow': None, 'poured': 0.0}
     lock = threading.Lock()
 
     def commands():
@@ -65,6 +67,8 @@ def main():
                     continue
                 if c[0] == 'load':
                     st['gross'], st['settle'] = float(c[1]), time.time() + 0.5
+                elif c[0] == 'follow':
+                    st['follow'] = c[1]
                 elif c[0] == 'flow':
                     st['flow'] = float(c[1])
                 elif c[0] in ('silent', 'talk'):
@@ -92,6 +96,12 @@ def main():
             with lock:
                 now = time.time()
                 st['gross'] += st['flow'] * (now - last)
+                try:
+                    poured = float(open(st['follow']).read()) if st['follow'] else st['poured']
+                except (OSError, ValueError):
+                    poured = st['poured']
+                if poured != st['poured']:
+                    st['gross'], st['poured'], st['settle'] = st['gross'] + poured - st['poured'], poured, now + 0.5
                 last = now
                 while b'\r\n' in rx:
                     cmd, rx = rx.split(b'\r\n', 1)

@@ -254,6 +254,7 @@ namespace Tintwise.Tests
                     Assert.Equal(E_DispenseResult.Ok, r.eResult);
                     GARDENIAGetPumpStepsResult steps = d.BoardCmdDrv.GetPumpSteps(0);
                     int s3 = d.Calibration.GetItemFromCircuit(3).VolumetricThresholds.GetThresholdFromML(2.0).CalculateSteps(2.0);
+                    Assert.Equal(1152, s3);   // an uncalibrated pump: 576 steps a ml
                     Assert.Equal(s3 + d.Calibration.GetItemFromCircuit(3).SuckBackSteps, steps.PumpSteps(3));
                     Assert.True(steps.PumpSteps(5) > 0);
                     Assert.Equal(2.0, r[0].DispG, 2);

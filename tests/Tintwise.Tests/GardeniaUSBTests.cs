@@ -10,7 +10,8 @@ using Xunit;
 namespace Tintwise.Tests
 {
     /// <summary>
-    /// GARDENIADispenser on the USB stand-in (stubs/MPUSBBoard). Its board folder (MPUSB_BOARD_DIR) is
+    /// GARDENIADispenser on the USB stand-in (stubs/MPUSBBoard), and autodetect over the port list, which
+    /// counts the USB boards first. The USB board folder (MPUSB_BOARD_DIR) is
     /// process-wide, so this class joins the collection xunit gives MPUSBTests (named after that class).
     /// </summary>
     [Collection("Test collection for Tintwise.Tests.MPUSBTests")]
@@ -46,6 +47,28 @@ namespace Tintwise.Tests
                 Assert.Equal(Path.Combine(hex, "sequential V1.12.hex"), r.LatestFirmwareHexFileName);
             }
             finally { d.CloseConnection(); }
+        }
+
+        [Fact]
+        public void Dispenser_autodetects_its_board_over_the_port_list_and_keeps_the_port()
+        {
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MPUSBTests).TypeHandle);
+            string none = Path.Combine(Path.GetTempPath(), "twusb" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(none);
+            Environment.SetEnvironmentVariable("MPUSB_BOARD_DIR", none);   // no USB board attached
+            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            {
+                TelbeLia.Properties.Settings.Default.DefaultComPort = 1;   // the stored port: none there
+                GARDENIADispenser d = new GARDENIADispenser();
+                Assert.True(d.OpenConnectionWithAutodetect(false, GardeniaTests.NewDataPath()));
+                try
+                {
+                    Assert.Equal(board.PortNumber, d.ComPortNumber);
+                    Assert.Equal(E_TelrevexGardeniaBoardType.MSM01, d.BoardVersion.BoardType);
+                    Assert.Equal(board.PortNumber, TelbeLia.Properties.Settings.Default.DefaultComPort);
+                }
+                finally { d.CloseConnection(); }
+            }
         }
     }
 }

@@ -118,6 +118,24 @@ namespace Tintwise.Tests
             return scale;
         }
 
+        /// <summary>Runs pTest on a connected scale of the model, its stand-in loaded first; disconnects after.</summary>
+        private static void WithConnected(string pModel, string pLoad, Action<ScaleStandIn, VSerialScale> pTest)
+        {
+            using (ScaleStandIn standIn = new ScaleStandIn(pModel))
+            {
+                standIn.Send(pLoad);
+                VSerialScale scale = Connected(standIn, pModel);
+                try
+                {
+                    pTest(standIn, scale);
+                }
+                finally
+                {
+                    scale.Disconnect();
+                }
+            }
+        }
+
         [Theory]
         [InlineData("mettler")]
         [InlineData("radwag")]
@@ -195,145 +213,101 @@ namespace Tintwise.Tests
         [Fact]
         public void RealTareResendsUntilZeroAndFailsWhenTheScaleNeverZeroes()
         {
-            using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
+            WithConnected("mettler", "load 100", (standIn, scale) =>
             {
-                standIn.Send("load 100");
-                VSerialScale scale = Connected(standIn, "mettler");
-                try
-                {
-                    Assert.Contains("sir=1", standIn.Status());
-                    scale.DefaultSteadyMinTime = 500;
-                    scale.DefaultSteadyMinCount = 4;
-                    scale.TareReSendInterval = 700;
-                    Thread.Sleep(1000);
+                Assert.Contains("sir=1", standIn.Status());
+                scale.DefaultSteadyMinTime = 500;
+                scale.DefaultSteadyMinCount = 4;
+                scale.TareReSendInterval = 700;
+                Thread.Sleep(1000);
 
-                    standIn.Send("droptare 1");
-                    Assert.Equal(E_TareResult.Ok, scale.Tare());
-                    Assert.Equal("gross=100.00 tare=100.00 tares=2 sir=1", standIn.Status());
-                    Assert.Equal(0, scale.CurrentWeight.ScaleWeight, 2);
-                    Assert.Equal(100, scale.CurrentTotalWeight.ScaleWeight, 2);
-                    Assert.Equal(E_ScaleStatus.Ready, scale.ScaleStatus);
+                standIn.Send("droptare 1");
+                Assert.Equal(E_TareResult.Ok, scale.Tare());
+                Assert.Equal("gross=100.00 tare=100.00 tares=2 sir=1", standIn.Status());
+                Assert.Equal(0, scale.CurrentWeight.ScaleWeight, 2);
+                Assert.Equal(100, scale.CurrentTotalWeight.ScaleWeight, 2);
+                Assert.Equal(E_ScaleStatus.Ready, scale.ScaleStatus);
 
-                    standIn.Send("droptare 100");
-                    standIn.Send("load 150");
-                    scale.TareTimeOut = 2500;
-                    Assert.Equal(E_TareResult.Failed, scale.Tare());
-                    string status = standIn.Status();
-                    Assert.StartsWith("gross=150.00 tare=100.00", status);
-                    Assert.True(int.Parse(status.Split(' ')[2].Substring("tares=".Length)) >= 4, status);
-                    Assert.Equal(E_ScaleStatus.Ready, scale.ScaleStatus);
-                }
-                finally
-                {
-                    scale.Disconnect();
-                }
-            }
+                standIn.Send("droptare 100");
+                standIn.Send("load 150");
+                scale.TareTimeOut = 2500;
+                Assert.Equal(E_TareResult.Failed, scale.Tare());
+                string status = standIn.Status();
+                Assert.StartsWith("gross=150.00 tare=100.00", status);
+                Assert.True(int.Parse(status.Split(' ')[2].Substring("tares=".Length)) >= 4, status);
+                Assert.Equal(E_ScaleStatus.Ready, scale.ScaleStatus);
+            });
         }
 
         [Fact]
         public void VirtualTareIsKeptInSoftwareAndSubtractedFromLaterReadings()
         {
-            using (ScaleStandIn standIn = new ScaleStandIn("bacsa"))
+            WithConnected("bacsa", "load 250", (standIn, scale) =>
             {
-                standIn.Send("load 250");
-                VSerialScale scale = Connected(standIn, "bacsa");
-                try
-                {
-                    Assert.Equal(E_TareMode.Virtual, scale.TareMode);
-                    scale.DefaultSteadyMinTime = 500;
-                    scale.DefaultSteadyMinCount = 4;
-                    Thread.Sleep(1000);
-                    Assert.Equal(E_TareResult.Ok, scale.Tare());
-                    Assert.Equal(250, scale.CurrentTareWeight.ScaleWeight, 2);
-                    Assert.Contains("tare=0.00", standIn.Status());
+                Assert.Equal(E_TareMode.Virtual, scale.TareMode);
+                scale.DefaultSteadyMinTime = 500;
+                scale.DefaultSteadyMinCount = 4;
+                Thread.Sleep(1000);
+                Assert.Equal(E_TareResult.Ok, scale.Tare());
+                Assert.Equal(250, scale.CurrentTareWeight.ScaleWeight, 2);
+                Assert.Contains("tare=0.00", standIn.Status());
 
-                    standIn.Send("load 290");
-                    Thread.Sleep(1200);
-                    Assert.Equal(40, scale.CurrentWeight.ScaleWeight, 2);
-                    Assert.Equal(290, scale.CurrentTotalWeight.ScaleWeight, 2);
-                }
-                finally
-                {
-                    scale.Disconnect();
-                }
-            }
+                standIn.Send("load 290");
+                Thread.Sleep(1200);
+                Assert.Equal(40, scale.CurrentWeight.ScaleWeight, 2);
+                Assert.Equal(290, scale.CurrentTotalWeight.ScaleWeight, 2);
+            });
         }
 
         [Fact]
         public void SteadyWeightComesFromTheScalesFlagAndNotFromErrorLines()
         {
-            using (ScaleStandIn standIn = new ScaleStandIn("radwag"))
+            // 5 g is under the Radwag threshold, so only the scale's own steady flag counts.
+            WithConnected("radwag", "load 5", (standIn, vscale) =>
             {
-                // 5 g is under the Radwag threshold, so only the scale's own steady flag counts.
-                standIn.Send("load 5");
-                IDefaultScale scale = Connected(standIn, "radwag");
-                try
-                {
-                    ((VScale)scale).SteadyTimeOut = 1500;
-                    IGetSteadyWeightResult result = scale.GetCurrentSteadyWeight(0.01, 500, 4, 4);
-                    Assert.True(result.IsSteady);
-                    Assert.Equal(5, result.Weight, 2);
+                IDefaultScale scale = vscale;
+                vscale.SteadyTimeOut = 1500;
+                IGetSteadyWeightResult result = scale.GetCurrentSteadyWeight(0.01, 500, 4, 4);
+                Assert.True(result.IsSteady);
+                Assert.Equal(5, result.Weight, 2);
 
-                    standIn.Send("error 1000");
-                    Thread.Sleep(300);
-                    Assert.False(scale.GetCurrentSteadyWeight(0.01, 500, 4, 4).IsSteady);
-                    Assert.Equal(E_ScaleStatus.Ready, scale.ScaleStatus);
-                }
-                finally
-                {
-                    scale.Disconnect();
-                }
-            }
+                standIn.Send("error 1000");
+                Thread.Sleep(300);
+                Assert.False(scale.GetCurrentSteadyWeight(0.01, 500, 4, 4).IsSteady);
+                Assert.Equal(E_ScaleStatus.Ready, scale.ScaleStatus);
+            });
         }
 
         [Fact]
         public void SteadyWeightFromTheTimeAndCountWindowIsNotTakenWhileTheWeightMoves()
         {
-            using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
+            WithConnected("mettler", "load 50", (standIn, scale) =>
             {
-                standIn.Send("load 50");
-                VSerialScale scale = Connected(standIn, "mettler");
-                try
-                {
-                    scale.SteadyTimeOut = 1500;
-                    SteadyWeight steady = scale.GetSteadyWeight(0.01, 500, 4);
-                    Assert.True(steady.IsSteady);
-                    Assert.Equal(50, steady.ScaleWeight, 2);
+                scale.SteadyTimeOut = 1500;
+                SteadyWeight steady = scale.GetSteadyWeight(0.01, 500, 4);
+                Assert.True(steady.IsSteady);
+                Assert.Equal(50, steady.ScaleWeight, 2);
 
-                    standIn.Send("flow 5");
-                    Thread.Sleep(300);
-                    Assert.False(scale.GetSteadyWeight(0.01, 500, 4).IsSteady);
-                }
-                finally
-                {
-                    scale.Disconnect();
-                }
-            }
+                standIn.Send("flow 5");
+                Thread.Sleep(300);
+                Assert.False(scale.GetSteadyWeight(0.01, 500, 4).IsSteady);
+            });
         }
 
         [Fact]
         public void FlowRateAndSteadyFlowRateAreDetectedWhileTheWeightGrows()
         {
-            using (ScaleStandIn standIn = new ScaleStandIn("sartorius"))
+            WithConnected("sartorius", "load 10", (standIn, scale) =>
             {
-                standIn.Send("load 10");
-                VSerialScale scale = Connected(standIn, "sartorius");
-                try
-                {
-                    standIn.Send("flow 6");
-                    scale.StartDetectSteadyFlowRate(1.0);
-                    Thread.Sleep(4000);
-                    Assert.InRange(scale.CurrentScaleUnitPerMinuteFlowRate, 300, 420);
-                    Assert.InRange(scale.KgPerMinuteFlowRate, 0.3, 0.42);
-                    Assert.True(scale.DetectedSteadyFlowRate.IsCurrentlySteady);
-                    Assert.True(scale.StopDetectSteadyFlowRate());
-                    Assert.InRange(scale.DetectedSteadyFlowRate.SteadyFlowRate.LtPerMinuteFlowRate, 0.3, 0.42);
-                }
-                finally
-                {
-                    scale.Disconnect();
-                }
-            }
+                standIn.Send("flow 6");
+                scale.StartDetectSteadyFlowRate(1.0);
+                Thread.Sleep(4000);
+                Assert.InRange(scale.CurrentScaleUnitPerMinuteFlowRate, 300, 420);
+                Assert.InRange(scale.KgPerMinuteFlowRate, 0.3, 0.42);
+                Assert.True(scale.DetectedSteadyFlowRate.IsCurrentlySteady);
+                Assert.True(scale.StopDetectSteadyFlowRate());
+                Assert.InRange(scale.DetectedSteadyFlowRate.SteadyFlowRate.LtPerMinuteFlowRate, 0.3, 0.42);
+            });
         }
 
         [Fact]

@@ -116,6 +116,18 @@ namespace Tintwise.Tests
             Assert.Null(Field<TintWiseCL>("_TintWiseCL"));
         }
 
+        /// <summary>TintWise reports its UI started, with its language list and its configuration naming one of them.</summary>
+        private TintWiseCL StartTintWiseUI()
+        {
+            Directory.CreateDirectory(Path.Combine(_Dir, "data", "Translation"));
+            File.WriteAllText(Path.Combine(_Dir, "data", "Translation", "TintWiseLanguageCodes.txt"), "Name\tNativeName\tEnglishName\tDisplayName\tTintWiseName\r\n"
+                + "en-GB\tEnglish (UK)\tEnglish (United Kingdom)\tEnglish\tENG\r\n");
+            TintWiseCL tintWise = Field<TintWiseCL>("_TintWiseCL");
+            tintWise.Config.Language = "ENG";
+            tintWise.RaiseTintWiseUIStarted();
+            return tintWise;
+        }
+
         [Fact]
         public void TheTrayMenuIsBuiltWhenTintWiseReportsItsUIStarted()
         {
@@ -123,14 +135,7 @@ namespace Tintwise.Tests
             _Starter = new TintWiseStarter(new[] { "/I" });
             Assert.Null(Field<ContextMenu>("_Menu"));
 
-            // TintWise's language list, and its configuration naming one of them.
-            Directory.CreateDirectory(Path.Combine(_Dir, "data", "Translation"));
-            File.WriteAllText(Path.Combine(_Dir, "data", "Translation", "TintWiseLanguageCodes.txt"), "Name\tNativeName\tEnglishName\tDisplayName\tTintWiseName\r\n"
-                + "en-GB\tEnglish (UK)\tEnglish (United Kingdom)\tEnglish\tENG\r\n");
-            TintWiseCL tintWise = Field<TintWiseCL>("_TintWiseCL");
-            tintWise.Config.Language = "ENG";
-
-            tintWise.RaiseTintWiseUIStarted();
+            StartTintWiseUI();
 
             ContextMenu menu = Field<ContextMenu>("_Menu");
             Assert.NotNull(menu);
@@ -187,7 +192,7 @@ public class TestDriver : CyleLia
     public bool HasReportPage { get { return false; } }
     public bool HasSeparatedCalibrationPage { get { return false; } }
     public bool HasTestPage { get { return false; } }
-    public bool HasStatusPage { get { return false; } }
+    public bool HasStatusPage { get { return true; } }
     public E_ConnectionState ConnectionState { get; set; }
     public bool CanManageExternalCommands { get { return false; } }
     public bool IsSilent { get; set; }
@@ -217,7 +222,7 @@ public class TestDriver : CyleLia
     public void ShowSettings() { }
     public void ShowSettings(int pDispenserIndex) { }
     public void ShowDispenserTests() { }
-    public void ShowDispenserStatus(bool pHideAutomatically) { }
+    public void ShowDispenserStatus(bool pHideAutomatically) { Calls.Add(""ShowDispenserStatus "" + pHideAutomatically); }
     public void HideDispenserStatus() { }
     public string GetExportationIssFileFullPath() { return """"; }
     public void ShowReport() { }
@@ -243,6 +248,10 @@ public class TestDriver : CyleLia
         public void ThePlugInFromThePluginsFolderIsConnectedAndADispenseRequestReachesIt()
         {
             BuildTestDriverPlugin();
+            // The real 029/037 plug-in beside it: its class holds a WPF window, which Mono can't load, so it is skipped.
+            Directory.CreateDirectory(Path.Combine(_Dir, "bin", "Main", "Plugins", "PCPEth"));
+            File.Copy(Path.Combine(Path.GetDirectoryName(new Uri(typeof(StarterTests).Assembly.CodeBase).LocalPath), "hPCPEthDispenserRev01PosIntegrat.dll"),
+                Path.Combine(_Dir, "bin", "Main", "Plugins", "PCPEth", "hPCPEthDispenserRev01PosIntegrat.dll"));
             SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPEthernetDriver, new Random().Next(1, int.MaxValue));
 
             _Starter = new TintWiseStarter(new[] { "/I", "ONLYDEMO:1" });
@@ -272,6 +281,105 @@ public class TestDriver : CyleLia
             for (int i = 0; i < 50 && !tintWise.UIStarted; i++)
                 System.Threading.Thread.Sleep(100);
             Assert.True(tintWise.UIStarted);
+        }
+
+        [Fact]
+        public void TheStatusItemOfAnInvisibleStartShowsTheDriversStatusPage()
+        {
+            BuildTestDriverPlugin();
+            SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPEthernetDriver, new Random().Next(1, int.MaxValue));
+            _Starter = new TintWiseStarter(new[] { "/I", "ONLYDEMO:1" });
+            StartTintWiseUI();
+
+            Field<ContextMenu>("_Menu").MenuItems.Cast<MenuItem>().Single(m => m.Text == "Status...").PerformClick();
+
+            BelvaNo.CyleLia driver = Field<BelvaNo.CyleLia>("_TwDrv");
+            Assert.Equal("ShowDispenserStatus True", ((System.Collections.Generic.List<string>)driver.GetType().GetField("Calls").GetValue(driver)).Last());
+        }
+
+        [Fact]
+        public void TheStatisticsPlugInFromItsFolderUploadsOnceTheMachineIsOnline()
+        {
+            using (UpdateServerStandIn server = new UpdateServerStandIn())
+            {
+                // The statistics plug-in (stubs/RemoteStatisticsUploader) in HERODataPath\StatisticsData, its settings naming the server.
+                string folder = Path.Combine(_Dir, "data", "StatisticsData");
+                Directory.CreateDirectory(folder);
+                File.Copy(Path.Combine(Path.GetDirectoryName(new Uri(typeof(StarterTests).Assembly.CodeBase).LocalPath), "RemoteStatisticsUploader.dll"), Path.Combine(folder, "RemoteStatisticsUploader.dll"));
+                File.WriteAllText(Path.Combine(folder, "RemoteStatisticsUploader.xml"), "<Settings ServerAddress=\"" + server.Url + "stats/\"/>");
+                int matricola = new Random().Next(1, int.MaxValue);
+                SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, matricola);
+
+                _Starter = new TintWiseStarter(new[] { "/I" });
+                // CheckNet's DNS look-up fails on this machine: the test sets what it sets when online, before the upload round (5 s on).
+                _Starter.Settings.Instances[0].InternetActive = true;
+
+                string uploaded = Path.Combine(server.Folder, "stats", matricola + ".txt");
+                WaitUntil(() => File.Exists(uploaded), "statistics uploaded");
+                string[] record = File.ReadAllText(uploaded).Split(';');
+                Assert.Equal("0", record[0]);
+                Assert.Equal(matricola.ToString(), record[4]);
+            }
+        }
+
+        private static void WaitUntil(Func<bool> pCondition, string pWhat)
+        {
+            for (int i = 0; i < 300 && !pCondition(); i++)
+                System.Threading.Thread.Sleep(50);
+            Assert.True(pCondition(), pWhat);
+        }
+
+        [Fact]
+        public void OnATrialTheSoftwareUpdateIsRefusedAndTheDatabaseUpdateAsksTheUpdateServer()
+        {
+            using (UpdateServerStandIn server = new UpdateServerStandIn())
+            {
+                // The current database, with its update settings (UpdateData\Update.xml) naming the update server.
+                string db = Path.Combine(_Dir, "data", "DB");
+                Directory.CreateDirectory(Path.Combine(db, "STD", "UpdateData"));
+                File.WriteAllText(Path.Combine(db, "HDB.ini"), "[Path]\r\nCount=1\r\n");
+                File.WriteAllText(Path.Combine(db, "NIT_AVDB.ini"), "[General]\r\nSelectedIndex=1\r\n[DB1]\r\nDBName=STD\r\n");
+                File.WriteAllText(Path.Combine(db, "STD", "main.mdb"), "");
+                HERO_UpgradeUtilities.UpgradeDownloader dbUpdate = new HERO_UpgradeUtilities.UpgradeDownloader { SectionName = "DB", InfoFileName = "Info.ini" };
+                dbUpdate.XmlFullFileName = Path.Combine(db, "STD", "UpdateData", "Update.xml");
+                dbUpdate.InfoWFM.WebAddress = server.Url;
+                Assert.True(dbUpdate.Save());
+                File.WriteAllLines(Path.Combine(server.Folder, "Info.ini"), new[] { "[DB]", "Major=1", "Minor=2", "Private=3", "IsCrypted=0",
+                    "WebAddress=" + server.Url + "files/", "FileName=setup.zip", "SetupFileName=setup.exe", "IsUpdateZipped=1" });
+                StarterSettings settings = SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
+                settings.Instances[0].UpdateEnable = true;
+                settings.UpdateEnable = true;
+                Assert.True(settings.Save());
+
+                _Starter = new TintWiseStarter(new[] { "/I" });
+
+                // The database update checks the server at start and asks before downloading the version found: No drops it.
+                Form request = null;
+                WaitUntil(() => (request = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "frmDownloadManagerRequest")) != null && request.IsHandleCreated, "download asked");
+                Assert.EndsWith("DB 1.2.3", request.Controls.OfType<Label>().Single().Text);
+                request.Invoke((MethodInvoker)(() => request.Controls.OfType<Button>().Single(b => b.DialogResult == DialogResult.No).PerformClick()));
+                HERO_UpgradeUtilities.UpgradeDownloadManager dbManager = Field<System.Collections.Generic.List<HERO_UpgradeUtilities.UpgradeDownloadManager>>("_UpdateManager").Single();
+                WaitUntil(() => dbManager.Downloader.UpdateStatus == HERO_UpgradeUtilities.E_DownloadUpdateStatus.Unknown, "update dropped");
+
+                // The software update needs the licence's Update flag, which a trial lacks: no manager, the menu hides it.
+                Assert.Null(Field<HERO_UpgradeUtilities.UpgradeDownloadManager>("_SoftwareUpdateManager"));
+                TintWiseCL tintWise = StartTintWiseUI();
+                NIT_PrjLogin.NIT_Login admin = new NIT_PrjLogin.NIT_Login();
+                admin.CurrentLevel.ID = 1;
+                tintWise.RaiseLoginChanged(ref admin);
+                MenuItem[] items = Field<ContextMenu>("_Menu").MenuItems.Cast<MenuItem>().ToArray();
+                Assert.False(items.Single(m => m.Text == "Software Update").Visible);
+                Assert.True(items.Single(m => m.Text == "Database Update").Visible);
+                items.Single(m => m.Text == "Software Update").MenuItems[0].PerformClick();
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is HERO_UpgradeUtilities.frmProgress);
+                // The database one opens its progress form.
+                MenuItem checkNow = items.Single(m => m.Text == "Database Update").MenuItems[0];
+                Assert.True(checkNow.Enabled);
+                checkNow.PerformClick();
+                Form progress = Application.OpenForms.OfType<HERO_UpgradeUtilities.frmProgress>().Single();
+                Assert.Equal("DB", progress.Text);
+                progress.Close();
+            }
         }
 
         private static void StoreTrialValue(TintWisePosLicense pLic, string pName, byte[] pEncoded)

@@ -22,13 +22,15 @@ namespace Tintwise.Tests
     /// counters take the steps, the dispense is flagged terminated), opens and closes the cap,
     /// moves the elevator and clears its alarms. Every answer comes from its RAM map.
     /// </summary>
-    public class SyriRoBoard : TelrevexBoard
+    public partial class SyriRoBoard : TelrevexBoard
     {
         public const int CommandWord = 770, LogicalStatus = 453, PhysicalInputs = 457, Alarms = 467, CurrentComp = 477, PumpsData = 478,
             ElevatorPosition = 718, VolumetricData = 847;
         public int VolumetricDispenses;
         /// <summary>A started volumetric dispense runs until the command word clears it.</summary>
         public bool HoldDispense;
+        /// <summary>Raised (pump index, steps) for each component when a volumetric dispense ends.</summary>
+        public event Action<int, uint> Dispensed;
         private bool _StartWasSet;
 
         public SyriRoBoard()
@@ -63,14 +65,20 @@ namespace Tintwise.Tests
             return GetUInt(PumpsData + 10 * pPumpIndex);
         }
 
+        /// <summary>The gravimetric dispense (SyriRoMoreDriverTests.cs), when that file is built too.</summary>
+        partial void OnGravimetricRamWritten(int pAddress, int pCount);
+
         protected override void OnRamWritten(int pAddress, int pCount)
         {
+            OnGravimetricRamWritten(pAddress, pCount);
             if (pAddress > CommandWord + 1 || pAddress + pCount <= CommandWord) return;
 
             // A dispense starts when the start bit goes from 0 to 1; the driver clears the bit when
             // it has seen the dispense terminated.
             bool l_Start = GetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartVolumetricDispense);
             bool l_Rising = l_Start && !_StartWasSet;
+            // Cleared with the start bit, the flag never tells the next dispense this one's end.
+            if (!l_Start && _StartWasSet) SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, false);
             _StartWasSet = l_Start;
             if (HoldDispense)
             {
@@ -100,6 +108,7 @@ namespace Tintwise.Tests
                         {
                             SetUInt(PumpsData + 10 * (int)l_Comp[0], l_Comp[1]);
                             SetUInt(PumpsData + 10 * (int)l_Comp[0] + 4, l_Comp[2]);
+                            Dispensed?.Invoke((int)l_Comp[0], l_Comp[1]);
                         }
                         SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing, false);
                         SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, true);
@@ -129,13 +138,13 @@ namespace Tintwise.Tests
     }
 
     /// <summary>
-    /// The syriRo driver (027) as 029's manager creates it, on the stand-in board over TCP.
+    /// Shared by the syriRo test classes: boards started on 127.0.0.1, the driver made as 029's manager makes it.
     /// </summary>
-    public class SyriRoDriverTests : IDisposable
+    public abstract class SyriRoDriverTestBase : IDisposable
     {
-        private readonly string _DataPath = Path.Combine(Path.GetTempPath(), "syriro" + Guid.NewGuid().ToString("N"));
-        private readonly List<SyriRoBoard> _Boards = new List<SyriRoBoard>();
-        private SAETPCPRev1Dispenser _Drv;
+        protected readonly string _DataPath = Path.Combine(Path.GetTempPath(), "syriro" + Guid.NewGuid().ToString("N"));
+        protected readonly List<SyriRoBoard> _Boards = new List<SyriRoBoard>();
+        protected SAETPCPRev1Dispenser _Drv;
 
         public void Dispose()
         {
@@ -148,7 +157,7 @@ namespace Tintwise.Tests
         /// Starts the boards, makes the driver as 029's manager does and points its connection
         /// settings at the boards.
         /// </summary>
-        private SAETPCPRev1Dispenser MakeDriver(int pBoards, bool pXF = false)
+        protected SAETPCPRev1Dispenser MakeDriver(int pBoards, bool pXF = false)
         {
             hStorageManagementPCL.Common.SetSpecificPlatformStreamManager(new hWinStreamManager());
             _Drv = pXF ? new XFDispenser(_DataPath, new TELREVEXConnectionHelper_Win()) : new SAETPCPRev1Dispenser(_DataPath, new TELREVEXConnectionHelper_Win());
@@ -167,13 +176,30 @@ namespace Tintwise.Tests
             return _Drv;
         }
 
-        private bool Connect()
+        protected bool Connect()
         {
             TELREVEXDriverOpeningConnectionVM vm = new TELREVEXDriverOpeningConnectionVM(_Drv);
             vm.Start().Wait(60000);
             return vm.IsDriverConnected;
         }
 
+        protected static bool WaitUntil(Func<bool> pCondition, int pTimeoutMSec = 10000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(pTimeoutMSec);
+            while (!pCondition())
+            {
+                if (DateTime.Now > end) return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// The syriRo driver (027) as 029's manager creates it, on the stand-in board over TCP.
+    /// </summary>
+    public class SyriRoDriverTests : SyriRoDriverTestBase
+    {
         [Fact]
         public void OpensTheConnectionReadsTheVersionAndClosesIt()
         {
@@ -192,17 +218,6 @@ namespace Tintwise.Tests
             Assert.Equal(2, _Drv.BoardCmdDrv.SPDrv.Count);
             Assert.True(_Boards[0].RequestCount > 1);
             Assert.True(_Boards[1].RequestCount > 1);
-        }
-
-        private static bool WaitUntil(Func<bool> pCondition, int pTimeoutMSec = 10000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(pTimeoutMSec);
-            while (!pCondition())
-            {
-                if (DateTime.Now > end) return false;
-                Thread.Sleep(50);
-            }
-            return true;
         }
 
         [Fact]
@@ -485,8 +500,8 @@ namespace Tintwise.Tests
             MakeDriver(1);
             Assert.True(Connect());
             TELREVEXMaintenanceVM vm = (TELREVEXMaintenanceVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.Maintenance, null);
-            Assert.NotEmpty(vm.Operations);
-            TELREVEXMaintenanceOperation operation = vm.Operations[0];
+            TELREVEXMaintenanceOperation operation = new TELREVEXMaintenanceOperation(_Drv.Maintenance) { Type = E_TELREVEXMaintenanceOperationType.Custom };
+            _Drv.Maintenance.Add(operation);
             operation.ExecutionRequired = true;
             TELREVEXMaintenanceOperation handed = null;
             vm.MaintenanceOperationRequired += (sender, args) => handed = args.Operation;

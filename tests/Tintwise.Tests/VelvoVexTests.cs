@@ -342,22 +342,27 @@ namespace Tintwise.Tests
 
         // ---- VDispenser through its GARDENIA driver, on the GARDENIA board stand-in ----
 
-        private static GARDENIADispenser Gardenia(GardeniaBoardStandIn pBoard, string pData)
+        /// <summary>Runs pTest on a GARDENIA dispenser open on a new board stand-in, 4 canisters set; closes after.</summary>
+        private static void WithGardenia(Action<GARDENIADispenser> pTest)
         {
-            GARDENIADispenser d = new GARDENIADispenser();
-            Assert.True(d.OpenConnection(pBoard.PortNumber, false, pData));
-            for (int i = 1; i <= 4; i++)
+            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
             {
-                Canister c = d.Canisters.GetItemFromCircuit(i);
-                c.Settings.Capacity = 100;
-                c.Settings.MinimumLevel = 10;
-                c.Association.SetAssociation(i, "C" + i, "Colorant " + i, 1.0);
-                c.LocalData.FillUp(50);
-                c.LocalData.LastMovement = DateTime.Now;   // just purged: no purge alarm
+                GARDENIADispenser d = new GARDENIADispenser();
+                Assert.True(d.OpenConnection(board.PortNumber, false, GardeniaTests.NewDataPath()));
+                for (int i = 1; i <= 4; i++)
+                {
+                    Canister c = d.Canisters.GetItemFromCircuit(i);
+                    c.Settings.Capacity = 100;
+                    c.Settings.MinimumLevel = 10;
+                    c.Association.SetAssociation(i, "C" + i, "Colorant " + i, 1.0);
+                    c.LocalData.FillUp(50);
+                    c.LocalData.LastMovement = DateTime.Now;   // just purged: no purge alarm
+                }
+                d.Mode = E_DispenserMode.Dispensing;
+                d.ConfirmRequest += (s, e) => e.ConfirmResult = true;
+                try { pTest(d); }
+                finally { d.CloseConnection(); }
             }
-            d.Mode = E_DispenserMode.Dispensing;
-            d.ConfirmRequest += (s, e) => e.ConfirmResult = true;
-            return d;
         }
 
         private static DispensingFormula Formula(string pCode, double pG)
@@ -370,86 +375,71 @@ namespace Tintwise.Tests
         [Fact]
         public void Dispenser_controls_a_formula_against_canister_levels_and_refuses_what_a_canister_cannot_serve()
         {
-            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            WithGardenia(d =>
             {
-                GARDENIADispenser d = Gardenia(board, GardeniaTests.NewDataPath());
-                try
-                {
-                    d.Calibration.GetItemFromCircuit(2).MaximumTolerance = new DispensingTolerance(0.7, true, 0, false, 2);
-                    List<E_ControlFormulaResult> refused = new List<E_ControlFormulaResult>();
-                    d.DispensigFormulaControlFailed += (s, e) => refused.Add(e.ControlResult.eResult);
-                    List<E_StartingTerminatedDispensing> steps = new List<E_StartingTerminatedDispensing>();
-                    d.StartingTerminatedDispensing += (s, e) => steps.Add(e.Operation);
+                d.Calibration.GetItemFromCircuit(2).MaximumTolerance = new DispensingTolerance(0.7, true, 0, false, 2);
+                List<E_ControlFormulaResult> refused = new List<E_ControlFormulaResult>();
+                d.DispensigFormulaControlFailed += (s, e) => refused.Add(e.ControlResult.eResult);
+                List<E_StartingTerminatedDispensing> steps = new List<E_StartingTerminatedDispensing>();
+                d.StartingTerminatedDispensing += (s, e) => steps.Add(e.Operation);
 
-                    ControlAndDispenseFormulaResult ok = d.ControlAndDispenseFormula(new ControlAndDispenseFormulaArgs(Formula("C2", 30), 1));
-                    Assert.True(ok.AllDispensed);
-                    Assert.Equal(2, ok[0][0].Circuit);
-                    Assert.Equal(0.7, ok[0][0].MaximumTolerance.Absolute);
-                    Assert.True(d.BoardCmdDrv.GetPumpSteps(0).PumpSteps(2) > 0);
-                    Assert.Equal(20, d.Canisters.GetItemFromCircuit(2).LocalData.CurrentLevel, 2);
-                    Assert.Equal(new List<E_StartingTerminatedDispensing> { E_StartingTerminatedDispensing.Starting, E_StartingTerminatedDispensing.Terminated }, steps);
+                ControlAndDispenseFormulaResult ok = d.ControlAndDispenseFormula(new ControlAndDispenseFormulaArgs(Formula("C2", 30), 1));
+                Assert.True(ok.AllDispensed);
+                Assert.Equal(2, ok[0][0].Circuit);
+                Assert.Equal(0.7, ok[0][0].MaximumTolerance.Absolute);
+                Assert.True(d.BoardCmdDrv.GetPumpSteps(0).PumpSteps(2) > 0);
+                Assert.Equal(20, d.Canisters.GetItemFromCircuit(2).LocalData.CurrentLevel, 2);
+                Assert.Equal(new List<E_StartingTerminatedDispensing> { E_StartingTerminatedDispensing.Starting, E_StartingTerminatedDispensing.Terminated }, steps);
 
-                    // 20 ml left over a 10 ml minimum: another 30 g can't come from that canister.
-                    ControlFormulaResult check = d.ControlFormula(Formula("C2", 30));
-                    Assert.Equal(E_ControlFormulaResult.NotAvailable, check.eResult);
-                    Assert.Equal(new List<int> { 2 }, check.CircuitsInLevelAlarm);
-                    ControlAndDispenseFormulaResult no = d.ControlAndDispenseFormula(new ControlAndDispenseFormulaArgs(Formula("C2", 30), 1));
-                    Assert.Equal(0, no.TotalDispensed);
-                    Assert.False(no.AllDispensed);
-                    Assert.Equal(new List<E_ControlFormulaResult> { E_ControlFormulaResult.NotAvailable }, refused);
+                // 20 ml left over a 10 ml minimum: another 30 g can't come from that canister.
+                ControlFormulaResult check = d.ControlFormula(Formula("C2", 30));
+                Assert.Equal(E_ControlFormulaResult.NotAvailable, check.eResult);
+                Assert.Equal(new List<int> { 2 }, check.CircuitsInLevelAlarm);
+                ControlAndDispenseFormulaResult no = d.ControlAndDispenseFormula(new ControlAndDispenseFormulaArgs(Formula("C2", 30), 1));
+                Assert.Equal(0, no.TotalDispensed);
+                Assert.False(no.AllDispensed);
+                Assert.Equal(new List<E_ControlFormulaResult> { E_ControlFormulaResult.NotAvailable }, refused);
 
-                    // A colorant no canister holds is a data error.
-                    Assert.Equal(E_ControlFormulaResult.DataError, d.ControlFormula(Formula("XX", 1)).eResult);
-                }
-                finally { d.CloseConnection(); }
-            }
+                // A colorant no canister holds is a data error.
+                Assert.Equal(E_ControlFormulaResult.DataError, d.ControlFormula(Formula("XX", 1)).eResult);
+            });
         }
 
         [Fact]
         public void Dispenser_splits_a_colorant_over_canisters_holding_it_when_one_is_not_enough()
         {
-            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            WithGardenia(d =>
             {
-                GARDENIADispenser d = Gardenia(board, GardeniaTests.NewDataPath());
-                try
-                {
-                    d.Canisters.GetItemFromCircuit(3).Association.SetAssociation(2, "C2", "Colorant 2", 1.0);
-                    DispensingFormula f = Formula("C2", 60);
-                    ControlFormulaResult check = d.ControlFormula(f);
-                    Assert.Equal(E_ControlFormulaResult.Ok, check.eResult);
-                    Assert.True(f[0].IsMultiCanister);
-                    Assert.Equal(new[] { 30.0, 30.0 }, f[0].CanisterList.Select(c => c.ReqMl));
-                }
-                finally { d.CloseConnection(); }
-            }
+                d.Canisters.GetItemFromCircuit(3).Association.SetAssociation(2, "C2", "Colorant 2", 1.0);
+                DispensingFormula f = Formula("C2", 60);
+                ControlFormulaResult check = d.ControlFormula(f);
+                Assert.Equal(E_ControlFormulaResult.Ok, check.eResult);
+                Assert.True(f[0].IsMultiCanister);
+                Assert.Equal(new[] { 30.0, 30.0 }, f[0].CanisterList.Select(c => c.ReqMl));
+            });
         }
 
         [Fact]
         public void Dispenser_queue_runs_its_elements_with_start_and_terminate_events()
         {
-            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            WithGardenia(d =>
             {
-                GARDENIADispenser d = Gardenia(board, GardeniaTests.NewDataPath());
-                try
-                {
-                    List<string> events = new List<string>();
-                    d.DispensingQueue.ElementAdded += (s, e) => events.Add("added");
-                    d.DispensingQueueStarting += (s, e) => events.Add("queue start");
-                    d.DispensingQueueElementStarting += (s, e) => events.Add("start " + e.QueueElement.ID);
-                    d.DispensingQueueElementTerminated += (s, e) => events.Add("end " + e.QueueElement.ID + " " + e.Result.AllDispensed);
-                    d.DispensingQueueTerminated += (s, e) => events.Add("queue end");
+                List<string> events = new List<string>();
+                d.DispensingQueue.ElementAdded += (s, e) => events.Add("added");
+                d.DispensingQueueStarting += (s, e) => events.Add("queue start");
+                d.DispensingQueueElementStarting += (s, e) => events.Add("start " + e.QueueElement.ID);
+                d.DispensingQueueElementTerminated += (s, e) => events.Add("end " + e.QueueElement.ID + " " + e.Result.AllDispensed);
+                d.DispensingQueueTerminated += (s, e) => events.Add("queue end");
 
-                    d.DispensingQueue.Enqueue(new ControlAndDispenseFormulaArgs(Formula("C1", 10), 1));
-                    d.DispensingQueue.Enqueue(new ControlAndDispenseFormulaArgs(Formula("C3", 5), 1));
-                    d.DispenseQueue();
+                d.DispensingQueue.Enqueue(new ControlAndDispenseFormulaArgs(Formula("C1", 10), 1));
+                d.DispensingQueue.Enqueue(new ControlAndDispenseFormulaArgs(Formula("C3", 5), 1));
+                d.DispenseQueue();
 
-                    Assert.Empty(d.DispensingQueue);
-                    Assert.Equal(new[] { "added", "added", "queue start", "start 1", "end 1 True", "start 2", "end 2 True", "queue end" }, events);
-                    Assert.Equal(40, d.Canisters.GetItemFromCircuit(1).LocalData.CurrentLevel, 2);
-                    Assert.Equal(45, d.Canisters.GetItemFromCircuit(3).LocalData.CurrentLevel, 2);
-                }
-                finally { d.CloseConnection(); }
-            }
+                Assert.Empty(d.DispensingQueue);
+                Assert.Equal(new[] { "added", "added", "queue start", "start 1", "end 1 True", "start 2", "end 2 True", "queue end" }, events);
+                Assert.Equal(40, d.Canisters.GetItemFromCircuit(1).LocalData.CurrentLevel, 2);
+                Assert.Equal(45, d.Canisters.GetItemFromCircuit(3).LocalData.CurrentLevel, 2);
+            });
         }
 
         [Fact]

@@ -1958,6 +1958,7 @@ namespace syriRo.Dispenser
                     {
                         //For isFake is handled the selection of an equals canister by selection from default combination
                         IEnumerable<ICanister> myCanisters = Canisters.GetCanistersByColorant(pCanItem.ComponentInfo);
+                        if (pCanItem is hDispensingCanItem) ((hDispensingCanItem)pCanItem).AvailableCanisters = myCanisters;
 
                         if (myCanisters != null && myCanisters.Count() > 0)
                         {
@@ -2191,12 +2192,16 @@ namespace syriRo.Dispenser
             {
                 if (!(pCanItem is TELREVEXPurgeDispensingCanItem))
                 {
-                    List<IDispensingCanItemCircuit> myUsedCanItemsCircuit = pCanItem.Where(item => item.CanItemStatus == E_DispensingCanItemStatus.NoEmpty || item.CanItemStatus == E_DispensingCanItemStatus.Empty).ToList();
+                    // The circuits of an earlier prepare that did not end done (never dispensed, or
+                    // interrupted) give way to the new one, their canister reservations released;
+                    // the item keeps what they dispensed.
+                    List<IDispensingCanItemCircuit> myUsedCanItemsCircuit = pCanItem.Where(item => item.CanItemStatus != E_DispensingCanItemStatus.Completed).ToList();
 
                     if (myUsedCanItemsCircuit != null)
                     {
                         foreach (IDispensingCanItemCircuit myCanItemCircuit in myUsedCanItemsCircuit)
                         {
+                            myCanItemCircuit.CommitCanisterReservation();
                             pCanItem.Remove(myCanItemCircuit);
                         }
                     }

@@ -362,15 +362,16 @@ namespace syriRo.Dispenser
         /// <param name="pCurrentResult">Previous result of the operation.</param>
         private async Task PerformSuckbackIfNeeded(object pArgs, E_DispenserOperationResult pCurrentResult)
         {
-            var myBoardFormula = (TELREVEXWriteVolumetricDispenseDataArgs)pArgs;
+            // The volumetric formula or the gravimetric item: DoSuckBackAsync takes either.
+            int myBoardIndex = pArgs is TELREVEXGravimetricDispensingItem ? ((TELREVEXGravimetricDispensingItem)pArgs).BoardIndex : ((TELREVEXWriteVolumetricDispenseDataArgs)pArgs).BoardIndex;
 
             // BoardSettings is indexed by BoardIndex, so the board index must be a valid position
             // in that list.
-            if (_Parent.CastedDispenserFeatures.BoardSettings[myBoardFormula.BoardIndex].HasSuckback)
+            if (_Parent.CastedDispenserFeatures.BoardSettings[myBoardIndex].HasSuckback)
             {
                 if (pCurrentResult == E_DispenserOperationResult.Ok)
                 {
-                    await DoSuckBackAsync(myBoardFormula, pCurrentResult);
+                    await DoSuckBackAsync(pArgs, pCurrentResult);
                 }
             }
         }

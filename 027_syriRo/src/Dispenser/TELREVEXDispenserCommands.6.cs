@@ -108,6 +108,16 @@ namespace syriRo.Dispenser
                         }
                     }
 
+                    // Each item has dispensed what it had plus what its circuits dispensed in this run
+                    // (in grams when they have them: weighed, or converted by the specific weight).
+                    foreach (IGrouping<IDispensingCanItem, IDispensingCanItemCircuit> myItemCircuits in myToDispenseList.Where(myItem => myItem.Parent != null && !myItem.IsRecirculation).GroupBy(myItem => myItem.Parent))
+                    {
+                        IAmount myDispensed = myItemCircuits.Key.Amount.DispensedAmount;
+                        double myG = myItemCircuits.Sum(myItem => myItem.Amount.DispensedAmount.G);
+                        if (myG > 0) myDispensed.G += myG;
+                        else myDispensed.Ml += myItemCircuits.Sum(myItem => myItem.Amount.DispensedAmount.Ml);
+                    }
+
                     // Folding with Max picks the highest enum value, so the worst item status is
                     // taken to be the largest member; reordering E_DispensingCanItemStatus changes
                     // which outcome wins and so the can status.
@@ -142,7 +152,8 @@ namespace syriRo.Dispenser
                             }
                             break;
                         case E_DispensingCanItemStatus.eSuccess:
-                            pCan.Status = E_DispensingCanStatus.eSuccess;
+                            // An item cut short at its canister's refill point (XF) still waits for the rest.
+                            pCan.Status = pCan.Any(item => item.RefillAfterNextDispenseNeeded) ? E_DispensingCanStatus.RefillAfterDispenseNeeded : E_DispensingCanStatus.eSuccess;
                             break;
                         case E_DispensingCanItemStatus.eScaleBusy:
                             pCan.Status = E_DispensingCanStatus.eScaleBusy;

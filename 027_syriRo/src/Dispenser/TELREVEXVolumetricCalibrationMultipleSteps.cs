@@ -43,7 +43,7 @@ namespace syriRo.Dispenser
                 {
                     if (orderedChilds.ElementAt(i).ThresholdMl > pRequiredMl)
                     {
-                        result = this.Childs[i].RequiredDispensesNumber;
+                        result = orderedChilds[i].RequiredDispensesNumber;
                         findDone = true;
                     }
                 }                

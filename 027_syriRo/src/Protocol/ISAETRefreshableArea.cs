@@ -346,8 +346,9 @@ namespace syriRo.Protocol
         {
             try
             {
-                // Not locked, so a concurrent Add or Remove can break the enumeration.
-                return (this.FirstOrDefault(item => item.IsRefreshNeeded(pLastSynch)) != null);
+                // Locked like Add and Remove: the timer reads the list while a dispense adds or removes its request.
+                lock (_LockAutomaticRefreshList)
+                    return (this.FirstOrDefault(item => item.IsRefreshNeeded(pLastSynch)) != null);
             }
             catch (Exception ex)
             {                

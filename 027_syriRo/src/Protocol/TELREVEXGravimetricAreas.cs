@@ -86,14 +86,16 @@ namespace syriRo.Protocol
         ///  26-29 stop ramp weight, 30-33 start drops weight, 34-37 tolerated weight,
         ///  38-39 drops speed rpm, 40-43 drops steps, 44-45 wait after drops dsec,
         ///  46-47 min time to change dispense step dsec, 48-51 stable threshold weight.
+        ///  The board's gravimetric area starts here (TELREVEXDefault.GravimetricDispenseInitialAddress)
+        ///  and ends before FreeEEPromBytesInitialAddress: these data, the suck-back, the report, the weight.
         /// </summary>
-        public override int TELREVEXAddress { get { return 1445; } }
+        public override int TELREVEXAddress { get { return TELREVEXDefault.GravimetricDispenseInitialAddress; } }
 
         public override int SAETNOfBytes { get { return 52; } }
     }
 
     /// <summary>
-    /// Suck-back of one pump after a gravimetric dispense: 8 bytes a pump on its board.
+    /// Suck-back of one pump after a gravimetric dispense: the pump on its board, then its data.
     /// </summary>
     public class TELREVEXWriteGravimetricSuckBackDataArgs : TELREVEXBaseRefreshableWriteableArea<TELREVEXWriteGravimetricSuckBackDataArgs>
     {
@@ -102,7 +104,7 @@ namespace syriRo.Protocol
         public TELREVEXWriteGravimetricSuckBackDataArgs() : base() { }
 
         /// <summary>
-        /// 1-based circuit over all boards; it gives the board and the pump's place in the area.
+        /// 1-based circuit over all boards; it gives the board and the pump written in the area.
         /// </summary>
         public int Circuit
         {
@@ -128,27 +130,29 @@ namespace syriRo.Protocol
 
         public override bool FromTELREVEXByteArray(TelrevexSTMReadAreaResult pTELREVEXResult)
         {
-            SuckBackSteps = pTELREVEXResult.GetUIntFromSubByteArray(0, 4);
-            Int16 mySpeed = pTELREVEXResult.GetInt16FromSubByteArray(4, 2);
+            SuckBackSteps = pTELREVEXResult.GetUIntFromSubByteArray(1, 4);
+            Int16 mySpeed = pTELREVEXResult.GetInt16FromSubByteArray(5, 2);
             SuckBackDirection = mySpeed < 0 ? E_TELREVEXMotorDirection.Reverse : E_TELREVEXMotorDirection.Forward;
             SuckBackSpeedRpm = (Int16)Math.Abs((int)mySpeed);
-            WaitingTimeBeforeSuckBackDsec = pTELREVEXResult.GetIntFromSubByteArray(6, 2);
+            WaitingTimeBeforeSuckBackDsec = pTELREVEXResult.GetIntFromSubByteArray(7, 2);
             return true;
         }
 
         public override void PopulateWriteAreaByteArray(TelrevexSTMWriteAreaArgs pArgs)
         {
-            pArgs.SetUIntInSubByteArray(SuckBackSteps, 0, 4);
-            pArgs.SetInt16InSubByteArray(SuckBackDirection == E_TELREVEXMotorDirection.Reverse ? -SuckBackSpeedRpm : SuckBackSpeedRpm, 4, 2);
-            pArgs.SetIntInSubByteArray(WaitingTimeBeforeSuckBackDsec, 6, 2);
+            pArgs.SetIntInSubByteArray(_Circuit.PumpNumberOnBoard, 0, 1);
+            pArgs.SetUIntInSubByteArray(SuckBackSteps, 1, 4);
+            pArgs.SetInt16InSubByteArray(SuckBackDirection == E_TELREVEXMotorDirection.Reverse ? -SuckBackSpeedRpm : SuckBackSpeedRpm, 5, 2);
+            pArgs.SetIntInSubByteArray(WaitingTimeBeforeSuckBackDsec, 7, 2);
         }
 
         /// <summary>
-        ///  24 pumps of 8 bytes from 1497: steps (4), speed rpm, negative for reverse (2), wait dsec (2).
+        ///  After the dispense data: pump number on the board (1), steps (4), speed rpm, negative for
+        ///  reverse (2), wait dsec (2); the board keeps what is written for the pump named.
         /// </summary>
-        public override int TELREVEXAddress { get { return 1497 + _Circuit.PumpIndexOnBoard * 8; } }
+        public override int TELREVEXAddress { get { return TELREVEXDefault.GravimetricDispenseInitialAddress + 52; } }
 
-        public override int SAETNOfBytes { get { return 8; } }
+        public override int SAETNOfBytes { get { return 9; } }
     }
 
     /// <summary>
@@ -190,7 +194,7 @@ namespace syriRo.Protocol
         ///  Byte 0-3 total weight, 4-7 total steps, 8-11 steps at the start of the final ramp,
         ///  12-15 steps at its end.
         /// </summary>
-        public override int TELREVEXAddress { get { return 1689; } }
+        public override int TELREVEXAddress { get { return TELREVEXDefault.GravimetricDispenseInitialAddress + 61; } }
 
         public override int SAETNOfBytes { get { return 16; } }
     }
@@ -222,7 +226,7 @@ namespace syriRo.Protocol
         /// <summary>
         ///  Byte 0-3 weight in board units, byte 4 steady (1) or not (0).
         /// </summary>
-        public override int TELREVEXAddress { get { return 1705; } }
+        public override int TELREVEXAddress { get { return TELREVEXDefault.GravimetricDispenseInitialAddress + 77; } }
 
         public override int SAETNOfBytes { get { return 5; } }
     }

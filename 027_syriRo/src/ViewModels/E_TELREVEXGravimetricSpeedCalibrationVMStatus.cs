@@ -10,6 +10,6 @@ namespace syriRo.ViewModels
         RefillCanisterRequest,
         RefillCanisterOperation,
         Dispense,
-        ContainerLoaded,
+        ContainerLoaded = Undefined,
     }
 }

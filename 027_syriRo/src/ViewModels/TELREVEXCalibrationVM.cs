@@ -106,13 +106,18 @@ namespace syriRo.ViewModels
           // The copy, paste and apply-to-all flags depend on the selection, so they are re-raised
           // with it.
           this._SelectedCircuit = value;
+          // The selected circuit's calibration options page (its control disposes it when unloaded).
+          SelectedCircuitOptions = value == null ? null : new TELREVEXCalibrationOptionsVM(_DispenserParent, value.CastedCalibrationOptions, _SynchronizationContext);
           OnPropertyChanged("SelectedCircuit");
+          OnPropertyChanged("SelectedCircuitOptions");
           OnPropertyChanged("IsCopyEnabled");
           OnPropertyChanged("IsPasteEnabled");
           OnPropertyChanged("IsApplyToAllEnabled");
         }
       }
     }
+
+    public TELREVEXCalibrationOptionsVM SelectedCircuitOptions { get; private set; }
 
     /// <summary>
     /// Gets whether or not copy to clipboard is enabled for calibration.

@@ -11,10 +11,10 @@ namespace syriRo.ViewModels
 {
     /// <summary>
     /// The maintenance page: the maintenance operations due, each carried out through the host
-    /// (MaintenanceOperationRequired) and then marked done; from here the host can also be asked
-    /// for the canisters page or the manual commands page.
+    /// (MaintenanceOperationRequired) and then marked done, the cap tasks in the cap maintenance
+    /// popup; from here the host can also be asked for the canisters page or the manual commands page.
     /// </summary>
-    public class TELREVEXMaintenanceVM : BaseCloseablePageVM<E_TELREVEXMaintenanceVMResult>
+    public class TELREVEXMaintenanceVM : BaseCloseablePageVMWithPopup<E_TELREVEXMaintenanceVMResult>
     {
         private readonly TELREVEXMaintenance _Maintenance;
         private TELREVEXMaintenanceOperation _SelectedOperation;
@@ -66,6 +66,18 @@ namespace syriRo.ViewModels
         {
             if (pOperation == null)
             {
+                return;
+            }
+
+            // A cap task of a dispenser with a cap runs in the cap maintenance popup (the popup of
+            // MaintenanceUC), which opens the cap and closes it when the operator is done.
+            if (pOperation.IsAvailable && (pOperation.Type == E_TELREVEXMaintenanceOperationType.WetCapSponge || pOperation.Type == E_TELREVEXMaintenanceOperationType.CleanCap))
+            {
+                TELREVEXCapMaintenanceOperationVM myCapVM = new TELREVEXCapMaintenanceOperationVM(pOperation);
+                myCapVM.CloseRequired += (sender, e) => { IsPopupVisible = false; PopupViewModel = null; _Maintenance.Save(); OnPropertyChanged("IsNeeded"); };
+                PopupViewModel = myCapVM;
+                IsPopupVisible = true;
+                myCapVM.Start();
                 return;
             }
 

@@ -118,15 +118,15 @@ namespace syriRo.ViewModels
 
                 if (l_Result == E_PrepareCanToDispenseResult.Ok)
                 {
-                    // The control word overrides how the motor runs: a fixed 400 forward steps at
-                    // the calibration speed, with no suck-back. Circuit numbering in it is
-                    // one-based, hence Index + 1.
+                    // The control word overrides how the motor runs: the calibration steps (400 a
+                    // round) forward at the calibration speed, with no suck-back. Circuit numbering
+                    // in it is one-based, hence Index + 1.
                     l_DispensingCanPrepared[0][0].DispenserCalibrationInfo = new TELREVEXVolumetricCompControlWord
                     {
                         Circuit = (int)(_Circuit.Settings.Index + 1),
                         DispenseDirection = E_TELREVEXMotorDirection.Forward,
                         DispenseSpeedPerc = _Circuit.CastedCalibration.DropCalibration.CalibrationSpeedPerc,
-                        DispenseSteps = 400,
+                        DispenseSteps = _Circuit.CastedCalibration.DropCalibration.CalibrationSteps,
                         SuckBackSpeedPerc = 0,
                         SuckBackSteps = 0
                     };

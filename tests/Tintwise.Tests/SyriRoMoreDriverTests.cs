@@ -1,0 +1,408 @@
+// More jobs of the syriRo driver (027) on the stand-in board: gravimetric dispense, purge all and in
+// alarm, XF refill reservations, dispense tests. The SyriRoBoard part below is a stand-in too.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using hDispenserInterfaces;
+using syriRo.Dispenser;
+using syriRo.Protocol;
+using Xunit;
+
+namespace Tintwise.Tests
+{
+    /// <summary>
+    /// The stand-in board's gravimetric dispense: on the start bit it runs the pumps of the
+    /// gravimetric data at the high, then low speed, then drop by drop, as the scale weight the
+    /// driver writes to it grows; what it pours goes to PouredFile, which the stand-in scale
+    /// follows. When the weight is steady at the tolerated weight it fills the report and the pump
+    /// counters (suck-back included) and flags the dispense terminated. A weight that does not grow
+    /// by the data's minimum increase within its time-out raises the no-weight-increase alarm.
+    /// </summary>
+    public partial class SyriRoBoard
+    {
+        public const int GravimetricData = 1208, GravimetricSuckBack = 1260, GravimetricReport = 1269, ScaleWeight = 1285;
+        public string PouredFile;
+        public double GramsPerStep = 0.0125;
+        public int GravimetricDispenses;
+        private readonly uint[] _SuckBackSteps = new uint[24];
+        private bool _GravimetricWasSet;
+
+        partial void OnGravimetricRamWritten(int pAddress, int pCount)
+        {
+            if (pAddress == GravimetricSuckBack)
+                _SuckBackSteps[Ram[pAddress] - 1] = GetUInt(pAddress + 1);
+            bool l_Start = GetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartGravimetricDispense);
+            if (l_Start && !_GravimetricWasSet)
+            {
+                GravimetricDispenses++;
+                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, false);
+                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing, true);
+                new Thread(DispenseGravimetrically) { IsBackground = true }.Start();
+            }
+            else if (!l_Start && _GravimetricWasSet)
+                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, false);
+            _GravimetricWasSet = l_Start;
+        }
+
+        private int Int16At(int pAddress)
+        {
+            return Math.Abs((int)(short)(Ram[pAddress] | Ram[pAddress + 1] << 8));
+        }
+
+        private void DispenseGravimetrically()
+        {
+            int pumps, high, low, dropSteps, dropWaitMSec, startRamp, stopRamp, startDrops, tolerated, highIncrease, highMSec, lowIncrease, lowMSec;
+            lock (Sync)
+            {
+                pumps = Ram[GravimetricData] | Ram[GravimetricData + 1] << 8 | Ram[GravimetricData + 2] << 16;
+                high = Int16At(GravimetricData + 6);
+                low = Int16At(GravimetricData + 14);
+                highIncrease = (int)GetUInt(GravimetricData + 8);
+                highMSec = 100 * Int16At(GravimetricData + 12);
+                lowIncrease = (int)GetUInt(GravimetricData + 16);
+                lowMSec = 100 * Int16At(GravimetricData + 20);
+                startRamp = (int)GetUInt(GravimetricData + 22);
+                stopRamp = (int)GetUInt(GravimetricData + 26);
+                startDrops = (int)GetUInt(GravimetricData + 30);
+                tolerated = (int)GetUInt(GravimetricData + 34);
+                dropSteps = (int)GetUInt(GravimetricData + 40);
+                dropWaitMSec = Math.Max(500, 100 * Int16At(GravimetricData + 44));
+            }
+            uint steps = 0, rampStart = 0, rampEnd = 0;
+            double poured = 0;
+            int lastIncrease = 0;
+            DateTime lastIncreaseDT = DateTime.Now;
+            for (bool drop = false; true; Thread.Sleep(drop ? dropWaitMSec : 50))
+            {
+                lock (Sync)
+                {
+                    if (!GetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartGravimetricDispense))
+                    {
+                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing, false);
+                        return;
+                    }
+                    int weight = (int)GetUInt(ScaleWeight);
+                    bool steady = Ram[ScaleWeight + 4] != 0;
+                    if (weight >= startRamp && rampStart == 0) rampStart = steps;
+                    if (weight >= stopRamp && rampEnd == 0) rampEnd = steps;
+                    if (weight >= tolerated && steady)
+                    {
+                        SetUInt(GravimetricReport, (uint)weight);
+                        SetUInt(GravimetricReport + 4, steps);
+                        SetUInt(GravimetricReport + 8, rampStart);
+                        SetUInt(GravimetricReport + 12, rampEnd);
+                        for (int i = 0; i < 24; i++)
+                        {
+                            if ((pumps & (1 << i)) == 0) continue;
+                            SetUInt(PumpsData + 10 * i, steps);
+                            SetUInt(PumpsData + 10 * i + 4, _SuckBackSteps[i]);
+                        }
+                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing, false);
+                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, true);
+                        return;
+                    }
+                    drop = weight >= startDrops;
+                    if (weight >= lastIncrease + (weight >= startRamp ? lowIncrease : highIncrease))
+                    {
+                        lastIncrease = weight;
+                        lastIncreaseDT = DateTime.Now;
+                    }
+                    else if (!drop && (DateTime.Now - lastIncreaseDT).TotalMilliseconds > (weight >= startRamp ? lowMSec : highMSec))
+                    {
+                        SetBit(Alarms, (int)E_TELREVEXAlarmFlags.NoWeightIncreasingDuringGravimetricDispense, true);
+                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.CumulativeBlockingAlarms, true);
+                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing, false);
+                        return;
+                    }
+                    if (weight >= tolerated || (drop && !steady))
+                        continue;
+                    // Full speed, the ramp's low speed, then one drop at a time on a steady weight
+                    // (25 rpm make a step in 50 ms).
+                    int n = drop ? dropSteps : Math.Max(1, (weight >= startRamp ? low : high) / 25);
+                    steps += (uint)n;
+                    poured += n * GramsPerStep;
+                    File.WriteAllText(PouredFile, poured.ToString(CultureInfo.InvariantCulture));
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The syriRo driver's gravimetric, purge, XF refill and dispense test jobs, made as 029's
+    /// manager makes it, on the stand-in board over TCP.
+    /// </summary>
+    public class SyriRoMoreDriverTests : SyriRoDriverTestBase
+    {
+        private ICanister AssociatedCanister(int pIndex, int pColorantID, string pCode)
+        {
+            ICanister canister = _Drv.Canisters[pIndex];
+            canister.Settings.Circuits.Add(_Drv.Circuits[pIndex]);
+            _Drv.Circuits[pIndex].ParentCanister = canister;
+            canister.Association.SetAssociation(pColorantID, pCode, pCode, 1.2);
+            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
+            return canister;
+        }
+
+        private static hDispensingCan OneItemCan(int pColorantID, string pCode, E_DispensingType pType, double pMl, double pG = 0)
+        {
+            hDispensingCan can = new hDispensingCan();
+            hDispensingCanItem item = new hDispensingCanItem();
+            item.ComponentInfo.ColorantID = pColorantID;
+            item.ComponentInfo.ColorantCode = pCode;
+            item.Amount.RequiredAmount.Ml = pMl;
+            if (pG > 0) item.Amount.RequiredAmount.G = pG;
+            item.DispensingType = pType;
+            can.Add(item);
+            return can;
+        }
+
+        private void OpenCap()
+        {
+            lock (_Boards[0].Sync)
+                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+        }
+
+        [Fact]
+        public void DispensesAPreparedCanGravimetricallyOnTheScaleWeightTheDriverFeedsTheBoard()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            OpenCap();
+            using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
+            {
+                AttachScale(standIn, true);
+                hDispensingCan can = PreparedGravimetricCan();
+                IDispensingCanItem item = can[0];
+                TELREVEXGravimetricDispensingItem data = (TELREVEXGravimetricDispensingItem)item.DispenserCalibrationInfo;
+
+                _Drv.Commands.DispenseCanAsync(can).Wait(60000);
+
+                Assert.Equal(1, _Boards[0].GravimetricDispenses);
+                Assert.Equal(E_DispensingCanStatus.eSuccess, can.Status);
+                Assert.True(data.BoardReport.TotalSteps > 0);
+                Assert.InRange(item[0].Amount.DispensedAmount.G, data.DispenseData.ToleratedWeight / 100.0, 6.15);
+                Assert.Equal(item[0].Amount.DispensedAmount.G, item.Amount.DispensedAmount.G, 3);
+                // The suck-back follows as a volumetric move of the pump, backwards.
+                Assert.Equal(1, _Boards[0].VolumetricDispenses);
+                Assert.Equal(data[0].SuckBackDataArgs.SuckBackSteps, _Boards[0].PumpDispensedSteps(0));
+            }
+        }
+
+        /// <summary>
+        /// The dispense scale, a Mettler on the stand-in, following what the board pours or not.
+        /// </summary>
+        private void AttachScale(ScaleStandIn pStandIn, bool pFollowsTheBoard)
+        {
+            _Boards[0].PouredFile = Path.Combine(_DataPath, "poured");
+            if (pFollowsTheBoard) pStandIn.Send("follow " + _Boards[0].PouredFile);
+            ZalbeTro.Scales.MettlerScale scale = new ZalbeTro.Scales.MettlerScale();
+            pStandIn.Attach(scale);
+            _Drv.DispenseScaleDrv = scale;
+        }
+
+        private hDispensingCan PreparedGravimetricCan()
+        {
+            AssociatedCanister(0, 7, "W1");
+            // A calibrated circuit: the ramp's low speed at 30 %, a tail of 1 ml at full speed.
+            TELREVEXGravimetricCalibrationData calibration = ((TELREVEXCircuit)_Drv.Circuits[0]).CastedCalibration.GravimetricCalibration;
+            calibration.MinSpeed.SpeedPerc = 30;
+            calibration.MaxSpeed.TailMl = 1;
+            hDispensingCan can = OneItemCan(7, "W1", E_DispensingType.GravimetricLimitedToCan, 5, 6);
+            Assert.Equal(E_PrepareCanToDispenseResult.Ok, _Drv.PrepareCanToDispense(can));
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            return can;
+        }
+
+        [Fact]
+        public void AGravimetricCanWithoutADispenseScaleIsReportedScaleBusyAndNotStarted()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            OpenCap();
+            hDispensingCan can = PreparedGravimetricCan();
+
+            _Drv.Commands.DispenseCanAsync(can).Wait(30000);
+
+            Assert.Equal(E_DispensingCanStatus.eScaleBusy, can.Status);
+            Assert.Equal(E_DispensingCanItemStatus.eScaleBusy, can[0][0].CanItemStatus);
+            Assert.Equal(0, _Boards[0].GravimetricDispenses);
+        }
+
+        [Fact]
+        public void AWeightThatDoesNotGrowStopsTheGravimetricDispenseWithTheBoardsAlarm()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            OpenCap();
+            using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
+            {
+                // The scale does not follow what the board pours (an empty canister, say).
+                AttachScale(standIn, false);
+                hDispensingCan can = PreparedGravimetricCan();
+
+                _Drv.Commands.DispenseCanAsync(can).Wait(60000);
+
+                Assert.Equal(1, _Boards[0].GravimetricDispenses);
+                Assert.Equal(E_DispensingCanItemStatus.NoWeightIncreasingDuringGravimetricDispense, can[0][0].CanItemStatus);
+                Assert.NotEqual(E_DispensingCanStatus.eSuccess, can.Status);
+                Assert.Equal(0, _Boards[0].VolumetricDispenses);
+                Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.StartGravimetricDispense));
+            }
+        }
+
+        [Fact]
+        public void AbortStopsAGravimetricDispenseOnTheBoardWithoutSuckBack()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            OpenCap();
+            using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
+            {
+                AttachScale(standIn, false);
+                hDispensingCan can = PreparedGravimetricCan();
+                System.Threading.Tasks.Task dispense = _Drv.Commands.DispenseCanAsync(can);
+                Assert.True(WaitUntil(() => _Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing)));
+
+                _Drv.Commands.Abort();
+
+                Assert.True(dispense.Wait(30000));
+                Assert.Equal(E_DispensingCanItemStatus.OperationAbortedExternally, can[0][0].CanItemStatus);
+                Assert.False(_Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing));
+                Assert.Equal(0, _Boards[0].VolumetricDispenses);
+            }
+        }
+
+        private void DispensePurgeCans(System.Collections.Generic.IEnumerable<TELREVEXPurgeDispensingCan> pCans)
+        {
+            foreach (TELREVEXPurgeDispensingCan can in pCans)
+            {
+                _Drv.PrepareCanToDispense(can);
+                _Drv.Commands.DispenseCanAsync(can).Wait(30000);
+                Assert.Equal(E_DispensingCanStatus.eSuccess, can.Status);
+            }
+        }
+
+        [Fact]
+        public void PurgeInAlarmPurgesOnlyTheCanistersInAlarmAndPurgeAllPurgesEveryOne()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            OpenCap();
+            TELREVEXPurgeSettings[] purges = new TELREVEXPurgeSettings[2];
+            for (int i = 0; i < 2; i++)
+            {
+                AssociatedCanister(i, 7 + i, "C" + i);
+                purges[i] = ((TELREVEXDispenserSpecificCircuitSettings)_Drv.Circuits[i].Settings.DispenserSpecificSettings).PurgeSettings;
+                purges[i].CreateDefaultSettings();
+            }
+            // The first circuit dispensed a moment ago; the second never did, so its purge is due.
+            ((hCircuitLocalData)_Drv.Circuits[0].LocalData).LastDispenseDateTime = DateTime.Now;
+            Assert.False(purges[0].IsPurgeNeeded());
+            Assert.True(purges[1].IsPurgeNeeded());
+            TELREVEXCircuits circuits = (TELREVEXCircuits)_Drv.Circuits;
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+
+            DispensePurgeCans(circuits.GetPurgeDispensingCans(true));
+            Assert.Equal(0u, _Boards[0].PumpDispensedSteps(0));
+            Assert.True(_Boards[0].PumpDispensedSteps(1) > 0);
+            Assert.False(purges[1].IsPurgeNeeded());
+            Assert.Null(circuits.GetPurgeDispensingCans(true));
+
+            int before = _Boards[0].VolumetricDispenses;
+            DispensePurgeCans(circuits.GetPurgeDispensingCans(false));
+            Assert.True(_Boards[0].PumpDispensedSteps(0) > 0);
+            Assert.True(_Boards[0].VolumetricDispenses > before);
+        }
+
+        [Fact]
+        public void TheHostsPurgeAllAtPurgesEveryAssociatedCanisterInOneCan()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            OpenCap();
+            AssociatedCanister(0, 7, "C0");
+            AssociatedCanister(1, 8, "C1");
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            Assert.True(WaitUntil(() => _Drv.Status.GeneralStatus.LogicalStatus.CapOpenedDispenseEnable));
+
+            Assert.Equal(E_SilentCommandResult.Ok, _Drv.SilentCommands.PurgeAllAt(0.5, 1));
+
+            Assert.True(_Boards[0].PumpDispensedSteps(0) > 0);
+            Assert.True(_Boards[0].PumpDispensedSteps(1) > 0);
+        }
+
+        [Fact]
+        public void AnXFDispenserDispensesUpToTheRefillPointAndTheRestAfterTheReservedRefill()
+        {
+            MakeDriver(1, true);
+            Assert.True(Connect());
+            OpenCap();
+            XFCanister canister = (XFCanister)AssociatedCanister(0, 7, "W1");
+            // 3000 ml, minimum 300, warning 450: at 400 ml 100 ml can go, 40 before the refill point.
+            canister.LocalData.CurrentLevel = 400;
+            hDispensingCan can = OneItemCan(7, "W1", E_DispensingType.VolumetricLimitedToCan, 150);
+            IDispensingCanItem item = can[0];
+            canister.LocalData.AddFillUpDuringDispenseReservation(new hCanisterFillUpDuringDispenseReservation
+            {
+                ReservedCanItem = item,
+                AmountType = E_FillUpDuringDispenseReservationAmountType.Volume,
+                FillUpStaticAmount = 500
+            });
+
+            Assert.Equal(E_PrepareCanToDispenseResult.Ok, _Drv.PrepareCanToDispense(can));
+            Assert.True(item.RefillAfterNextDispenseNeeded);
+            Assert.Equal(canister.GetMlToEmptyCanister(), item[0].Amount.RequiredAmount.Ml, 3);
+            Assert.Equal(40, item[0].Amount.RequiredAmount.Ml, 3);
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            _Drv.Commands.DispenseCanAsync(can).Wait(30000);
+
+            Assert.Equal(1, _Boards[0].VolumetricDispenses);
+            Assert.Equal(40, item[0].Amount.DispensedAmount.Ml, 3);
+            // The can is not done: the rest of the item waits for the refill.
+            Assert.Equal(E_DispensingCanStatus.RefillAfterDispenseNeeded, can.Status);
+            Assert.True(item.RefillAfterNextDispenseNeeded);
+            Assert.Equal(110, item.Amount.RemainingToDispenseAmount.Ml, 3);
+
+            // Refilled (as the fill-up page commits it), the rest is prepared and dispensed.
+            canister.LocalData.CurrentLevel += 500;
+            canister.LocalData.CommitFillUpDuringDispenseReservation(item);
+            Assert.Equal(E_PrepareCanToDispenseResult.Ok, _Drv.PrepareCanToDispense(can));
+            _Drv.Commands.DispenseCanAsync(can).Wait(30000);
+            Assert.Equal(E_DispensingCanStatus.eSuccess, can.Status);
+            Assert.Equal(2, _Boards[0].VolumetricDispenses);
+            Assert.Equal(150, item.Amount.DispensedAmount.Ml, 3);
+        }
+
+        [Fact]
+        public void ADispenseTestKeepsEachDispenseOfTheCanisterAndAsksTheHostToSaveThemInTheTestFolder()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            OpenCap();
+            ICanister canister = AssociatedCanister(0, 7, "W1");
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            TELREVEXDispensesTestData test = _Drv.DispensesTestData;
+
+            Assert.True(test.DispenseAsync(canister, 1.5, 2).Wait(60000));
+
+            Assert.Equal(2, _Boards[0].VolumetricDispenses);
+            CanisterDispensesTestResults results = test.Results.Single();
+            Assert.Same(canister, results.Canister);
+            DispenseTestResultGroup group = results.Single();
+            Assert.Equal(2, group.Count(item => item.Type == E_DispenseTestResultType.Valid));
+            Assert.All(group, item => Assert.Equal(1.5, item.DispensingCanItem.Amount.DispensedAmount.Ml, 3));
+            Assert.True(group.IsInTolerance);
+            Assert.Equal("2 / 2", group[1].CurrentDispenseString);
+
+            SaveCanisterDispensesTestOnFilesEventArgs asked = null;
+            _Drv.SaveDispensesTestResultsOnFileRequired += (sender, args) => asked = args;
+            test.SaveOnFiles(results);
+            Assert.Same(results, asked.CanisterTestResults);
+            Assert.Same(canister, asked.InvolvedCanister);
+            Assert.Equal(test.FilePath, Path.GetDirectoryName(asked.TxtFilePath));
+            Assert.EndsWith(".csv", asked.ExcelFilePath);
+        }
+    }
+}
