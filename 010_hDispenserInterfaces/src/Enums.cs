@@ -99,12 +99,12 @@ namespace hDispenserInterfaces
         // values the callers use
         Alert,
         Empty,
-        Error_NotEnough,
         Low,
         Normal,
-        Warning_GoingToFinish,
         // names the callers use for the same values
-        Unkown = Unknown
+        Unkown = Unknown,
+        Error_NotEnough = Alarm,
+        Warning_GoingToFinish = Warning
     }
 
 

@@ -32,24 +32,36 @@ namespace Tintwise.Tests
             return d;
         }
 
+        /// <summary>The board's pumps pour 10 % less than the calibration's 576 steps a ml give (paint of 1 g/ml) into a file the scale follows; returns the file.</summary>
+        private static string PourOnTheScale(GardeniaBoardStandIn pBoard, ScaleStandIn pScale)
+        {
+            string poured = Path.Combine(GardeniaTests.NewDataPath(), "poured");
+            pBoard.Command("pour " + poured + " 0.0015624");
+            pScale.Send("follow " + poured);
+            return poured;
+        }
+
+        /// <summary>A gravimetric formula of 5 (ml) on circuit 3.</summary>
+        private static DispensingFormula GravimetricFormula()
+        {
+            DispensingFormula f = new DispensingFormula();
+            f.DispensingType = E_DispensingType.Gravimetric;
+            f.Add(new DispensingFormulaComp(3, 5.0, true));
+            return f;
+        }
+
         [Fact]
         public void Dispenser_dispenses_a_formula_gravimetrically_until_the_scale_weighs_it_in_tolerance()
         {
             using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
             using (ScaleStandIn scale = new ScaleStandIn("radwag"))
             {
-                // The pumps pour 10 % less than the calibration's 576 steps a ml give (paint of 1 g/ml).
-                string poured = Path.Combine(GardeniaTests.NewDataPath(), "poured");
-                board.Command("pour " + poured + " 0.0015624");
-                scale.Send("follow " + poured);
+                string poured = PourOnTheScale(board, scale);
                 scale.Send("load 300");   // the empty can
                 GARDENIADispenser d = OpenWithScale(board, scale);
                 try
                 {
-                    DispensingFormula f = new DispensingFormula();
-                    f.DispensingType = E_DispensingType.Gravimetric;
-                    f.Add(new DispensingFormulaComp(3, 5.0, true));
-                    DispensingFormulaReport r = d.DispenseFormula(f);
+                    DispensingFormulaReport r = d.DispenseFormula(GravimetricFormula());
                     Assert.Equal(E_DispenseResult.Ok, r.eResult);
                     Assert.True(r.IsTotalFromScale);
                     Assert.InRange(r[0].DispG, 4.95, 5.0);   // in tolerance (1 %), approached from below
@@ -68,15 +80,11 @@ namespace Tintwise.Tests
             using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
             using (ScaleStandIn scale = new ScaleStandIn("radwag"))
             {
-                string poured = Path.Combine(GardeniaTests.NewDataPath(), "poured");
-                board.Command("pour " + poured + " 0.0015624");
-                scale.Send("follow " + poured);
+                string poured = PourOnTheScale(board, scale);
                 GARDENIADispenser d = OpenWithScale(board, scale);
                 try
                 {
-                    DispensingFormula f = new DispensingFormula();
-                    f.DispensingType = E_DispensingType.Gravimetric;
-                    f.Add(new DispensingFormulaComp(3, 5.0, true));
+                    DispensingFormula f = GravimetricFormula();
                     f.Add(new DispensingFormulaComp(5, 2.0, false) { DispensingType = E_DispensingType.Volumetric });
                     DispensingFormulaReport r = d.DispenseFormula(f);
                     Assert.Equal(E_DispenseResult.Ok, r.eResult);
@@ -99,10 +107,7 @@ namespace Tintwise.Tests
                 GARDENIADispenser d = OpenWithScale(board, scale);
                 try
                 {
-                    DispensingFormula f = new DispensingFormula();
-                    f.DispensingType = E_DispensingType.Gravimetric;
-                    f.Add(new DispensingFormulaComp(3, 5.0, true));
-                    Assert.Equal(E_DispenseResult.ScaleNotPresent, d.DispenseFormula(f).eResult);
+                    Assert.Equal(E_DispenseResult.ScaleNotPresent, d.DispenseFormula(GravimetricFormula()).eResult);
                     Assert.Equal(0, d.BoardCmdDrv.GetPumpSteps(0).PumpSteps(3));
                 }
                 finally { d.CloseConnection(); }

@@ -25,7 +25,7 @@ namespace Tintwise.Tests
     public partial class SyriRoBoard : TelrevexBoard
     {
         public const int CommandWord = 770, LogicalStatus = 453, PhysicalInputs = 457, Alarms = 467, CurrentComp = 477, PumpsData = 478,
-            ElevatorPosition = 718, VolumetricData = 847;
+            ElevatorPosition = 718, VolumetricData = 847, AgitationWord = 11, PhysicalOutputs = 462, ElevatorTopSteps = 2000;
         public int VolumetricDispenses;
         /// <summary>A started volumetric dispense runs until the command word clears it.</summary>
         public bool HoldDispense;
@@ -65,12 +65,48 @@ namespace Tintwise.Tests
             return GetUInt(PumpsData + 10 * pPumpIndex);
         }
 
+        public int ElevatorSteps { get { return Ram[ElevatorPosition] | Ram[ElevatorPosition + 1] << 8; } }
+
+        /// <summary>
+        /// The elevator runs to the top or the bottom, 200 steps each 30 ms, flagged moving meanwhile;
+        /// its end sensor goes on when it gets there.
+        /// </summary>
+        private void MoveElevator(bool pUp)
+        {
+            int l_Moving = (int)(pUp ? E_TELREVEXStatusFlags.ElevatorMovingUp : E_TELREVEXStatusFlags.ElevatorMovingDown);
+            SetBit(LogicalStatus, l_Moving, true);
+            SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.IElevatorUpSensor, false);
+            SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.IElevatorDownSensor, false);
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                for (bool l_There = false; !l_There; )
+                {
+                    Thread.Sleep(30);
+                    lock (Sync)
+                    {
+                        int l_Steps = pUp ? Math.Min(ElevatorTopSteps, ElevatorSteps + 200) : Math.Max(0, ElevatorSteps - 200);
+                        Ram[ElevatorPosition] = (byte)l_Steps;
+                        Ram[ElevatorPosition + 1] = (byte)(l_Steps >> 8);
+                        l_There = l_Steps == (pUp ? ElevatorTopSteps : 0);
+                    }
+                }
+                lock (Sync)
+                {
+                    SetBit(LogicalStatus, l_Moving, false);
+                    SetBit(PhysicalInputs, (int)(pUp ? E_TELREVEXPhysicalInputStatusFlags.IElevatorUpSensor : E_TELREVEXPhysicalInputStatusFlags.IElevatorDownSensor), true);
+                }
+            });
+        }
+
         /// <summary>The gravimetric dispense (SyriRoMoreDriverTests.cs), when that file is built too.</summary>
         partial void OnGravimetricRamWritten(int pAddress, int pCount);
 
         protected override void OnRamWritten(int pAddress, int pCount)
         {
             OnGravimetricRamWritten(pAddress, pCount);
+            // The agitation word's external outputs 1-3 drive the physical outputs OExt01-03 (valves).
+            for (int i = 0; i < 3; i++)
+                SetBit(PhysicalOutputs, (int)E_TELREVEXPhysicalOutputFlags.OExt01 + i, GetBit(AgitationWord, (int)E_TELREVEXAgitationFlags.CmdManualAgitationExtOut1 + i));
             if (pAddress > CommandWord + 1 || pAddress + pCount <= CommandWord) return;
 
             // A dispense starts when the start bit goes from 0 to 1; the driver clears the bit when
@@ -129,6 +165,10 @@ namespace Tintwise.Tests
                 SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.ICapClosed, true);
                 SetBit(CommandWord, (int)E_TELREVEXCmdFlags.CloseCap, false);
             }
+            foreach (bool l_Up in new[] { true, false })
+                if (GetBit(CommandWord, (int)(l_Up ? E_TELREVEXCmdFlags.MoveElevatorUp : E_TELREVEXCmdFlags.MoveElevatorDown)) && ElevatorSteps != (l_Up ? ElevatorTopSteps : 0)
+                    && !GetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.ElevatorMovingUp) && !GetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.ElevatorMovingDown))
+                    MoveElevator(l_Up);
             if (GetBit(CommandWord, (int)E_TELREVEXCmdFlags.ResetAlarms))
             {
                 Array.Clear(Ram, Alarms, 10);
@@ -193,6 +233,48 @@ namespace Tintwise.Tests
             }
             return true;
         }
+
+        protected void OpenCap()
+        {
+            lock (_Boards[0].Sync)
+                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+        }
+
+        protected ICanister AssociatedCanister(int pIndex, int pColorantID, string pCode)
+        {
+            ICanister canister = _Drv.Canisters[pIndex];
+            canister.Settings.Circuits.Add(_Drv.Circuits[pIndex]);
+            _Drv.Circuits[pIndex].ParentCanister = canister;
+            canister.Association.SetAssociation(pColorantID, pCode, pCode, 1.2);
+            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
+            return canister;
+        }
+
+        protected static hDispensingCan OneItemCan(int pColorantID, string pCode, E_DispensingType pType, double pMl, double pG = 0)
+        {
+            hDispensingCan can = new hDispensingCan();
+            hDispensingCanItem item = new hDispensingCanItem();
+            item.ComponentInfo.ColorantID = pColorantID;
+            item.ComponentInfo.ColorantCode = pCode;
+            item.Amount.RequiredAmount.Ml = pMl;
+            if (pG > 0) item.Amount.RequiredAmount.G = pG;
+            item.DispensingType = pType;
+            can.Add(item);
+            return can;
+        }
+
+        /// <summary>Connects one board with the cap open and canister 1 (circuit 1) holding colorant W1; returns a can of 2 ml of it.</summary>
+        protected hDispensingCan ConnectWithACan(bool pXF = false)
+        {
+            MakeDriver(1, pXF);
+            Assert.True(Connect());
+            OpenCap();
+            Assert.True(WaitUntil(() => _Drv.Status.GeneralStatus.LogicalStatus.GetFlag(0, E_TELREVEXStatusFlags.CapOpenedDispenseEnable)));
+            AssociatedCanister(0, 7, "W1");
+            hDispensingCan can = OneItemCan(7, "W1", E_DispensingType.VolumetricLimitedToCan, 2);
+            can.Info.TotalCan = 1;
+            return can;
+        }
     }
 
     /// <summary>
@@ -255,8 +337,7 @@ namespace Tintwise.Tests
         {
             MakeDriver(1);
             Assert.True(Connect());
-            lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+            OpenCap();
             TELREVEXWriteVolumetricDispenseDataArgs formula = new TELREVEXWriteVolumetricDispenseDataArgs { BoardIndex = 0, NumberOfComponents = 2 };
             formula.CompsControlWord[0].Circuit = 3;
             formula.CompsControlWord[0].DispenseSteps = 1200;
@@ -391,21 +472,10 @@ namespace Tintwise.Tests
         {
             MakeDriver(1);
             Assert.True(Connect());
-            lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
-            ICanister canister = _Drv.Canisters[0];
-            canister.Settings.Circuits.Add(_Drv.Circuits[0]);
-            _Drv.Circuits[0].ParentCanister = canister;
-            canister.Association.SetAssociation(7, "W1", "White", 1.2);
-            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
-
-            hDispensingCan can = new hDispensingCan();
-            hDispensingCanItem item = new hDispensingCanItem();
-            item.ComponentInfo.ColorantID = 7;
-            item.ComponentInfo.ColorantCode = "W1";
-            item.Amount.RequiredAmount.Ml = 2;
-            item.DispensingType = E_DispensingType.VolumetricLimitedToCan;
-            can.Add(item);
+            OpenCap();
+            AssociatedCanister(0, 7, "W1");
+            hDispensingCan can = OneItemCan(7, "W1", E_DispensingType.VolumetricLimitedToCan, 2);
+            IDispensingCanItem item = can[0];
 
             Assert.Equal(E_PrepareCanToDispenseResult.Ok, _Drv.PrepareCanToDispense(can));
             Assert.Equal(E_PrepareCanToDispenseResult.Ok, item.CurrentPrepareCanToDispenseResult);
@@ -594,13 +664,8 @@ namespace Tintwise.Tests
         {
             MakeDriver(1);
             Assert.True(Connect());
-            lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
-            ICanister canister = _Drv.Canisters[0];
-            canister.Settings.Circuits.Add(_Drv.Circuits[0]);
-            _Drv.Circuits[0].ParentCanister = canister;
-            canister.Association.SetAssociation(7, "W1", "White", 1.2);
-            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
+            OpenCap();
+            ICanister canister = AssociatedCanister(0, 7, "W1");
 
             TELREVEXPurgeSettings purge = ((TELREVEXDispenserSpecificCircuitSettings)_Drv.Circuits[0].Settings.DispenserSpecificSettings).PurgeSettings;
             purge.CreateDefaultSettings();
@@ -618,23 +683,8 @@ namespace Tintwise.Tests
         [Fact]
         public void TheProductionPageDispensesACanFromPlaceToRemove()
         {
-            MakeDriver(1);
-            Assert.True(Connect());
-            lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
-            ICanister canister = _Drv.Canisters[0];
-            canister.Settings.Circuits.Add(_Drv.Circuits[0]);
-            _Drv.Circuits[0].ParentCanister = canister;
-            canister.Association.SetAssociation(7, "W1", "White", 1.2);
-            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
-            hDispensingCan can = new hDispensingCan();
-            hDispensingCanItem item = new hDispensingCanItem();
-            item.ComponentInfo.ColorantID = 7;
-            item.ComponentInfo.ColorantCode = "W1";
-            item.Amount.RequiredAmount.Ml = 2;
-            item.DispensingType = E_DispensingType.VolumetricLimitedToCan;
-            can.Add(item);
-            can.Info.TotalCan = 1;
+            hDispensingCan can = ConnectWithACan();
+            IDispensingCanItem item = can[0];
             hDispensingProduction production = new hDispensingProduction { can };
 
             TELREVEXDispenseProductionPageHostVM host = (TELREVEXDispenseProductionPageHostVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.Production, production);

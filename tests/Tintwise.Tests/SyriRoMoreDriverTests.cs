@@ -1,5 +1,5 @@
 // More jobs of the syriRo driver (027) on the stand-in board: gravimetric dispense, purge all and in
-// alarm, XF refill reservations, dispense tests. The SyriRoBoard part below is a stand-in too.
+// alarm, XF refill reservations, dispense tests, elevator, recirculation. The SyriRoBoard part below is a stand-in too.
 using System;
 using System.Globalization;
 using System.IO;
@@ -135,45 +135,12 @@ namespace Tintwise.Tests
     /// </summary>
     public class SyriRoMoreDriverTests : SyriRoDriverTestBase
     {
-        private ICanister AssociatedCanister(int pIndex, int pColorantID, string pCode)
-        {
-            ICanister canister = _Drv.Canisters[pIndex];
-            canister.Settings.Circuits.Add(_Drv.Circuits[pIndex]);
-            _Drv.Circuits[pIndex].ParentCanister = canister;
-            canister.Association.SetAssociation(pColorantID, pCode, pCode, 1.2);
-            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
-            return canister;
-        }
-
-        private static hDispensingCan OneItemCan(int pColorantID, string pCode, E_DispensingType pType, double pMl, double pG = 0)
-        {
-            hDispensingCan can = new hDispensingCan();
-            hDispensingCanItem item = new hDispensingCanItem();
-            item.ComponentInfo.ColorantID = pColorantID;
-            item.ComponentInfo.ColorantCode = pCode;
-            item.Amount.RequiredAmount.Ml = pMl;
-            if (pG > 0) item.Amount.RequiredAmount.G = pG;
-            item.DispensingType = pType;
-            can.Add(item);
-            return can;
-        }
-
-        private void OpenCap()
-        {
-            lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
-        }
-
         [Fact]
         public void DispensesAPreparedCanGravimetricallyOnTheScaleWeightTheDriverFeedsTheBoard()
         {
-            MakeDriver(1);
-            Assert.True(Connect());
-            OpenCap();
             using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
             {
-                AttachScale(standIn, true);
-                hDispensingCan can = PreparedGravimetricCan();
+                hDispensingCan can = PreparedGravimetricCan(standIn, true);
                 IDispensingCanItem item = can[0];
                 TELREVEXGravimetricDispensingItem data = (TELREVEXGravimetricDispensingItem)item.DispenserCalibrationInfo;
 
@@ -202,8 +169,13 @@ namespace Tintwise.Tests
             _Drv.DispenseScaleDrv = scale;
         }
 
-        private hDispensingCan PreparedGravimetricCan()
+        /// <summary>Connects one board with the cap open and the dispense scale on pStandIn (none if null); returns a prepared gravimetric can.</summary>
+        private hDispensingCan PreparedGravimetricCan(ScaleStandIn pStandIn, bool pFollowsTheBoard)
         {
+            MakeDriver(1);
+            Assert.True(Connect());
+            OpenCap();
+            if (pStandIn != null) AttachScale(pStandIn, pFollowsTheBoard);
             AssociatedCanister(0, 7, "W1");
             // A calibrated circuit: the ramp's low speed at 30 %, a tail of 1 ml at full speed.
             TELREVEXGravimetricCalibrationData calibration = ((TELREVEXCircuit)_Drv.Circuits[0]).CastedCalibration.GravimetricCalibration;
@@ -218,10 +190,7 @@ namespace Tintwise.Tests
         [Fact]
         public void AGravimetricCanWithoutADispenseScaleIsReportedScaleBusyAndNotStarted()
         {
-            MakeDriver(1);
-            Assert.True(Connect());
-            OpenCap();
-            hDispensingCan can = PreparedGravimetricCan();
+            hDispensingCan can = PreparedGravimetricCan(null, false);
 
             _Drv.Commands.DispenseCanAsync(can).Wait(30000);
 
@@ -233,14 +202,10 @@ namespace Tintwise.Tests
         [Fact]
         public void AWeightThatDoesNotGrowStopsTheGravimetricDispenseWithTheBoardsAlarm()
         {
-            MakeDriver(1);
-            Assert.True(Connect());
-            OpenCap();
             using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
             {
                 // The scale does not follow what the board pours (an empty canister, say).
-                AttachScale(standIn, false);
-                hDispensingCan can = PreparedGravimetricCan();
+                hDispensingCan can = PreparedGravimetricCan(standIn, false);
 
                 _Drv.Commands.DispenseCanAsync(can).Wait(60000);
 
@@ -255,13 +220,9 @@ namespace Tintwise.Tests
         [Fact]
         public void AbortStopsAGravimetricDispenseOnTheBoardWithoutSuckBack()
         {
-            MakeDriver(1);
-            Assert.True(Connect());
-            OpenCap();
             using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
             {
-                AttachScale(standIn, false);
-                hDispensingCan can = PreparedGravimetricCan();
+                hDispensingCan can = PreparedGravimetricCan(standIn, false);
                 System.Threading.Tasks.Task dispense = _Drv.Commands.DispenseCanAsync(can);
                 Assert.True(WaitUntil(() => _Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing)));
 
@@ -403,6 +364,59 @@ namespace Tintwise.Tests
             Assert.Same(canister, asked.InvolvedCanister);
             Assert.Equal(test.FilePath, Path.GetDirectoryName(asked.TxtFilePath));
             Assert.EndsWith(".csv", asked.ExcelFilePath);
+        }
+
+        [Fact]
+        public void TheElevatorGoesUpAndDownThroughTheCommandWord()
+        {
+            MakeDriver(1);
+            _Drv.CastedDispenserFeatures.HasElevator = true;
+            Assert.True(Connect());
+
+            Assert.Equal(E_DispenserOperationResult.Ok, _Drv.CastedDispenserCommands.MoveElevatorUpAsync().Result);
+            Assert.Equal(SyriRoBoard.ElevatorTopSteps, _Boards[0].ElevatorSteps);
+            Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.MoveElevatorUp));
+
+            Assert.Equal(E_DispenserOperationResult.Ok, _Drv.CastedDispenserCommands.MoveElevatorDownAsync().Result);
+            Assert.Equal(0, _Boards[0].ElevatorSteps);
+            Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.MoveElevatorDown));
+        }
+
+        [Fact]
+        public void ACircuitIsRecirculatedBeforeADispenseOnceItsPipeHasSeparatedPastTheThreshold()
+        {
+            hDispensingCan can = ConnectWithACan();
+            ICanister canister = _Drv.Canisters[0];
+            // Recirculation runs on a canister going to finish.
+            canister.LocalData.CurrentLevel = canister.Settings.WarningLevel - 1;
+            TELREVEXCircuitRecirculationSettings recirculation = ((TELREVEXDispenserSpecificCircuitSettings)_Drv.Circuits[0].Settings.DispenserSpecificSettings).RecirculationSettings;
+            recirculation.IsEnable = true;
+            recirculation.RecirculationValveCommand = E_TELREVEXAgitationFlags.CmdManualAgitationExtOut1;
+            recirculation.PipeCapacityMl = 5;
+            recirculation.FullSeparationTime = TimeSpan.FromSeconds(4);
+            recirculation.SeparationPercDispenseThreshold = 50;
+            recirculation.SeparationPercPurgeThreshold = 50;
+            recirculation.BindedSpeedRpm = 100;
+            _Drv.RecirculationManager.LoadRecirculatedCircuits();
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            int components = 0;
+            _Boards[0].Dispensed += (pump, steps) => components++;
+            Func<hDispensingCan, int> dispense = pCan =>
+            {
+                int before = components;
+                Assert.Equal(E_PrepareCanToDispenseResult.Ok, _Drv.PrepareCanToDispense(pCan));
+                _Drv.Commands.DispenseCanAsync(pCan).Wait(30000);
+                Assert.Equal(E_DispensingCanStatus.eSuccess, pCan.Status);
+                return components - before;
+            };
+
+            // Never recirculated: the pipe counts as separated; the rest of it is recirculated first.
+            Assert.Equal(2, dispense(can));
+            // Just recirculated: not again.
+            Assert.Equal(1, dispense(OneItemCan(7, "W1", E_DispensingType.VolumetricLimitedToCan, 2)));
+            // Half the separation time later it is due again.
+            Thread.Sleep(2500);
+            Assert.Equal(2, dispense(OneItemCan(7, "W1", E_DispensingType.VolumetricLimitedToCan, 2)));
         }
     }
 }

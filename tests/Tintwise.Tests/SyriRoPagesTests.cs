@@ -12,30 +12,6 @@ namespace Tintwise.Tests
 {
     public class SyriRoPagesTests : SyriRoDriverTestBase
     {
-        /// <summary>Connects one board with the cap open and canister 1 (circuit 1) holding colorant W1; returns a can of 2 ml of it.</summary>
-        private hDispensingCan ConnectWithACan(bool pXF = false)
-        {
-            MakeDriver(1, pXF);
-            Assert.True(Connect());
-            lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
-            Assert.True(WaitUntil(() => _Drv.Status.GeneralStatus.LogicalStatus.GetFlag(0, E_TELREVEXStatusFlags.CapOpenedDispenseEnable)));
-            ICanister canister = _Drv.Canisters[0];
-            canister.Settings.Circuits.Add(_Drv.Circuits[0]);
-            _Drv.Circuits[0].ParentCanister = canister;
-            canister.Association.SetAssociation(7, "W1", "White", 1.2);
-            canister.LocalData.CurrentLevel = canister.Settings.Capacity;
-            hDispensingCan can = new hDispensingCan();
-            hDispensingCanItem item = new hDispensingCanItem();
-            item.ComponentInfo.ColorantID = 7;
-            item.ComponentInfo.ColorantCode = "W1";
-            item.Amount.RequiredAmount.Ml = 2;
-            item.DispensingType = E_DispensingType.VolumetricLimitedToCan;
-            can.Add(item);
-            can.Info.TotalCan = 1;
-            return can;
-        }
-
         /// <summary>
         /// Runs the production page of the can as the driver makes it: hands every page shown (the host's and the
         /// dispense page's) once to pOnPage, then places the can and removes it when their commands are enabled;
@@ -82,16 +58,11 @@ namespace Tintwise.Tests
         {
             MakeDriver(1);
             Assert.True(Connect());
-            lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+            OpenCap();
             Assert.True(WaitUntil(() => _Drv.Status.GeneralStatus.LogicalStatus.GetFlag(0, E_TELREVEXStatusFlags.CapOpenedDispenseEnable)));
             for (int i = 0; i < 2; i++)
             {
-                ICanister canister = _Drv.Canisters[i];
-                canister.Settings.Circuits.Add(_Drv.Circuits[i]);
-                _Drv.Circuits[i].ParentCanister = canister;
-                canister.Association.SetAssociation(7 + i, "W" + i, "White", 1.2);
-                canister.LocalData.CurrentLevel = canister.Settings.Capacity;
+                AssociatedCanister(i, 7 + i, "W" + i);
                 ((TELREVEXDispenserSpecificCircuitSettings)_Drv.Circuits[i].Settings.DispenserSpecificSettings).PurgeSettings.CreateDefaultSettings();
             }
             ((hCircuitLocalData)_Drv.Circuits[1].LocalData).LastDispenseDateTime = DateTime.Now;
