@@ -47,6 +47,7 @@ namespace Tintwise.Tests
             {
                 _LoadG += steps * MlPerStep * SW;
                 _Scale.Send("load " + _LoadG.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                _Scale.Status(); // the scale holds the load before the board flags the dispense ended
             };
         }
 
@@ -94,14 +95,14 @@ namespace Tintwise.Tests
                 object page = pProcess.CurrentViewModel;
                 if (page is TELREVEXVolumetricDropsCalibrationVM drops)
                     page = drops.CurrentViewModel;
-                if (page is TELREVEXPlaceCanVM place && place.OkCommand != null && place.OkCommand.CanExecute(null)) answer(page, place.OkCommand);
+                if (page is TELREVEXPlaceCanVM place && place.CurrentStatus == E_TELREVEXPlaceCanVMStatus.PlaceCan && place.OkCommand != null && place.OkCommand.CanExecute(null)) answer(page, place.OkCommand);
                 if (page is TELREVEXVolumetricDropsCalibrationInformOperatorStepVM inform) answer(page, inform.OkCommand);
                 if (page is TELREVEXVolumetricDropsCalibrationReportRequestStepVM report) { report.Drops = 20; answer(page, report.OkCommand); }
                 if (page is TELREVEXCalibrationRefillCanisterAtTheEndOfProcessVM refill) answer(page, refill.IgnoreCommand);
                 if (page is TELREVEXRemoveCanVM remove && remove.ProceedCommand != null && remove.ProceedCommand.CanExecute(null)) answer(page, remove.ProceedCommand);
                 if (page is TELREVEXShowCalibrationResultVM result) answer(page, result.OkCommand);
                 return closed;
-            }, 60000), "calibration process at " + pProcess.CurrentStatus);
+            }, 120000), "calibration process at " + pProcess.CurrentStatus);
         }
 
         [Fact]

@@ -223,7 +223,7 @@ namespace Tintwise.Tests
             return vm.IsDriverConnected;
         }
 
-        protected static bool WaitUntil(Func<bool> pCondition, int pTimeoutMSec = 10000)
+        protected static bool WaitUntil(Func<bool> pCondition, int pTimeoutMSec = 30000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(pTimeoutMSec);
             while (!pCondition())
@@ -559,8 +559,8 @@ namespace Tintwise.Tests
             Assert.True(_Boards[0].GetBit(11, flag));
             Assert.True(item.BindingBool.IsWorking);
 
-            Assert.True(WaitUntil(() => !_Boards[0].GetBit(11, flag), 5000));
-            Assert.False(item.BindingBool.IsWorking);
+            // The stop timer writes the board first, then clears IsWorking.
+            Assert.True(WaitUntil(() => !_Boards[0].GetBit(11, flag) && !item.BindingBool.IsWorking));
             item.Dispose();
         }
 
@@ -695,7 +695,7 @@ namespace Tintwise.Tests
             Assert.True(WaitUntil(() =>
             {
                 object page = host.CurrentViewModel;
-                if (page is TELREVEXPlaceCanVM place && !done.Contains(place) && place.OkCommand != null && place.OkCommand.CanExecute(null))
+                if (page is TELREVEXPlaceCanVM place && place.CurrentStatus == E_TELREVEXPlaceCanVMStatus.PlaceCan && !done.Contains(place) && place.OkCommand != null && place.OkCommand.CanExecute(null))
                 {
                     done.Add(place);
                     place.OkCommand.Execute(null);

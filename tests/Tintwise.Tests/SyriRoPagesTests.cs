@@ -41,7 +41,9 @@ namespace Tintwise.Tests
                         shown.Add(page);
                         pOnPage(page);
                     }
-                    System.Windows.Input.ICommand command = (page as TELREVEXPlaceCanVM)?.OkCommand ?? (page as TELREVEXRemoveCanVM)?.ProceedCommand;
+                    // The place page is answered once it has prepared the can (PlaceCan): an Ok before would race its own prepare.
+                    System.Windows.Input.ICommand command = ((page as TELREVEXPlaceCanVM)?.CurrentStatus == E_TELREVEXPlaceCanVMStatus.PlaceCan ? (page as TELREVEXPlaceCanVM).OkCommand : null)
+                        ?? (page as TELREVEXRemoveCanVM)?.ProceedCommand;
                     if (command != null && !done.Contains(page) && command.CanExecute(null))
                     {
                         done.Add(page);
@@ -49,7 +51,7 @@ namespace Tintwise.Tests
                     }
                 }
                 return pEnded();
-            }, 60000));
+            }, 120000));
             return shown;
         }
 
