@@ -7,14 +7,20 @@ using syriRo.ViewModels;
 namespace syriRoUC
 {
     /// <summary>
-    /// Builds the control of a page or popup view model of the connection, maintenance and
-    /// calibration pages (their CurrentViewModel and PopupViewModel); an unknown one gives null.
+    /// Builds the control of a page or popup view model of the connection, dispenser settings,
+    /// maintenance and calibration pages (their CurrentViewModel and PopupViewModel); an unknown
+    /// one gives null.
     /// </summary>
     public class ViewModelToUCConverter : IValueConverter
     {
         private static readonly Dictionary<Type, Func<object, object>> _Controls = new Dictionary<Type, Func<object, object>>
         {
             { typeof(TELREVEXManageConnectionProblemsVM), vm => new ManageConnectionProblemsUC(vm) },
+            { typeof(TELREVEXDriverOpeningConnectionVM), vm => new DriverOpeningConnectionUC(vm) },
+            { typeof(TELREVEXDispenserConnectionSettingsVM), vm => new DispenserConnectionSettingsUC(vm) },
+            { typeof(TELREVEXConnectionSettingsChangedVM), vm => new ConnectionSettingsChangedUC(vm) },
+            { typeof(TELREVEXAskDispenserRestartVM), vm => new AskDispenserRestartUC(vm) },
+            { typeof(TELREVEXDispenserBoardsConfigurationVM), vm => new DispenserBoardsConfigurationUC(vm) },
             { typeof(TELREVEXCapMaintenanceOperationVM), vm => new CapMaintenanceOperationUC(vm) },
             { typeof(TELREVEXCalibrationOptionsVM), vm => new CalibrationOptionsUC(vm) },
             { typeof(TELREVEXCalibrationProcessVM), vm => new CalibrationProcessUC(vm) },
