@@ -2,8 +2,7 @@
 // TCP and serial. It keeps a RAM byte map and an EEPROM copy and answers every frame from them.
 // Frame (both ways, 64 bytes): 0 command, 1 error code, 2-3 address (low first), 4 length,
 // 5 unused, 6-61 data, 62-63 CRC16 (0xA001, start 0xFFFF, low first) of bytes 0-61.
-// Dispenser behaviour can be added by a subclass: override OnRamWritten (called after every
-// WRITE_RAM) or OnCommand.
+// What the board does as a dispenser (OnRamWritten, called after every WRITE_RAM) is in Dispenser.cs.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -15,7 +14,7 @@ using System.Threading;
 
 namespace TelrevexBoardStandIn
 {
-    public class TelrevexBoard : IDisposable
+    public partial class TelrevexBoard : IDisposable
     {
         public const int FrameLength = 64, DataOffset = 6, MaxData = 56, CrcOffset = 62;
         public const byte READ_VERSION = 0x00, READ_RAM = 0x10, WRITE_RAM = 0x20, SAVE_DATA = 0x30, BOOT_EN = 0x40,
@@ -240,9 +239,6 @@ namespace TelrevexBoardStandIn
                     return UnrecognizedCommand;
             }
         }
-
-        /// <summary>Called after a WRITE_RAM has stored pCount bytes at pAddress.</summary>
-        protected virtual void OnRamWritten(int pAddress, int pCount) { }
 
         public byte[] GetVersionArea()
         {

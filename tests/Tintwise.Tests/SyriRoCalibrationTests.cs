@@ -1,4 +1,4 @@
-// Tests of the syriRo calibration (027): the driver on SyriRoBoard, weighed by the stand-in serial scale (stubs/SerialScale).
+// Tests of the syriRo calibration (027): the driver on the TELREVEX board stand-in, weighed by the stand-in serial scale (stubs/SerialScale).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,6 +6,7 @@ using hDispenserInterfaces;
 using syriRo.Dispenser;
 using syriRo.Protocol;
 using syriRo.ViewModels;
+using TelrevexBoardStandIn;
 using Xunit;
 using ZalbeTro.Scales;
 
@@ -29,7 +30,7 @@ namespace Tintwise.Tests
             MakeDriver(1);
             Assert.True(Connect());
             lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+                _Boards[0].SetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
             _Circuit = Associate(0);
             Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
             _Page = (TELREVEXCalibrationVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.Calibration, null);
@@ -40,7 +41,7 @@ namespace Tintwise.Tests
             _Scale.Attach(scale);
             _Drv.CalibrationScaleDrv = scale;
             Assert.True(!pConnectScale || scale.Connect());
-            // The board's gravimetric dispense pours into a file the scale follows (SyriRoMoreDriverTests.cs).
+            // The board's gravimetric dispense pours into a file the scale follows.
             _Boards[0].PouredFile = System.IO.Path.Combine(_DataPath, "poured");
             _Scale.Send("follow " + _Boards[0].PouredFile);
             _Boards[0].Dispensed += (pump, steps) =>

@@ -1,4 +1,4 @@
-// Tests of the syriRo driver (027); SyriRoBoard below is a stand-in: the TELREVEX board stand-in grown with dispenser behaviour.
+// Tests of the syriRo driver (027) on the TELREVEX board stand-in (stubs/TelrevexBoard).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,179 +17,18 @@ using Xunit;
 namespace Tintwise.Tests
 {
     /// <summary>
-    /// The stand-in TELREVEX board (stubs/TelrevexBoard) grown with what a dispenser board does
-    /// with its command word: it dispenses the volumetric dispense data it holds (the pumps' step
-    /// counters take the steps, the dispense is flagged terminated), opens and closes the cap,
-    /// moves the elevator and clears its alarms. Every answer comes from its RAM map.
-    /// </summary>
-    public partial class SyriRoBoard : TelrevexBoard
-    {
-        public const int CommandWord = 770, LogicalStatus = 453, PhysicalInputs = 457, Alarms = 467, CurrentComp = 477, PumpsData = 478,
-            ElevatorPosition = 718, VolumetricData = 847, AgitationWord = 11, PhysicalOutputs = 462, ElevatorTopSteps = 2000;
-        public int VolumetricDispenses;
-        /// <summary>A started volumetric dispense runs until the command word clears it.</summary>
-        public bool HoldDispense;
-        /// <summary>Raised (pump index, steps) for each component when a volumetric dispense ends.</summary>
-        public event Action<int, uint> Dispensed;
-        private bool _StartWasSet;
-
-        public SyriRoBoard()
-        {
-            SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.CanSensorDispenseEnable, true);
-            SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.ICapClosed, true);
-        }
-
-        public bool GetBit(int pAddress, int pFlag)
-        {
-            return (Ram[pAddress + pFlag / 8] & (1 << (pFlag % 8))) != 0;
-        }
-
-        public void SetBit(int pAddress, int pFlag, bool pValue)
-        {
-            if (pValue) Ram[pAddress + pFlag / 8] |= (byte)(1 << (pFlag % 8));
-            else Ram[pAddress + pFlag / 8] &= (byte)~(1 << (pFlag % 8));
-        }
-
-        private uint GetUInt(int pAddress)
-        {
-            return (uint)(Ram[pAddress] | Ram[pAddress + 1] << 8 | Ram[pAddress + 2] << 16 | Ram[pAddress + 3] << 24);
-        }
-
-        private void SetUInt(int pAddress, uint pValue)
-        {
-            for (int i = 0; i < 4; i++) Ram[pAddress + i] = (byte)(pValue >> (8 * i));
-        }
-
-        public uint PumpDispensedSteps(int pPumpIndex)
-        {
-            return GetUInt(PumpsData + 10 * pPumpIndex);
-        }
-
-        public int ElevatorSteps { get { return Ram[ElevatorPosition] | Ram[ElevatorPosition + 1] << 8; } }
-
-        /// <summary>
-        /// The elevator runs to the top or the bottom, 200 steps each 30 ms, flagged moving meanwhile;
-        /// its end sensor goes on when it gets there.
-        /// </summary>
-        private void MoveElevator(bool pUp)
-        {
-            int l_Moving = (int)(pUp ? E_TELREVEXStatusFlags.ElevatorMovingUp : E_TELREVEXStatusFlags.ElevatorMovingDown);
-            SetBit(LogicalStatus, l_Moving, true);
-            SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.IElevatorUpSensor, false);
-            SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.IElevatorDownSensor, false);
-            ThreadPool.QueueUserWorkItem(state =>
-            {
-                for (bool l_There = false; !l_There; )
-                {
-                    Thread.Sleep(30);
-                    lock (Sync)
-                    {
-                        int l_Steps = pUp ? Math.Min(ElevatorTopSteps, ElevatorSteps + 200) : Math.Max(0, ElevatorSteps - 200);
-                        Ram[ElevatorPosition] = (byte)l_Steps;
-                        Ram[ElevatorPosition + 1] = (byte)(l_Steps >> 8);
-                        l_There = l_Steps == (pUp ? ElevatorTopSteps : 0);
-                    }
-                }
-                lock (Sync)
-                {
-                    SetBit(LogicalStatus, l_Moving, false);
-                    SetBit(PhysicalInputs, (int)(pUp ? E_TELREVEXPhysicalInputStatusFlags.IElevatorUpSensor : E_TELREVEXPhysicalInputStatusFlags.IElevatorDownSensor), true);
-                }
-            });
-        }
-
-        /// <summary>The gravimetric dispense (SyriRoMoreDriverTests.cs), when that file is built too.</summary>
-        partial void OnGravimetricRamWritten(int pAddress, int pCount);
-
-        protected override void OnRamWritten(int pAddress, int pCount)
-        {
-            OnGravimetricRamWritten(pAddress, pCount);
-            // The agitation word's external outputs 1-3 drive the physical outputs OExt01-03 (valves).
-            for (int i = 0; i < 3; i++)
-                SetBit(PhysicalOutputs, (int)E_TELREVEXPhysicalOutputFlags.OExt01 + i, GetBit(AgitationWord, (int)E_TELREVEXAgitationFlags.CmdManualAgitationExtOut1 + i));
-            if (pAddress > CommandWord + 1 || pAddress + pCount <= CommandWord) return;
-
-            // A dispense starts when the start bit goes from 0 to 1; the driver clears the bit when
-            // it has seen the dispense terminated.
-            bool l_Start = GetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartVolumetricDispense);
-            bool l_Rising = l_Start && !_StartWasSet;
-            // Cleared with the start bit, the flag never tells the next dispense this one's end.
-            if (!l_Start && _StartWasSet) SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, false);
-            _StartWasSet = l_Start;
-            if (HoldDispense)
-            {
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing, l_Start);
-            }
-            else if (l_Rising)
-            {
-                // The dispense runs for a moment: the pumps' counters take the steps and the
-                // dispense is flagged terminated when it ends.
-                int n = Ram[VolumetricData];
-                List<uint[]> l_Comps = new List<uint[]>();
-                for (int i = 0; i < n; i++)
-                {
-                    int l_Comp = VolumetricData + 1 + 15 * i;
-                    l_Comps.Add(new uint[] { (uint)(Ram[l_Comp] - 1), GetUInt(l_Comp + 1), GetUInt(l_Comp + 9) });
-                }
-                Ram[CurrentComp] = (byte)n;
-                VolumetricDispenses++;
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, false);
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing, true);
-                ThreadPool.QueueUserWorkItem(state =>
-                {
-                    Thread.Sleep(300);
-                    lock (Sync)
-                    {
-                        foreach (uint[] l_Comp in l_Comps)
-                        {
-                            SetUInt(PumpsData + 10 * (int)l_Comp[0], l_Comp[1]);
-                            SetUInt(PumpsData + 10 * (int)l_Comp[0] + 4, l_Comp[2]);
-                            Dispensed?.Invoke((int)l_Comp[0], l_Comp[1]);
-                        }
-                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing, false);
-                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, true);
-                    }
-                });
-            }
-            if (GetBit(CommandWord, (int)E_TELREVEXCmdFlags.OpenCap))
-            {
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
-                SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.ICapOpened, true);
-                SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.ICapClosed, false);
-                SetBit(CommandWord, (int)E_TELREVEXCmdFlags.OpenCap, false);
-            }
-            if (GetBit(CommandWord, (int)E_TELREVEXCmdFlags.CloseCap))
-            {
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, false);
-                SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.ICapOpened, false);
-                SetBit(PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.ICapClosed, true);
-                SetBit(CommandWord, (int)E_TELREVEXCmdFlags.CloseCap, false);
-            }
-            foreach (bool l_Up in new[] { true, false })
-                if (GetBit(CommandWord, (int)(l_Up ? E_TELREVEXCmdFlags.MoveElevatorUp : E_TELREVEXCmdFlags.MoveElevatorDown)) && ElevatorSteps != (l_Up ? ElevatorTopSteps : 0)
-                    && !GetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.ElevatorMovingUp) && !GetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.ElevatorMovingDown))
-                    MoveElevator(l_Up);
-            if (GetBit(CommandWord, (int)E_TELREVEXCmdFlags.ResetAlarms))
-            {
-                Array.Clear(Ram, Alarms, 10);
-                SetBit(CommandWord, (int)E_TELREVEXCmdFlags.ResetAlarms, false);
-            }
-        }
-    }
-
-    /// <summary>
     /// Shared by the syriRo test classes: boards started on 127.0.0.1, the driver made as 029's manager makes it.
     /// </summary>
     public abstract class SyriRoDriverTestBase : IDisposable
     {
         protected readonly string _DataPath = Path.Combine(Path.GetTempPath(), "syriro" + Guid.NewGuid().ToString("N"));
-        protected readonly List<SyriRoBoard> _Boards = new List<SyriRoBoard>();
+        protected readonly List<TelrevexBoard> _Boards = new List<TelrevexBoard>();
         protected SAETPCPRev1Dispenser _Drv;
 
         public void Dispose()
         {
             try { _Drv?.CloseConnection(); } catch { }
-            foreach (SyriRoBoard board in _Boards) board.Dispose();
+            foreach (TelrevexBoard board in _Boards) board.Dispose();
             try { Directory.Delete(_DataPath, true); } catch { }
         }
 
@@ -203,7 +42,7 @@ namespace Tintwise.Tests
             _Drv = pXF ? new XFDispenser(_DataPath, new TELREVEXConnectionHelper_Win()) : new SAETPCPRev1Dispenser(_DataPath, new TELREVEXConnectionHelper_Win());
             for (int i = 0; i < pBoards; i++)
             {
-                SyriRoBoard board = new SyriRoBoard();
+                TelrevexBoard board = new TelrevexBoard();
                 _Boards.Add(board);
                 int port = board.StartTcp(0);
                 if (i >= _Drv.ConnectionSettings.BoardSettings.Count)
@@ -237,7 +76,7 @@ namespace Tintwise.Tests
         protected void OpenCap()
         {
             lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+                _Boards[0].SetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
         }
 
         protected ICanister AssociatedCanister(int pIndex, int pColorantID, string pCode)
@@ -310,26 +149,23 @@ namespace Tintwise.Tests
             Assert.False(_Drv.Status.GeneralStatus.LogicalStatus.GetFlag(0, E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
             lock (_Boards[0].Sync)
             {
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
-                _Boards[0].SetBit(SyriRoBoard.PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.ICapOpened, true);
+                _Boards[0].SetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+                _Boards[0].SetBit(TelrevexBoard.PhysicalInputs, (int)E_TELREVEXPhysicalInputStatusFlags.ICapOpened, true);
             }
             Assert.True(WaitUntil(() => _Drv.Status.GeneralStatus.LogicalStatus.GetFlag(0, E_TELREVEXStatusFlags.CapOpenedDispenseEnable)));
             Assert.True(WaitUntil(() => _Drv.Status.GeneralStatus.PhysicalInput.GetFlag(0, E_TELREVEXPhysicalInputStatusFlags.ICapOpened)));
         }
 
         [Fact]
-        public void OpensAndClosesTheCapThroughTheCommandWord()
+        public void AnAlarmStandingOnTheBoardBeforeTheConnectionIsShownOnceConnected()
         {
             MakeDriver(1);
-            _Drv.CastedDispenserFeatures.HasCap = true;
+            lock (_Boards[0].Sync) _Boards[0].SetBit(TelrevexBoard.Alarms, (int)E_TELREVEXAlarmFlags.TimeOutOpeningCap, true);
+
             Assert.True(Connect());
 
-            Assert.Equal(E_DispenserOperationResult.Success, _Drv.Commands.OpenCapAsync().Result);
-            Assert.True(_Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
-            Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.OpenCap));
-
-            Assert.Equal(E_DispenserOperationResult.Success, _Drv.Commands.CloseCapAsync().Result);
-            Assert.False(_Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
+            Assert.True(_Drv.IsInAlarms(false));
+            Assert.Contains(_Drv.AlarmsManager.AlarmEvents, item => item.Code == "B1_TimeOutOpeningCap");
         }
 
         [Fact]
@@ -371,14 +207,14 @@ namespace Tintwise.Tests
             lock (_Boards[0].Sync)
             {
                 _Boards[0].HoldDispense = true;
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
+                _Boards[0].SetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable, true);
             }
             TELREVEXWriteVolumetricDispenseDataArgs formula = new TELREVEXWriteVolumetricDispenseDataArgs { BoardIndex = 0, NumberOfComponents = 1 };
             formula.CompsControlWord[0].Circuit = 1;
             formula.CompsControlWord[0].DispenseSteps = 5000;
             formula.CompsControlWord[0].DispenseSpeedPerc = 50;
             Task<E_DispenserOperationResult> dispense = _Drv.CastedDispenserCommands.DispenseSingleBoardVolumetricFormulaAsync(formula);
-            Assert.True(WaitUntil(() => _Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
+            Assert.True(WaitUntil(() => _Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
             return dispense;
         }
 
@@ -393,7 +229,7 @@ namespace Tintwise.Tests
 
             Assert.True(dispense.Wait(15000));
             Assert.Equal(E_DispenserOperationResult.Aborted, dispense.Result);
-            Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.StartVolumetricDispense));
+            Assert.False(_Boards[0].GetBit(TelrevexBoard.CommandWord, (int)E_TELREVEXCmdFlags.StartVolumetricDispense));
         }
 
         [Fact]
@@ -404,7 +240,7 @@ namespace Tintwise.Tests
             Task<E_DispenserOperationResult> dispense = StartHeldDispense();
 
             lock (_Boards[0].Sync)
-                _Boards[0].SetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CumulativeBlockingAlarms, true);
+                _Boards[0].SetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CumulativeBlockingAlarms, true);
 
             Assert.True(dispense.Wait(15000));
             Assert.Equal(E_DispenserOperationResult.BlockedByGeneralAlarm, dispense.Result);
@@ -468,24 +304,39 @@ namespace Tintwise.Tests
         }
 
         [Fact]
-        public void DispensesAPreparedCanVolumetrically()
+        public void DispensesACanOfTwoColorantsAndPurgesACanisterUnderTheCapItOpensAndCloses()
         {
             MakeDriver(1);
+            _Drv.CastedDispenserFeatures.HasCap = true;
             Assert.True(Connect());
-            OpenCap();
-            AssociatedCanister(0, 7, "W1");
+            Assert.Equal(E_DispenserOperationResult.Success, _Drv.Commands.OpenCapAsync().Result);
+            Assert.True(_Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
+            Assert.False(_Boards[0].GetBit(TelrevexBoard.CommandWord, (int)E_TELREVEXCmdFlags.OpenCap));
+            ICanister canister = AssociatedCanister(0, 7, "W1");
+            AssociatedCanister(1, 8, "B1");
             hDispensingCan can = OneItemCan(7, "W1", E_DispensingType.VolumetricLimitedToCan, 2);
-            IDispensingCanItem item = can[0];
+            can.Add(OneItemCan(8, "B1", E_DispensingType.VolumetricLimitedToCan, 3)[0]);
 
             Assert.Equal(E_PrepareCanToDispenseResult.Ok, _Drv.PrepareCanToDispense(can));
-            Assert.Equal(E_PrepareCanToDispenseResult.Ok, item.CurrentPrepareCanToDispenseResult);
             Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
             _Drv.Commands.DispenseCanAsync(can).Wait(30000);
 
-            Assert.Equal(1, _Boards[0].VolumetricDispenses);
-            Assert.True(_Boards[0].PumpDispensedSteps(0) > 0);
             Assert.Equal(E_DispensingCanStatus.eSuccess, can.Status);
-            Assert.Equal(2, item[0].Amount.DispensedAmount.Ml, 3);
+            Assert.Equal(1, _Boards[0].VolumetricDispenses);
+            Assert.True(_Boards[0].PumpDispensedSteps(0) > 0 && _Boards[0].PumpDispensedSteps(1) > 0);
+            Assert.Equal(2, can[0][0].Amount.DispensedAmount.Ml, 3);
+            Assert.Equal(3, can[1][0].Amount.DispensedAmount.Ml, 3);
+
+            // Canister 1 purged with its purge program.
+            ((TELREVEXDispenserSpecificCircuitSettings)_Drv.Circuits[0].Settings.DispenserSpecificSettings).PurgeSettings.CreateDefaultSettings();
+            TELREVEXPurgeDispensingCan purge = ((TELREVEXCircuits)_Drv.Circuits).GetCanisterPurgeDispensingCan(canister);
+            _Drv.PrepareCanToDispense(purge);
+            _Drv.Commands.DispenseCanAsync(purge).Wait(30000);
+            Assert.Equal(E_DispensingCanStatus.eSuccess, purge.Status);
+            Assert.True(_Boards[0].VolumetricDispenses > 1);
+
+            Assert.Equal(E_DispenserOperationResult.Success, _Drv.Commands.CloseCapAsync().Result);
+            Assert.False(_Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
         }
 
         [Fact]
@@ -657,27 +508,6 @@ namespace Tintwise.Tests
             Assert.StartsWith(_Drv.DispensesTestData.FilePath, asked.TxtFilePath);
             Assert.True(Directory.Exists(_Drv.DispensesTestData.FilePath));
             Assert.EndsWith(".csv", asked.ExcelFilePath);
-        }
-
-        [Fact]
-        public void PurgesOneCanisterWithItsPurgeProgram()
-        {
-            MakeDriver(1);
-            Assert.True(Connect());
-            OpenCap();
-            ICanister canister = AssociatedCanister(0, 7, "W1");
-
-            TELREVEXPurgeSettings purge = ((TELREVEXDispenserSpecificCircuitSettings)_Drv.Circuits[0].Settings.DispenserSpecificSettings).PurgeSettings;
-            purge.CreateDefaultSettings();
-            TELREVEXPurgeDispensingCan can = ((TELREVEXCircuits)_Drv.Circuits).GetCanisterPurgeDispensingCan(canister);
-            Assert.NotNull(can);
-            _Drv.PrepareCanToDispense(can);
-            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
-            _Drv.Commands.DispenseCanAsync(can).Wait(30000);
-
-            Assert.Equal(E_DispensingCanStatus.eSuccess, can.Status);
-            Assert.True(_Boards[0].VolumetricDispenses > 0);
-            Assert.True(_Boards[0].PumpDispensedSteps(0) > 0);
         }
 
         [Fact]

@@ -1,136 +1,18 @@
 // More jobs of the syriRo driver (027) on the stand-in board: gravimetric dispense, purge all and in
-// alarm, XF refill reservations, dispense tests, elevator, recirculation. The SyriRoBoard part below is a stand-in too.
+// alarm, XF refill reservations, elevator, recirculation.
 using System;
-using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using hDispenserInterfaces;
 using syriRo.Dispenser;
 using syriRo.Protocol;
+using TelrevexBoardStandIn;
 using Xunit;
 
 namespace Tintwise.Tests
 {
     /// <summary>
-    /// The stand-in board's gravimetric dispense: on the start bit it runs the pumps of the
-    /// gravimetric data at the high, then low speed, then drop by drop, as the scale weight the
-    /// driver writes to it grows; what it pours goes to PouredFile, which the stand-in scale
-    /// follows. When the weight is steady at the tolerated weight it fills the report and the pump
-    /// counters (suck-back included) and flags the dispense terminated. A weight that does not grow
-    /// by the data's minimum increase within its time-out raises the no-weight-increase alarm.
-    /// </summary>
-    public partial class SyriRoBoard
-    {
-        public const int GravimetricData = 1208, GravimetricSuckBack = 1260, GravimetricReport = 1269, ScaleWeight = 1285;
-        public string PouredFile;
-        public double GramsPerStep = 0.0125;
-        public int GravimetricDispenses;
-        private readonly uint[] _SuckBackSteps = new uint[24];
-        private bool _GravimetricWasSet;
-
-        partial void OnGravimetricRamWritten(int pAddress, int pCount)
-        {
-            if (pAddress == GravimetricSuckBack)
-                _SuckBackSteps[Ram[pAddress] - 1] = GetUInt(pAddress + 1);
-            bool l_Start = GetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartGravimetricDispense);
-            if (l_Start && !_GravimetricWasSet)
-            {
-                GravimetricDispenses++;
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, false);
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing, true);
-                new Thread(DispenseGravimetrically) { IsBackground = true }.Start();
-            }
-            else if (!l_Start && _GravimetricWasSet)
-                SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, false);
-            _GravimetricWasSet = l_Start;
-        }
-
-        private int Int16At(int pAddress)
-        {
-            return Math.Abs((int)(short)(Ram[pAddress] | Ram[pAddress + 1] << 8));
-        }
-
-        private void DispenseGravimetrically()
-        {
-            int pumps, high, low, dropSteps, dropWaitMSec, startRamp, stopRamp, startDrops, tolerated, highIncrease, highMSec, lowIncrease, lowMSec;
-            lock (Sync)
-            {
-                pumps = Ram[GravimetricData] | Ram[GravimetricData + 1] << 8 | Ram[GravimetricData + 2] << 16;
-                high = Int16At(GravimetricData + 6);
-                low = Int16At(GravimetricData + 14);
-                highIncrease = (int)GetUInt(GravimetricData + 8);
-                highMSec = 100 * Int16At(GravimetricData + 12);
-                lowIncrease = (int)GetUInt(GravimetricData + 16);
-                lowMSec = 100 * Int16At(GravimetricData + 20);
-                startRamp = (int)GetUInt(GravimetricData + 22);
-                stopRamp = (int)GetUInt(GravimetricData + 26);
-                startDrops = (int)GetUInt(GravimetricData + 30);
-                tolerated = (int)GetUInt(GravimetricData + 34);
-                dropSteps = (int)GetUInt(GravimetricData + 40);
-                dropWaitMSec = Math.Max(500, 100 * Int16At(GravimetricData + 44));
-            }
-            uint steps = 0, rampStart = 0, rampEnd = 0;
-            double poured = 0;
-            int lastIncrease = 0;
-            DateTime lastIncreaseDT = DateTime.Now;
-            for (bool drop = false; true; Thread.Sleep(drop ? dropWaitMSec : 50))
-            {
-                lock (Sync)
-                {
-                    if (!GetBit(CommandWord, (int)E_TELREVEXCmdFlags.StartGravimetricDispense))
-                    {
-                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing, false);
-                        return;
-                    }
-                    int weight = (int)GetUInt(ScaleWeight);
-                    bool steady = Ram[ScaleWeight + 4] != 0;
-                    if (weight >= startRamp && rampStart == 0) rampStart = steps;
-                    if (weight >= stopRamp && rampEnd == 0) rampEnd = steps;
-                    if (weight >= tolerated && steady)
-                    {
-                        SetUInt(GravimetricReport, (uint)weight);
-                        SetUInt(GravimetricReport + 4, steps);
-                        SetUInt(GravimetricReport + 8, rampStart);
-                        SetUInt(GravimetricReport + 12, rampEnd);
-                        for (int i = 0; i < 24; i++)
-                        {
-                            if ((pumps & (1 << i)) == 0) continue;
-                            SetUInt(PumpsData + 10 * i, steps);
-                            SetUInt(PumpsData + 10 * i + 4, _SuckBackSteps[i]);
-                        }
-                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing, false);
-                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.DispenseTerminated, true);
-                        return;
-                    }
-                    drop = weight >= startDrops;
-                    if (weight >= lastIncrease + (weight >= startRamp ? lowIncrease : highIncrease))
-                    {
-                        lastIncrease = weight;
-                        lastIncreaseDT = DateTime.Now;
-                    }
-                    else if (!drop && (DateTime.Now - lastIncreaseDT).TotalMilliseconds > (weight >= startRamp ? lowMSec : highMSec))
-                    {
-                        SetBit(Alarms, (int)E_TELREVEXAlarmFlags.NoWeightIncreasingDuringGravimetricDispense, true);
-                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.CumulativeBlockingAlarms, true);
-                        SetBit(LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing, false);
-                        return;
-                    }
-                    if (weight >= tolerated || (drop && !steady))
-                        continue;
-                    // Full speed, the ramp's low speed, then one drop at a time on a steady weight
-                    // (25 rpm make a step in 50 ms).
-                    int n = drop ? dropSteps : Math.Max(1, (weight >= startRamp ? low : high) / 25);
-                    steps += (uint)n;
-                    poured += n * GramsPerStep;
-                    File.WriteAllText(PouredFile, poured.ToString(CultureInfo.InvariantCulture));
-                }
-            }
-        }
-    }
-
-    /// <summary>
-    /// The syriRo driver's gravimetric, purge, XF refill and dispense test jobs, made as 029's
+    /// The syriRo driver's gravimetric, purge, XF refill, elevator and recirculation jobs, made as 029's
     /// manager makes it, on the stand-in board over TCP.
     /// </summary>
     public class SyriRoMoreDriverTests : SyriRoDriverTestBase
@@ -213,7 +95,7 @@ namespace Tintwise.Tests
                 Assert.Equal(E_DispensingCanItemStatus.NoWeightIncreasingDuringGravimetricDispense, can[0][0].CanItemStatus);
                 Assert.NotEqual(E_DispensingCanStatus.eSuccess, can.Status);
                 Assert.Equal(0, _Boards[0].VolumetricDispenses);
-                Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.StartGravimetricDispense));
+                Assert.False(_Boards[0].GetBit(TelrevexBoard.CommandWord, (int)E_TELREVEXCmdFlags.StartGravimetricDispense));
             }
         }
 
@@ -224,13 +106,13 @@ namespace Tintwise.Tests
             {
                 hDispensingCan can = PreparedGravimetricCan(standIn, false);
                 System.Threading.Tasks.Task dispense = _Drv.Commands.DispenseCanAsync(can);
-                Assert.True(WaitUntil(() => _Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing)));
+                Assert.True(WaitUntil(() => _Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing)));
 
                 _Drv.Commands.Abort();
 
                 Assert.True(dispense.Wait(30000));
                 Assert.Equal(E_DispensingCanItemStatus.OperationAbortedExternally, can[0][0].CanItemStatus);
-                Assert.False(_Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing));
+                Assert.False(_Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.GravimetricDispensing));
                 Assert.Equal(0, _Boards[0].VolumetricDispenses);
             }
         }
@@ -337,36 +219,6 @@ namespace Tintwise.Tests
         }
 
         [Fact]
-        public void ADispenseTestKeepsEachDispenseOfTheCanisterAndAsksTheHostToSaveThemInTheTestFolder()
-        {
-            MakeDriver(1);
-            Assert.True(Connect());
-            OpenCap();
-            ICanister canister = AssociatedCanister(0, 7, "W1");
-            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
-            TELREVEXDispensesTestData test = _Drv.DispensesTestData;
-
-            Assert.True(test.DispenseAsync(canister, 1.5, 2).Wait(60000));
-
-            Assert.Equal(2, _Boards[0].VolumetricDispenses);
-            CanisterDispensesTestResults results = test.Results.Single();
-            Assert.Same(canister, results.Canister);
-            DispenseTestResultGroup group = results.Single();
-            Assert.Equal(2, group.Count(item => item.Type == E_DispenseTestResultType.Valid));
-            Assert.All(group, item => Assert.Equal(1.5, item.DispensingCanItem.Amount.DispensedAmount.Ml, 3));
-            Assert.True(group.IsInTolerance);
-            Assert.Equal("2 / 2", group[1].CurrentDispenseString);
-
-            SaveCanisterDispensesTestOnFilesEventArgs asked = null;
-            _Drv.SaveDispensesTestResultsOnFileRequired += (sender, args) => asked = args;
-            test.SaveOnFiles(results);
-            Assert.Same(results, asked.CanisterTestResults);
-            Assert.Same(canister, asked.InvolvedCanister);
-            Assert.Equal(test.FilePath, Path.GetDirectoryName(asked.TxtFilePath));
-            Assert.EndsWith(".csv", asked.ExcelFilePath);
-        }
-
-        [Fact]
         public void TheElevatorGoesUpAndDownThroughTheCommandWord()
         {
             MakeDriver(1);
@@ -374,12 +226,12 @@ namespace Tintwise.Tests
             Assert.True(Connect());
 
             Assert.Equal(E_DispenserOperationResult.Ok, _Drv.CastedDispenserCommands.MoveElevatorUpAsync().Result);
-            Assert.Equal(SyriRoBoard.ElevatorTopSteps, _Boards[0].ElevatorSteps);
-            Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.MoveElevatorUp));
+            Assert.Equal(TelrevexBoard.ElevatorTopSteps, _Boards[0].ElevatorSteps);
+            Assert.False(_Boards[0].GetBit(TelrevexBoard.CommandWord, (int)E_TELREVEXCmdFlags.MoveElevatorUp));
 
             Assert.Equal(E_DispenserOperationResult.Ok, _Drv.CastedDispenserCommands.MoveElevatorDownAsync().Result);
             Assert.Equal(0, _Boards[0].ElevatorSteps);
-            Assert.False(_Boards[0].GetBit(SyriRoBoard.CommandWord, (int)E_TELREVEXCmdFlags.MoveElevatorDown));
+            Assert.False(_Boards[0].GetBit(TelrevexBoard.CommandWord, (int)E_TELREVEXCmdFlags.MoveElevatorDown));
         }
 
         [Fact]

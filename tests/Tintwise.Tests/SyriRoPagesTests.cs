@@ -1,4 +1,4 @@
-// Tests of the syriRo driver's pages (027 ViewModels) as the driver creates them, on the SyriRoBoard stand-in.
+// Tests of the syriRo driver's pages (027 ViewModels) as the driver creates them, on the TELREVEX board stand-in (stubs/TelrevexBoard).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,6 +6,7 @@ using hDispenserInterfaces;
 using syriRo.Dispenser;
 using syriRo.Protocol;
 using syriRo.ViewModels;
+using TelrevexBoardStandIn;
 using Xunit;
 
 namespace Tintwise.Tests
@@ -146,7 +147,7 @@ namespace Tintwise.Tests
             {
                 if (page is TELREVEXDispensingVM dispensing)
                 {
-                    Assert.True(WaitUntil(() => _Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
+                    Assert.True(WaitUntil(() => _Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
                     dispensing.AbortDispenseCommand.Execute(null);
                 }
                 if (page is TELREVEXDispenseFailedVM failed) failed.IgnoreCommand.Execute(null);
@@ -167,7 +168,7 @@ namespace Tintwise.Tests
             {
                 if (page is TELREVEXDispensingVM dispensing && _Boards[0].HoldDispense)
                 {
-                    Assert.True(WaitUntil(() => _Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
+                    Assert.True(WaitUntil(() => _Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
                     dispensing.AbortDispenseCommand.Execute(null);
                 }
                 if (page is TELREVEXDispenseFailedVM failed)
@@ -194,7 +195,7 @@ namespace Tintwise.Tests
             {
                 if (page is TELREVEXDispensingVM dispensing && _Boards[0].HoldDispense)
                 {
-                    Assert.True(WaitUntil(() => _Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
+                    Assert.True(WaitUntil(() => _Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.VolumetricDispensing)));
                     dispensing.AbortDispenseCommand.Execute(null);
                 }
                 if (page is TELREVEXDispenseFailedVM failed)
@@ -367,11 +368,11 @@ namespace Tintwise.Tests
             vm.ExecuteOperationCommand.Execute(null);
             TELREVEXCapMaintenanceOperationVM cap = Assert.IsType<TELREVEXCapMaintenanceOperationVM>(vm.PopupViewModel);
             Assert.True(vm.IsPopupVisible);
-            Assert.True(_Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
+            Assert.True(_Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
             cap.OperationDoneCommand.Execute(null);
 
             Assert.Equal(E_TELREVEXCapMaintenanceOperationVMResult.Ok, cap.Result);
-            Assert.False(_Boards[0].GetBit(SyriRoBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
+            Assert.False(_Boards[0].GetBit(TelrevexBoard.LogicalStatus, (int)E_TELREVEXStatusFlags.CapOpenedDispenseEnable));
             Assert.Null(vm.PopupViewModel);
             Assert.True((DateTime.Now - operation.LastExecutionDT).TotalMinutes < 1);
         }
@@ -586,12 +587,12 @@ namespace Tintwise.Tests
             MakeDriver(1);
             Assert.True(Connect());
             TELREVEXManualCommandsVM vm = (TELREVEXManualCommandsVM)_Drv.GetViewModel(SAETPCPRev1Dispenser.E_TELREVEXViewModels.ManualCommands);
-            lock (_Boards[0].Sync) _Boards[0].Ram[SyriRoBoard.Alarms] = 0x05;
+            lock (_Boards[0].Sync) _Boards[0].Ram[TelrevexBoard.Alarms] = 0x05;
             Assert.True(WaitUntil(() => _Drv.IsInAlarms(true)));
 
             vm.ResetAlarmsCommand.Execute(null);
 
-            Assert.Equal(0, _Boards[0].Ram[SyriRoBoard.Alarms]);
+            Assert.Equal(0, _Boards[0].Ram[TelrevexBoard.Alarms]);
             Assert.False(_Drv.IsInAlarms(true));
         }
     }

@@ -970,6 +970,9 @@ namespace syriRo.Dispenser
                     //Crea Allarmi Dispenser
                     AlarmsManager.BaseAlarms.Clear();
                     CreateAlarms();
+                    // An alarm already standing on a board is on from the start: later only its changes raise it.
+                    foreach (IAlarm myStandingAlarm in AlarmsManager.BaseAlarms)
+                        myStandingAlarm.CheckFlagSources();
                     AlarmsManager.InitializeAlarmEvents();
                     //setup risorsa dispenser locali
                     DispenserLocalData.CheckWithBoards();

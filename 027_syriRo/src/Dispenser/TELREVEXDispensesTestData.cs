@@ -1,8 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
 using hDispenserInterfaces;
 
 namespace syriRo.Dispenser
@@ -46,57 +43,6 @@ namespace syriRo.Dispenser
                     AvailableCanisters.Add(new TELREVEXDispenseTestAvailableCanister(myCanister, AvailableCanisters));
                 }
             }
-        }
-
-        /// <summary>
-        /// One test of a canister: pCount dispenses of pMl of its colorant, each prepared and
-        /// dispensed by the dispenser as a can, kept as a group of the canister's results.
-        /// </summary>
-        public async Task<DispenseTestResultGroup> DispenseAsync(ICanister pCanister, double pMl, int pCount)
-        {
-            CanisterDispensesTestResults myResults = Results.FirstOrDefault(item => item.Canister == pCanister);
-            if (myResults == null)
-            {
-                myResults = new CanisterDispensesTestResults(pCanister);
-                Results.Add(myResults);
-            }
-            DispenseTestResultGroup myGroup = new DispenseTestResultGroup(myResults);
-            myResults.Add(myGroup);
-            for (int i = 1; i <= pCount; i++)
-            {
-                hDispensingCan myCan = new hDispensingCan();
-                hDispensingCanItem myItem = new hDispensingCanItem { DispensingType = E_DispensingType.VolumetricLimitedToCan };
-                myItem.ComponentInfo.ColorantID = pCanister.Association.ColorantID;
-                myItem.ComponentInfo.ColorantCode = pCanister.Association.ColorantCode;
-                myItem.Amount.RequiredAmount.Ml = pMl;
-                myCan.Add(myItem);
-                DispenseTestResultItem myResult = new DispenseTestResultItem(E_DispenseTestResultType.Dispense, myGroup) { CurrentDispenseNumber = i, TotalDispenseNumber = pCount, StartDT = DateTime.Now };
-                myGroup.Add(myResult);
-                if (_Parent.PrepareCanToDispense(myCan) == E_PrepareCanToDispenseResult.Ok)
-                {
-                    await _Parent.Commands.DispenseCanAsync(myCan);
-                }
-                myResult.DispensingCanItem = myItem;
-                myResult.EndDT = DateTime.Now;
-            }
-            return myGroup;
-        }
-
-        /// <summary>
-        /// Asks the host to write one canister's results in this folder, named by the canister and
-        /// the time its tests started.
-        /// </summary>
-        public void SaveOnFiles(CanisterDispensesTestResults pResults)
-        {
-            string myName = Path.Combine(FilePath ?? "", "DispensesTest_" + pResults.CanisterName + "_" + pResults.StartingDT.ToString("yyyyMMdd_HHmmss"));
-            _Parent.OnSaveDispensesTestResultsOnFileRequired(new SaveCanisterDispensesTestOnFilesEventArgs()
-            {
-                CanisterTestResults = pResults,
-                InvolvedCanister = pResults.Canister,
-                TxtFilePath = myName + ".txt",
-                ExcelFilePath = myName + ".csv",
-                ExcelOnCsvStandard = true,
-            });
         }
 
         public void Dispose()
