@@ -1990,7 +1990,7 @@ namespace HERO_License
                 {
                     // The saved pending request belongs to another request code. A new request
                     // with a fresh id is started, and the old id and code are kept in the notes as
-                    // "id;code".
+                    // "id;code" until the caller's notes are stored below.
                     if (this._PendingRequest.RequestCode != "" && !this._PendingRequest.RequestCode.Equals(FormatRequestCode(Common.GetStringFromByteArray(_ReqCode.CryptedCode))))
                     {
                         String Id = this._PendingRequest.Id;
@@ -2021,7 +2021,7 @@ namespace HERO_License
                     this._PendingRequest.NotificationEMailAddress = pEMailAddress;
                     this._PendingRequest.RequestAdditions = pRequestAdditions;
                     this._PendingRequest.UserId = this._AMSLicenseHandler.LoginResult.loginId;
-                    this._PendingRequest.RequestType = pRequestType;
+                    this._PendingRequest.RequestNotes = pRequestNotes;
                     this._PendingRequest.NotificationEMailAddress = pEMailAddress;
 
                 }

@@ -161,7 +161,7 @@ namespace VelvoVex
         protected override void DoCloneInfoFrom(object pClone)
         {
             MultiCanisterSettings s = (MultiCanisterSettings)pClone;
-            Enabled = s.Enabled; MinMlToSplit = s.MinMlToSplit; AllowGravimetric = s.AllowGravimetric; GravimetricSecurityML = s.GravimetricSecurityML;
+            Enabled = s.Enabled; MinMlToSplit = s.MinMlToSplit; AllowGravimetric = s.AllowGravimetric; GravimetricSecurityML = s.GravimetricSecurityML; GravimetricThresholdML = s.GravimetricThresholdML;
         }
     }
 

@@ -9,8 +9,9 @@
 # Writing 1 to the start command (AECV 21) dispenses the components of the volumetric blocks
 # (AECV 9: count + control words, AECV 30: steps): the status word (AECV 8) shows AutomaticDosing,
 # the running pump's bit (AECV 1) and step counter (AECV 136 on) run, each canister's level (steps left) falls and its level bit (AECV 2) is set
-# when it runs low. A reverse component or a suck-back draws the paint back into the nozzle, the
-# next forward steps refill it first. stdin commands: "alarm" (DispenserInStop alarm), "reg A"
+# when it runs low; an alarm or clearing the start command (the driver's abort) stops the pumps.
+# A reverse component or a suck-back draws the paint back into the nozzle, the next forward steps
+# refill it first. stdin commands: "alarm" (DispenserInStop alarm), "reg A"
 # (prints AECV double word A), "pour FILE G" (the paint leaving the nozzles weighs G grams a step:
 # the grams poured so far are kept in FILE, which the scale stand-in follows), "quit".
 import json, os, subprocess, sys, tempfile, termios, threading, time
@@ -75,7 +76,7 @@ class Board:
             while done < steps[i]:
                 time.sleep(0.05)
                 with self.lock:
-                    if self.block(STATUS, 1)[0] & (1 << B_INSTOP):
+                    if self.block(STATUS, 1)[0] & (1 << B_INSTOP) or self.block(START, 1)[0] != 1:
                         break
                     d = min(STEPS_A_SECOND // 20, steps[i] - done)
                     done += d

@@ -238,7 +238,7 @@ namespace Tintwise.Tests
         }
 
         [Fact]
-        public void Dispenser_dispenses_a_formula_volumetrically_and_reports_it()
+        public void Dispenser_dispenses_a_formula_volumetrically_and_reports_it_and_an_abort_stops_the_pumps()
         {
             using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
             {
@@ -259,6 +259,19 @@ namespace Tintwise.Tests
                     Assert.True(steps.PumpSteps(5) > 0);
                     Assert.Equal(2.0, r[0].DispG, 2);
                     Assert.Equal(1.0, r[1].DispG, 2);
+
+                    // The abort clears the start command: the board's pumps stop short of the formula.
+                    int before = d.BoardCmdDrv.GetPumpSteps(0).PumpSteps(3);
+                    f = new DispensingFormula();
+                    f.Add(new DispensingFormulaComp(3, 300.0, false));   // 172800 steps: about 9 s of pumping
+                    Thread t = new Thread(() => r = d.DispenseFormula(f));
+                    t.Start();
+                    for (int i = 0; i < 100 && board.Reg(1) == 0; i++) Thread.Sleep(100);   // a pump runs
+                    Assert.True(d.Abort());
+                    t.Join();
+                    Assert.Equal(E_DispenseResult.Aborted, r.eResult);
+                    Assert.Equal(0, board.Reg(1));
+                    Assert.InRange(d.BoardCmdDrv.GetPumpSteps(0).PumpSteps(3) - before, 1, 172800 - 1);
                 }
                 finally { d.CloseConnection(); }
             }
@@ -280,6 +293,8 @@ namespace Tintwise.Tests
                 c.VolumetricThresholds[1].GravimetricCalibrationData.Tail = 0.42;
                 Assert.True(c.Save());
                 d.Calibration.GetItemFromCircuit(4).SuckBackSteps = 99;   // not saved
+                d.Calibration.MultiCanister.GravimetricThresholdML = 1.75;
+                Assert.True(d.Calibration.MultiCanister.Save());
 
                 d.DataPath = data;   // the program reloads the calibration from the data path
                 try
@@ -292,6 +307,9 @@ namespace Tintwise.Tests
                     Assert.Equal(300, c2.VolumetricThresholds[1].SuckBackWaitingTimeMSec);
                     Assert.Equal(0.42, c2.VolumetricThresholds[1].GravimetricCalibrationData.Tail);
                     Assert.Equal(25, d.Calibration.GetItemFromCircuit(4).SuckBackSteps);
+                    MultiCanisterSettings m = new MultiCanisterSettings(d.Calibration);
+                    Assert.True(m.Load());
+                    Assert.Equal(1.75, m.GravimetricThresholdML);
                 }
                 finally { d.CloseConnection(); }
             }

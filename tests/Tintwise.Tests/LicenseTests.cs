@@ -215,6 +215,7 @@ namespace Tintwise.Tests
             Assert.Equal((int)E_SoftwareID.TintWise_POS, saved.SwId);
             Assert.Equal((int)E_RequestStatus.Failed, saved.RequestStatus);
             Assert.Equal((int)E_PendingRequestType.Online, saved.RequestType);
+            Assert.Equal("new licence", saved.RequestNotes);
 
             PendingRequestStatusResult status = next.CheckOnlineLicenseStatus().Result;
             Assert.Equal((int)E_RequestStatus.Failed, status.requestStatus);

@@ -334,7 +334,7 @@ namespace Tintwise.Tests
 
                 Assert.True(vFirst.Disconnect());
                 WaitFor(() => vServer.AcceptingNewClients);
-                Assert.True(vSecond.Connect());
+                WaitFor(() => vSecond.IsConnected || vSecond.Connect());   // the flag is up before the server listens
                 Assert.True(vSecond.IsAlive());
             }
             finally
