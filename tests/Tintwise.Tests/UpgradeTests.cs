@@ -176,8 +176,8 @@ namespace Tintwise.Tests
             manager.CheckForUpdate();
 
             string installed = Path.Combine(_Work, "temp", "installed.txt");
-            WaitFor(() => File.Exists(installed), "setup ran");
-            Assert.Equal("/SILENT", File.ReadAllText(installed));
+            // The setup may have created the file and not yet written its arguments.
+            WaitFor(() => File.Exists(installed) && File.ReadAllText(installed) == "/SILENT", "setup ran with its arguments");
             string receipt = Path.Combine(_Server.Folder, "receipts", "DB_1.2.3_" + Environment.MachineName + ".txt");
             WaitFor(() => File.Exists(receipt), "read receipt uploaded");
             Assert.Contains("Version=1.2.3", File.ReadAllLines(receipt));
