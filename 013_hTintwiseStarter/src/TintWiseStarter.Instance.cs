@@ -16,7 +16,7 @@ namespace hTintwiseStarter
         /// <summary>
         /// Starts the instance when its licence allows it: the selected plug-in driver becomes _TwDrv
         /// (initialised and connected, in demo mode with ONLYDEMO:1), TintWise gets its start info and
-        /// its events, then its UI is started.
+        /// its events, then its UI is started and the licence balloon shown.
         /// </summary>
         private bool RunInstance(int pIndex)
         {
@@ -86,6 +86,8 @@ namespace hTintwiseStarter
                 {
                     _TintWiseStartStatus = E_TintWiseCLStartStatus.StartingUI;
                     cReturn = _TintWiseCL.StartUI();
+                    if (cReturn)
+                        ShowLicenseBaloon(pIndex);
                 }
             }
             catch (Exception cExcError)

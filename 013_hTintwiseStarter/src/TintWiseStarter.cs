@@ -683,6 +683,7 @@ namespace hTintwiseStarter
             try
             {
                 _ShuttingDown = true;
+                DisposeExternalDriver();
 
                 // _Icon must be non-null here, otherwise the remaining cleanup in this try block
                 // is skipped.
@@ -2649,6 +2650,7 @@ namespace hTintwiseStarter
         }
 
         /// <summary>
+        /// The driver plug-in is closed and disposed first (RunInstance takes it up again).
         /// If the exiting instance is the one being restarted, the others are hidden and it is
         /// relaunched after a delay. Any other exit ends the whole program, first closing the
         /// remaining instances and leaving an exit file when there are several.
@@ -2659,6 +2661,7 @@ namespace hTintwiseStarter
             {
                 LicensedProcessManager cManager = (LicensedProcessManager)sender;
                 int cExitInstanceIndex = _Instances.IndexOf(cManager);
+                DisposeExternalDriver();
 
                 if (_RestartingInstance == cExitInstanceIndex)
                 {

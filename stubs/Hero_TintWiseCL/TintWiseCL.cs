@@ -1,6 +1,6 @@
 // Stand-in for the TintWise point-of-sale COM library (Hero_TintWiseCL), an outside host program that
-// is not rebuilt: it keeps the start info and the window state, and raises its events when a caller
-// (a test) asks through the Raise* methods.
+// is not rebuilt: it keeps the start info and the window state, reports its UI started from StartUI as
+// the host does, and raises its other events when a caller (a test) asks through the Raise* methods.
 using System;
 using System.Runtime.InteropServices;
 
@@ -144,6 +144,7 @@ namespace Hero_TintWiseCL
         {
             if (StartInfo == null) return false;
             UIStarted = true;
+            TintWiseUIStarted?.Invoke();
             return true;
         }
 
@@ -178,7 +179,6 @@ namespace Hero_TintWiseCL
         }
 
         // What the host raises on its own; a test asks for it here.
-        public void RaiseTintWiseUIStarted() { TintWiseUIStarted?.Invoke(); }
         public void RaiseConfigurationChanged() { ConfigurationChanged?.Invoke(); }
         public void RaiseDispenseFormulaRequest(ref TWDispenseRequestArgs pFormula) { DispenseFormulaRequest?.Invoke(ref pFormula); }
         public void RaiseIsDriverConnectedRequest(ref TWBooleanRequestArgs pArgs) { IsDriverConnectedRequest?.Invoke(ref pArgs); }

@@ -116,26 +116,42 @@ namespace Tintwise.Tests
             Assert.Null(Field<TintWiseCL>("_TintWiseCL"));
         }
 
-        /// <summary>TintWise reports its UI started, with its language list and its configuration naming one of them.</summary>
-        private TintWiseCL StartTintWiseUI()
+        /// <summary>TintWise's language list, which the tray menu is built from once TintWise reports its UI started.</summary>
+        private void WriteTintWiseLanguages()
         {
             Directory.CreateDirectory(Path.Combine(_Dir, "data", "Translation"));
             File.WriteAllText(Path.Combine(_Dir, "data", "Translation", "TintWiseLanguageCodes.txt"), "Name\tNativeName\tEnglishName\tDisplayName\tTintWiseName\r\n"
                 + "en-GB\tEnglish (UK)\tEnglish (United Kingdom)\tEnglish\tENG\r\n");
-            TintWiseCL tintWise = Field<TintWiseCL>("_TintWiseCL");
-            tintWise.Config.Language = "ENG";
-            tintWise.RaiseTintWiseUIStarted();
-            return tintWise;
+        }
+
+        /// <summary>Runs pOpen until it opens the licence dialog: closes it, and returns its lines and the balloon's text shown meanwhile (null if none).</summary>
+        private static string[] LicenceDialogLines(Action pOpen, out string pBalloon)
+        {
+            string[] shown = null;
+            string balloon = null;
+            Timer closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "frmLicense");
+                if (dialog == null) return;
+                closer.Stop();
+                balloon = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "BalloonWindow")?.Text;
+                shown = dialog.Controls.OfType<ListBox>().Single().Items.Cast<object>().Select(o => o.ToString()).ToArray();
+                dialog.Close();
+            };
+            closer.Start();
+            pOpen();
+            closer.Dispose();
+            pBalloon = balloon;
+            return shown;
         }
 
         [Fact]
-        public void TheTrayMenuIsBuiltWhenTintWiseReportsItsUIStarted()
+        public void TheTrayMenuIsBuiltOnceTheInstanceRuns()
         {
             SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
+            WriteTintWiseLanguages();
             _Starter = new TintWiseStarter(new[] { "/I" });
-            Assert.Null(Field<ContextMenu>("_Menu"));
-
-            StartTintWiseUI();
 
             ContextMenu menu = Field<ContextMenu>("_Menu");
             Assert.NotNull(menu);
@@ -146,21 +162,25 @@ namespace Tintwise.Tests
             Assert.Contains(items, t => t.StartsWith("Software Update"));
 
             // The License item opens the licence dialog with the instance's trial.
-            string[] shown = null;
-            Timer closer = new Timer { Interval = 200 };
-            closer.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "frmLicense");
-                if (dialog == null) return;
-                closer.Stop();
-                shown = dialog.Controls.OfType<ListBox>().Single().Items.Cast<object>().Select(o => o.ToString()).ToArray();
-                dialog.Close();
-            };
-            closer.Start();
-            menu.MenuItems.Cast<MenuItem>().First(m => m.Text.StartsWith("License")).PerformClick();
-            closer.Dispose();
+            string[] shown = LicenceDialogLines(() => menu.MenuItems.Cast<MenuItem>().First(m => m.Text.StartsWith("License")).PerformClick(), out _);
             Assert.NotNull(shown);
             Assert.Contains("Trial", Assert.Single(shown));
+        }
+
+        [Fact]
+        public void ATrialWithFewDaysLeftShowsItsBalloonAndOpensTheLicenceDialog()
+        {
+            StarterSettings settings = SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
+            TintWisePosLicense lic = settings.Instances[0].License;
+            lic.CheckLicense();
+            Crypting crypting = new Crypting(Common.ActivationKey);
+            StoreTrialValue(lic, "TDL", crypting.EncodeInt(3));
+            StoreTrialValue(lic, "TLCD", crypting.EncodeDateTime(DateTime.Now));
+
+            string[] shown = LicenceDialogLines(() => _Starter = new TintWiseStarter(new[] { "/I" }), out string balloon);
+
+            Assert.Contains("The license will expire in 3 days", balloon);
+            Assert.Contains("Trial (3)", Assert.Single(shown));
         }
 
         /// <summary>
@@ -231,7 +251,7 @@ public class TestDriver : CyleLia
     public string GetExternalCommandsOutputFile(string pInputFile, IDispensingFormula pFormula, ref IDispensingReport pReport) { return """"; }
     public void ShowAutodiagnosticPage() { }
     public void ShowCalibrationPage() { }
-    public void Dispose() { }
+    public void Dispose() { Calls.Add(""Dispose""); }
 }";
 
         private void BuildTestDriverPlugin()
@@ -274,13 +294,11 @@ public class TestDriver : CyleLia
             Assert.Contains("01_CODE=W1", request.rReport);
             Assert.Contains("01_DISPENSEDML=12.5", request.rReport);
 
-            // The driver asks for a restart: TintWise is closed, and its end starts the instance again.
-            tintWise.RaiseTintWiseUIStarted();
+            // The driver asks for a restart: TintWise is closed, its end closes and disposes the driver, and starts the instance again.
             driver.GetType().GetMethod("AskRestart").Invoke(driver, null);
             Assert.True(tintWise.Closed);
-            for (int i = 0; i < 50 && !tintWise.UIStarted; i++)
-                System.Threading.Thread.Sleep(100);
-            Assert.True(tintWise.UIStarted);
+            WaitUntil(() => tintWise.UIStarted, "instance started again");
+            Assert.Equal(new[] { "Initialize", "OpenConnection True", "Dispense W1 12.5", "Dispense R2 3", "CloseConnection", "Dispose", "Initialize", "OpenConnection True" }, calls);
         }
 
         [Fact]
@@ -288,8 +306,8 @@ public class TestDriver : CyleLia
         {
             BuildTestDriverPlugin();
             SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPEthernetDriver, new Random().Next(1, int.MaxValue));
+            WriteTintWiseLanguages();
             _Starter = new TintWiseStarter(new[] { "/I", "ONLYDEMO:1" });
-            StartTintWiseUI();
 
             Field<ContextMenu>("_Menu").MenuItems.Cast<MenuItem>().Single(m => m.Text == "Status...").PerformClick();
 
@@ -350,6 +368,7 @@ public class TestDriver : CyleLia
                 settings.Instances[0].UpdateEnable = true;
                 settings.UpdateEnable = true;
                 Assert.True(settings.Save());
+                WriteTintWiseLanguages();
 
                 _Starter = new TintWiseStarter(new[] { "/I" });
 
@@ -363,7 +382,7 @@ public class TestDriver : CyleLia
 
                 // The software update needs the licence's Update flag, which a trial lacks: no manager, the menu hides it.
                 Assert.Null(Field<HERO_UpgradeUtilities.UpgradeDownloadManager>("_SoftwareUpdateManager"));
-                TintWiseCL tintWise = StartTintWiseUI();
+                TintWiseCL tintWise = Field<TintWiseCL>("_TintWiseCL");
                 NIT_PrjLogin.NIT_Login admin = new NIT_PrjLogin.NIT_Login();
                 admin.CurrentLevel.ID = 1;
                 tintWise.RaiseLoginChanged(ref admin);
