@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using syriRo.ViewModels;
 
 namespace syriRo.UserControls
 {
@@ -12,5 +14,15 @@ namespace syriRo.UserControls
             InitializeComponent();
             this.DataContext = pDataContext;
         }
+
+        private TELREVEXCalibrationVM ViewModel { get { return DataContext as TELREVEXCalibrationVM; } }
+
+        private void Details_Click(object sender, RoutedEventArgs e) { ViewModel?.ShowCircuitCalibrationSessionDetailsPopup(); }
+
+        private void Copy_Click(object sender, RoutedEventArgs e) { ViewModel?.CopyToClipboard(); }
+
+        private void Paste_Click(object sender, RoutedEventArgs e) { ViewModel?.PasteFromClipboard(); }
+
+        private void ApplyToAll_Click(object sender, RoutedEventArgs e) { ViewModel?.ApplyToAll(); }
     }
 }
