@@ -523,7 +523,7 @@ namespace AlbeVel
                 btnChangeBarCode.BringToFront();
 
                 btnOverride.Top = ClientSize.Height - btn_Stop.Height - 2 - statusStrip1.Height ;
-                btnOverride.Left = ClientSize.Width - ( - btnChangeBarCode.Width) - btn_Stop.Width - 2 - btnOverride.Width;
+                btnOverride.Left = ClientSize.Width - btnChangeBarCode.Width - btn_Stop.Width - 2 - btnOverride.Width;
                 btnOverride.BringToFront();
 
                 // The form is centred after its final size is set, so the centring uses the new
