@@ -69,6 +69,7 @@ namespace hAMSLicenseDataModel {
             set {
                 if (f_RequestCode != value) {
                     f_RequestCode = value;
+                    RaisePropertyChanged("RequestCode");
                 }
             }
         }
