@@ -112,6 +112,8 @@ using velveVex;
                 List<TelrevexReadCanRequestQueueElement> myInvolvedItems = null;
                 while (!_ManagingQueueCancellationToken.IsCancellationRequested)
                 {
+                    try
+                    {
                     switch (this._Status)
                     {
                         case E_ReadCanServiceStatus.ReInitializing:
@@ -254,9 +256,21 @@ using velveVex;
                             }
                             break;
                     }
+                    }
+                    catch (Exception ex)
+                    {
+                        _Log.Error("Runtime error", ex);
+                        if (myInvolvedItems != null)
+                            foreach (var item in myInvolvedItems.Where(item => item.Status != E_ReadCanQueueElementStatus.ProperlyManaged).ToList())
+                            {
+                                item.Status = E_ReadCanQueueElementStatus.FailedForTimedOut;
+                                item.WaitingARE.Set();
+                            }
+                        this._Status = E_ReadCanServiceStatus.ReInitializing;
+                    }
                 }
             }
-            catch (Exception ex) { _Log.Error("Runtime error", ex); throw; }
+            catch (Exception ex) { _Log.Error("Runtime error", ex); }
         }
 
         async Task WaitMinInterPacketTime()
