@@ -45,6 +45,11 @@ namespace hCommunicationProtocol.TELREVEX
         private int _CanbusReceiveReplyTimeOutMSec = 3500;
 
         /// <summary>
+        /// Longest wait in mSec for a PCPSimultaneous board's FPGA to report a nonzero revision
+        /// </summary>
+        private const int FPGARevisionWaitTimeOutMSec = 10000;
+
+        /// <summary>
         /// Null until RefreshVersion runs, and null again after CloseConnection. While it is null,
         /// SendPacket refuses every command except READ_VERSION.
         /// </summary>
@@ -243,8 +248,9 @@ namespace hCommunicationProtocol.TELREVEX
             bool l_Ret = false;
             try
                 {
-                // Validation always waits for a nonzero FPGA revision on PCPSimultaneous boards,
-                // so OpenConnection blocks until the board reports one.
+                // Validation waits for a nonzero FPGA revision on PCPSimultaneous boards, at most
+                // FPGARevisionWaitTimeOutMSec, so OpenConnection also returns for a board whose
+                // FPGA is not yet programmed.
                 l_Ret = RefreshVersion(true);
                 }
             catch (Exception e)
@@ -266,6 +272,7 @@ namespace hCommunicationProtocol.TELREVEX
             try
                 {
                 bool l_Loop = true;
+                DateTime l_Start = DateTime.Now;
                 while (l_Loop)
                     {
                     // A fresh instance is stored before the read. From here on _Version is
@@ -289,8 +296,9 @@ namespace hCommunicationProtocol.TELREVEX
                             {
                             // Only a PCPSimultaneous board whose FPGA revision reads as zero
                             // repeats the loop. The whole version area is read again every 250 ms
-                            // until a nonzero revision arrives or an exception ends the loop.
-                            if (_Version.FPGARevisionNumber == 0)
+                            // until a nonzero revision arrives, FPGARevisionWaitTimeOutMSec has
+                            // passed or an exception ends the loop.
+                            if (_Version.FPGARevisionNumber == 0 && (DateTime.Now - l_Start).TotalMilliseconds < FPGARevisionWaitTimeOutMSec)
                                 {
                                 Task.Delay(250).Wait();
                                 }
