@@ -553,8 +553,8 @@ namespace hDispenserInterfaces
 
         #region INotifyPropertyChanges
         /// <summary>
-        /// Changes to "ID" or "ColorantCode" also announce IsNotAssociated and IsAssociated. The
-        /// ColorantID setter raises "ColorantID", which does not match "ID".
+        /// Changes to "ID", "ColorantID" or "ColorantCode" also announce IsNotAssociated and
+        /// IsAssociated.
         /// </summary>
         public override bool OnPropertyChanged(string pPropertyName)
         {
@@ -562,7 +562,7 @@ namespace hDispenserInterfaces
             try
             {
                 retVal = base.OnPropertyChanged(pPropertyName);
-                if (pPropertyName.Equals("ID") || pPropertyName.Equals("ColorantCode"))
+                if (pPropertyName.Equals("ID") || pPropertyName.Equals("ColorantID") || pPropertyName.Equals("ColorantCode"))
                 {
                     OnPropertyChanged("IsNotAssociated");
                     OnPropertyChanged("IsAssociated");
