@@ -466,9 +466,12 @@ namespace hDispenserInterfaces
             {
                 // A dispense from a circuit that already has a reservation is not subtracted here,
                 // because CommitReservation subtracts it. Doing both would count it twice.
-                if (_Reservations.FirstOrDefault(myItem => myItem.Circuit.Equals(pCircuit)) == null)
+                lock (_LockObject)
                 {
-                    this.WithoutReservationCurrentLevel -= pMl;
+                    if (_Reservations.FirstOrDefault(myItem => myItem.Circuit.Equals(pCircuit)) == null)
+                    {
+                        this.WithoutReservationCurrentLevel -= pMl;
+                    }
                 }
             }
             catch (Exception ex)
