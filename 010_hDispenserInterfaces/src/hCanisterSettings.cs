@@ -546,6 +546,8 @@ namespace hDispenserInterfaces {
                 }
                 // read Name
                 this.Name = (string)xBaseElement.Element("Name");
+                // read Tag
+                this.Tag = (string)xBaseElement.Element("Tag") ?? "";
                 // read Barcode
                 this.Barcode = (string)xBaseElement.Element("Barcode");
                 // read DisplayName
