@@ -523,7 +523,7 @@ namespace hDispenserInterfaces
             try
             {
                 //clone
-                _Return = (hCanisters)MemberwiseClone();
+                _Return = new hCanisters(_Parent);
                 //clear the cloned instance
                 _Return.Clear();
 
