@@ -214,8 +214,11 @@ namespace hDispenserInterfaces
                 _Log.Error("Runtime error", e);
                 throw;
             }
-            // Mode changes are allowed again here once the dispense has finished.
-            _Parent.CanChangeDispenserMode = true;
+            finally
+            {
+                // Mode changes are allowed again here once the dispense has finished, even if it failed.
+                _Parent.CanChangeDispenserMode = true;
+            }
         }
 
         /// <summary>
