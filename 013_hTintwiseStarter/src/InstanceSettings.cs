@@ -733,7 +733,7 @@ namespace hTintwiseStarter
                     if (File.Exists(Path.Combine(XmlPath, UpdateInfoXmlFileName)))
                         File.Delete(Path.Combine(XmlPath, UpdateInfoXmlFileName));
                 }
-                else if (_UpdateInfo != null && File.Exists(@Statics.GalraTo.TintWiseCurrentStandardDBPath + @"\UpdateData\"))
+                else if (_UpdateInfo != null && File.Exists(@Statics.GalraTo.TintWiseCurrentStandardDBPath + @"\UpdateData\" + "Update.xml"))
                 {
                     _UpdateInfo.XmlPath = Statics.GalraTo.TintWiseCurrentStandardDBPath + @"\UpdateData\".Replace("Update.xml", "");
                     _UpdateInfo.XmlFileName = "Update.xml";
@@ -997,6 +997,7 @@ namespace hTintwiseStarter
                                 {
                                     if (RemoteStatisticsUploader == null)
                                     {
+                                        Directory.CreateDirectory(StatisticsDllPath);
                                         foreach (var file in Directory.GetFiles(_Local1.FullName))
                                         {
                                             System.IO.File.Copy(file, Path.Combine(StatisticsDllPath, new System.IO.FileInfo(file).Name), true);
@@ -1005,10 +1006,11 @@ namespace hTintwiseStarter
                                 }
                             }
                         }
-                        // This flag is never reset inside the loop, so once it is set, every later
-                        // subfolder is copied as well.
+                        // This flag is reset after each copy, so only subfolders holding a newer
+                        // version are copied.
                         if (_UpdateActionNeeded)
                         {
+                            _UpdateActionNeeded = false;
                             _Plugins1 = null;
                             foreach (var file in Directory.GetFiles(_Local1.FullName))
                             {
