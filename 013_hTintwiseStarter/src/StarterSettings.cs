@@ -34,7 +34,7 @@ namespace hTintwiseStarter
                 if (File.Exists(SelbeBex.Statics.GalraTo.TintWiseCurrentStandardDBPath + "\\" + "UpdateData\\" + "Update" + ".xml"))
                     UpdateXmlPath = SelbeBex.Statics.GalraTo.TintWiseCurrentStandardDBPath + "\\" + "UpdateData\\";
                 else
-				    _UpdateXmlPath = XmlPath;
+				    _UpdateXmlPath = XmlPath + "\\";
 
                 if (pLoad)
 					Load();
@@ -501,13 +501,13 @@ namespace hTintwiseStarter
 				_LastInstance = 0;
                 _DefaultInstance = 0;
 
-                // Defaults start with no downloader and a path that names the Update.xml file
-                // itself, not its folder.
+                // Defaults start with no downloader and a path that names the UpdateData folder,
+                // ending with a separator.
                 _UpdateInfo = null;
                 _UpdateEnable = false;
-                _UpdateXmlPath = SelbeBex.Statics.GalraTo.TintWiseCurrentStandardDBPath + "\\UpdateData" + "\\" + "Update" + ".xml";
+                _UpdateXmlPath = SelbeBex.Statics.GalraTo.TintWiseCurrentStandardDBPath + "\\UpdateData" + "\\";
 				
-                _ExternalDriverPluginPath = Path.Combine(Path.Combine(new string[] { SelbeBex.Statics.GalraTo.HERODataPath + "Starter" }), "Plugin");
+                _ExternalDriverPluginPath = Path.Combine(Path.Combine(new string[] { SelbeBex.Statics.GalraTo.HERODataPath + "\\" + "Starter" }), "Plugin");
                 _HasInformationPage = false;
             }
 			catch (Exception ex) 
