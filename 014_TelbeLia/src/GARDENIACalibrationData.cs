@@ -961,6 +961,8 @@ namespace TelbeLia
                         else
                             return false;
                     }
+                    else
+                        Cont = false;
                 }
                 // Tells the caller whether the returned steps differ from the steps it passed in.
                 pData.RecalculatedSteps = pData.Steps != osteps ? true : false;
