@@ -300,10 +300,9 @@ namespace TelbeLia
                                     }
                                     else if (IsFirstBoardStatusWordFlag(i))
                                     {
-                                        // For first-board flags, a value is copied only when the
-                                        // flag index is 0. Other flags of this group keep their
-                                        // starting value.
-                                        if (i == 0)
+                                        // For first-board flags, the value is copied from the
+                                        // first board only.
+                                        if (object.ReferenceEquals(result, this._Boards[0]))
                                         {
                                             this._StatusWordFlag[i] = result._StatusWordFlag[i];
                                         }
