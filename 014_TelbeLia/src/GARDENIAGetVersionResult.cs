@@ -109,10 +109,15 @@ using System.Globalization;
         {
             try
             {
-                // The year byte is used as the literal year, so its range is 0 to 255. Year 0, or
-                // an invalid day or month, throws ArgumentOutOfRangeException, which is turned
+                // A two-digit year byte is expanded to a four-digit year by the calendar. Year 0,
+                // or an invalid day or month, throws ArgumentOutOfRangeException, which is turned
                 // into a default DateTime.
-                return new DateTime(this.VersionYear, this.VersionMonth, this.VersionDay);
+                int year = this.VersionYear;
+                if (year > 0)
+                {
+                    year = CultureInfo.InvariantCulture.Calendar.ToFourDigitYear(year);
+                }
+                return new DateTime(year, this.VersionMonth, this.VersionDay);
             }
             catch (Exception exception)
             {
