@@ -29,8 +29,8 @@ namespace TelbeLia
             this._StartingAddress = pStartingAddress;
             this._NOfWords = pNOfWords;
             this._IsWrite = pIsWrite;
-            // Results are computed eagerly; changing IsWrite later does not recalculate, while
-            // StartingAddress and NOfWords do.
+            // Results are computed eagerly; changing IsWrite, StartingAddress or NOfWords later
+            // recalculates them.
             Calculate();
         }
         #endregion
@@ -126,9 +126,9 @@ namespace TelbeLia
             }
             set
             {
-                // Not followed by Calculate, so the byte arrays keep the previous length until the
-                // address or count is set again.
+                // Followed by Calculate, so the byte arrays take the length of the new message type.
                 this._IsWrite = value;
+                Calculate();
             }
         }
         #endregion
