@@ -168,7 +168,7 @@ namespace TelbeLia
                 {
                   PCPCombinedVolumetricStepData vsd2 = new PCPCombinedVolumetricStepData();
                   vsd2.Circuit = CanisterList[i].Circuit; ;
-                  if (bHasRampWeight)
+                  if (bHasRampWeight && pType == E_PCPCombinedDispenseType.TwoStepsWithoutDropSpeed)
                   {
                     vsd2.Speed = DispenseDataArgs.StopRampSpeed;
                     // Later stage covers the steps after the device-reported start point; step 1
@@ -216,7 +216,7 @@ namespace TelbeLia
                   PCPCombinedVolumetricStepData vsd2 = new PCPCombinedVolumetricStepData();
                   vsd2.Circuit = CanisterList[i].Circuit;
                   vsd2.Speed = DispenseDataArgs.StopRampSpeed;
-                  vsd2.Steps = CanisterList[i].TotalSteps - DeviceReport.StepsStartRamp;
+                  vsd2.Steps = DeviceReport.StepsStartDrops - DeviceReport.StepsStartRamp;
                   vsd2.SuckBackSpeed = 0;
                   vsd2.SuckBackSteps = 0;
                   vsd2.SuckBackWaitingTime = 0;
@@ -233,9 +233,9 @@ namespace TelbeLia
                   SetFormulaIndexes(ref vsd3, pFormula, pFormulaIndex, FormulaComp.IsMultiCanister ? i : -1);
                   vdRetorno.Step3.Add(vsd3);
 
-                  // E.g. TotalSteps 1000, ramp from 700, drops from 900: step 2 = 300, step 3 =
-                  // 100, step 1 = 600. A step 2 that already covers step 3 steps makes step 1 this
-                  // short.
+                  // E.g. TotalSteps 1000, ramp from 700, drops from 900: step 2 = 200, step 3 =
+                  // 100, step 1 = 700. Step 2 ends where step 3 starts, so the three add up to
+                  // TotalSteps.
                   vsd1.Steps = CanisterList[i].TotalSteps - vsd2.Steps - vsd3.Steps;
                   vsd1.SuckBackSpeed = 0;
                   vsd1.SuckBackSteps = 0;
