@@ -102,7 +102,7 @@ namespace TelbeLia
 				}
 				GravimetricDispenseData.SetPrimaryPump(GARDENIABoardIndex.PumpNumberOnBoard - 1);
 				GravimetricDispenseData.TotalWeight = (uint)GARDENIADefault.ConvertGramsToTELREVEXDeviceWeight(FormulaComp.ReqG);
-				GravimetricDispenseData.ToleratedWeigh = (uint)GARDENIADefault.ConvertGramsToTELREVEXDeviceWeight(FormulaComp.ReqG - DispensingTolerance);
+				GravimetricDispenseData.ToleratedWeigh = (uint)GARDENIADefault.ConvertGramsToTELREVEXDeviceWeight(Math.Max(FormulaComp.ReqG - DispensingTolerance, 0.0));
 				bool ShouldStartDrops = true;
 				int Index = Calibration.VolumetricThresholds.GetIndexFromML(FormulaComp.ReqMl);
 				bool IsFound = false;
