@@ -127,6 +127,7 @@ namespace TelbeLia
                 // closed, the whole list is cleared and rebuilt.
                 if (!IsConnected)
                 {
+                    try { CloseConnection(); } catch { }
                     this.Clear();
                     // USB links never share a port, so the flag is kept only for ModBus.
                     if (pCommunicationType == E_TelrevexGardeniaCommunicationType.TELREVEX_MPUSB)
