@@ -452,7 +452,8 @@ namespace HERO_ProcessManager
                 // the process.
                 if (_ExeFullFileName != "" &&
                     File.Exists(_ExeFullFileName) &&
-                    !IsRunning)
+                    !IsRunning &&
+                    CheckProcess.GetProcessAliveStatus(_ExeProcess) != CheckProcess.E_ProcessAliveStatus.Alive)
                 {
                     _ExeProcess.StartInfo = new System.Diagnostics.ProcessStartInfo(_ExeFullFileName);
 
