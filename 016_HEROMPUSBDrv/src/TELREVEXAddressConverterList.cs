@@ -180,14 +180,15 @@ namespace HERO_MPUSBDrv
                         }
                         catch 
                         {
-                            vRet = false;
+                            file.Close();
+                            return false;
                         }
                         
                         file.Close();
                     }
 
-                    // This is reached whenever the path is non-empty, so true is returned even
-                    // when the file does not exist or deserialization failed.
+                    // This is reached whenever the path is non-empty and deserialization did not
+                    // fail, so true is returned even when the file does not exist.
                     vRet = true;
                 }
             }
