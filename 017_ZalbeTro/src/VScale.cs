@@ -1030,9 +1030,12 @@ namespace ZalbeTro
                 // SettingZero must be set before the first send. It keeps ProcessNewScaleWeight
                 // from forcing Ready and keeps the communication timeout from raising an error
                 // while the scale settles.
-                ScaleStatus = hDefaultScalePCL.E_ScaleStatus.SettingZero;
-                // If the first send fails, the loop is skipped and the result stays Nak.
-                if (this.ManageSendTareToScale(true))
+                bool bConnected = IsConnected;
+                if (bConnected)
+                    ScaleStatus = hDefaultScalePCL.E_ScaleStatus.SettingZero;
+                // If the scale is not connected or the first send fails, the loop is skipped and
+                // the result stays Nak.
+                if (bConnected && this.ManageSendTareToScale(true))
                 {
                     bool bSended = false;
                     DateTime lastSentDate = System.DateTime.Now;
@@ -1274,7 +1277,7 @@ namespace ZalbeTro
                 _CurrentSteadyTolerance = pSteadyTolerance;
                 // During a tare the status stays SettingZero, so the values above stay in force
                 // until the next status assignment.
-                if(_ScaleStatus != hDefaultScalePCL.E_ScaleStatus.SettingZero)
+                if(_ScaleStatus != hDefaultScalePCL.E_ScaleStatus.SettingZero && IsConnected)
                     ScaleStatus = hDefaultScalePCL.E_ScaleStatus.GettingSteadyWeight;
                 // The timeout below starts after this wait. With the defaults a call can take up
                 // to 1000 + 10000 ms.
@@ -1409,8 +1412,14 @@ namespace ZalbeTro
                         // A call made while a handler is still running, for example one triggered
                         // from inside the handler, is dropped rather than queued.
                         _RaisingWeight = true;
-                        WeightReceived(this, pArgs);
-                        _RaisingWeight = false;
+                        try
+                        {
+                            WeightReceived(this, pArgs);
+                        }
+                        finally
+                        {
+                            _RaisingWeight = false;
+                        }
                     }
                     else
                         _RaisingWeight = true;
@@ -1805,8 +1814,8 @@ namespace ZalbeTro
                             myReturn = true;
                         else if (lastWeight.ScaleWeight >= _SteadyInformationFromScaleNecessaryThreshold.ScaleWeight || IsFromScaleSteady())
                         {
-                            double minWeight = double.MaxValue;
-                            double maxWeight = double.MinValue;
+                            double minWeight = lastWeight.ScaleWeight;
+                            double maxWeight = lastWeight.ScaleWeight;
                             for (int i = 0; i < steadyWeights.Count; i++)
                             {
                                 if (steadyWeights[i].ScaleWeight < minWeight)
