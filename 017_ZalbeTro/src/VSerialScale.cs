@@ -37,6 +37,11 @@ namespace ZalbeTro
         /// </summary>
         protected int _MaxBufferSize = 500; //bytes
 
+        /// <summary>
+        /// Dedicated object used to synchronize access to the buffer
+        /// </summary>
+        private readonly object _SerialPortBufferLock = new object();
+
         //==========================================================================
         //Constructors
 
@@ -102,9 +107,9 @@ namespace ZalbeTro
             try
             {
                 string[] sLines = null;
-                // The lock object is the buffer string itself, which is reassigned inside the
-                // lock; a thread arriving later may lock a different instance.
-                lock (_SerialPortBuffer)
+                // A dedicated lock object is used, since the buffer string is reassigned inside
+                // the lock.
+                lock (_SerialPortBufferLock)
                 {
                     // Splitting with RemoveEmptyEntries drops empty pieces, so consecutive
                     // terminators or a leading terminator never produce blank readings.
@@ -362,7 +367,7 @@ namespace ZalbeTro
                     // processing of the previous chunk.
                     while (_Port.BytesToRead > 0)
                     {
-                        lock (_SerialPortBuffer)
+                        lock (_SerialPortBufferLock)
                         {
                             // The port can be closed by Disconnect between the outer check and
                             // this point, so it is checked again under the lock.
