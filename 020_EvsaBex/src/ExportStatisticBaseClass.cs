@@ -310,8 +310,12 @@ namespace EvsaBex
             }
             catch (Exception ex)
             {
-                // An exception thrown before ExportStatistics returns leaves _Result null, so the
-                // method returns null; the exception is never rethrown.
+                // An exception thrown before ExportStatistics returns leaves _Result null, so a
+                // failed result is created to carry it; the exception is never rethrown.
+                if (_Result == null)
+                {
+                    _Result = new ExportStatisticsResult(this, "", pUseStatistics);
+                }
                 if (_Result != null)
                 {
                     _Result.ExportationOk = false;
