@@ -146,7 +146,8 @@ namespace EvsaBex
                     }
                     catch
                     {
-                        // Errors on a single file are ignored
+                        // An error on a single file aborts the run
+                        _Aborted = true;
                     }
                 }
 
