@@ -177,7 +177,7 @@ namespace EvsaBex
         {
             try
             {
-                // The OA date string is not cleared by ResetAll, but every column present is
+                // ResetAll clears every column string, and every column present is
                 // overwritten below.
                 ResetAll();
 
@@ -380,6 +380,7 @@ namespace EvsaBex
                 _OnFileType = "";
                 _OnFileInformation = "";
                 _OnFileAddition = "";
+                _OnFileOADate = "";
 
                 // Runs on the cleared base fields before OnResettingAll, so subclasses end with
                 // their reset values.
