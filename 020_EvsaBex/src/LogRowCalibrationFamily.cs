@@ -118,14 +118,16 @@ namespace EvsaBex
 
 
                 #region Specific Gravity
-                // The first token is always taken as the specific weight, so an addition with no
-                // "SW=" value loses its first calibration type.
+                // The first token is taken as the specific weight only when it parses as one;
+                // otherwise it is kept as the first calibration type.
+                int FirstType = 0;
                 if (AdditionalInformations.Length > 0)
                 {
                     try
                     {
                         // For example "SW=1,25" parses as 1.25; a failed parse leaves 0.
                         _SpecificWeight = double.Parse(AdditionalInformations[0].Replace("SW=", "").Replace(',', '.'), SelbeBex.Statics.StringConversions.NFI);
+                        FirstType = 1;
                     }
                     catch
                     {
@@ -135,8 +137,8 @@ namespace EvsaBex
                 #endregion
 
                 #region Tipi di calibrazioni/conf
-                // Tokens after the first are the calibration types.
-                for (int I = 1; I < AdditionalInformations.Length; I++)
+                // Tokens after the specific weight, if any, are the calibration types.
+                for (int I = FirstType; I < AdditionalInformations.Length; I++)
                 {
                     if (AdditionalInformations[I] != "")
                     {
@@ -193,8 +195,7 @@ namespace EvsaBex
                 for (int I = 0; I < _CalibrationTypes.Count; I++)
                 {
                     // Each type gets a ", " prefix; with no weight the addition begins with ", ",
-                    // and the empty first token then moves the first type into the weight slot on
-                    // reload.
+                    // and the empty first token is skipped on reload.
                     _OnFileAddition += ", " + _CalibrationTypes[I];
                 }
 
