@@ -102,8 +102,8 @@ namespace LorleTorUtilities
                     // Prüfen, ob Resourcedatei angelegt wurde
                     FileInfo _FI = new FileInfo(pSourceFile);
                     // ResGen names its output after the source file with a .resources extension.
-                    // Only the file name is kept, so the check looks in the current directory.
-                    string _ResourcesFile = _FI.Name.Replace(".txt", ".resources").Replace(".resx", ".resources");
+                    // The check looks in the folder of the source file.
+                    string _ResourcesFile = Path.Combine(_FI.DirectoryName, _FI.Name.Replace(".txt", ".resources").Replace(".resx", ".resources"));
                     if (File.Exists(_ResourcesFile))
                     {
                         _Ret = true;
@@ -150,7 +150,7 @@ namespace LorleTorUtilities
                     _MyAlProcess.StartInfo.FileName = _ProgPath;
                     // pCodeLanguge is passed as the culture to Al.exe and is also used below as
                     // the subfolder name.
-                    _MyAlProcess.StartInfo.Arguments = " /embed:\"" + _FI.Name + "\" /c:\"" + pCodeLanguge + "\" /out:\"" + _DllFile + ".dll\"";
+                    _MyAlProcess.StartInfo.Arguments = " /embed:\"" + _FI.FullName + "\" /c:\"" + pCodeLanguge + "\" /out:\"" + Path.Combine(Application.StartupPath, _DllFile + ".dll") + "\"";
                     _MyAlProcess.StartInfo.UseShellExecute = false;
                     // The handler must be attached and EnableRaisingEvents set before Start, or
                     // Exited is never raised and WaitOne blocks forever.
