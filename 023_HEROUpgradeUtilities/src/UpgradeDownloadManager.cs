@@ -239,7 +239,7 @@ namespace HERO_UpgradeUtilities
                 // pending one and its request is lost.
                 if (_ReminderThread != null)
                 {
-                    if (_ReminderThread.IsAlive)
+                    if (_ReminderThread.IsAlive && _ReminderThread != Thread.CurrentThread)
                     {
                         _ReminderThread.Abort();
                     }
@@ -272,7 +272,7 @@ namespace HERO_UpgradeUtilities
             {
                 if (_ReminderThread != null)
                 {
-                    if (_ReminderThread.IsAlive)
+                    if (_ReminderThread.IsAlive && _ReminderThread != Thread.CurrentThread)
                     {
                         _ReminderThread.Abort();
                     }
