@@ -386,7 +386,7 @@ namespace HERO_UpgradeUtilities
                         VW_Process.StartInfo = new ProcessStartInfo(Path.Combine(_TempPath, VW_FileInfo.Name));
                         VW_Process.StartInfo.UseShellExecute = false;
                         VW_Process.StartInfo.Arguments = VW_Arguments;
-                        VW_Process.Start();
+                        VW_Result = VW_Process.Start();
                         ChangeStatus(E_DownloadUpdateStatus.ProcessClosingRequired);
 
                     }
