@@ -492,7 +492,7 @@ namespace HERO_UpgradeUtilities
 				base.Client_UploadFileCompleted(sender, e);
 				if (this._UpdateStatus == E_UploadUpdateStatus.UploadingUpdateFile)
 				{
-					if (e.Cancelled == false)
+					if (e.Cancelled == false && e.Error == null)
 					{
 						this.ChangeStatus(E_UploadUpdateStatus.UploadUpdateFileComplete);
 						if (this._CompleteUploadInProgress == true)
