@@ -477,6 +477,7 @@ namespace SelbeBex.HeroMessageBox
 			}
 			catch
 			{
+				throw;
 			}
 		}
 		
