@@ -291,6 +291,12 @@ namespace SelbeBex.HeroSocket
                     }
                     catch (Exception ex) { }
                 }
+                else
+                {
+                    // The remote side has closed the connection
+                    OnSocketDisconnectedDataReceived(theSockId);
+                    return;
+                }
 
             // Continue waiting for further data
             WaitForData(theSockId.FromSocket);
