@@ -64,7 +64,7 @@ namespace SelbeBex.Statics
         }
 
         /// <summary>
-        /// Shared by WriteText and, indirectly, by every AppendText overload.
+        /// Used by WriteText.
         /// </summary>
         private delegate void SafeWriteControlTextDelegate(Control pControl, string pText);
         public static void WriteText(Control pControl, string pText)
@@ -138,15 +138,24 @@ namespace SelbeBex.Statics
                 throw exc;
             }
         }
+        private delegate void SafeAppendControlTextDelegate(Control pControl, string pText, string pSeparator);
         /// <summary>
-        /// The current text is read on the calling thread before the write is marshalled, so two
-        /// overlapping appends from different threads can each read the old text, and one of them
-        /// is lost.
+        /// The whole append, including the read of the current text, is marshalled to the UI
+        /// thread, so overlapping appends from different threads are applied one after another.
         /// </summary>
         public static void AppendText(Control pControl, string pText, string pSeparator, bool pAsync)
         {
             try
             {
+                if (pControl.InvokeRequired)
+                {
+                    SafeThreadServices.SafeAppendControlTextDelegate d = new SafeThreadServices.SafeAppendControlTextDelegate(SafeThreadServices.AppendText);
+                    if (pAsync)
+                        pControl.BeginInvoke(d, new object[] { pControl, pText, pSeparator });
+                    else
+                        pControl.Invoke(d, new object[] { pControl, pText, pSeparator });
+                    return;
+                }
                 // A null or empty pText still rewrites the control with its existing text.
                 string vtmpText = pControl.Text;
                 // The separator goes in only when there is already text, so the first append has
