@@ -35,7 +35,7 @@ namespace SelbeBex.Statics
         /// <param name="TokenHandle">The reference to the integer knowing the access type to process.</param>
         /// <returns>True, if function succeded, false otherwise (this funcion uses non managed code)</returns>
         [DllImport("advapi32", EntryPoint = "OpenProcessToken", CharSet = CharSet.Ansi, SetLastError = true, ExactSpelling = true)]
-        private static extern int _OpenProcessToken(int ProcessHandle, int DesiredAccess, ref int TokenHandle);
+        private static extern int _OpenProcessToken(IntPtr ProcessHandle, int DesiredAccess, ref IntPtr TokenHandle);
 
         /// <summary>
         /// Get the privilege value.
@@ -58,7 +58,7 @@ namespace SelbeBex.Statics
         /// <param name="ReturnLength">Length of the return.</param>
         /// <returns>True, if function succeded, false otherwise (this funcion uses non managed code)</returns>
         [DllImport("advapi32", EntryPoint = "AdjustTokenPrivileges", CharSet = CharSet.Ansi, SetLastError = true, ExactSpelling = true)]
-        private static extern int _AdjustTokenPrivileges(int TokenHandle, bool DisableAllPrivileges, ref TOKEN_PRIVILEGES NewState, int BufferLength, TOKEN_PRIVILEGES PreviousState, int ReturnLength);
+        private static extern int _AdjustTokenPrivileges(IntPtr TokenHandle, bool DisableAllPrivileges, ref TOKEN_PRIVILEGES NewState, int BufferLength, IntPtr PreviousState, IntPtr ReturnLength);
 
         /// <summary>
         /// Sets the privileges.
@@ -74,12 +74,12 @@ namespace SelbeBex.Statics
                 TOKEN_PRIVILEGES NewStatePrev = new TOKEN_PRIVILEGES();
                 int lRetTokenLenPrev = 0;
 
-                int hToken = 0;
+                IntPtr hToken = IntPtr.Zero;
                 // The token needs adjust rights to enable the privilege and query rights alongside
                 // them.
                 int iAccess = TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY;
 
-                iResult = _OpenProcessToken(_GetCurrentProcess(), iAccess, ref hToken);
+                iResult = _OpenProcessToken(new IntPtr(_GetCurrentProcess()), iAccess, ref hToken);
                 if (iResult != 0)
                 {
                     //Obtain the priviliges code 
@@ -95,7 +95,7 @@ namespace SelbeBex.Statics
                     }
                     // Called even when the lookup failed, in which case NewState is still zeroed.
                     // The success flag therefore reflects only this call.
-                    iResult = _AdjustTokenPrivileges(hToken, false, ref NewState, 0, NewStatePrev, lRetTokenLenPrev);
+                    iResult = _AdjustTokenPrivileges(hToken, false, ref NewState, 0, IntPtr.Zero, IntPtr.Zero);
                 }
                 return (iResult != 0);
             }
