@@ -50,15 +50,21 @@ namespace SelbeBex.Statics
                 {
                     vZipStorer = ZipStorer.Create(pZipFullFileName, "");
                 }
-                for (int idx = 0; idx < pFiles.Length; idx++)
+                try
                 {
-                    // Entries are stored flat under their file names only, so two inputs with the
-                    // same name give duplicate entries.
-                    vZipStorer.AddFile(ZipStorer.Compression.Deflate, pFiles[idx], Path.GetFileName(pFiles[idx]), "");
+                    for (int idx = 0; idx < pFiles.Length; idx++)
+                    {
+                        // Entries are stored flat under their file names only, so two inputs with the
+                        // same name give duplicate entries.
+                        vZipStorer.AddFile(ZipStorer.Compression.Deflate, pFiles[idx], Path.GetFileName(pFiles[idx]), "");
+                    }
                 }
-                // Close writes the central directory; when AddFile throws, Close is skipped, the
-                // file stays open and the archive is incomplete.
-                vZipStorer.Close();
+                finally
+                {
+                    // Close writes the central directory; it runs even when AddFile throws, so the
+                    // file is released.
+                    vZipStorer.Close();
+                }
             }
             catch (Exception exc)
             {
@@ -118,8 +124,14 @@ namespace SelbeBex.Statics
                 string vFolderName = "";
                 if (pIncludeFolderName)
                     vFolderName = new System.IO.DirectoryInfo(pFolderPath).Name;
-                AddFolderOnZip(pFolderPath, "", ref vZipStorer, vFolderName);
-                vZipStorer.Close();
+                try
+                {
+                    AddFolderOnZip(pFolderPath, "", ref vZipStorer, vFolderName);
+                }
+                finally
+                {
+                    vZipStorer.Close();
+                }
             }
             catch (Exception exc)
             {
