@@ -364,6 +364,7 @@ namespace VelvoVex
                                                         // disappears; this removes every entry for the
                                                         // canister.
                                                         ManageNewGridItem(i, E_AlarmGridItemType.CanisterStatusAlarm, E_AlarmStatus.Off, E_AlarmStatus.Off, _DispenserIndex);
+                                                        som = true;
                                                         break;
                                                     case E_AlarmStatus.On:
                                                         // An unacknowledged level alarm that has cleared
