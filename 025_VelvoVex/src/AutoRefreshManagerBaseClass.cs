@@ -65,6 +65,7 @@ namespace VelvoVex
 			bool result = false;
 			try {
 				if (!_AutoRefreshEnabled) {			
+					_AutoRefreshInterval = pAutoRefreshInterval;
 					_AutoRefreshEnabled = true;
 					_AutoRefreshThread = new Thread(AutoRefresh);
 					_AutoRefreshThread.Start();					
@@ -124,8 +125,10 @@ namespace VelvoVex
 						}
 				}
 			}
-			catch (Exception ex) {
-				throw (ex);
+			catch (Exception) {
+				if (Thread.CurrentThread == _AutoRefreshThread) {
+					_AutoRefreshEnabled = false;
+				}
 			}
 		}
 
