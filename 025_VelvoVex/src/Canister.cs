@@ -381,13 +381,13 @@ namespace VelvoVex
         {
             try
             {
-                // Assigning through the properties follows the linked-canister redirection. For a
-                // linked secondary canister this can write the cloned data into the primary
-                // canister in the shared parent list instead of the clone.
+                // Assigning the fields directly bypasses the linked-canister redirection, so the
+                // cloned data stays in the clone and is never written into the primary
+                // canister in the shared parent list.
                 Canister Result = (Canister)this.MemberwiseClone();
                 Result.Settings = (CanisterSettings)_Settings.Clone();
-                Result.LocalData = (CanisterLocalData)_LocalData.Clone();
-                Result.Association = (CanisterAssociation)_Association.Clone();
+                Result._LocalData = (CanisterLocalData)_LocalData.Clone();
+                Result._Association = (CanisterAssociation)_Association.Clone();
                 return Result;
             }
             catch (Exception E)
