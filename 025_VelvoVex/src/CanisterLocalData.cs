@@ -837,11 +837,11 @@ namespace VelvoVex
                         }
                         else
                         {
-                            // If every attempt fails, the main file is deleted as well, so the
-                            // next Load uses the .tmp file or falls back to defaults.
-                            if (File.Exists(XmlFileName))
+                            // If every attempt fails, the .tmp file is deleted and the main file
+                            // is kept, so the next Load uses the last good data.
+                            if (File.Exists(XmlFileNameTmp))
                             {
-                                File.Delete(XmlFileName);
+                                File.Delete(XmlFileNameTmp);
                             }
                         }
                         Result = CorrectSaveData;
