@@ -176,7 +176,7 @@ namespace VelvoVex {
                 // 0x6E]. A double outside the decimal range throws OverflowException here. The
                 // cast to int drops any fraction that is left.
                 pFloat = (double)Math.Round((decimal)pFloat, 2);
-                return IntToByteArray((int)(pFloat * Math.Pow(10, pDigits)), pLenght);
+                return IntToByteArray((int)((decimal)pFloat * (decimal)Math.Pow(10, pDigits)), pLenght);
             } catch (Exception ex) { throw ex; }
         }
         /// <summary>
@@ -521,9 +521,9 @@ namespace VelvoVex {
                 for (int xCount = 0; xCount < pString.Length; xCount++) {
                     // The cast keeps only the low 8 bits of each UTF-16 character.
                     byte xASCIIValue = (byte)pString[xCount];
-                    // There is no width in the format, so a byte below 0x10 gives a single digit.
-                    // For example, 0x0E gives "E" and not "0E".
-                    xHex += String.Format("{1:X}", xASCIIValue, xASCIIValue);
+                    // The format has a width of two, so a byte below 0x10 keeps its leading zero.
+                    // For example, 0x0E gives "0E".
+                    xHex += String.Format("{1:X2}", xASCIIValue, xASCIIValue);
                 }
                 // The text is padded on the left to four hex characters per word. Text longer than
                 // that is returned whole.
