@@ -153,6 +153,7 @@ namespace VelvoVex
 				if ((Index >= 0) && (Index < _BitArray.Length) && (_BitArray[Index] != Value)) {
 					_BitArray[Index] = Value;
 					BitArray = _BitArray;
+					result = true;
 				}
 			}
 			catch {
@@ -335,8 +336,8 @@ namespace VelvoVex
 				try {
 					decimal result = 0;
 					// Per ciascuna word
-					for (int i = 0; i < Count; i++) {
-                        result = result +(decimal)this[i].UnsignedNumericValue * (decimal)Math.Pow(65536 , i);
+					for (int i = Count - 1; i >= 0; i--) {
+                        result = result * 65536 + (decimal)this[i].UnsignedNumericValue;
 					}
 					return result;
 				}
@@ -493,7 +494,7 @@ namespace VelvoVex
 		{
 			bool result = false;
 			try {
-				int arraySize = (int)Math.Round((double)(pByteArray.Length / 2), 0, MidpointRounding.ToEven);
+				int arraySize = (int)Math.Ceiling(pByteArray.Length / 2.0);
 				this.Clear();
 
 				int j = pByteArray.Length - 1;
@@ -723,7 +724,7 @@ namespace VelvoVex
                         h = j - pByteArray.Length;
                         j = pByteArray.Length;
                     }                
-                    result[i] = pByteArray[j - (i % h) - 1];
+                    result[i] = pByteArray[j - (i % 4) - 1];
 					if (((i + 1) % 4 == 0)) {
 						k = k + 1;
 					}
