@@ -226,7 +226,7 @@ namespace VelvoVex
             try
             {
                 if (pStart < 0) pStart = 0;
-                if (pStart >= this._MsgByteArray.Length) pLenght = 0;
+                if (pStart >= this._MsgByteArray.Length) { pStart = this._MsgByteArray.Length; pLenght = 0; }
                 // Example: 6 bytes, pStart 2, pLenght 10 gives pLenght 4, copying bytes 2 to 5.
                 if ((pLenght < 0) || (pLenght > (this._MsgByteArray.Length - pStart))) pLenght = (this._MsgByteArray.Length - pStart);
                 byte[] localByteArray = new byte[(pLenght)];
