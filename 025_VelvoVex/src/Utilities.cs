@@ -268,7 +268,12 @@ namespace VelvoVex
                                                         }
                                                     }
 
-                                                    pFormula[i].CanisterList.Add(new DispensingCanister(pFormula[i].CanisterList, clist[originalAssociated[index]].Circuit, kML));
+                                                    double mainKML = kML;
+                                                    if (pFormula[i].DispensingType == E_DispensingType.Gravimetric && circ == clist[originalAssociated[index]].Circuit)
+                                                    {
+                                                        mainKML += pDrv.Calibration.MultiCanister.GravimetricSecurityML;
+                                                    }
+                                                    pFormula[i].CanisterList.Add(new DispensingCanister(pFormula[i].CanisterList, clist[originalAssociated[index]].Circuit, mainKML));
 
                                                     for (int j = 0; j < originalAssociated.Count; j++)
                                                     {
