@@ -1483,6 +1483,8 @@ namespace VelvoVex
         /// </summary>
         protected virtual void DispenseQueue(bool pEndAutomatically)
         {
+            bool Started = false;
+            E_DispenserMode BackupMode = _Mode;
             try
             {
                 // IsBusy keeps a second caller from running the same queue at the same time. Such
@@ -1492,13 +1494,14 @@ namespace VelvoVex
                     
                     OnDispensingQueueStarting();
                     _DispensingQueue.IsBusy = true;
+                    Started = true;
 
 
 
                     if (_Mode != E_DispenserMode.NotInitialized)
                     {
                         _InterruptQueue = false;
-                        E_DispenserMode BackupMode = _Mode;
+                        BackupMode = _Mode;
                         // The queue runs in StandBy between elements. The previous mode is
                         // restored when the loop ends.
                         ChangeMode(E_DispenserMode.StandBy);
@@ -1559,18 +1562,22 @@ namespace VelvoVex
             }
             catch (Exception ex)
             {
+                if (Started)
+                {
+                    _DispensingQueue.IsBusy = false;
+                    try { ChangeMode(BackupMode); }
+                    catch { }
+                }
                 throw ex;
             }
 
-            // The busy flag is cleared after the try block, so Terminated always sees the queue as
-            // not busy.
-            _DispensingQueue.IsBusy = false;
+            // The busy flag of a run started here is cleared after the try block, so its
+            // Terminated event sees the queue as not busy.
+            if (Started) _DispensingQueue.IsBusy = false;
 
             try
             {
                 OnDispensingQueueTerminated();
-                // Async queue runs set _AsyncBusy, so it is released here when the queue ends.
-                if (_AsyncBusy) _AsyncBusy = false;
             }
             catch
             {
@@ -2534,16 +2541,17 @@ namespace VelvoVex
             bool result = false;
             try
             {
-                // Queue threads release the busy flag at the end of DispenseQueue.
+                // Queue threads release the busy flag when DispenseQueue returns, so a skipped call
+                // from another caller leaves it set.
                 if (!_AsyncBusy)
                 {
                     _AsyncBusy = true;
                     Thread t = null;
 
                     if (pEndAutomatically) 
-                        t = new Thread(new ThreadStart(this.DispenseQueue));
+                        t = new Thread(new ThreadStart(delegate { try { this.DispenseQueue(); } catch { } _AsyncBusy = false; }));
                     else
-                        t = new Thread(new ThreadStart(this.GoDispenseQueueMode));
+                        t = new Thread(new ThreadStart(delegate { try { this.GoDispenseQueueMode(); } catch { } _AsyncBusy = false; }));
 
 
                     t.Start();
