@@ -178,7 +178,7 @@ namespace VelvoVex
                     {
                         if (i == 0)
                         {
-                            if (pML <= this[i].ML)
+                            if (pML <= this[i].ML || Count == 1)
                             {
                                 result = i;
                             }
