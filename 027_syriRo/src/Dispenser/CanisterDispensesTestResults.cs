@@ -304,7 +304,7 @@ namespace syriRo.Dispenser {
         }
         public string StartDTString {
             get {
-                return this.StartDT.ToString("dd/MM/yyyy hh:mm:ss");
+                return this.StartDT.ToString("dd/MM/yyyy HH:mm:ss");
             }
         }
         public string EndDTString {
@@ -314,7 +314,7 @@ namespace syriRo.Dispenser {
                     // DateTime.MinValue marks a dispense that has not ended, so nothing is shown
                     // for it.
                     if (!this.EndDT.Equals(DateTime.MinValue)) {
-                        lRetVal = this.EndDT.ToString("dd/MM/yyyy hh:mm:ss");
+                        lRetVal = this.EndDT.ToString("dd/MM/yyyy HH:mm:ss");
                     }
                 } catch { }
                 return lRetVal;
