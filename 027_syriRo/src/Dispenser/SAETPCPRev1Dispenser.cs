@@ -598,10 +598,10 @@ namespace syriRo.Dispenser
 
                     if (myAdvancedCheckSerialPortConnectionManager != null && myReturn)
                     {
-                        // A connection is rejected only when more than one board, but not all
-                        // boards, report a MAC different from the last one used. A single mismatch
-                        // falls through to the port remap below. When all boards mismatch, the
-                        // connection is accepted as is.
+                        // A connection is rejected, and the port remap below runs, only when more
+                        // than one board, but not all boards, report a MAC different from the last
+                        // one used. A single mismatch is a replaced board, not swapped ports, so
+                        // like a mismatch of all boards it is accepted as is.
                         if (myAdvancedCheckSerialPortConnectionManager.MissMACAddressMatchBoardsCounter > 1
     && myAdvancedCheckSerialPortConnectionManager.MissMACAddressMatchBoardsCounter < _BoardCmdDrv.SPDrv.Count)
                         {
@@ -1976,9 +1976,8 @@ namespace syriRo.Dispenser
                                 if (pCanItem.ApplicationSpecificInfo.FirstOrDefault(item => item is IEnumerable<ICircuit>) != null)
                                 {
                                     // Explicit circuits are read from the first
-                                    // ApplicationSpecificInfo entry. The check accepts a match at
-                                    // any position, but the cast uses element 0.
-                                    myCircuits = ((IEnumerable<ICircuit>)pCanItem.ApplicationSpecificInfo.ElementAt(0)).ToList();
+                                    // ApplicationSpecificInfo entry that is a circuit list.
+                                    myCircuits = ((IEnumerable<ICircuit>)pCanItem.ApplicationSpecificInfo.First(item => item is IEnumerable<ICircuit>)).ToList();
                                 }
                             }
 
