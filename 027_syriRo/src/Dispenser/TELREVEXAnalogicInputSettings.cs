@@ -261,7 +261,7 @@ namespace syriRo.Dispenser
                                                 // Linear step between the previous row (higher Bit)
                                                 // and this row. Example: rows (600,20) then (500,30)
                                                 // with a reading of 550 give 25.
-                                                val = PrevItem.Temperature + ((item.Temperature - PrevItem.Temperature) / ((double)PrevItem.Bit - (double)item.Bit)) * (_FromBoardValue - item.Bit);
+                                                val = PrevItem.Temperature + ((item.Temperature - PrevItem.Temperature) / ((double)PrevItem.Bit - (double)item.Bit)) * (PrevItem.Bit - _FromBoardValue);
                                             }
                                         }
                                         else
