@@ -716,7 +716,7 @@ namespace syriRo.Dispenser
                     // Recirculation items are built only while the canister level status is
                     // Error_NotEnough or Warning_GoingToFinish. For any other level status the
                     // method returns null, the same as when recirculation is disabled.
-                    if ((mCanister.LevelStatus == hDispenserInterfaces.E_CanisterLevelStatus.Error_NotEnough) || (mCanister.LevelStatus == hDispenserInterfaces.E_CanisterLevelStatus.Warning_GoingToFinish))
+                    if ((mCanister != null) && ((mCanister.LevelStatus == hDispenserInterfaces.E_CanisterLevelStatus.Error_NotEnough) || (mCanister.LevelStatus == hDispenserInterfaces.E_CanisterLevelStatus.Warning_GoingToFinish)))
                     {
                         t = new List<TELREVEXPurgeDispensingCanItemCircuit>();
 
