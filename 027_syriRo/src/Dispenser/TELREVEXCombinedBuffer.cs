@@ -332,7 +332,7 @@ namespace syriRo.Dispenser
                                                             {
                                                                 // The cast to short may overflow; inside the empty
                                                                 // catch that leaves NeedToChangeRamp false.
-                                                                dispensingControlWord.DecelerationRamp = (short)Math.Round(rampAcceleration);
+                                                                dispensingControlWord.DecelerationRamp = checked((short)Math.Round(rampAcceleration));
                                                                 dispensingControlWord.NeedToChangeRamp = true;
                                                             }
                                                             catch { }
