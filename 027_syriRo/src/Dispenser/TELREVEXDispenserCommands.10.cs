@@ -91,6 +91,7 @@ namespace syriRo.Dispenser {
 								if( pStatus.LogicalStatus.CapOpenedDispenseEnable ) {
 									ScaleReservation pScaleReservation = new ScaleReservation { ReservationType = ScaleReservation.E_ScaleReservationType.BoardConnection, SingleBoardGravimetricDispensingItem = pArgs };
 									if( _Parent.DispenseScaleReservationService.ConnectForNewReservation( pScaleReservation ) ) {
+										try {
 										// With TareBeforeDispense false the tare is skipped and
 										// treated as passed. Any tare result other than Ok is
 										// reported as ScaleTareTimeOut.
@@ -271,9 +272,23 @@ namespace syriRo.Dispenser {
 										else {
 											pRet = E_DispenserOperationResult.ScaleTareTimeOut;
 										}
+										}
+										catch {
+											pStatus.AutomaticRefreshList.Remove( pAutomaticRefreshRequest );
+											pCmdCW.SetFlag( pGravimetricDispenseData.BoardIndex, E_TELREVEXCmdFlags.StartGravimetricDispense, false );
+											try {
+												await pCmdCW.WriteOnDeviceAsync();
+											}
+											catch( Exception pWriteE ) {
+												_Log.Error( "Unable to reset start gravimetric dispense flag on board", pWriteE );
+											}
+											throw;
+										}
+										finally {
 										// The reservation is removed only after a successful
 										// connect, whether the tare passed or not.
 										_Parent.DispenseScaleReservationService.RemoveReservation( pScaleReservation );
+										}
 									}
 									else {
 										pRet = E_DispenserOperationResult.ReservedByAnotherSource;
