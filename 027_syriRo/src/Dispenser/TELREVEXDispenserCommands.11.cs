@@ -182,6 +182,7 @@ namespace syriRo.Dispenser
                         switch (this._Parent.CastedDispenserFeatures.ElevatorFeatures.AfterLastRemoveCanElevatorMoveDownBehaviour)
                         {
                             case E_InProductionElevatorMoveDownBehaviour.MOVE_TO_ZERO_POSITION:
+                                result = await this.MoveElevatorDownAsync();
                                 break;
                             case E_InProductionElevatorMoveDownBehaviour.MOVE_TO_PRIMARY_DISPENSING_POSITION:
                                 result = await this.MoveElevatorDownAsync();
@@ -197,6 +198,7 @@ namespace syriRo.Dispenser
                         switch (this._Parent.CastedDispenserFeatures.ElevatorFeatures.AfterRemoveCanElevatorMoveDownBehaviour)
                         {
                             case E_InProductionElevatorMoveDownBehaviour.MOVE_TO_ZERO_POSITION:
+                                result = await this.MoveElevatorDownAsync();
                                 break;
                             case E_InProductionElevatorMoveDownBehaviour.MOVE_TO_PRIMARY_DISPENSING_POSITION:
                                 result = await this.MoveElevatorDownAsync();
