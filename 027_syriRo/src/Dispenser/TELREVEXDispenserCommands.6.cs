@@ -64,9 +64,9 @@ namespace syriRo.Dispenser
                     // interleave the recirculation steps come before the normal ones.
                     newList = newList.OrderByDescending(item => item.Any(item2 => item2.IsRecirculation));
 
-                    // Max throws on an empty sequence, so a purge can with no circuit left after
-                    // filtering throws here before the empty check further down.
-                    int myCountMax = newList.Max(item => item.Count());
+                    // An empty sequence gives zero here, so a purge can with no circuit left after
+                    // filtering reaches the empty check further down.
+                    int myCountMax = newList.Select(item => item.Count()).DefaultIfEmpty(0).Max();
 
                     // Round-robin across circuits, one step from each circuit per round. Example:
                     // circuit A with 3 steps and B with 1 gives A1, B1, A2, A3. newList is
@@ -286,25 +286,30 @@ namespace syriRo.Dispenser
                             // eScaleBusy, which the caller turns into a scale-busy can.
                             if (_Parent.DispenseScaleReservationService.ConnectForNewReservation(myReservation))
                             {
-                                // Gravimetric dispensing works per parent item, not per circuit,
-                                // so circuits are grouped by their parent. Items whose parent
-                                // lacks TELREVEXGravimetricDispensingItem data are skipped.
-                                foreach (IGrouping<IDispensingCanItem, IDispensingCanItemCircuit> myCanItemCircuit in myGraviosToDispenses.Where(item => item.Parent.DispenserCalibrationInfo is TELREVEXGravimetricDispensingItem).GroupBy(item => item.Parent))
+                                try
                                 {
-                                    myReturn = await DispenseGravimetricDispensingItemAsync(myCanItemCircuit.Key.DispenserCalibrationInfo as TELREVEXGravimetricDispensingItem);
-                                    myCanProceed = myReturn == E_DispenserOperationResult.eSuccess;
-
-                                    if (!myCanProceed)
+                                    // Gravimetric dispensing works per parent item, not per circuit,
+                                    // so circuits are grouped by their parent. Items whose parent
+                                    // lacks TELREVEXGravimetricDispensingItem data are skipped.
+                                    foreach (IGrouping<IDispensingCanItem, IDispensingCanItemCircuit> myCanItemCircuit in myGraviosToDispenses.Where(item => item.Parent.DispenserCalibrationInfo is TELREVEXGravimetricDispensingItem).GroupBy(item => item.Parent))
                                     {
-                                        // The first gravimetric item that does not succeed ends
-                                        // the loop; the items after it are left as they were.
-                                        break;
+                                        myReturn = await DispenseGravimetricDispensingItemAsync(myCanItemCircuit.Key.DispenserCalibrationInfo as TELREVEXGravimetricDispensingItem);
+                                        myCanProceed = myReturn == E_DispenserOperationResult.eSuccess;
+
+                                        if (!myCanProceed)
+                                        {
+                                            // The first gravimetric item that does not succeed ends
+                                            // the loop; the items after it are left as they were.
+                                            break;
+                                        }
                                     }
                                 }
-
-                                // Not reached if a dispense call throws, so the reservation is
-                                // then left in place.
-                                _Parent.DispenseScaleReservationService.RemoveReservation(myReservation);
+                                finally
+                                {
+                                    // Runs even if a dispense call throws, so the reservation is
+                                    // always released.
+                                    _Parent.DispenseScaleReservationService.RemoveReservation(myReservation);
+                                }
                             }
                             else
                             {
