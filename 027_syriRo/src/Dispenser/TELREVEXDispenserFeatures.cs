@@ -1133,6 +1133,8 @@ namespace syriRo.Dispenser
                 {
                     (myDispenserConfig.StartStopSpeedAcceleration.Childs[myBoardSettings.BoardIndex] as TELREVEXWriteStartStopSpeedAccelerationArgs).Value
                         = myBoardSettings.AccelerationToStartSpeed;
+                    // The converter's Bit falls as the temperature rises, so the minimum
+                    // temperature gives the maximum raw threshold and vice versa.
                     (myDispenserConfig.AnalogicInputThreshold.Childs[myBoardSettings.BoardIndex] as TELREVEXWriteAnaloginInputThresholdsArgs).MaximumAnaloginInputThreshold
                         = (short)myBoardSettings.AnalogicInputSettings.AlarmMinConvertedValueThreshold;
                     (myDispenserConfig.AnalogicInputThreshold.Childs[myBoardSettings.BoardIndex] as TELREVEXWriteAnaloginInputThresholdsArgs).MinimunAnaloginInputThreshold
@@ -1190,7 +1192,7 @@ namespace syriRo.Dispenser
                     for (int i = 0; i < myPumpsExtOutsAssociation.Count(); i++)
                     {
                         myPumpsExtOutsAssociation[i] = 0;
-                        var myCircuit = _Parent.Circuits.FirstOrDefault(mySelected => mySelected.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && mySelected.Settings.Index.Equals(i));
+                        var myCircuit = _Parent.Circuits.FirstOrDefault(mySelected => mySelected.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && mySelected.Settings.Index.Equals(24 * myBoardSettings.BoardIndex + i));
                         if (myCircuit != null)
                         {
                             var myCircuitExtOutIndex = (myCircuit.Settings.DispenserSpecificSettings as TELREVEXDispenserSpecificCircuitSettings).AssociatedExtOutIndex;
@@ -1216,7 +1218,7 @@ namespace syriRo.Dispenser
                         myPumpsMotorPowerInBoostModeValuesArray[i] = 0x4d;
                         if (myPumpsMotorPowerInBoostModeValuesArgs.IsAvailableOnThisBoard)
                         {
-                            // Unlike the ExtOut association, the circuit lookup here uses the
+                            // As in the ExtOut association, the circuit lookup here uses the
                             // global index 24*BoardIndex + i. For example, pump slot 3 on board 1
                             // matches circuit Index 27.
                             var myCircuit = _Parent.Circuits.FirstOrDefault(item => item.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && item.Settings.Index.Equals(24 * myBoardSettings.BoardIndex + i));
