@@ -414,6 +414,7 @@ namespace syriRo.Dispenser
                                 // The flags are always cleared and written back, even when the set
                                 // write failed, so a reset request does not stay latched on the
                                 // device.
+                                Parent.CastedDispenserCommands.CommandsCW.SetFlag(E_TELREVEXCmdFlags.ResetAgitation, false);
                                 foreach (TELREVEXWriteCommandsControlWordArgs lobjItem in Parent.CastedDispenserCommands.CommandsCW.CastedChilds)
                                 {
                                     lobjItem.SetFlag(E_TELREVEXCmdFlags.ResetAgitation, false);
