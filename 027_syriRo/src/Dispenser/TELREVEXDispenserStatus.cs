@@ -74,7 +74,7 @@ namespace syriRo.Dispenser
                         // still using the areas once the handler is detached.
                         while (_AutomaticRefreshInProgress == true)
                         {
-
+                            System.Threading.Thread.Sleep(1);
                         }
 
                         _AutomaticRefreshTimer.Elapsed -= _AutomaticRefreshTimer_Elapsed;
@@ -140,7 +140,6 @@ namespace syriRo.Dispenser
             catch (Exception e)
             {
                 _Log.Error("Runtime error", e);
-                throw e;
             }
         }
 
@@ -348,7 +347,7 @@ namespace syriRo.Dispenser
 
         #endregion
 
-        private bool _AutomaticRefreshInProgress = false;
+        private volatile bool _AutomaticRefreshInProgress = false;
         private TELREVEXAutomaticRefreshRequest _GeneralStatusRefreshRequest;
         private TELREVEXAutomaticRefreshRequest _MiscellaneousStatusRefreshRequest;
 
