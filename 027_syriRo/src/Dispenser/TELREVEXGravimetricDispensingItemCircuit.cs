@@ -517,7 +517,7 @@ namespace syriRo.Dispenser
                             foreach (var highFlowSecondary in groupedHighFlowSecondaries)
                             {
                                 highFlowSecondary.IsSameBoardThanPrimary = false;   // Hi Flow items doesn't refresh / send weight
-                                highFlowSecondary.SingleCircuitCalibrationData.IsSecondary = true;
+                                highFlowSecondary.CalculatedCircuitCalibrationData.IsSecondary = true;
                                 highFlowSecondary.CalculatedCircuitCalibrationData.StopSecondaryAfterRamp = false;
                                 highFlowSecondary.GravimetricType = E_TELREVEXGravimetricItemCircuitType.HighFlowSecondaryCircuit;
                             }
