@@ -241,7 +241,8 @@ namespace syriRo.Dispenser
 				{
 					// Unlike the purge-steps job, the colorant weight factor on the job itself is
 					// not set here.
-					retVal.ComponentInfo = canCircuit.Circuit.ParentCanister.Association;
+					if (canCircuit.Circuit.ParentCanister != null)
+						retVal.ComponentInfo = canCircuit.Circuit.ParentCanister.Association;
 					retVal.DispensingType = E_DispensingType.Purge;
 					retVal.Add(canCircuit);
 				}
