@@ -25,7 +25,7 @@ namespace syriRo.Dispenser
                 if (value != _ShowReducedAndClassicSpeedsAvailable)
                 {
                     _ShowReducedAndClassicSpeedsAvailable = value;
-                    OnPropertyChanged("ShowReducedAndClassicSpeedsAvailable");
+                    OnPropertyChanged("ShowFullRangeSpeed");
                 }
             }
         }
