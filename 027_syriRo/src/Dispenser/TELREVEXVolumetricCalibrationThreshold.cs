@@ -551,8 +551,8 @@ namespace syriRo.Dispenser
                     if(referenceChild1.DefaultPumpSteps>referenceChild2.DefaultPumpSteps)// se vero devo invertire gli ml e i passi di default tra le variabili child
                     {
                         double t = referenceChild1.DefaultPumpSteps;
-                        referenceChild1.DefaultPumpSteps = referenceChild2.DefaultPumpSteps;
-                        referenceChild2.DefaultPumpSteps = t;
+                        referenceChild1 = new TELREVEXVolumetricCalibrationPoint() { Ml = referenceChild1.Ml, DefaultPumpSteps = referenceChild2.DefaultPumpSteps };
+                        referenceChild2 = new TELREVEXVolumetricCalibrationPoint() { Ml = referenceChild2.Ml, DefaultPumpSteps = t };
                     }
                     //fine inversione DRC0X-Y
                     if ((isMatching && referenceChild2.Ml == referenceChild1.Ml) || pReqMl == referenceChild2.Ml)
