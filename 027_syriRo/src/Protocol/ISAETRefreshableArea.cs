@@ -394,10 +394,10 @@ namespace syriRo.Protocol
                 if (RefreshOnceAsap == false)
                 {
                     TimeSpan ts = (DateTime.Now - pLastSynch);
-                    // Total milliseconds are cast to int. With IntervalMSec 0 or less, the request
+                    // Total milliseconds are compared as a double. With IntervalMSec 0 or less, the request
                     // is always due. A LastSync in the future gives a negative span, so the
                     // request is not due.
-                    retValue = (((int)ts.TotalMilliseconds) >= IntervalMSec);
+                    retValue = (ts.TotalMilliseconds >= IntervalMSec);
                 }
                 else
                 {
