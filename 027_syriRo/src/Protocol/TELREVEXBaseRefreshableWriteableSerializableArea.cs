@@ -291,6 +291,10 @@ namespace syriRo.Protocol
             catch (Exception ex)
             {
                 res = false;
+                if (_Status == E_SynchronizableItemStatus.Loading)
+                {
+                    Status = E_SynchronizableItemStatus.LoadedWithErrors;
+                }
                 _Log.Error("Runtime error", ex);
             }
             return res;
