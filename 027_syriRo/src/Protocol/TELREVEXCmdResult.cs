@@ -171,7 +171,7 @@ namespace syriRo.Protocol
                 if (_Childs == null)
                     ResetChilds();
 
-                for (int i = pCount; i < _Childs.Count; i++)
+                while (_Childs.Count > pCount)
                     _Childs.RemoveAt(pCount);
 
                 for (int i = 0; i < pCount; i++)
