@@ -159,7 +159,7 @@ namespace syriRo.Protocol
         {
             try
             {
-                double myTemp = pWeightG * Math.Pow(10, pScaleDigits);
+                decimal myTemp = (decimal)pWeightG * (decimal)Math.Pow(10, pScaleDigits);
                 int myWeight = (int)Math.Round(pWeightG * Math.Pow(10, pScaleDigits));
 
                 if (pTruncate && (myWeight < myTemp))
