@@ -171,13 +171,13 @@ namespace syriRo.Protocol
         }
 
         /// <summary>
-        /// Uses the same 10-byte-per-pump layout as the read, for every entry in the local array.
+        /// Uses the same 10-byte-per-pump layout as the read, for each circuit's entry in the local array.
         /// </summary>
         public override void PopulateWriteAreaByteArray(TelrevexSTMWriteAreaArgs pArgs)
         {
             try
             {
-                for (int i = 0; i < (_PumpsWord.Count()); i++)
+                for (int i = 0; i < Math.Min(_PumpsWord.Count(), _NumberOfCircuits); i++)
                 {
                     pArgs.SetUIntInSubByteArray(_PumpsWord[i].DispensingSteps, i * 10, 4);
                     pArgs.SetUIntInSubByteArray(_PumpsWord[i].SuckBackSteps, i * 10 + 4, 4);
