@@ -77,9 +77,11 @@ namespace syriRo.Protocol
                     _AlarmsWord = value;
                     if (HasChilds)
                     {
+                        int myIndex = 0;
                         foreach (TELREVEXGetAlarmsStatusResult myChild in Childs)
                         {
-                            myChild.AlarmsWord = value;
+                            myChild.AlarmsWord = value.Skip(myIndex * SAETNOfBytes).Take(SAETNOfBytes).ToArray();
+                            myIndex++;
                         }
                     }
 
