@@ -154,7 +154,7 @@ namespace syriRo.Protocol
 
                     // Trims surplus boards. The loop always removes at index pCount, so the tail
                     // shrinks until the count equals pCount.
-                    for (int i = pCount; i < _Childs.Count; i++)
+                    while (_Childs.Count > pCount)
                     {
                         _Childs.RemoveAt(pCount);
                     }
