@@ -207,9 +207,10 @@ namespace syriRo.Protocol
 
                     if (HasChilds)
                     {
+                        Int32 ChildIndex = 0;
                         foreach (ISAETCmdResult tmpChild in this.Childs)
                         {
-                            ((TELREVEXGetPhysicalInputStatusResult)tmpChild).StatusWord = value;
+                            ((TELREVEXGetPhysicalInputStatusResult)tmpChild).StatusWord = value.Skip(ChildIndex++ * this.SAETNOfBytes).Take(this.SAETNOfBytes).ToArray();
                         }
                     }
 
