@@ -81,10 +81,15 @@ namespace syriRo.Protocol
                     _StatusWord = value;
                     if (HasChilds)
                     {
+                        int myChildIndex = 0;
                         foreach (TELREVEXGetPhysicalOutputStatusResult myChild in Childs)
                         {
-                            // Each child gets the whole new array, not only its own slice.
-                            myChild.StatusWord = value;
+                            // Each child gets only its own slice, board k at offset 2*k.
+                            if (myChild != null)
+                            {
+                                myChild.StatusWord = value.Skip(myChildIndex * SAETNOfBytes).Take(SAETNOfBytes).ToArray();
+                            }
+                            myChildIndex++;
                         }
                     }
 
