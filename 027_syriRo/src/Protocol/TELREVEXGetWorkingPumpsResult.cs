@@ -68,9 +68,11 @@ namespace syriRo.Protocol
                     _PumpsWord = value;
                     if (HasChilds)
                     {
+                        int myOffset = 0;
                         foreach (TELREVEXGetWorkingPumpsResult myChild in Childs)
                         {
-                            myChild.PumpsWord = value;
+                            myChild.PumpsWord = value.Skip(myOffset).Take(SAETNOfBytes).ToArray();
+                            myOffset += SAETNOfBytes;
                         }
                     }
 
