@@ -94,9 +94,13 @@ namespace syriRo.Protocol
 					for (int i = 0; i < m.Length; i++)
 					{
 						v = m.GetValue(i).ToString();
-						// A part that does not parse returns a default result, and its Result is
-						// written as that byte. A part over "FF" keeps only its low byte.
+						// A part that does not parse throws FormatException. A part over "FF"
+						// keeps only its low byte.
 						v1 = GetIntFromHexString(v, false, false);
+						if (!v1.Success)
+						{
+							throw new System.FormatException();
+						}
 						pArgs.ByteArray[i] = (byte)v1.Result;
 					}
 				}
