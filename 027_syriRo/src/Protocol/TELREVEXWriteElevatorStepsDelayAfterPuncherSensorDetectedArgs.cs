@@ -108,9 +108,9 @@ namespace syriRo.Protocol
 
             try
             {
-                // Loads the field directly, with no propagation to children and no change
+                // Loads through the property, with propagation to children and change
                 // notification.
-                _Steps = pTELREVEXResult.GetInt16FromSubByteArray(0, SAETNOfBytes);
+                Steps = pTELREVEXResult.GetInt16FromSubByteArray(0, SAETNOfBytes);
                 _res = true;
             }
             catch
