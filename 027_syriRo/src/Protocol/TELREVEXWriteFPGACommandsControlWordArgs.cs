@@ -83,7 +83,7 @@ namespace syriRo.Protocol
       set
       {
         // An unchanged value neither notifies nor schedules a write. Null throws.
-        if (!_CmdsControlWord.SequenceEqual(value))
+        if (!_CmdsControlWord.SequenceEqual(value) || (HasChilds && (Childs.Count == 1) && !CmdsControlWord.SequenceEqual(value)))
         {
           _CmdsControlWord = value;
           if (HasChilds && (Childs.Count == 1))
