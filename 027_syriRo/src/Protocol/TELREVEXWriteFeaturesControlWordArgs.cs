@@ -243,10 +243,17 @@ namespace syriRo.Protocol
         {
             try
             {
-                // Reads the property, changes one bit and writes it back, so with several children
-                // the joined array is assigned to this object.
+                // Reads the property, changes one bit and writes it back; with several children
+                // each board also receives its own slice of the joined array.
                 lock (_LockObject)
-                    FeaturesControlWord = ByteBitFlagConversion.SetFlag(FeaturesControlWord, (int)pFlag, pValue);
+                {
+                    Byte[] lNew = ByteBitFlagConversion.SetFlag(FeaturesControlWord, (int)pFlag, pValue);
+                    if (HasChilds && Childs.Count > 1)
+                        for (int i = 0; i < Childs.Count; i++)
+                            if (Childs[i] != null)
+                                ((TELREVEXWriteFeaturesControlWordArgs)Childs[i]).FeaturesControlWord = lNew.Skip(i * SAETNOfBytes).Take(SAETNOfBytes).ToArray();
+                    FeaturesControlWord = lNew;
+                }
             }
             catch
             {
