@@ -20,7 +20,7 @@ namespace syriRo.Protocol
 		public TELREVEXWritePumpManualSpeedArgs() : base() { Initialize(); }
 		
 		// For Polled Refresh in DispenserStatus
-		public TELREVEXWritePumpManualSpeedArgs(int pBoardIndex) : this() { BoardIndex = pBoardIndex; }
+		public TELREVEXWritePumpManualSpeedArgs(int pBoardIndex) : this() { BoardIndex = pBoardIndex; Initialize(); }
 
 		// For Forced Refresh on DispenserStatus
 		public TELREVEXWritePumpManualSpeedArgs(hTELREVEXBoardCmdDrv pRefreshDrv) : this() { RefreshDrv = pRefreshDrv; }
@@ -31,7 +31,7 @@ namespace syriRo.Protocol
 
 		/// <summary>
 		/// With children, a new array is built on every read, one block per child in child order. A
-		/// null child adds a block of SAETNOfBytes (48) null entries, so indexes keep their board
+		/// null child adds a block of SAETNOfBytes / 2 (24) null entries, so indexes keep their board
 		/// offset. Board 1 pump 3 is index 27.
 		/// </summary>
 		public TELREVEXPumpManualSpeedItem[] PumpManualSpeeds
@@ -53,7 +53,7 @@ namespace syriRo.Protocol
 						{
 							// Adds null entries, not default items; reading SpeedRpm at these
 							// indexes throws.
-							tmp.AddRange(new TELREVEXPumpManualSpeedItem[SAETNOfBytes]);
+							tmp.AddRange(new TELREVEXPumpManualSpeedItem[SAETNOfBytes / 2]);
 						}
 					}
 					tmpArray = tmp.ToArray();
