@@ -34,7 +34,7 @@ namespace syriRo.Protocol
                         }
                         else
                         {
-                            _Configuration.AddRange(new TELREVEXPumpItemConfiguration[SAETNOfBytes]);
+                            _Configuration.AddRange(new TELREVEXPumpItemConfiguration[_NumberOfCircuits]);
                         }
                     }
                     return _Configuration.ToArray();
@@ -101,7 +101,14 @@ namespace syriRo.Protocol
                 int _MyIndex = 0;
                 foreach (TELREVEXPumpItemConfiguration _MyPumpConfiguration in _MyElements)
                 {
-                    ConfigurationArray.SetValue(_MyPumpConfiguration, _MyIndex);
+                    TELREVEXPumpItemConfiguration _Target = ConfigurationArray[_MyIndex];
+                    if (_Target != null)
+                    {
+                        _Target.AccelerationRamp = _MyPumpConfiguration.AccelerationRamp;
+                        _Target.DecelerationRamp = _MyPumpConfiguration.DecelerationRamp;
+                        _Target.BoostTimeDsec = _MyPumpConfiguration.BoostTimeDsec;
+                        _Target.StartStopSpeedRpm = _MyPumpConfiguration.StartStopSpeedRpm;
+                    }
                     _MyIndex++;
                 }
                 _Result = true;
