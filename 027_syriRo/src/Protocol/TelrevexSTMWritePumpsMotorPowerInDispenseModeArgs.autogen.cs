@@ -146,13 +146,26 @@ namespace syriRo.Protocol
 				{
 					return Byte.Parse(Bytes.Value);
 				}).ToArray();
-				// Writes through Values: with children that is a fresh joined copy, so the parsed
-				// bytes do not reach the children. More than 24 parsed bytes on a single board
+				// Writes into a copy of Values, hands each child its part and then assigns the copy
+				// through the setter. More than 24 parsed bytes on a single board
 				// throws and returns false.
+				var lNewValues = Values.ToArray();
 				for (int i = 0; i < lValues.Length; i++)
 				{
-					Values[i] = lValues[i];
+					lNewValues[i] = lValues[i];
 				}
+				if (HasChilds)
+				{
+					for (int c = 0; c < Childs.Count; c++)
+					{
+						var lChild = Childs[c] as TELREVEXWritePumpsMotorPowerInDispenseModeArgs;
+						if (lChild != null)
+						{
+							lChild.Values = lNewValues.Skip(c * SAETNOfBytes).Take(SAETNOfBytes).ToArray();
+						}
+					}
+				}
+				Values = lNewValues;
 				lRes = true;
 			}
 			catch (Exception ex)
