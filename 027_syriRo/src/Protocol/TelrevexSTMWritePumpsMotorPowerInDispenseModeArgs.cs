@@ -188,8 +188,8 @@ namespace syriRo.Protocol
                     }
 
                     // Removes from the end until pCount remain: each RemoveAt(pCount) shortens the
-                    // list by one as i grows.
-                    for (int i = pCount; i < _Childs.Count; i++)
+                    // list by one as i falls.
+                    for (int i = _Childs.Count; i > pCount; i--)
                     {
                         _Childs.RemoveAt(pCount);
                     }
