@@ -758,9 +758,8 @@ namespace syriRo.Protocol
         }
 
         /// <summary>
-        /// Broadcast runs in parallel and each worker overwrites the same result, so the returned
-        /// code is from whichever board finished last, not a combined result. With no boards it
-        /// stays GenericError.
+        /// Broadcast runs in parallel; the returned code is the first failure reported by a board,
+        /// or Ok when every board succeeds. With no boards it stays GenericError.
         /// </summary>
         public E_TelrevexSTMErrorCodes EnableBootloader(int pBoardIndex)
         {
@@ -769,7 +768,18 @@ namespace syriRo.Protocol
             {
                 if (pBoardIndex < 0)
                 {
-                    Parallel.ForEach(_SPDrv, (myItem) => { myReturn = EnableBootloader(_SPDrv.IndexOf(myItem)); });
+                    object myLock = new object();
+                    bool myFailed = false;
+                    Parallel.ForEach(_SPDrv, (myItem) =>
+                    {
+                        E_TelrevexSTMErrorCodes myItemResult = EnableBootloader(_SPDrv.IndexOf(myItem));
+                        lock (myLock)
+                            if (!myFailed)
+                            {
+                                myReturn = myItemResult;
+                                myFailed = (myItemResult != E_TelrevexSTMErrorCodes.Ok);
+                            }
+                    });
                 }
                 else
                 {
@@ -802,7 +812,7 @@ namespace syriRo.Protocol
         }
 
         /// <summary>
-        /// Broadcast has the same last-writer result as EnableBootloader.
+        /// Broadcast has the same result rule as EnableBootloader.
         /// </summary>
         public E_TelrevexSTMErrorCodes ResetBoard(int pBoardIndex)
         {
@@ -811,7 +821,18 @@ namespace syriRo.Protocol
             {
                 if (pBoardIndex < 0)
                 {
-                    Parallel.ForEach(_SPDrv, (myItem) => { myReturn = ResetBoard(_SPDrv.IndexOf(myItem)); });
+                    object myLock = new object();
+                    bool myFailed = false;
+                    Parallel.ForEach(_SPDrv, (myItem) =>
+                    {
+                        E_TelrevexSTMErrorCodes myItemResult = ResetBoard(_SPDrv.IndexOf(myItem));
+                        lock (myLock)
+                            if (!myFailed)
+                            {
+                                myReturn = myItemResult;
+                                myFailed = (myItemResult != E_TelrevexSTMErrorCodes.Ok);
+                            }
+                    });
                 }
                 else
                 {
