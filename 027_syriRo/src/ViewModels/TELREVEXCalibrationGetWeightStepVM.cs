@@ -204,6 +204,8 @@ namespace syriRo.ViewModels
 						// A reading that is not steady reports Failed rather than waiting.
 						Result = DetectedSteadyWeight.IsSteady ? E_TELREVEXCalibrationGetWeightStepVMResult.Ok : E_TELREVEXCalibrationGetWeightStepVMResult.Failed;
 					}
+
+					OnCloseRequired();
 				}
 				else
 				{
