@@ -372,6 +372,7 @@ namespace syriRo.ViewModels
 
                         bool useDispenseScale = false;
                         bool changedUseScaleForVolumetricDispensing = false;
+                        bool previousHasScale = DispenserParent.CastedDispenserFeatures.HasScale;
                         // A volumetric test can use a scale when the dispenser has its own
                         // dispense scale driver, or else when a calibration scale driver exists.
                         // Gravimetric tests never enter this block and never change the dispenser
@@ -438,7 +439,7 @@ namespace syriRo.ViewModels
                             DispenserParent.CastedDispenserFeatures.UseScaleForVolumetricDispensing = false;
                         if (useDispenseScale)
                         {
-                            DispenserParent.CastedDispenserFeatures.HasScale = false;
+                            DispenserParent.CastedDispenserFeatures.HasScale = previousHasScale;
                             DispenserParent.DispenseScaleDrv = null;
                         }
 
