@@ -171,6 +171,8 @@ namespace syriRo.ViewModels
             
             bool tmpQuietlyAccessCalibrationScale = false;
 
+            bool tmpCalibrationScaleConnected = false;
+
             _DispenserParent.CastedDispenserFeatures.UseScaleForVolumetricDispensing = false;
             
             try
@@ -278,7 +280,7 @@ namespace syriRo.ViewModels
                             (_DispenserParent.CalibrationScaleDrv.ScaleMode != E_ScaleMode.UsedForDispensing)
                             )
                         {
-                            tmpContinue = _DispenserParent.CalibrationScaleDrv.Connect();
+                            tmpContinue = tmpCalibrationScaleConnected = _DispenserParent.CalibrationScaleDrv.Connect();
 
                             if (!tmpContinue)
                             {
@@ -781,11 +783,11 @@ namespace syriRo.ViewModels
                                         }
                                     }
 
-                                    // A scale that was already used for dispensing is disconnected
+                                    // A scale connected above for calibration is disconnected
                                     // once the volumetric part ends; a failed disconnect is only
                                     // logged.
                                     if (_DispenserParent.CalibrationScaleDrv != null &&
-                                        _DispenserParent.CalibrationScaleDrv.ScaleMode == E_ScaleMode.UsedForDispensing)
+                                        tmpCalibrationScaleConnected)
                                     {
                                         _Log.Debug("Calibration scale disconnection started");
 
