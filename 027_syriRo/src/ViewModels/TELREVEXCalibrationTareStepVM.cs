@@ -134,6 +134,7 @@ namespace syriRo.ViewModels
                             // Only an AutoTare result counts as success. Any other tare result is
                             // recorded as Failed.
                             Result = ((_DispenserParent.CalibrationScaleDrv.Tare() == E_TareResult.AutoTare) ? E_TELREVEXCalibrationTareStepVMResult.Ok : E_TELREVEXCalibrationTareStepVMResult.Failed);
+                            OnCloseRequired();
                         }
                         else
                         {
