@@ -25,6 +25,7 @@ namespace syriRo.ViewModels
 
         bool _PlaceCanRequired = true;
         bool _RemoveCanRequired = true;
+        int _Running = 0;
 
         public TELREVEXDispenseProductionPageHostVM (
             syriRo.Dispenser.SAETPCPRev1Dispenser pDrv,
@@ -115,11 +116,13 @@ namespace syriRo.ViewModels
 
         void DoRunProcess()
         {
+            bool lOwner = false;
             try
             {
                 // The job runs only from Undefined, and Undefined is set again at the end, so a
                 // Start issued while a job is running does nothing.
-                if (CurrentStatus == E_TELREVEXDispenseProductionPageHostVMStatus.Undefined)
+                lOwner = Interlocked.CompareExchange(ref _Running, 1, 0) == 0;
+                if (lOwner && CurrentStatus == E_TELREVEXDispenseProductionPageHostVMStatus.Undefined)
                 {
                     // Connection restoring is switched off for the whole job and switched back on
                     // only after the loop has finished.
@@ -209,6 +212,8 @@ namespace syriRo.ViewModels
 
                     // Undefined is set before OnTerminated so that a handler can start a new job.
                     CurrentStatus = E_TELREVEXDispenseProductionPageHostVMStatus.Undefined;
+                    lOwner = false;
+                    Interlocked.Exchange(ref _Running, 0);
                     OnTerminated();
                     _Drv.Status.TryToRestoreConnectionEnabled = true;
                 }
@@ -216,6 +221,21 @@ namespace syriRo.ViewModels
             catch (Exception lEx)
             {
                 _Log.Error("Runtime error", lEx);
+                if (lOwner)
+                {
+                    CurrentStatus = E_TELREVEXDispenseProductionPageHostVMStatus.Undefined;
+                    lOwner = false;
+                    Interlocked.Exchange(ref _Running, 0);
+                    OnTerminated();
+                    _Drv.Status.TryToRestoreConnectionEnabled = true;
+                }
+            }
+            finally
+            {
+                if (lOwner)
+                {
+                    Interlocked.Exchange(ref _Running, 0);
+                }
             }
         }
 
