@@ -415,12 +415,16 @@ namespace syriRo.ViewModels
                     {
                         SelectedBoard = _Boards.Last();
                     }
+                    else
+                    {
+                        SelectedBoard = null;
+                    }
                 },
                     () =>
                     {
                         // This is re-evaluated whenever SelectedBoard or Boards raises a change
                         // notification.
-                        return SelectedBoard != null && SelectedBoard.Equals(_Boards.Last());
+                        return SelectedBoard != null && SelectedBoard.Equals(_Boards.LastOrDefault());
                     },
                     _SynchronizationContext);
                 (RemoveBoardCommand as BaseCommandRelay).AddCanExecuteOnPropertyChanged(this, nameof(SelectedBoard));
