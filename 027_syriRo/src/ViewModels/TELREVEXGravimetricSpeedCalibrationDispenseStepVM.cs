@@ -267,9 +267,16 @@ namespace syriRo.ViewModels
       catch (Exception ex)
       {
         _Log.Error("Runtime error", ex);
-        // After logging, the exception is rethrown. Result is not set and the close is not raised
-        // on this path.
-        throw;
+        // After logging, the page is closed with a failed dispense result.
+        try
+        {
+          Result = E_TELREVEXGravimetricSpeedCalibrationDispenseStepVMResult.DispenseFailed;
+          OnCloseRequired();
+        }
+        catch (Exception closeEx)
+        {
+          _Log.Error("Runtime error", closeEx);
+        }
       }
     }
     #endregion
