@@ -744,7 +744,6 @@ namespace syriRo.ViewModels
             catch (Exception ex)
             {
                 _Log.Error("Runtime error", ex);
-                throw ex;
             }
         }
 
