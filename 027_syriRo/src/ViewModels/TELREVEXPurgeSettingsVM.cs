@@ -127,6 +127,7 @@ namespace syriRo.ViewModels
 
                     // After a removal, the last remaining item becomes the selection.
                     if (_Parent.Childs.Count > 0) SelectedPurgeSettingsItem = _Parent.Childs.Last();
+                    else SelectedPurgeSettingsItem = null;
                 }
                 , () =>
                 {
