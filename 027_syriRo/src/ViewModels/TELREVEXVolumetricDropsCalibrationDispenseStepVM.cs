@@ -155,9 +155,9 @@ namespace syriRo.ViewModels
             catch (Exception ex)
             {
                 _Log.Error("Runtime error", ex);
-                // Rethrowing from an async void method cannot be caught by Start; it surfaces on
-                // the task's context.
-                throw;
+                // An exception in an async void method cannot be caught by Start; it is reported
+                // through Result.
+                Result = E_TELREVEXVolumetricDropsCalibrationDispenseStepVMResult.Failed;
             }
         }
 
