@@ -153,7 +153,7 @@ namespace syriRo.ViewModels
         }//Start
 
         /// <summary>
-        /// async void: an exception rethrown here cannot be awaited by the caller. It is logged
+        /// async void: an exception here cannot be awaited by the caller, so the step closes as Failed. It is logged
         /// first, so the log keeps a record of it.
         /// </summary>
         private async void Dispense()
@@ -230,7 +230,8 @@ namespace syriRo.ViewModels
             catch (System.Exception ex)
             {
                 this._Log.Error("Runtime error", ex);
-                throw;
+                this.Result = E_TELREVEXVolumetricThresholdCalibrationDispenseStepVMResult.Failed;
+                this.OnCloseRequired();
             }
         }//Dispense
 
