@@ -275,7 +275,7 @@ namespace syriRo.ViewModels
                                     double lRemainingVolume = lTotalRepsCanisterVolume - lCalibrationScaleDispensedMl;
                                    _Options.CircuitParent.ParentCanister.LocalData.FillUp(lRemainingVolume);
                                     _Options.CircuitParent.CastedCalibrationOptions.
-                                        UpdateTotalDispensedMl(E_DispensedMlOperation.Update, lCalibrationScaleDispensedMl);
+                                        UpdateTotalDispensedMl(E_DispensedMlOperation.Update, lCalibrationScaleDispensedMl * _DispenseRepetitions);
 
                                     // Scales the current factor by measured over nominal ml; e.g.
                                     // factor 100, 8 ml measured of 10 ml requested gives 80.
