@@ -409,8 +409,8 @@ namespace syriRo.ViewModels
         /// <summary>
         /// Each status runs its step here, and the step sets the next status, which calls this
         /// method again. Initialining leads to ScaleConnection, then EmptyScaleRequest. Tare and
-        /// detection run in the same way. Being async void, any exception is only logged, so a
-        /// fault leaves the screen in whatever status it had reached.
+        /// detection run in the same way. Being async void, any exception is logged, and a fault
+        /// during an automatic step moves the screen to Error with that step as ErrorContext.
         /// </summary>
         protected async override void OnCurrentStatusChanged()
         {
@@ -472,7 +472,7 @@ namespace syriRo.ViewModels
                             if (getweight.IsSteady)
                             {
                                 // This cast assumes XFCanisterSettings. Other settings types make
-                                // settings null, and the resulting exception is only logged by the
+                                // settings null, and the resulting exception is handled by the
                                 // catch below.
                                 var settings = this.CastedParent.Settings as Dispenser.XFCanisterSettings;
                                 var detectedWeight = settings.ContainerTareWeightG;
@@ -569,6 +569,14 @@ namespace syriRo.ViewModels
             catch (Exception ex)
             {
                 _Log.Error("Runtime error", ex);
+                var failedStatus = this.CurrentStatus;
+                if (failedStatus == E_XFFillUpCanisterVMStatus.ScaleConnection
+                    || failedStatus == E_XFFillUpCanisterVMStatus.TareInProgress
+                    || failedStatus == E_XFFillUpCanisterVMStatus.DetectingWeight)
+                {
+                    this.ErrorContext = failedStatus;
+                    this.CurrentStatus = E_XFFillUpCanisterVMStatus.Error;
+                }
             }
         }
 
@@ -671,6 +679,8 @@ namespace syriRo.ViewModels
                                     }
                                     break;
                                 case E_XFFillUpCanisterVMStatus.SaveAvailable:
+                                    if (!this.IsBatchInputOk())
+                                        break;
                                     switch (this.RefillType)
                                     {
                                         case E_XFFillUpCanisterVMRefillType.RefillNow:
