@@ -33,8 +33,7 @@ namespace syriRoUC
                 // element stays Collapsed. A null parameter takes the default branches below.
                 string lParam = (string)parameter;
 
-                // Statuses not listed in any case, InterruptedByScaleFault among them, keep
-                // Collapsed for every parameter.
+                // Statuses not listed in any case keep Collapsed for every parameter.
                 switch (lInput)
                 {
                     case E_DispensingCanStatus.Initialized:
@@ -60,6 +59,7 @@ namespace syriRoUC
                     case E_DispensingCanStatus.DeviceModeNotSet:
                     case E_DispensingCanStatus.DeviceNotReadyToStart:
                     case E_DispensingCanStatus.InterruptedByScaleError:
+                    case E_DispensingCanStatus.InterruptedByScaleFault:
                     case E_DispensingCanStatus.InterruptedByTareError:
                     case E_DispensingCanStatus.InterruptedByUser:
                     case E_DispensingCanStatus.InterruptedByCanSensor:
