@@ -75,7 +75,7 @@ namespace hPCPEthDispenserRev01PosIntegrator
                 if (value != _HandShake)
                 {
                     _HandShake = value;
-                    OnPropertyChanged("HandShake");
+                    OnPropertyChanged("Handshake");
                 }
             }
         }
