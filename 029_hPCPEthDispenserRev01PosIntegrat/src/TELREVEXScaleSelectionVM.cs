@@ -716,7 +716,12 @@ namespace hPCPEthDispenserRev01PosIntegrator
                         // be saved.
                         bool result = false;
 
-                        if (IsCurrentScaleEnabled)
+                        if (!IsEnabled)
+                        {
+                            // A connection test is in progress: saving must wait until it ends.
+                            result = false;
+                        }
+                        else if (IsCurrentScaleEnabled)
                         {
                             //Enabled case: should test be executed for info integrity verification
                             result = (SelectedPortIndex != -1 && SelectedScaleIndex != -1 && TestExecuted);
@@ -987,6 +992,8 @@ namespace hPCPEthDispenserRev01PosIntegrator
 
                 if (_ScaleForComunicationTest != null)
                 {
+                    _ScaleForComunicationTest.WeightReceived -= _ScaleForComunicationTest_WeightReceived;
+                    _ScaleForComunicationTest.Disconnect();
                     _ScaleForComunicationTest = null;
                 }
             }
