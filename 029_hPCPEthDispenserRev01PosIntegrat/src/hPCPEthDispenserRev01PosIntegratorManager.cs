@@ -192,11 +192,21 @@ namespace hPCPEthDispenserRev01PosIntegrator
             } 
             set 
             {
-                // The setter does not subscribe to PropertyChanged. A LoginInfo assigned here will
-                // not drive permissions unless it is the instance Initialize subscribed to.
+                // The setter moves the PropertyChanged subscription from the old instance to the
+                // new one, so a LoginInfo assigned here drives permissions.
                 if(_LoginInfo != value)
                 {
+                    if(_LoginInfo != null)
+                    {
+                        _LoginInfo.PropertyChanged -= _LoginInfo_PropertyChanged;
+                    }
+
                     _LoginInfo = value;
+
+                    if(_LoginInfo != null)
+                    {
+                        _LoginInfo.PropertyChanged += _LoginInfo_PropertyChanged;
+                    }
                 }
             } 
         }
@@ -787,9 +797,9 @@ namespace hPCPEthDispenserRev01PosIntegrator
 
                             if (i == 0)
                             {
-                                // The check uses the total group count, but First() reads only
-                                // valid items. A group with no valid dispenses throws here.
-                                if (myGroup.Count > 0)
+                                // First() reads only valid items, so the check uses the valid
+                                // collection. A group with no valid dispenses writes 0.
+                                if (myDispensesCollection.Any())
                                 {
                                     aTestLine += string.Format("{0}", GetRoundedDouble(myDispensesCollection.First().DispensingCanItem.Amount.RequiredAmount.Ml, aDigits));
                                 }
@@ -799,7 +809,7 @@ namespace hPCPEthDispenserRev01PosIntegrator
                                 }
                                 aTestLine += aSeparator;
 
-                                if (myGroup.Count > 0)
+                                if (myDispensesCollection.Any())
                                 {
                                     aTestLine += string.Format("{0}", GetRoundedDouble(myDispensesCollection.First().DispensingCanItem.Amount.RequiredAmount.G, aDigits));
                                 }
@@ -809,10 +819,9 @@ namespace hPCPEthDispenserRev01PosIntegrator
                                 }
                                 aTestLine += aSeparator;
 
-                                // Four separators fill the tolerance, deviation and trailing
+                                // Three separators fill the tolerance, deviation and trailing
                                 // columns of this group's five-column block in the required-amount
                                 // row.
-                                aTestLine += aSeparator;
                                 aTestLine += aSeparator;
                                 aTestLine += aSeparator;
                                 aTestLine += aSeparator;
