@@ -1,5 +1,6 @@
 using velveVex;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -24,6 +25,8 @@ namespace hStorageManagementPCL
         protected ILog _Log;
 
         protected ObservableCollection<T> _Childs;
+
+        private List<T> _SubscribedChilds = new List<T>();
         #endregion
 
         #region AbstractWithChildsClass Properties
@@ -60,6 +63,7 @@ namespace hStorageManagementPCL
         public virtual void ResetChilds()
         {
             _Childs = new ObservableCollection<T>();
+            _SubscribedChilds = new List<T>();
             _Childs.CollectionChanged += OnChilds_CollectionChanged;
         }
 
@@ -120,6 +124,10 @@ namespace hStorageManagementPCL
                                 // subscribe it twice.
                                 lChild.PropertyChanged -= OnChild_PropertyChanged;
                                 lChild.PropertyChanged += OnChild_PropertyChanged;
+                                if (!_SubscribedChilds.Contains(lChild))
+                                {
+                                    _SubscribedChilds.Add(lChild);
+                                }
                             }
 
                             // Replace reports the outgoing child here; it is unsubscribed only
@@ -131,6 +139,7 @@ namespace hStorageManagementPCL
                                     foreach (T lChild in e.OldItems)
                                     {
                                         lChild.PropertyChanged -= OnChild_PropertyChanged;
+                                        _SubscribedChilds.Remove(lChild);
                                     }
                                 }
                                 catch
@@ -142,6 +151,18 @@ namespace hStorageManagementPCL
 
                     case NotifyCollectionChangedAction.Remove:
                     case NotifyCollectionChangedAction.Reset:
+                        if (e.Action == NotifyCollectionChangedAction.Reset)
+                        {
+                            ObservableCollection<T> lCurrent = sender as ObservableCollection<T>;
+                            foreach (T lChild in _SubscribedChilds.ToList())
+                            {
+                                if (lCurrent == null || !lCurrent.Contains(lChild))
+                                {
+                                    lChild.PropertyChanged -= OnChild_PropertyChanged;
+                                    _SubscribedChilds.Remove(lChild);
+                                }
+                            }
+                        }
                         if (e.OldItems != null)
                         {
                             try
@@ -149,6 +170,7 @@ namespace hStorageManagementPCL
                                 foreach (T lChild in e.OldItems)
                                 {
                                     lChild.PropertyChanged -= OnChild_PropertyChanged;
+                                    _SubscribedChilds.Remove(lChild);
                                 }
                             }
                             catch
