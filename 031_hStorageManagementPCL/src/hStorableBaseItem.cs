@@ -51,7 +51,7 @@ namespace hStorageManagementPCL
         public string FullFilePath { get => Path.Combine(_FilePath, _FileName); }
 
         /// <summary>Old full file path</summary>
-        public string FullOldFilePath { get => Path.Combine(_FilePath, _FileName.Replace(_FileExtension, "_old" + _FileExtension)); }
+        public string FullOldFilePath { get => Path.Combine(_FilePath, _FileName.Contains(_FileExtension) ? _FileName.Replace(_FileExtension, "_old" + _FileExtension) : _FileName + "_old"); }
         
         /// <summary>Exist the file?</summary>
         public bool ExistFile { get => Common.ExistsFile(FullFilePath); }
@@ -448,11 +448,12 @@ namespace hStorageManagementPCL
                     // Movemos el fichero original a un fichero renombrado en el mismo directorio
                     _LocalFullFilePathMoved = Path.Combine(FilePath, _LocalFullFileName);
                     Common.MoveFile(FullFilePath, _LocalFullFilePathMoved);
+                    RefreshDefaultData();
                     _Log.Warn($"Unable to load file {FullFilePath}. Default data loaded (corrupted file moved to {_LocalFullFilePathMoved})");
                     // Set only when the corrupt file was moved; Load uses this flag as its return
                     // value.
                     AutomaticallyRestoredToDefault = true;
-                    // The data itself is not reset here; callers rely on this status to treat the
+                    // The data is reset to defaults above; callers rely on this status to treat the
                     // item as if no file existed.
                     Status = E_SynchronizableItemStatus.DefaultDataFileNotFound;
                 }
