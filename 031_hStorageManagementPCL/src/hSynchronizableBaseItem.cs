@@ -414,7 +414,7 @@ namespace hStorageManagementPCL
                         {
                             (myPropertyValue as IHasAdvancedDataValidationItem).RefreshDefaultData();
                         }
-                        else if (myPropertyValue is IEnumerable)
+                        else if (myPropertyValue is IEnumerable && !(myPropertyValue is string))
                         {
                             foreach (object myItem in (myPropertyValue as IEnumerable))
                             {
@@ -440,7 +440,7 @@ namespace hStorageManagementPCL
                                     myMonitoringItem.AdvancedValidationItem.GetManagedDefaultValue(myPropertyValue is Double),
                                     myProperty.PropertyType);
 
-                                if (!myPropertyValue.Equals(myDefaultValue))
+                                if (!Object.Equals(myPropertyValue, myDefaultValue))
                                 {
                                     // This flag suppresses validation and the switch to Modified
                                     // in OnPropertyChanged while the default is written.
