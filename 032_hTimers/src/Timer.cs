@@ -93,6 +93,10 @@ namespace hTimers
                         // absorbs and which ends the loop at once instead of after the full
                         // interval.
                         await Task.Delay(this._IntervalMsec, cancellation.Token);
+                        if (this._IntervalMsec == 0)
+                        {
+                            await Task.Yield();
+                        }
                         // Checked again after the delay so that no event is raised once the timer
                         // was switched off during the wait.
                         if (this._Enabled && !cancellation.IsCancellationRequested)
@@ -108,6 +112,7 @@ namespace hTimers
                 if (this._CancellationToken == cancellation)
                 {
                     this._CancellationToken = null;
+                    this._Enabled = false;
                 }
             }
         }
