@@ -121,16 +121,16 @@ namespace hUnitConverter
 		public static string PadForViewDigits(string pNumber, int pMinDigits, int pMaxDigits, string pDecimalSeparator)
 		{
 			string result = pNumber.Trim();
-			// The test and the positions below use the untrimmed input while the result starts
-			// trimmed, so surrounding spaces shift the cut.
+			// The test uses the untrimmed input while the positions below are taken on the
+			// trimmed result, so surrounding spaces do not shift the cut.
 			if (pNumber != "")
 			{
-				int lDecimalPos = pNumber.IndexOf(pDecimalSeparator);
+				int lDecimalPos = result.IndexOf(pDecimalSeparator);
 				if (lDecimalPos >= 0)
 				{
-					int lNumberLen = pNumber.Length;
+					int lNumberLen = result.Length;
 					// Digits after the separator, e.g. "3.14159" with "." gives 7 - 1 - 1 = 5.
-					int lDecimalLen = pNumber.Length - lDecimalPos - pDecimalSeparator.Length;
+					int lDecimalLen = result.Length - lDecimalPos - pDecimalSeparator.Length;
 					if (lDecimalLen > pMaxDigits)
 					{
 						// Truncates without rounding, e.g. "3.14159" with max 3 gives "3.141".
