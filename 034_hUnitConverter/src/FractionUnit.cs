@@ -47,13 +47,12 @@ namespace hUnitConverter
         /// </returns>
         public override double Fraction
         {
-            // The getter reads AbsoluteBlockWeight while the setter writes
-            // RelativeBlockWeightFraction, so the value read back can differ from the value just
-            // set.
-            get { return this._Blocks[1].AbsoluteBlockWeight; }
+            // The getter reads and the setter writes RelativeBlockWeightFraction, so the value
+            // read back matches the value just set.
+            get { return this._Blocks[1].RelativeBlockWeightFraction; }
             set
             {
-                // The change check compares against the relative fraction, not the value the
+                // The change check compares against the relative fraction, the same value the
                 // getter returns, so it decides by what was last stored.
                 if (this._Blocks[1].RelativeBlockWeightFraction != value)
                 {
