@@ -190,9 +190,17 @@ namespace hUnitConverter
                 if (sender != null)
                 {
                     if (sender.Equals(Source))
+                    {
+                        _Destination.ItemClass.PropertyChanged -= ItemClass_PropertyChanged;
                         UpdateValue(Source, Destination, false);
+                        _Destination.ItemClass.PropertyChanged += ItemClass_PropertyChanged;
+                    }
                     else if (sender.Equals(Destination))
+                    {
+                        _Source.ItemClass.PropertyChanged -= ItemClass_PropertyChanged;
                         UpdateValue(Destination, Source, false);
+                        _Source.ItemClass.PropertyChanged += ItemClass_PropertyChanged;
+                    }
                 }
             }
             catch (Exception er)
