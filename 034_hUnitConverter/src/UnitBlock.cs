@@ -655,7 +655,7 @@ namespace hUnitConverter
 			{
 				// Removes the symbol without regard to case. The number text reaches
 				// ViewNumberString upper-cased.
-				ViewNumberString = _ViewFullString.ToUpper().Replace(this._Symbol.ToUpper(), "").Trim();
+				ViewNumberString = (string.IsNullOrEmpty(this._Symbol) ? _ViewFullString.ToUpper() : _ViewFullString.ToUpper().Replace(this._Symbol.ToUpper(), "")).Trim();
 			}
 			catch
 			{
