@@ -27,6 +27,12 @@ namespace hWPFControls
 		/// shared by every instance.
 		/// </summary>
 		private static bool									_IsManagingIPInternally = false;
+		/// <summary>
+		/// Raised while IPAddressStrChanged writes the four boxes, so their TextChanged does not
+		/// check a mix of old and new parts; the check then runs once on the whole value.
+		/// </summary>
+		private bool										_IsWritingBoxes = false;
+		private bool										_IsRefreshPending = false;
 
 		// ***************** PUBLIC FIELDS
 		public static readonly DependencyProperty			IPAddressStrProperty = DependencyProperty.Register("IPAddressStr", typeof(string),
@@ -59,22 +65,37 @@ namespace hWPFControls
 					{
 						// Empty parts are dropped, so "10..0.0.1" still gives four parts. Any
 						// other part count clears all four boxes. Parts are not range-checked
-						// here; each box's TextChanged then calls RefreshIPAddress.
+						// here; if any box text changed, RefreshIPAddress runs once after all
+						// four boxes are written.
 						string[] vals					= e.NewValue.ToString().Split(new char[]{'.'}, StringSplitOptions.RemoveEmptyEntries);
 
-						if(vals != null && vals.Length == 4)
+						myCasted._IsWritingBoxes		= true;
+						myCasted._IsRefreshPending		= false;
+						try
 						{
-							myCasted.UC1.Text			= vals[0];
-							myCasted.UC2.Text			= vals[1];
-							myCasted.UC3.Text			= vals[2];
-							myCasted.UC4.Text			= vals[3];
+							if(vals != null && vals.Length == 4)
+							{
+								myCasted.UC1.Text		= vals[0];
+								myCasted.UC2.Text		= vals[1];
+								myCasted.UC3.Text		= vals[2];
+								myCasted.UC4.Text		= vals[3];
+							}
+							else
+							{
+								myCasted.UC1.Text		= "";
+								myCasted.UC2.Text		= "";
+								myCasted.UC3.Text		= "";
+								myCasted.UC4.Text		= "";
+							}
 						}
-						else
+						finally
 						{
-							myCasted.UC1.Text			= "";
-							myCasted.UC2.Text			= "";
-							myCasted.UC3.Text			= "";
-							myCasted.UC4.Text			= "";
+							myCasted._IsWritingBoxes	= false;
+						}
+						if(myCasted._IsRefreshPending)
+						{
+							myCasted._IsRefreshPending	= false;
+							myCasted.RefreshIPAddress();
 						}
 					}
 				}
@@ -238,7 +259,10 @@ namespace hWPFControls
 		}
 		private void UC_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			RefreshIPAddress();
+			if(_IsWritingBoxes)
+				_IsRefreshPending		= true;
+			else
+				RefreshIPAddress();
 		}
 
 		// ************************************************** FUNZIONI
