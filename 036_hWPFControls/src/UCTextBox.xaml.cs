@@ -475,6 +475,12 @@ namespace hWPFControls
 
                     if (vretorno == true && vdecidido == false)
                     {
+                        if (pPosition == 0 && this.SelectionLength == 0 && string.IsNullOrEmpty(this.ZeroPositionOnlyValidCharacters) == false
+                            && this.Text.Length > 0 && this.ZeroPositionOnlyValidCharacters.Contains(this.Text[0]) == true)
+                        {
+                            vretorno = false;
+                        }
+
                         if (string.IsNullOrEmpty(this.UniqueValidCharacters) == false
                             && this.UniqueValidCharacters.Contains(pAddingChar) == true)
                         {
