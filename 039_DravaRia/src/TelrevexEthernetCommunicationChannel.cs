@@ -160,7 +160,7 @@ namespace DravaRia
                         // Runs inside the caller's lock too when reached from SendAndReceive; the
                         // lock is re-entrant on the same thread.
                         _ClientSocket.SendTo(pByteArray, _ServerEndPoint);
-                        result = _ClientSocket.Connected;
+                        result = _ClientSocket.Connected || _ClientSocket.ProtocolType != ProtocolType.Tcp;
                     }
                 }
                 else
