@@ -471,7 +471,7 @@ namespace HERO_UpgradeUtilities
                 base.Client_DownloadFileCompleted(sender, e);
                 if (_UpdateStatus == E_DownloadUpdateStatus.DownloadingUpdateFile)
                 {
-                    if (!e.Cancelled)
+                    if (!e.Cancelled && e.Error == null)
                     {
                         ChangeStatus(E_DownloadUpdateStatus.DownloadUpdateFileComplete);
                         if (_IsUpdateZipped)
