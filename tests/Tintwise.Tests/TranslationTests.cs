@@ -77,6 +77,18 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void TranslaterDrvListsACultureThatNoLookupHasLoadedYet()
+        {
+            TranslaterDrv vDrv = new TranslaterDrv(_Data.PluginPath);
+            vDrv.SetCurrentCulture("it-IT");
+            Dictionary<string, string> vAll = new Dictionary<string, string>();
+            for (System.Collections.IDictionaryEnumerator vEntries = vDrv.GetEnumerator(); vEntries.MoveNext(); )
+                vAll[(string)vEntries.Key] = (string)vEntries.Value;
+            Assert.Equal("Attenzione", vAll["Warning"]);
+            vDrv.Dispose();
+        }
+
+        [Fact]
         public void TranslaterDrvWithoutPluginGivesTheCodeBack()
         {
             string vEmpty = Path.Combine(_Data.DataPath, "Empty");
