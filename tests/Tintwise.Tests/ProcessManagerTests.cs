@@ -128,6 +128,20 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void Start_RefusedWhileTheFirstRunIsNotYetRefreshed()
+        {
+            ProcessManager manager = Manager();
+            manager.RefreshDelayAfterStarted = 2000;
+            Assert.True(manager.Start("30"));
+            int firstId = manager.ExeProcess.Id;
+            Assert.False(manager.Start("30"));
+            Assert.Equal(firstId, manager.ExeProcess.Id);
+            WaitFor(manager, E_ProcessStatus.StandBy);
+            Assert.True(manager.Kill());
+            WaitFor(manager, E_ProcessStatus.Exited);
+        }
+
+        [Fact]
         public void Start_RefusedForAMissingExe()
         {
             ProcessManager manager = new ProcessManager(Path.Combine(_Folder, "missing.exe"), "", 0);
