@@ -241,6 +241,27 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void RemindMeLater_AnsweredToTheReminder_AsksAgain()
+        {
+            WriteInfo("DB", "1.2.3", false);
+            UpgradeDownloader downloader = Downloader("DB", "1.0.0");
+            UpgradeDownloadManager manager = new UpgradeDownloadManager(new UpgradeDownloadManagerSettings
+            {
+                CheckForUpdateMode = E_CheckForUpdateMode.Manual,
+                DownloadingUpdateMode = E_DownloadingUpdateMode.AskBeforeDownload,
+                RemindMeLaterTime = 100
+            }, downloader);
+            E_UpdateRequestReply[] replies = { E_UpdateRequestReply.RemindMeLater, E_UpdateRequestReply.RemindMeLater, E_UpdateRequestReply.Undo };
+            int asked = 0;
+            manager.Request += (s, e) => e.Reply = replies[Interlocked.Increment(ref asked) - 1];
+
+            manager.CheckForUpdate();
+
+            WaitFor(() => downloader.UpdateStatus == E_DownloadUpdateStatus.Unknown, "asked a third time, then dropped");
+            Assert.Equal(3, asked);
+        }
+
+        [Fact]
         public void ExecuteUpgrade_WithCloseProcess_RunsTheLauncher()
         {
             string setup = BuildSetup(Path.Combine(_Work, "build"));
