@@ -142,6 +142,8 @@ namespace Tintwise.Tests
                     Assert.True(WaitUntil(() => testScale.GetValue(vm) != null));
                     StartDataReceivedPump(((VSerialScale)testScale.GetValue(vm)).Port, () => vm.TestExecuted);
                     Assert.True(WaitUntil(() => vm.TestStep == Resources.CheckWeightAndTareScale), vm.TestStep);
+                    // While the test holds the port, Save waits for it to end.
+                    Assert.False(vm.SaveCommand.CanExecute(null));
                     Assert.True(vm.TareCommand.CanExecute(null));
                     vm.TareCommand.Execute(null);
                     Assert.True(WaitUntil(() => vm.TestExecuted), vm.TestStep);

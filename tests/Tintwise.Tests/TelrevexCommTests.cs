@@ -81,6 +81,21 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void OpenReturnsForASimultaneousBoardWhoseFpgaHasNoImage()
+        {
+            _Board.BoardType = 2;
+            _Board.FPGARevision = 0;
+            ICommunicationChannel channel = TcpChannel(_Board.StartTcp(0));
+            TelrevexSTMCommDrv drv = new TelrevexSTMCommDrv();
+            _Drivers.Add(drv);
+            System.Threading.Tasks.Task<bool> open = System.Threading.Tasks.Task.Run(() => drv.OpenConnection(channel));
+
+            Assert.True(open.Wait(30000));
+            Assert.True(open.Result);
+            Assert.Equal(E_FPGARevisionMode.None, drv.Version.FPGARevisionMode);
+        }
+
+        [Fact]
         public void OpenOverSerialReadsTheVersionOfASequentialBoard()
         {
             _Board.BoardType = 1;
