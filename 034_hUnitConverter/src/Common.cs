@@ -150,7 +150,7 @@ namespace hUnitConverter
 					// "3" with min 2 gives "3.00"; the maximum is never applied here.
 					if (pMinDigits > 0)
 					{
-						result = pNumber + pDecimalSeparator + "".PadRight(pMinDigits, '0');
+						result += pDecimalSeparator + "".PadRight(pMinDigits, '0');
 					}
 				}
 			}
