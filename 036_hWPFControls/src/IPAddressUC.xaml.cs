@@ -28,8 +28,9 @@ namespace hWPFControls
 		/// </summary>
 		private static bool									_IsManagingIPInternally = false;
 		/// <summary>
-		/// Raised while IPAddressStrChanged writes the four boxes, so their TextChanged does not
-		/// check a mix of old and new parts; the check then runs once on the whole value.
+		/// Raised while IPAddressStrChanged or IPAddressBytesChanged writes the four boxes, so
+		/// their TextChanged does not check a mix of old and new parts; the check then runs once
+		/// on the whole value.
 		/// </summary>
 		private bool										_IsWritingBoxes = false;
 		private bool										_IsRefreshPending = false;
@@ -122,10 +123,24 @@ namespace hWPFControls
 					if(!_IsManagingIPInternally)
 					{
 						byte[] vals						= (byte[])e.NewValue;
-						myCasted.UC1.Text				= vals[0].ToString();
-						myCasted.UC2.Text				= vals[1].ToString();
-						myCasted.UC3.Text				= vals[2].ToString();
-						myCasted.UC4.Text				= vals[3].ToString();
+						myCasted._IsWritingBoxes		= true;
+						myCasted._IsRefreshPending		= false;
+						try
+						{
+							myCasted.UC1.Text			= vals[0].ToString();
+							myCasted.UC2.Text			= vals[1].ToString();
+							myCasted.UC3.Text			= vals[2].ToString();
+							myCasted.UC4.Text			= vals[3].ToString();
+						}
+						finally
+						{
+							myCasted._IsWritingBoxes	= false;
+						}
+						if(myCasted._IsRefreshPending)
+						{
+							myCasted._IsRefreshPending	= false;
+							myCasted.RefreshIPAddress();
+						}
 					}
 				}
 			}
