@@ -84,6 +84,19 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void ACanisterTagIsLoadedBackAfterSaving()
+        {
+            string data = NewDataPath();
+            var drv = new Dispenser(data, 1);
+            drv.Canisters[0].Settings.Tag = "left rack";
+            Assert.True(drv.Canisters.SaveAll());
+
+            var again = new Dispenser(data, 1);
+            Assert.True(again.Canisters.LoadAll());
+            Assert.Equal("left rack", again.Canisters[0].Settings.Tag);
+        }
+
+        [Fact]
         public void ACanisterReservationHoldsItsAmountUntilCommittedThenTheLevelDrops()
         {
             var drv = new Dispenser(NewDataPath(), 1);
@@ -348,6 +361,31 @@ namespace Tintwise.Tests
             }
         }
 
+        private class FailingCommands : hDispenserCommands
+        {
+            public FailingCommands(IDispenser pParent) : base(pParent) { }
+            public override async System.Threading.Tasks.Task ManageCanDispensing(IDispensingCan pCan)
+            {
+                await System.Threading.Tasks.Task.Yield();
+                throw new InvalidOperationException("valve stuck");
+            }
+        }
+
+        [Fact]
+        public void AFailedDispenseLetsTheDispenserModeChangeAgain()
+        {
+            var drv = new Dispenser(NewDataPath(), 1);
+            var can = new hDispensingCan();
+            var item = new hDispensingCanItem(can);
+            can.Add(item);
+            item.Add(new hDispensingCanItemCircuit(item) { Circuit = drv.Circuits[0] });
+            Assert.Equal(E_PrepareCanToDispenseResult.Ok, drv.PrepareCanToDispense(can, pIgnoreCanisterLevels: true));
+            drv.SetMode(E_DispenserMode.Automatic);
+
+            Assert.ThrowsAny<Exception>(() => new FailingCommands(drv).DispenseCan(can));
+            Assert.True(drv.CanChangeDispenserMode);
+        }
+
         [Fact]
         public void TheTimerRaisesElapsedAtItsIntervalAndStopsWhenDisabled()
         {
@@ -362,6 +400,32 @@ namespace Tintwise.Tests
             Assert.InRange(atStop, 2, 12);
             Thread.Sleep(200);
             Assert.Equal(atStop, ticks);
+        }
+
+        [Fact]
+        public void ATimerOfZeroIntervalReturnsFromEnabledAndTicksUntilDisabled()
+        {
+            var timer = new hTimers.Timer { IntervalMsec = 0 };
+            var enableReturned = new ManualResetEventSlim();
+            bool tickedBeforeEnableReturned = false;
+            int ticks = 0;
+            timer.Elapsed += (s, e) =>
+            {
+                if (!enableReturned.Wait(2000))
+                {
+                    tickedBeforeEnableReturned = true;
+                    timer.Enabled = false;
+                }
+                if (Interlocked.Increment(ref ticks) == 3)
+                {
+                    timer.Enabled = false;
+                }
+            };
+            timer.Enabled = true;
+            enableReturned.Set();
+            Assert.True(SpinWait.SpinUntil(() => !timer.Enabled, 5000));
+            Assert.False(tickedBeforeEnableReturned);
+            Assert.Equal(3, ticks);
         }
 
         public enum Step { None, Place, Dispense, Done }
