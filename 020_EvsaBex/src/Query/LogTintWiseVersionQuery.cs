@@ -120,7 +120,7 @@ namespace EvsaBex.Query
                 for (int i = pFiles.Count - 1; i >= 0; i--)
                 {
                     File = pFiles[i];
-                    // A file that fails to load is skipped silently, and the loop goes on.
+                    // A file that fails to load aborts the run.
                     try
                     {
                         #region Process file
@@ -148,6 +148,7 @@ namespace EvsaBex.Query
                     }
                     catch
                     {
+                        _Aborted = true;
                     }
                 }
 
