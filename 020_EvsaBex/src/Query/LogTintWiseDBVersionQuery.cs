@@ -110,8 +110,7 @@ namespace EvsaBex.Query
                 for (int i = pFiles.Count - 1; i >= 0; i--)
                 {
                     File = pFiles[i];
-                    // A file that fails to load or parse is skipped silently, and the other files
-                    // still run.
+                    // A file that fails to load or parse aborts the run.
                     try
                     {
                         #region Process file
@@ -140,6 +139,7 @@ namespace EvsaBex.Query
                     }
                     catch
                     {
+                        _Aborted = true;
                     }
                 }
 
