@@ -72,6 +72,24 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void Volumetric_calibration_ends_when_the_full_can_is_not_emptied()
+        {
+            GARDENIADispenser d = new GARDENIADispenser();
+            Assert.True(d.OpenConnection(950, true, GardeniaTests.NewDataPath()));
+            try
+            {
+                GARDENIACalibrationData c = d.Calibration.GetItemFromCircuit(3);
+                c.CalibrationCanCapacityML = 1;
+                c.CalibrationCan += (s, e) => e.UndoCalibration = true;   // the operator declines
+                SingleVolumetricDispensingArgs args = new SingleVolumetricDispensingArgs { ThrData = c.VolumetricThresholds[0], ExpML = 5, Steps = 1000 };
+                System.Threading.Tasks.Task<bool> run = System.Threading.Tasks.Task.Run(() => c.SingleVolumetricDispensing(args, true));
+                Assert.True(run.Wait(10000), "the dispensing call returns");
+                Assert.False(run.Result);
+            }
+            finally { d.CloseConnection(); }
+        }
+
+        [Fact]
         public void Drop_calibration_dispenses_400_steps_and_derives_the_drop_from_the_weight()
         {
             using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())

@@ -260,6 +260,23 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void TareOfADisconnectedScaleFailsAndLeavesItDisconnected()
+        {
+            WithConnected("bacsa", "load 0", (standIn, scale) =>
+            {
+                scale.DefaultSteadyMinTime = 500;
+                scale.DefaultSteadyMinCount = 4;
+                for (int i = 0; i < 50 && !scale.CurrentWeight.IsSteady; i++) Thread.Sleep(100);
+                Assert.True(scale.CurrentWeight.IsSteady);
+                scale.Disconnect();
+                // The last steady zero reading is stale: it must not make the tare succeed.
+                Assert.Equal(E_TareResult.Failed, scale.Tare());
+                Assert.Equal(E_ScaleStatus.Unknow, scale.ScaleStatus);
+                Assert.False(scale.IsConnected);
+            });
+        }
+
+        [Fact]
         public void SteadyWeightComesFromTheScalesFlagAndNotFromErrorLines()
         {
             // 5 g is under the Radwag threshold, so only the scale's own steady flag counts.
