@@ -345,6 +345,30 @@ namespace Tintwise.Tests
             }
         }
 
+        [Fact]
+        public void SocketServerLearnsThatAClientClosedItsConnection()
+        {
+            int vPort = FreePort();
+            SocketCommunicationServer vServer = NewServer(vPort);
+            int vDisconnected = 0;
+            vServer.ClientDisconnected += (s, e) => Interlocked.Increment(ref vDisconnected);
+            try
+            {
+                Assert.True(vServer.Connect());
+                using (TcpClient vPeer = new TcpClient())
+                {
+                    vPeer.Connect(IPAddress.Loopback, vPort);
+                    WaitFor(() => vServer.Clients.Count == 1);
+                }   // closed without the leaving command
+                WaitFor(() => vDisconnected == 1);
+                Assert.Empty(vServer.Clients);
+            }
+            finally
+            {
+                vServer.Disconnect();
+            }
+        }
+
         // ---- ZipFileCompression (ZipStorer stand-in) ----
 
         [Fact]
