@@ -250,6 +250,15 @@ namespace Tintwise.Tests
             return m.SendMessage(new SPMessage(new byte[] { (byte)cmd, reg, value }), true);
         }
 
+        // ---- Conversion ----
+
+        [Fact]
+        public void Conversion_encodes_two_decimal_values_and_text_for_the_PLC_in_full()
+        {
+            Assert.Equal(new byte[] { 0x00, 0x73 }, Conversion.DoubleToByteArray(1.15));
+            Assert.Equal("630E6930", Conversion.StringToPLCCommunicationString("c\u000Ei0", 2));
+        }
+
         // ---- SerialMasterDrv ----
 
         [Theory]
