@@ -417,6 +417,8 @@ namespace syriRo.Dispenser
                 ScaleReservation myDispenseScaleReservation = new ScaleReservation { ReservationType = ScaleReservation.E_ScaleReservationType.GenericConnection };
                 if (_Parent.DispenseScaleReservationService.ConnectForNewReservation(myDispenseScaleReservation))
                 {
+                    try
+                    {
                     // Tare is skipped when TareBeforeDispense is false; otherwise only the default
                     // E_TareResult counts as success.
                     if (!pArgs.TareBeforeDispense || _Parent.DispenseScaleReservationService.ScaleDrv.Tare() == default(E_TareResult))
@@ -471,9 +473,13 @@ namespace syriRo.Dispenser
                         }
                     }
 
+                    }
+                    finally
+                    {
                     // Released on both the tare-success and tare-failure paths once the connection
-                    // succeeded.
+                    // succeeded, and also when a dispense throws.
                     _Parent.DispenseScaleReservationService.RemoveReservation(myDispenseScaleReservation);
+                    }
                 }
                 else
                 {
