@@ -257,5 +257,19 @@ namespace Tintwise.Tests
             Assert.True(_Circuit.CastedCalibration.Load());
             Assert.Equal(800 * MlPerStep / 20, _Circuit.CastedCalibration.DropCalibration.Ml, 4);
         }
+
+        [Fact]
+        public void StepsWorkedOutOnAFallingSegmentLeaveTheCalibrationPointsAsTheyAre()
+        {
+            TELREVEXVolumetricCalibrationThreshold threshold = new TELREVEXVolumetricCalibrationThreshold(null);
+            threshold.AddChild(new TELREVEXVolumetricCalibrationPoint(10, 1000));
+            threshold.AddChild(new TELREVEXVolumetricCalibrationPoint(20, 1900));
+            threshold.AddChild(new TELREVEXVolumetricCalibrationPoint(30, 1800));
+            Assert.Equal(1450, threshold.CalculateDefaultPumpSteps(15), 3);
+            Assert.Equal(1850, threshold.CalculateDefaultPumpSteps(25), 3);
+
+            Assert.Equal(new double[] { 1000, 1900, 1800 }, threshold.Points.Select(point => point.DefaultPumpSteps));
+            Assert.Equal(1450, threshold.CalculateDefaultPumpSteps(15), 3);
+        }
     }
 }
