@@ -542,5 +542,19 @@ namespace Tintwise.Tests
             Assert.Equal(1, _Boards[0].VolumetricDispenses);
             Assert.Equal(2, item[0].Amount.DispensedAmount.Ml, 3);
         }
+
+        [Fact]
+        public void AnAnalogReadingBetweenTwoRowsOfTheTemperatureTableGivesTheTemperatureBetweenThem()
+        {
+            MakeDriver(1);
+            string table = Path.Combine(_DataPath, "AnalogData.xml");
+            File.WriteAllText(table, "<AnalogData><Value><Temperature>20</Temperature><Bit>600</Bit></Value><Value><Temperature>30</Temperature><Bit>500</Bit></Value></AnalogData>");
+            TELREVEXAnalogicInputSettings settings = _Drv.CastedDispenserFeatures.BoardSettings[0].AnalogicInputSettings;
+            Assert.True(settings.LoadConverterDataFromXDocument(table));
+
+            settings.FromBoardValue = 560;
+
+            Assert.Equal(24, settings.ConvertedTemperatureValue);
+        }
     }
 }
