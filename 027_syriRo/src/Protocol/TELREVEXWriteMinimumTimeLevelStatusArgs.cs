@@ -107,9 +107,9 @@ namespace syriRo.Protocol
 
             try
             {
-                // Loads the field directly, with no propagation to children and no change
+                // Loads through the property, with propagation to children and change
                 // notification.
-                _FilterCsec = pTELREVEXResult.GetInt16FromSubByteArray(0, SAETNOfBytes);
+                FilterCsec = pTELREVEXResult.GetInt16FromSubByteArray(0, SAETNOfBytes);
                 _res = true;
             }
             catch
