@@ -82,7 +82,7 @@ namespace syriRo.Protocol
       {
         // Assigning an equal array is a no-op: no events and NeedToWrite is left unchanged. A null
         // value throws here, and FromTELREVEXByteArray turns that into false.
-        if (!_CmdsControlWord.SequenceEqual(value))
+        if (!_CmdsControlWord.SequenceEqual(value) || (HasChilds && (Childs.Count == 1) && !CmdsControlWord.SequenceEqual(value)))
         {
           List<E_TELREVEXCmdFlags> tMyDiffFlitChanged = new List<E_TELREVEXCmdFlags>();
           // Walks every name in E_TELREVEXCmdFlags and compares old and new bit by bit. The
