@@ -130,15 +130,16 @@ namespace syriRo.Protocol
                 // catches that as a failure.
                 if (!_MotorsWord.SequenceEqual(value))
                 {
-                    // The incoming array is stored as it is, not copied, and the children are
-                    // given the same array.
+                    // The incoming array is stored as it is, not copied, and each child is
+                    // given its own 2-byte slice of it.
                     _MotorsWord = value;
 
                     if (HasChilds)
                     {
+                        Int32 vIndex = 0;
                         foreach (var vItem in Childs)
                         {
-                            ((TELREVEXGetInOverCurrentMotorsResult)vItem).MotorsWord = value;
+                            ((TELREVEXGetInOverCurrentMotorsResult)vItem).MotorsWord = value.Skip(vIndex++ * SAETNOfBytes).Take(SAETNOfBytes).ToArray();
                         }
                     }
 
