@@ -532,9 +532,10 @@ namespace syriRo.Protocol
                     _OptionalsWord = value;
                     if (HasChilds)
                     {
+                        int myIndex = 0;
                         foreach (ISAETCmdResult myItem in Childs)
                         {
-                            ((TELREVEXGetDetectedOptionalsResult)myItem).OptionalsWord = value;
+                            ((TELREVEXGetDetectedOptionalsResult)myItem).OptionalsWord = value.Skip(myIndex++ * SAETNOfBytes).Take(SAETNOfBytes).ToArray();
                         }
                     }
                     OnPropertyChanged();
