@@ -358,11 +358,23 @@ namespace syriRo.Protocol
 				}
 
 				// Replaces the whole array, so its length follows the file rather than staying at
-				// SAETNOfBytes.
-				this.Values = lMyElement.Element("Values").Elements("byte").Select((Bytes) =>
+				// SAETNOfBytes; each child first gets its own part.
+				var lValues = lMyElement.Element("Values").Elements("byte").Select((Bytes) =>
 				{
 					return Byte.Parse(Bytes.Value);
 				}).ToArray();
+				if (HasChilds)
+				{
+					for (int c = 0; c < Childs.Count; c++)
+					{
+						var lChild = Childs[c] as TELREVEXWritePumpsMotorPowerInBoostModeArgs;
+						if (lChild != null)
+						{
+							lChild.Values = lValues.Skip(c * SAETNOfBytes).Take(SAETNOfBytes).ToArray();
+						}
+					}
+				}
+				this.Values = lValues;
 				lRes = true;
 			}
 			catch (Exception ex)
