@@ -104,8 +104,14 @@ namespace syriRo.Protocol
                 // Each byte is stored as its own "byte" element holding a decimal 0 to 255; a
                 // value outside that range or non-numeric makes the parse throw and the method
                 // returns false.
-                FeaturesControlWord =
+                // With several children each board gets its own slice of the stored bytes.
+                Byte[] lNew =
                     lArgs.Element("FeaturesControlWord").Elements("byte").Select(Bytes => Byte.Parse(Bytes.Value)).ToArray();
+                if (HasChilds && Childs.Count > 1)
+                    for (int i = 0; i < Childs.Count; i++)
+                        if (Childs[i] != null)
+                            ((TELREVEXWriteFeaturesControlWordArgs)Childs[i]).FeaturesControlWord = lNew.Skip(i * SAETNOfBytes).Take(SAETNOfBytes).ToArray();
+                FeaturesControlWord = lNew;
                 lReturn = true;
             }
             catch (Exception e)
