@@ -142,6 +142,19 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void AnAreaNeverRefreshedIsDueForItsTimedRefresh()
+        {
+            Assert.True(new TELREVEXAutomaticRefreshRequest { IntervalMSec = 500 }.IsRefreshNeeded(DateTime.MinValue));
+        }
+
+        [Fact]
+        public void ARoundedUpWeightKeepsAnExactWholeValue()
+        {
+            Assert.Equal(110, TELREVEXDefault.ConvertGToBoardWeight(1.1, 2, true));
+            Assert.Equal(124, TELREVEXDefault.ConvertGToBoardWeight(1.234, 2, true));
+        }
+
+        [Fact]
         public void TheTimerRefreshesTheStatusFromTheBoard()
         {
             MakeDriver(1);
