@@ -163,6 +163,7 @@ namespace syriRo.ViewModels
 
                     // After a removal, the last remaining step becomes the selected step.
                     if (SelectedPurgeSettingsItem.Childs.Count > 0) SelectedPurgeSettingsItemStep = SelectedPurgeSettingsItem.Childs.Last();
+                    else SelectedPurgeSettingsItemStep = null;
                 }
                 , () =>
                 {
