@@ -67,6 +67,7 @@ namespace Tintwise.Tests
         public new void Dispose()
         {
             try { _Drv?.CalibrationScaleDrv?.Disconnect(); } catch { }
+            try { _Drv?.DispenseScaleDrv?.Disconnect(); } catch { }
             _Scale?.Dispose();
             base.Dispose();
         }
@@ -127,6 +128,27 @@ namespace Tintwise.Tests
             options.CalibrationData.VolumetricThresholds.GlobalThreshold.Factor = 1;
             Assert.True(_Circuit.CastedCalibration.Load());
             Assert.All(_Circuit.CastedCalibration.VolumetricThresholds.Childs, threshold => Assert.Equal(factor, threshold.Factor, 2));
+        }
+
+        [Fact]
+        public void ACalibrationOnTheBorrowedDispenseScaleLeavesItConnectedForDispensing()
+        {
+            Ready();
+            _Drv.DispenseScaleDrv = _Drv.CalibrationScaleDrv;
+            _Drv.CalibrationScaleDrv = null;
+            _Drv.CastedDispenserFeatures.HasScale = true;
+            TELREVEXCalibrationOptions options = _Circuit.CastedCalibrationOptions;
+            options.CanCapacity = 1;
+            options.InitialPurgeRequired = options.VolumetricDropsCalibrationRequired = options.GravimetricHighSpeedCalibrationRequired = options.GravimetricLowSpeedCalibrationRequired = false;
+            options.VolumetricThresholdsCalibrationRequired = options.IsGlobalModeRequired = true;
+            options.CalibrationData.VolumetricThresholds.GlobalFastCalibrationMl = 5;
+            TELREVEXCalibrationProcessVM process = new TELREVEXCalibrationProcessVM(_Drv, options, null);
+            process.Start();
+
+            Operate(process);
+
+            Assert.Equal(E_TELREVEXCalibrationProcessVMResult.Completed, process.Result);
+            Assert.Equal(hDefaultScalePCL.E_ScaleMode.Connected, _Drv.DispenseScaleDrv.ScaleMode);
         }
 
         [Fact]
