@@ -505,6 +505,19 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void TheOnlyBoardCanBeRemovedAndTheRemoveCommandIsThenDisabled()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            TELREVEXDispenserBoardsConfigurationVM vm = new TELREVEXDispenserBoardsConfigurationVM(_Drv, null);
+
+            vm.RemoveBoardCommand.Execute(null);
+
+            Assert.Empty(vm.Boards);
+            Assert.False(vm.RemoveBoardCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void TheDispensesTestPageAsksTheHostToSaveItsResultsInTheTestFolder()
         {
             MakeDriver(1);
