@@ -828,9 +828,9 @@ namespace hPCPEthDispenserRev01PosIntegrator
                             }
                             else
                             {
-                                // Adds a separator before every group after the first. Because
-                                // each dispense cell already ends with a separator, data cells sit
-                                // one column further right than the header blocks.
+                                // Adds a separator before every group after the first: the empty
+                                // fifth column of the group before, so data cells stand under their
+                                // header blocks.
                                 if (j > 0)
                                 {
                                     aTestLine += aSeparator;
