@@ -104,7 +104,7 @@ namespace syriRo.Dispenser
                 {
                     // Assumes the parent's specific settings are TELREVEX ones; otherwise the
                     // exception is logged and the recirculation update is skipped.
-                    TELREVEXPurgeSettings tTempPurgeSettings = ((Parent.Settings.DispenserSpecificSettings as TELREVEXDispenserSpecificCircuitSettings).PurgeSettings as TELREVEXPurgeSettings);
+                    TELREVEXPurgeSettings tTempPurgeSettings = ((Parent.Settings.DispenserSpecificSettings as TELREVEXDispenserSpecificCircuitSettings).PurgeSettings);
                     tTempPurgeSettings.CapOpenedPurgeAlarm.IsNeeded = false; //Ogni volta che si dispensa posso chiudere il tappo quindi è stato eliminato l'allarme
                     tTempPurgeSettings.PurgeRequiredByFormula = false;//Ogni volta che si dispensa sfrutto questa formula in caso un dispense provochi la chiusura del tappo
                 }

@@ -58,9 +58,8 @@ namespace syriRo.Dispenser
                          {
                              if (myLocalCurcuit?.Settings?.DispenserSpecificSettings is syriRo.Dispenser.TELREVEXDispenserSpecificCircuitSettings)
                              {
-                                 var myRecirculationSettings = ((myLocalCurcuit?.Settings?.DispenserSpecificSettings
+                                 var myRecirculationSettings = (myLocalCurcuit?.Settings?.DispenserSpecificSettings
                                      as syriRo.Dispenser.TELREVEXDispenserSpecificCircuitSettings)
-                                      as syriRo.Dispenser.TELREVEXDispenserSpecificCircuitSettings)
                                       .RecirculationSettings;
 
                                  if ((myRecirculationSettings != null)

@@ -262,7 +262,7 @@ namespace syriRo.Dispenser
                                     // Setting the caller is a best effort. If the purge can is not
                                     // a TELREVEXPurgeDispensingCan, the failure is logged and the
                                     // purge still runs.
-                                    try { (lCanPurge as TELREVEXPurgeDispensingCan).CastedInfo.Caller = E_TELREVEXPurgeCaller.User_SingleCanister; } catch (Exception ex) { mLog.Error("Runtime error", ex); }
+                                    try { lCanPurge.CastedInfo.Caller = E_TELREVEXPurgeCaller.User_SingleCanister; } catch (Exception ex) { mLog.Error("Runtime error", ex); }
 
                                     lRetVal = GetFormula(lCanPurge);
                                 }
@@ -511,7 +511,7 @@ namespace syriRo.Dispenser
                             // the one for 1 rpm, the speed used by the unlock control word; ties
                             // keep the first entry in list order. An empty threshold list gives
                             // null and the required Ml stays unset.
-                            var lRPMForDoos = lCastedCircuit.CastedCalibration.VolumetricThresholds.OrderBy((myItem) => Math.Abs((Double)(myItem.SpeedPerc - TELREVEXDefault.GetSpeedPercFromRpm((Int32)1)))).FirstOrDefault();
+                            var lRPMForDoos = lCastedCircuit.CastedCalibration.VolumetricThresholds.OrderBy((myItem) => Math.Abs((Double)(myItem.SpeedPerc - TELREVEXDefault.GetSpeedPercFromRpm(1)))).FirstOrDefault();
                             if (lRPMForDoos != null)
                             {
                                 // The 14 steps match DispenseSteps in the control word, so the

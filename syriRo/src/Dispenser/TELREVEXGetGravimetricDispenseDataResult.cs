@@ -121,7 +121,7 @@ namespace syriRo.Dispenser
                 // The copy keeps this object's PropertyChanged subscribers, _Log and
                 // ParentCalibration reference; only the two speed infos are replaced, so a setter
                 // on the copy notifies the same handlers.
-                TELREVEXGetGravimetricDispenseDataResult xTELREVEXGetGravimetricDispenseDataResult = (TELREVEXGetGravimetricDispenseDataResult)MemberwiseClone() as TELREVEXGetGravimetricDispenseDataResult;
+                TELREVEXGetGravimetricDispenseDataResult xTELREVEXGetGravimetricDispenseDataResult = (TELREVEXGetGravimetricDispenseDataResult)MemberwiseClone();
                 xTELREVEXGetGravimetricDispenseDataResult.HighSpeedInfo = this.HighSpeedInfo?.Clone() as TELREVEXGravimetricSpeedInfo;
                 xTELREVEXGetGravimetricDispenseDataResult.LowSpeedInfo = this.LowSpeedInfo?.Clone() as TELREVEXGravimetricSpeedInfo;
 

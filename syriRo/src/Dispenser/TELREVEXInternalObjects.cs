@@ -535,7 +535,7 @@ namespace syriRo.Dispenser
                         new XElement("PCBRevision", this.BoardVersion.PCBRevision),
                         new XElement("BoardTypeInt", this.BoardVersion.BoardTypeInt),
                         new XElement("FPGARevision", this.BoardVersion.FPGARevision),
-                        new XElement("MACAddress", (this.BoardVersion.MACAddress.Select(myByte => { return new XElement("Byte", (byte)myByte); })))));
+                        new XElement("MACAddress", (this.BoardVersion.MACAddress.Select(myByte => { return new XElement("Byte", myByte); })))));
                 }
             }
             catch (Exception ex)

@@ -41,7 +41,7 @@ namespace syriRo.Dispenser
                         if (lPurgeResults.Count() == 2)
                         {
                             // Test for nozzle colors only!
-                            bResult = (IEnumerable<TELREVEXPurgeDispensingCan>)lPurgeResults.ElementAt(0) != null;
+                            bResult = lPurgeResults.ElementAt(0) != null;
                         }
                     }
                 }

@@ -214,7 +214,7 @@ namespace syriRo.Dispenser
                         _Drops = Math.Round((double)_Steps / Parent.DropCalibration.CalculatedSteps, 2);
                         OnPropertyChanged("Drops");
                         // Ml is computed from the rounded drops, not from the raw steps.
-                        _Ml = (double)_Drops * Parent.DropCalibration.Ml;
+                        _Ml = _Drops * Parent.DropCalibration.Ml;
                         OnPropertyChanged("Ml");
                         break;
                     case E_SuckbackAmountType.Ml:
@@ -227,7 +227,7 @@ namespace syriRo.Dispenser
                     case E_SuckbackAmountType.Drops:
                         _Steps = (uint)Math.Round(_Drops * Parent.DropCalibration.CalculatedSteps, 0);
                         OnPropertyChanged("Steps");
-                        _Ml = (double)_Drops * Parent.DropCalibration.Ml;
+                        _Ml = _Drops * Parent.DropCalibration.Ml;
                         OnPropertyChanged("Ml");
                         break;
                     default:
@@ -353,10 +353,10 @@ namespace syriRo.Dispenser
                     // A missing or unknown AmountType throws, and the method then returns false.
                     // Values assigned before the failure remain set.
                     this.AmountType = (E_SuckbackAmountType)(Enum.Parse(typeof(E_SuckbackAmountType), baseElement.Element("AmountType").Value));
-                    this.Steps = (uint)((System.Xml.Linq.XElement)baseElement.Element("Steps"));
-                    this.Ml = (double)((System.Xml.Linq.XElement)baseElement.Element("Ml"));
-                    this.Drops = (double)((System.Xml.Linq.XElement)baseElement.Element("Drops"));
-                    this.SpeedPerc = (double)((System.Xml.Linq.XElement)baseElement.Element("SpeedPerc"));
+                    this.Steps = (uint)baseElement.Element("Steps");
+                    this.Ml = (double)baseElement.Element("Ml");
+                    this.Drops = (double)baseElement.Element("Drops");
+                    this.SpeedPerc = (double)baseElement.Element("SpeedPerc");
                 }
                 result = true;
             }

@@ -156,9 +156,9 @@ namespace syriRo.Protocol
                 // raised.
                 for (int i = 0; i < (_NumberOfCircuits); i++)
                 {
-                    PumpsWord[i].DispensingSteps = (uint)pTELREVEXResult.GetUIntFromSubByteArray(i*10, 4);
-                    PumpsWord[i].SuckBackSteps = (uint)pTELREVEXResult.GetUIntFromSubByteArray(i*10+4, 4);
-                    PumpsWord[i].CurrentSpeedRpm = (Int16)pTELREVEXResult.GetInt16FromSubByteArray(i*10+8, 2);
+                    PumpsWord[i].DispensingSteps = pTELREVEXResult.GetUIntFromSubByteArray(i*10, 4);
+                    PumpsWord[i].SuckBackSteps = pTELREVEXResult.GetUIntFromSubByteArray(i*10+4, 4);
+                    PumpsWord[i].CurrentSpeedRpm = pTELREVEXResult.GetInt16FromSubByteArray(i*10+8, 2);
                 }
                 myRet = true;
             }
@@ -181,7 +181,7 @@ namespace syriRo.Protocol
                 {
                     pArgs.SetUIntInSubByteArray(_PumpsWord[i].DispensingSteps, i * 10, 4);
                     pArgs.SetUIntInSubByteArray(_PumpsWord[i].SuckBackSteps, i * 10 + 4, 4);
-                    pArgs.SetInt16InSubByteArray((Int16)_PumpsWord[i].CurrentSpeedRpm, i * 10 + 8, 2);
+                    pArgs.SetInt16InSubByteArray(_PumpsWord[i].CurrentSpeedRpm, i * 10 + 8, 2);
                 }
             }
             catch (Exception ex)
@@ -453,7 +453,7 @@ namespace syriRo.Protocol
             try
             {
                 // Reads the whole 2-byte area as one value.
-                Steps = (int)pTELREVEXResult.GetIntFromSubByteArray(0, pTELREVEXResult.SAETNOfBytes);
+                Steps = pTELREVEXResult.GetIntFromSubByteArray(0, pTELREVEXResult.SAETNOfBytes);
                 myRet = true;
             }
             catch
@@ -737,7 +737,7 @@ namespace syriRo.Protocol
             bool myRet = false;
             try
             {
-                CurrentAbsorption = (int)pTELREVEXResult.GetIntFromSubByteArray(0, pTELREVEXResult.SAETNOfBytes);
+                CurrentAbsorption = pTELREVEXResult.GetIntFromSubByteArray(0, pTELREVEXResult.SAETNOfBytes);
                 _CurrentAbsorptionFilter.AddValue(CurrentAbsorption);
                 myRet = true;
             }
@@ -969,8 +969,8 @@ namespace syriRo.Protocol
             bool myRet = false;
             try
             {
-                CurrentValue = (Int16)pTELREVEXResult.GetInt16FromSubByteArray(0, 2);
-                CurrentValue2 = (Int16)pTELREVEXResult.GetInt16FromSubByteArray(2, 2);
+                CurrentValue = pTELREVEXResult.GetInt16FromSubByteArray(0, 2);
+                CurrentValue2 = pTELREVEXResult.GetInt16FromSubByteArray(2, 2);
                 _CurrentAnalogInputFilter.AddValue(CurrentValue);
                 myRet = true;
             }

@@ -159,11 +159,11 @@ namespace syriRo.Protocol
                         // and listed twice in ChangedFlags.
                         TELREVEXStatus = (E_TELREVEXStatusFlags)Enum.Parse(typeof(E_TELREVEXStatusFlags), TELREVEXFlagName);
 
-                        IsFlagSet = (Boolean)ByteBitFlagConversion.GetFlag(value, (Int32)TELREVEXStatus);
+                        IsFlagSet = ByteBitFlagConversion.GetFlag(value, (Int32)TELREVEXStatus);
 
                         // The comparison is against the old _StatusWord, so it has to run before
                         // the assignment below.
-                        if (IsFlagSet != (Boolean)ByteBitFlagConversion.GetFlag(this._StatusWord, (Int32)TELREVEXStatus))
+                        if (IsFlagSet != ByteBitFlagConversion.GetFlag(this._StatusWord, (Int32)TELREVEXStatus))
                         {
                             ChangedFlags.Add(TELREVEXFlagName);
 
@@ -699,7 +699,7 @@ namespace syriRo.Protocol
             {
                 // This reads the merged word when there are children, so the flag reflects all
                 // boards combined.
-                return (Boolean)ByteBitFlagConversion.GetFlag(this.StatusWord, pFlag);
+                return ByteBitFlagConversion.GetFlag(this.StatusWord, pFlag);
             }
             catch (Exception ex)
             {
@@ -717,7 +717,7 @@ namespace syriRo.Protocol
         {
             try
             {
-                return (Boolean)ByteBitFlagConversion.GetFlag(this.StatusWord, (Int32)pFlag);
+                return ByteBitFlagConversion.GetFlag(this.StatusWord, (Int32)pFlag);
             }
             catch (Exception ex)
             {

@@ -121,7 +121,7 @@ namespace syriRo.Protocol
 
                         // The per-flag diff also has to run before the assignment, while
                         // _StatusWord still holds the previous word.
-                        if ((Boolean)ByteBitFlagConversion.GetFlag(value, (Int32)TELREVEXStatus) != (Boolean)ByteBitFlagConversion.GetFlag(this._StatusWord, (Int32)TELREVEXStatus))
+                        if (ByteBitFlagConversion.GetFlag(value, (Int32)TELREVEXStatus) != ByteBitFlagConversion.GetFlag(this._StatusWord, (Int32)TELREVEXStatus))
                         {
                             ChangedFlags.Add(TELREVEXStatus);
                         }
@@ -336,7 +336,7 @@ namespace syriRo.Protocol
         {
             try
             {
-                return (Boolean)ByteBitFlagConversion.GetFlag(this.StatusWord, pFlag);
+                return ByteBitFlagConversion.GetFlag(this.StatusWord, pFlag);
             }
             catch (Exception ex)
             {
@@ -354,7 +354,7 @@ namespace syriRo.Protocol
         {
             try
             {
-                return (Boolean)ByteBitFlagConversion.GetFlag(this.StatusWord, (Int32)pFlag);
+                return ByteBitFlagConversion.GetFlag(this.StatusWord, (Int32)pFlag);
             }
             catch (Exception ex)
             {

@@ -63,7 +63,7 @@ namespace syriRo.Protocol
 				_MACAddress = "";
 				for (int i = 0; i < 6; i++)
 				{
-					_MACAddress += string.Format("{0:X2}", (int)pTELREVEXResult.GetIntFromSubByteArray(i, 1));
+					_MACAddress += string.Format("{0:X2}", pTELREVEXResult.GetIntFromSubByteArray(i, 1));
 					if (i != 5)
 					{
 						_MACAddress += "-";
