@@ -1484,8 +1484,7 @@ namespace syriRo.Dispenser
 
         private String GetAlarmNotes(E_TELREVEXAlarmFlags pFlag, int pBoardIndex)
         {
-            String myReturn = "";
-            return myReturn;
+            return "";
         }
 
 

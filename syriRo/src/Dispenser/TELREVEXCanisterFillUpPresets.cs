@@ -8,8 +8,7 @@ namespace syriRo.Dispenser
         public override ICanisterFillUpPreset GetNewPresetInstance()
         {
             // Parent is set so FillUpUnit can walk back up to the dispenser.
-            ICanisterFillUpPreset lRet = new TELREVEXCanisterFillUpPreset(){Parent = this};
-            return lRet;
+            return new TELREVEXCanisterFillUpPreset(){Parent = this};
         }
     }
 }

@@ -496,8 +496,7 @@ namespace syriRo.Dispenser
                 }
                 // Math.Round uses banker's rounding, so 2.5 becomes 2. A negative result, from a
                 // negative request, gives no defined uint.
-                uint oRetVal = (uint)Math.Round(defaultPumpSteps, 0);
-                return oRetVal;
+                return (uint)Math.Round(defaultPumpSteps, 0);
             }
             catch (Exception exc)
             {

@@ -154,8 +154,7 @@ namespace syriRo.Protocol
             try
             {
                 await Task.Yield();
-                bool retValue = await Task.Run(() => { return Refresh(); });
-                return retValue;
+                return await Task.Run(() => { return Refresh(); });
             }
             catch (Exception ex)
             {                

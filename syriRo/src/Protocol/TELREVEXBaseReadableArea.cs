@@ -191,8 +191,7 @@ namespace syriRo.Protocol
             try
             {
                 await Task.Yield();
-                bool retValue = await Task.Run(() => { return WaitForNextRefresh(pTimeOut); });
-                return retValue;
+                return await Task.Run(() => { return WaitForNextRefresh(pTimeOut); });
             }
             catch (Exception ex)
             {
@@ -207,8 +206,7 @@ namespace syriRo.Protocol
         public async Task<bool> WaitForNextRefreshAsync(int pMinWaitingTime, int pTimeOut)
         {
             await Task.Delay(pMinWaitingTime);
-            bool retValue = await WaitForNextRefreshAsync(pTimeOut);
-            return retValue;
+            return await WaitForNextRefreshAsync(pTimeOut);
         }
 
         //---------------------------------------------------------------------

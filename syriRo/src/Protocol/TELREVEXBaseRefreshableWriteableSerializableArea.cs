@@ -482,8 +482,7 @@ namespace syriRo.Protocol
 
         public override Object Clone()
         {
-            var res = base.Clone();
-            return res;
+            return base.Clone();
         }
 
         public override bool OnPropertyChanged(String pPropertyName)

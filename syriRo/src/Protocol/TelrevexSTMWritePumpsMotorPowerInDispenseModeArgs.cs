@@ -49,8 +49,7 @@ namespace syriRo.Protocol
                             }
                     }
                 }
-                TelrevexSTMWriteAreaArgs lRes = new TelrevexSTMWriteAreaArgs(TELREVEXAddress, SAETNOfBytes, lMyArray);
-                return lRes;
+                return new TelrevexSTMWriteAreaArgs(TELREVEXAddress, SAETNOfBytes, lMyArray);
             }
             catch (Exception ex)
             {
