@@ -102,7 +102,7 @@ namespace syriRo.Dispenser
 
         public int FirstCircuitIndexOnThisBoard
         {
-            get { return BoardIndex * 24; }
+            get { return BoardIndex * TELREVEXBoardIndexCircuits.PumpsPerBoard; }
         }
 
         public int FirstCircuitIndexOnThisBoardExpansion
@@ -112,7 +112,7 @@ namespace syriRo.Dispenser
 
         public int LastCircuitIndexOnThisBoard
         {
-            get { return (FirstCircuitIndexOnThisBoard + 24) - 1; }
+            get { return (FirstCircuitIndexOnThisBoard + TELREVEXBoardIndexCircuits.PumpsPerBoard) - 1; }
         }
 
         public int LastCircuitIndexOnThisBoardExpansion

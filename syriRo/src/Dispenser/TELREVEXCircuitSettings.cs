@@ -158,7 +158,7 @@ namespace syriRo.Dispenser
         {
             get
             {
-                return base.Index / 24;
+                return base.Index / Protocol.TELREVEXBoardIndexCircuits.PumpsPerBoard;
             }
             set
             {
@@ -171,7 +171,7 @@ namespace syriRo.Dispenser
             get
             {
                 // Output position on its board, e.g. index 30 gives 6.
-                return base.Index % 24;
+                return base.Index % Protocol.TELREVEXBoardIndexCircuits.PumpsPerBoard;
             }
         }
 
@@ -188,7 +188,7 @@ namespace syriRo.Dispenser
                 {
                     // Pump numbers are 1-based: board 1 covers 25..40 for main outputs and 41..48
                     // for expansion outputs.
-                    int firstOutputForCurrentBoardNumber = this.BoardIndex * 24 + 1;
+                    int firstOutputForCurrentBoardNumber = this.BoardIndex * Protocol.TELREVEXBoardIndexCircuits.PumpsPerBoard + 1;
                     int lastOutputForCurrentBoardNumber = firstOutputForCurrentBoardNumber + 15;
                     int firstExtOutputForCurrentBoardNumber = lastOutputForCurrentBoardNumber + 1;
                     int lastExtOutputForCurrentBoardNumber = firstExtOutputForCurrentBoardNumber + 7;
@@ -201,7 +201,7 @@ namespace syriRo.Dispenser
                     if (base.PumpNumber >= firstOutputForCurrentBoardNumber && base.PumpNumber <= lastOutputForCurrentBoardNumber)
                     {
                         // Main output number within its board, e.g. pump 29 on board 1 gives B5.
-                        res += (base.PumpNumber - 24 * this.BoardIndex).ToString();
+                        res += (base.PumpNumber - Protocol.TELREVEXBoardIndexCircuits.PumpsPerBoard * this.BoardIndex).ToString();
                     }
                     else if (base.PumpNumber >= firstExtOutputForCurrentBoardNumber && base.PumpNumber <= lastExtOutputForCurrentBoardNumber)
                     {

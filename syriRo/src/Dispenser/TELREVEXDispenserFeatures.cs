@@ -1192,7 +1192,7 @@ namespace syriRo.Dispenser
                     for (int i = 0; i < myPumpsExtOutsAssociation.Count(); i++)
                     {
                         myPumpsExtOutsAssociation[i] = 0;
-                        var myCircuit = _Parent.Circuits.FirstOrDefault(mySelected => mySelected.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && mySelected.Settings.Index.Equals(24 * myBoardSettings.BoardIndex + i));
+                        var myCircuit = _Parent.Circuits.FirstOrDefault(mySelected => mySelected.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && mySelected.Settings.Index.Equals(TELREVEXBoardIndexCircuits.PumpsPerBoard * myBoardSettings.BoardIndex + i));
                         if (myCircuit != null)
                         {
                             var myCircuitExtOutIndex = (myCircuit.Settings.DispenserSpecificSettings as TELREVEXDispenserSpecificCircuitSettings).AssociatedExtOutIndex;
@@ -1221,7 +1221,7 @@ namespace syriRo.Dispenser
                             // As in the ExtOut association, the circuit lookup here uses the
                             // global index 24*BoardIndex + i. For example, pump slot 3 on board 1
                             // matches circuit Index 27.
-                            var myCircuit = _Parent.Circuits.FirstOrDefault(item => item.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && item.Settings.Index.Equals(24 * myBoardSettings.BoardIndex + i));
+                            var myCircuit = _Parent.Circuits.FirstOrDefault(item => item.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && item.Settings.Index.Equals(TELREVEXBoardIndexCircuits.PumpsPerBoard * myBoardSettings.BoardIndex + i));
                             if (myCircuit != null)
                                 myPumpsMotorPowerInBoostModeValuesArray[i]
                                     = (byte)(myCircuit.Settings.DispenserSpecificSettings as TELREVEXDispenserSpecificCircuitSettings).PumpSettings.PumpMotorPowerInBoostModePerc;
@@ -1239,7 +1239,7 @@ namespace syriRo.Dispenser
                         myPumpsMotorPowerInDispenseModeValuesArray[i] = 48;
                         if (myPumpsMotorPowerInDispenseModeValuesArgs.IsAvailableOnThisBoard)
                         {
-                            var myCircuit = _Parent.Circuits.FirstOrDefault(item => item.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && item.Settings.Index.Equals(24 * myBoardSettings.BoardIndex + i));
+                            var myCircuit = _Parent.Circuits.FirstOrDefault(item => item.Settings.BoardIndex.Equals(myBoardSettings.BoardIndex) && item.Settings.Index.Equals(TELREVEXBoardIndexCircuits.PumpsPerBoard * myBoardSettings.BoardIndex + i));
                             if (myCircuit != null)
                                 myPumpsMotorPowerInDispenseModeValuesArray[i]
                                     = (byte)(myCircuit.Settings.DispenserSpecificSettings as TELREVEXDispenserSpecificCircuitSettings).PumpSettings.PumpMotorPowerInDispenseModePerc;

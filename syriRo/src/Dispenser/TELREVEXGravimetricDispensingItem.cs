@@ -343,7 +343,7 @@ namespace syriRo.Dispenser
                                 // HighSpeedIncreaseTimeOutDsec × 100 turns deciseconds into ms. At
                                 // 10 dsec the margin is 2000 − 1000 = 1000 ms, above 500, so a
                                 // beginning variant is built.
-                                double myStepAmount = (DispenseData.HighSpeedRpm / 2.0) * 400.0 / 60.0;
+                                double myStepAmount = (DispenseData.HighSpeedRpm / 2.0) * TELREVEXDefault.StepsPerPumpRound / 60.0;
                                 int myCalculatedAmount = (int)((mySteps / myStepAmount)*1000);
                                 if (myCalculatedAmount - DispenseData.HighSpeedIncreaseTimeOutDsec * 100 > 500)
                                 {

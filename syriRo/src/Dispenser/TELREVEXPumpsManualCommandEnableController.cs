@@ -250,7 +250,7 @@ namespace syriRo.Dispenser
                             {
                                 for (int j = 0; j < 24; j++)
                                 {
-                                    myCircIndex = i * 24 + j;
+                                    myCircIndex = i * TELREVEXBoardIndexCircuits.PumpsPerBoard + j;
                                     myCirc = new TELREVEXBoardIndexCircuits(myCircIndex + 1);
                                     if (!activePump[myBoardIndexSetting].Contains(myCirc.PumpIndexOnBoard))
                                     {

@@ -223,7 +223,7 @@ namespace syriRo.Protocol
 					for (int i = 0; i < _PumpManualSpeeds.Length; i++)
 					{
 						// Global pump index across boards: board 2, slot 0 gives 48.
-						_PumpManualSpeeds[i] = new TELREVEXPumpManualSpeedItem() { PumpIndex = (24 * BoardIndex) + i};
+						_PumpManualSpeeds[i] = new TELREVEXPumpManualSpeedItem() { PumpIndex = (TELREVEXBoardIndexCircuits.PumpsPerBoard * BoardIndex) + i};
 						// The circuit is linked only when the dispenser already lists at least
 						// that many circuits; otherwise ParentCircuit stays unset.
 						if (_ParentDispenser != null && _ParentDispenser.Circuits != null && _ParentDispenser.Circuits.Count > _PumpManualSpeeds[i].PumpIndex)
