@@ -655,11 +655,11 @@ namespace syriRo.Dispenser
                                     {
                                         //cerco tra le schede collegate una con la MacAddress indicata
                                         TelrevexSTMCommDrv myTelrevexSTMCommDrv = null;
-                                        Boolean myCurrentMacAventureFind = false;
+                                        Boolean myMacAddressFound = false;
 
                                         String mySaveCurrentPort = myBoardConnectionSettings.VirtualSerialPortSettings.PortName;
 
-                                        for (int j = 0; j < myAvailablePorts.Count && myCurrentMacAventureFind == false; j++)
+                                        for (int j = 0; j < myAvailablePorts.Count && myMacAddressFound == false; j++)
                                         {
                                             // The board's port name is changed in place while
                                             // probing. It is restored from mySaveCurrentPort when
@@ -674,7 +674,7 @@ namespace syriRo.Dispenser
                                                 {
                                                     myAdvancedCheckSerialPortConnectionManager[i].CurrentMACAddress = myTelrevexSTMCommDrv.Version.MACAddress;
 
-                                                    myCurrentMacAventureFind = true;
+                                                    myMacAddressFound = true;
                                                     myContinue = true;
                                                     // A port that matched is taken out of the
                                                     // candidates, so two boards can never be given the
@@ -687,7 +687,7 @@ namespace syriRo.Dispenser
                                             myTelrevexSTMCommDrv = null;
                                         }
 
-                                        if (myCurrentMacAventureFind == false)
+                                        if (myMacAddressFound == false)
                                         {
                                             myBoardConnectionSettings.VirtualSerialPortSettings.PortName = mySaveCurrentPort;
                                         }

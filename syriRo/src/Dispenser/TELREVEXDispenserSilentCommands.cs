@@ -511,13 +511,13 @@ namespace syriRo.Dispenser
                             // the one for 1 rpm, the speed used by the unlock control word; ties
                             // keep the first entry in list order. An empty threshold list gives
                             // null and the required Ml stays unset.
-                            var lRPMForDoos = lCastedCircuit.CastedCalibration.VolumetricThresholds.OrderBy((myItem) => Math.Abs((Double)(myItem.SpeedPerc - TELREVEXDefault.GetSpeedPercFromRpm(1)))).FirstOrDefault();
-                            if (lRPMForDoos != null)
+                            var lThresholdNearestOneRpm = lCastedCircuit.CastedCalibration.VolumetricThresholds.OrderBy((myItem) => Math.Abs((Double)(myItem.SpeedPerc - TELREVEXDefault.GetSpeedPercFromRpm(1)))).FirstOrDefault();
+                            if (lThresholdNearestOneRpm != null)
                             {
                                 // The 14 steps match DispenseSteps in the control word, so the
                                 // recorded Ml describes the same movement that the unlock cycle
                                 // performs.
-                                lCircuit.Amount.RequiredAmount.Ml = lRPMForDoos.CalculateActualPumpMl(14);
+                                lCircuit.Amount.RequiredAmount.Ml = lThresholdNearestOneRpm.CalculateActualPumpMl(14);
                             }
                         }
                     }
