@@ -259,8 +259,8 @@ namespace syriRo.Dispenser
                                 var lCanPurge = (mDispenserParent.Circuits as TELREVEXCircuits).GetCanisterPurgeDispensingCan(lCan);
                                 if (lCanPurge != null)
                                 {
-                                    // Setting the caller is a best effort. If the purge can is not
-                                    // a TELREVEXPurgeDispensingCan, the failure is logged and the
+                                    // Setting the caller is a best effort. If the can's info is not
+                                    // a TELREVEXPurgeDispensingCanInfo, the failure is logged and the
                                     // purge still runs.
                                     try { lCanPurge.CastedInfo.Caller = E_TELREVEXPurgeCaller.User_SingleCanister; } catch (Exception ex) { mLog.Error("Runtime error", ex); }
 
