@@ -123,7 +123,7 @@ namespace syriRo.ViewModels
                     // in it is one-based, hence Index + 1.
                     l_DispensingCanPrepared[0][0].DispenserCalibrationInfo = new TELREVEXVolumetricCompControlWord
                     {
-                        Circuit = (int)(_Circuit.Settings.Index + 1),
+                        Circuit = _Circuit.Settings.Index + 1,
                         DispenseDirection = E_TELREVEXMotorDirection.Forward,
                         DispenseSpeedPerc = _Circuit.CastedCalibration.DropCalibration.CalibrationSpeedPerc,
                         DispenseSteps = _Circuit.CastedCalibration.DropCalibration.CalibrationSteps,
