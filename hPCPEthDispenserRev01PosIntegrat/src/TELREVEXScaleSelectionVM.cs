@@ -189,7 +189,7 @@ namespace hPCPEthDispenserRev01PosIntegrator
                                 if (_DispenserParent != null
                                     && _DispenserParent is XFDispenser)
                                 {
-                                    (_AvailableScales[_SelectedScaleIndex] as VScale).DefaultSteadyTolerance.ScaleWeight = 0;
+                                    _AvailableScales[_SelectedScaleIndex].DefaultSteadyTolerance.ScaleWeight = 0;
                                 }
 
                                 // Copies the selected model's default communication parameters
