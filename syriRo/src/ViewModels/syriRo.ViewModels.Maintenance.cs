@@ -360,8 +360,7 @@ namespace syriRo.ViewModels
         {
             get
             {
-                List<E_TELREVEXDispenseProductionPageHostVMStatus> list = new List<E_TELREVEXDispenseProductionPageHostVMStatus>();
-                return list;
+                return new List<E_TELREVEXDispenseProductionPageHostVMStatus>();
             }
         }
 
