@@ -361,7 +361,7 @@ namespace syriRo.ViewModels
             E_TELREVEXVolumetricThresholdCalibrationVMResult res = E_TELREVEXVolumetricThresholdCalibrationVMResult.Undefined;
             try
             {
-                bool mok = true;
+                bool ok = true;
                 // The repetition count depends on the required ml and feeds TotalToDispenseMl, so
                 // it has to be set before the can and refill checks use that total.
                 _DispenseStepArgs.DispenseRepetitions = _CalibrationOptions.CircuitParent.VolumetricCalibrationParameters.MultipleStepParameters.GetRepetitionsNumberFromMl(_DispenseStepArgs.RequiredMl);
@@ -372,9 +372,9 @@ namespace syriRo.ViewModels
                     // OnCurrentStatusChanged signals completion. Its Result is then read through
                     // CurrentViewModel.
                     WaitOne();
-                    mok = ((TELREVEXCalibrationEmptyCanCheckingCanisterRefillVM)CurrentViewModel).Result != E_TELREVEXCalibrationEmptyCanCheckingCanisterRefillVMResult.Cancel;
+                    ok = ((TELREVEXCalibrationEmptyCanCheckingCanisterRefillVM)CurrentViewModel).Result != E_TELREVEXCalibrationEmptyCanCheckingCanisterRefillVMResult.Cancel;
                 }
-                if (mok)
+                if (ok)
                 {
                     bool fillup = true;
                     // The loop always ends after one pass. The refill need is checked once, and a
@@ -389,13 +389,13 @@ namespace syriRo.ViewModels
                             {
                                 CurrentStatus = E_TELREVEXVolumetricThresholdAdvancedCalibrationVMStatus.RefillCanisterOperation;
                                 WaitOne();
-                                mok = ((TELREVEXFillUpCanisterVM)CurrentViewModel).Result == E_TELREVEXFillUpCanisterVMResult.Ok;
+                                ok = ((TELREVEXFillUpCanisterVM)CurrentViewModel).Result == E_TELREVEXFillUpCanisterVMResult.Ok;
                                 fillup = false;
                             }
                             else
                             {
                                 fillup = false;
-                                mok = false;
+                                ok = false;
                             }
                         }
                         else
@@ -403,7 +403,7 @@ namespace syriRo.ViewModels
                             fillup = false;
                         }
                     }
-                    if (mok)
+                    if (ok)
                     {
                         bool tare = true;
                         // Tare repeats for as long as the operator chooses Retry after a failure.
@@ -412,8 +412,8 @@ namespace syriRo.ViewModels
                         {
                             CurrentStatus = E_TELREVEXVolumetricThresholdAdvancedCalibrationVMStatus.Tare;
                             WaitOne();
-                            mok = ((TELREVEXCalibrationTareStepVM)CurrentViewModel).Result == E_TELREVEXCalibrationTareStepVMResult.Ok;
-                            if (mok)
+                            ok = ((TELREVEXCalibrationTareStepVM)CurrentViewModel).Result == E_TELREVEXCalibrationTareStepVMResult.Ok;
+                            if (ok)
                             {
                                 tare = false;
                             }
@@ -421,19 +421,19 @@ namespace syriRo.ViewModels
                             {
                                 CurrentStatus = E_TELREVEXVolumetricThresholdAdvancedCalibrationVMStatus.TareFailed;
                                 WaitOne();
-                                mok = ((TELREVEXCalibrationTareFailedStepVM)CurrentViewModel).Result == E_TELREVEXCalibrationTareFailedStepVMResult.Retry;
-                                if (!mok)
+                                ok = ((TELREVEXCalibrationTareFailedStepVM)CurrentViewModel).Result == E_TELREVEXCalibrationTareFailedStepVMResult.Retry;
+                                if (!ok)
                                 {
                                     tare = false;
                                 }
                             }
                         }
-                        if (mok)
+                        if (ok)
                         {
                             CurrentStatus = E_TELREVEXVolumetricThresholdAdvancedCalibrationVMStatus.Dispense;
                             WaitOne();
-                            mok = ((TELREVEXVolumetricThresholdCalibrationDispenseStepVM)CurrentViewModel).Result == E_TELREVEXVolumetricThresholdCalibrationDispenseStepVMResult.Ok;
-                            if (mok)
+                            ok = ((TELREVEXVolumetricThresholdCalibrationDispenseStepVM)CurrentViewModel).Result == E_TELREVEXVolumetricThresholdCalibrationDispenseStepVMResult.Ok;
+                            if (ok)
                             {
                                 CalibrationResult.DispenseData = ((TELREVEXVolumetricThresholdCalibrationDispenseStepVM)CurrentViewModel).DispenseData;
                                 bool getWeigth = true;
