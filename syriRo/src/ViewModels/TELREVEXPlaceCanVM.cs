@@ -1046,13 +1046,13 @@ namespace syriRo.ViewModels
             {
                 if (sender != null)
                 {
-                    TELREVEXCanistersVM svm = sender as TELREVEXCanistersVM;
-                    if (svm?.PopupViewModel != null)
+                    TELREVEXCanistersVM canistersVM = sender as TELREVEXCanistersVM;
+                    if (canistersVM?.PopupViewModel != null)
                     {
-                        TELREVEXDispenseProductionPageHostVM sae = svm.PopupViewModel as TELREVEXDispenseProductionPageHostVM;
-                        if (sae?.Production != null && sae.Production.Count > 0)
+                        TELREVEXDispenseProductionPageHostVM productionHostVM = canistersVM.PopupViewModel as TELREVEXDispenseProductionPageHostVM;
+                        if (productionHostVM?.Production != null && productionHostVM.Production.Count > 0)
                         {
-                            IDispensingCan can = sae.Production.First();
+                            IDispensingCan can = productionHostVM.Production.First();
                             if (can != null && can.Count > 0)
                             {
                                 IDispensingCanItem myPurgeInvolvedItem = can.First();
