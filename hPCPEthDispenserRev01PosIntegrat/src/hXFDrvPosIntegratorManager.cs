@@ -21,8 +21,7 @@ namespace hPCPEthDispenserRev01PosIntegrator
     public override string DriverName => "XF dispenser driver";
 
     /// <summary>
-    /// The cast assumes the helper passed in is an TELREVEXConnectionHelper; any other subtype throws
-    /// InvalidCastException here.
+    /// TELREVEXConnectionHelper_Win derives from TELREVEXConnectionHelper, so the cast never throws.
     /// </summary>
     protected override hVirtualDispenser GetDriverInstance(string pDataPath, TELREVEXConnectionHelper_Win pConnectionHelper)
     {
