@@ -416,7 +416,7 @@ namespace hPCPEthDispenserRev01PosIntegrator
                 // ignored.
                 if (e.PropertyName.Equals("AlarmsWord"))
                 {
-                    Task tastToRun = new Task(() =>
+                    Task taskToRun = new Task(() =>
                     {
                         // Waits 2 s on a worker thread before re-checking, so a brief alarm clear
                         // does not hide the window at once and the UI thread is never blocked.
@@ -433,7 +433,7 @@ namespace hPCPEthDispenserRev01PosIntegrator
                         }
                         // else niente. Deve rimanere su
                     });
-                    tastToRun.Start();
+                    taskToRun.Start();
                 }
             }
             catch (Exception ex)
@@ -478,12 +478,12 @@ namespace hPCPEthDispenserRev01PosIntegrator
                 {
                     if (IsTitleBarClicked(e.GetPosition(this)))
                     {
-                        UserControl curUS = ContainedUserControl;
+                        UserControl curUserControl = ContainedUserControl;
                         //
-                        if (curUS != null)
+                        if (curUserControl != null)
                         {
-                            if (curUS is IBaseUC
-                                    && (curUS as IBaseUC).SizeMode == E_BaseUCResizeRequiredMode.WorkAreaSpecified)
+                            if (curUserControl is IBaseUC
+                                    && (curUserControl as IBaseUC).SizeMode == E_BaseUCResizeRequiredMode.WorkAreaSpecified)
                             {
                                 // A double click on the title bar of a work-area-sized window puts
                                 // it back at the screen origin.
