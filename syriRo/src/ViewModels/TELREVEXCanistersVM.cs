@@ -393,11 +393,11 @@ namespace syriRo.ViewModels
 						pVM.CloseRequired -= Popup_CloseRequired;
 
                         // Only the row whose canister was edited refreshes its commands and view.
-                        var pVM2 = Canisters.FirstOrDefault(item => item.Parent.Equals(pVM.Canister));
-                        if (pVM2 != null)
+                        var canisterVM = Canisters.FirstOrDefault(item => item.Parent.Equals(pVM.Canister));
+                        if (canisterVM != null)
                         {
-                            pVM2.CheckCommandsVisibility();
-                            pVM2.OnRefreshUCNeeded();
+                            canisterVM.CheckCommandsVisibility();
+                            canisterVM.OnRefreshUCNeeded();
                         }
 					}
 				}
