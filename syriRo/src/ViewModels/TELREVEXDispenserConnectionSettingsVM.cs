@@ -99,22 +99,22 @@ namespace syriRo.ViewModels
 
                         if (lValid)
                         {
-                            bool lValid2 = true;
+                            bool lSerialPortsValid = true;
                             var virtualSerialPortBoards = _DispenserParent.ConnectionSettings.BoardSettings.Where(
                                 item => item.ConnectionType == E_TELREVEXConnectionType.VirtualSerialPort);
                             if (virtualSerialPortBoards != null && virtualSerialPortBoards.Count() > 0)
                             {
-                                lValid2 = virtualSerialPortBoards.All(
+                                lSerialPortsValid = virtualSerialPortBoards.All(
                                     item => item.VirtualSerialPortSettings.IsPortNameValid);
-                                if (lValid2)
+                                if (lSerialPortsValid)
                                 {
                                     var lDistinctPortNames = virtualSerialPortBoards.Select(item => item.VirtualSerialPortSettings.PortName).Distinct();
-                                    lValid2 = lDistinctPortNames != null &&
+                                    lSerialPortsValid = lDistinctPortNames != null &&
                                         lDistinctPortNames.Count() == virtualSerialPortBoards.Count();
                                 }
                             }
 
-                            if (lValid2)
+                            if (lSerialPortsValid)
                             {
                                 lIsValid = _DispenserParent.ConnectionSettings.SaveNeeded;
                             }
