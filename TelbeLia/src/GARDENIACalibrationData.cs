@@ -494,7 +494,7 @@ namespace TelbeLia
                     GARDENIAWriteVolumetricDispenseDataArgs v = new GARDENIAWriteVolumetricDispenseDataArgs(bic.BoardIndex);
                     v.NumberOfComponents = 1;
                     v.SuckBackSpeed[0] = (int)(SuckBackSpeedPerc * GARDENIADefault.MaxSpeed / 100.0);
-                    v.CompControlWord[0].Speed = (int)((double)_DropCalibrationSpeedPerc * GARDENIADefault.MaxSpeed / 100.0);
+                    v.CompControlWord[0].Speed = (int)(_DropCalibrationSpeedPerc * GARDENIADefault.MaxSpeed / 100.0);
                     v.CompControlWord[0].Circuit = Circuit;
                     v.CompControlWord[0].Direction = E_GARDENIAMotorDirection.Forward;
                     v.BoardIndex = v.CompControlWord[0].BoardIndex;
