@@ -190,7 +190,7 @@ namespace VelvoVex {
             try {
                 // The word is read as a whole integer and divided back by 10^pDigits. For example,
                 // [0x00, 0x6E] is 110, and 110 / 100 = 1.10.
-                return (double)(ByteArrayToInt(pByteArray) / Math.Pow(10, pDigits));
+                return ByteArrayToInt(pByteArray) / Math.Pow(10, pDigits);
             } catch (Exception ex) { throw ex; }
         }
         /// <summary>
@@ -226,7 +226,7 @@ namespace VelvoVex {
             try {
                 // This is the same scaling as the whole-array version, applied only to the
                 // selected window of bytes.
-                return (double)(ByteArrayToInt(pByteArray, pStart, pLenght) / Math.Pow(10, pDigits));
+                return ByteArrayToInt(pByteArray, pStart, pLenght) / Math.Pow(10, pDigits);
             } catch (Exception ex) { throw ex; }
         }
         /// <summary>
