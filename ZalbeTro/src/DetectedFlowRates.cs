@@ -395,7 +395,7 @@ namespace ZalbeTro
                             // The span runs from the run's newest entry back to the entry just
                             // added, which is its oldest, so entries can be checked in order as
                             // the walk goes back in time.
-                            int millisec = (int)((TimeSpan)(tmpConditionList[0].ReceivedDateTime - tmpConditionList[tmpConditionList.Count - 1].ReceivedDateTime)).TotalMilliseconds;
+                            int millisec = (int)(tmpConditionList[0].ReceivedDateTime - tmpConditionList[tmpConditionList.Count - 1].ReceivedDateTime).TotalMilliseconds;
                             if (millisec >= _FlowRateSteadyMinTime)
                             {
                                 tmpIsDetected = true;
