@@ -930,64 +930,64 @@ namespace TelbeLia
                         }
                         else
                         {
-                            List<int> numagative = new List<int>();
-                            List<int> numpositive = new List<int>();
+                            List<int> negativePorts = new List<int>();
+                            List<int> positivePorts = new List<int>();
                             for (int i = 0; i < portNumbers.Length; i++)
                             {
                                 if (portNumbers[i] < 0)
                                 {
-                                    numagative.Add(portNumbers[i]);
+                                    negativePorts.Add(portNumbers[i]);
                                 }
                                 if (portNumbers[i] > 0)
                                 {
-                                    numpositive.Add(portNumbers[i]);
+                                    positivePorts.Add(portNumbers[i]);
                                 }
                             }
                             List<List<int>> portToTry = new List<List<int>>();
-                            if (numagative.Count >= 2)
+                            if (negativePorts.Count >= 2)
                             {
-                                for (int i = 0; i < numagative.Count - 1; i++)
+                                for (int i = 0; i < negativePorts.Count - 1; i++)
                                 {
-                                    for (int j = i + 1; j < numagative.Count; j++)
+                                    for (int j = i + 1; j < negativePorts.Count; j++)
                                     {
                                         bool ok = false;
                                         // A pair is kept unless both of its ports are among the
                                         // requested ones, because that combination already failed
                                         // above. For example, requested {3,4}: {3,5} is tried,
                                         // {4,3} is not.
-                                        if (numagative[i] != pPortNumbers[0] && numagative[i] != pPortNumbers[1])
+                                        if (negativePorts[i] != pPortNumbers[0] && negativePorts[i] != pPortNumbers[1])
                                         {
                                             ok = true;
                                         }
-                                        else if (numagative[j] != pPortNumbers[0] && numagative[j] != pPortNumbers[1])
+                                        else if (negativePorts[j] != pPortNumbers[0] && negativePorts[j] != pPortNumbers[1])
                                         {
                                             ok = true;
                                         }
                                         if (ok)
                                         {
-                                            portToTry.Add(new List<int>(new int[] { numagative[i], numagative[j] }));
+                                            portToTry.Add(new List<int>(new int[] { negativePorts[i], negativePorts[j] }));
                                         }
                                     }
                                 }
                             }
-                            if (_IsNotOpeningConnectionToReadLicenseData && numpositive.Count  >= 2)
+                            if (_IsNotOpeningConnectionToReadLicenseData && positivePorts.Count  >= 2)
                             {
-                                for (int i = 0; i < numpositive.Count - 1; i++)
+                                for (int i = 0; i < positivePorts.Count - 1; i++)
                                 {
-                                    for (int j = i + 1; j < numpositive.Count; j++)
+                                    for (int j = i + 1; j < positivePorts.Count; j++)
                                     {
                                         bool ok = false;
-                                        if (numpositive[i] != pPortNumbers[0] && numpositive[i] != pPortNumbers[1])
+                                        if (positivePorts[i] != pPortNumbers[0] && positivePorts[i] != pPortNumbers[1])
                                         {
                                             ok = true;
                                         }
-                                        else if (numpositive[j] != pPortNumbers[0] && numpositive[j] != pPortNumbers[1])
+                                        else if (positivePorts[j] != pPortNumbers[0] && positivePorts[j] != pPortNumbers[1])
                                         {
                                             ok = true;
                                         }
                                         if (ok)
                                         {
-                                            portToTry.Add(new List<int>(new int[] { numpositive[i], numpositive[j] }));
+                                            portToTry.Add(new List<int>(new int[] { positivePorts[i], positivePorts[j] }));
                                         }
                                     }
                                 }
@@ -3092,7 +3092,7 @@ namespace TelbeLia
             bool iformulaok = true;
             try
             {
-                bool stambeck = false;
+                bool stopFormula = false;
                 #region Comroprobe 
                 if (pFormula.GetDispensingTypeComponentsCount(E_DispensingType.Gravimetric) > 0)
                 {
@@ -3119,7 +3119,7 @@ namespace TelbeLia
                         if (CheckForStartScale())
                         {
                             pReturn.eResult = E_DispenseResult.NoError;
-                            for (int i = 0; i < pFormula.Count && !stambeck; i++)
+                            for (int i = 0; i < pFormula.Count && !stopFormula; i++)
                             {
                                 if (!pFormula[i].DispenseExternally)
                                 {
@@ -3135,7 +3135,7 @@ namespace TelbeLia
                                         }
                                         if (pReturn.eResult != E_DispenseResult.NoError)
                                         {
-                                            stambeck = true;
+                                            stopFormula = true;
                                         }
                                         else if (!pReturn[pFormula[i].OriginalIndex].IsInTolerance())
                                         {
@@ -3145,7 +3145,7 @@ namespace TelbeLia
                                             OnOverDispensed(re);
                                             if (re.InterruptFormula)
                                             {
-                                                stambeck = true;
+                                                stopFormula = true;
                                                 pReturn.eResult = E_DispenseResult.Aborted;
                                             }
                                         }
@@ -3239,17 +3239,17 @@ namespace TelbeLia
                 {
                     if (CheckForStartScale())
                     {
-                        E_TareResult stambeck = default(E_TareResult);
+                        E_TareResult tareResult = default(E_TareResult);
                         if (pDoTare)
                         {
-                            stambeck = _ScaleDrv.Tare();
+                            tareResult = _ScaleDrv.Tare();
                         }
                         else
                         {
-                            stambeck = E_TareResult.Ok;
+                            tareResult = E_TareResult.Ok;
                         }
 
-                        if (stambeck == E_TareResult.Ok)
+                        if (tareResult == E_TareResult.Ok)
                         {
                             if (_ActualFormula != null)
                             {
@@ -3563,12 +3563,12 @@ namespace TelbeLia
                                 }
                             }
                         }
-                        E_TareResult stambeck = E_TareResult.Ok;
+                        E_TareResult tareResult = E_TareResult.Ok;
                         if (pDoTare)
                         {
-                            stambeck = _ScaleDrv.Tare();
+                            tareResult = _ScaleDrv.Tare();
                         }
-                        if (stambeck == E_TareResult.Ok)
+                        if (tareResult == E_TareResult.Ok)
                         {
                             // Below gravPistol the learning shot is skipped and the top-up loop
                             // alone fills the amount.
