@@ -36,21 +36,21 @@ namespace TelbeLia
         /// </summary>
         public bool FromSendMessageResultList(SendMessageResultList pSendMessageResultList)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 return this.FromSendMessageResult(pSendMessageResultList[pSendMessageResultList.NotOkIndex]);
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromSendMessageResult(VelvoVex.SendMessageResult pSendMessageResult)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 this._SendMsgResult = pSendMessageResult;
@@ -62,13 +62,13 @@ namespace TelbeLia
                 // CmdExecuted is true only when the reply came back Ok. Every other result counts
                 // as not executed.
                 this._CmdExecuted = this._SendMsgResult.eResult == VelvoVex.E_MessageResult.Ok;
-                flag = true;
+                ok = true;
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
     }
 }

@@ -25,41 +25,41 @@ namespace TelbeLia
 
         public bool FromMemoryWordList(MemoryWordList pWordList)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 // The unsigned value is cast to int, so a counter beyond int.MaxValue does not
                 // keep its unsigned value.
                 this._FreeRunningCounter = (int) pWordList.UnsignedNumericValue;
-                flag = true;
+                ok = true;
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromMPUSBByteArray(MPUSBReadAreaResult pMPUSBResult)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 // Reads NOfBytes bytes starting at offset 0. The status result uses the full array
                 // length instead.
                 this._FreeRunningCounter = pMPUSBResult.GetIntFromSubByteArray(0, pMPUSBResult.NOfBytes);
-                flag = true;
+                ok = true;
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromTelrevexGardeniaReadAreaResult(TelrevexGardeniaReadAreaResult pReadAreaResult)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 // The transport outcome is recorded first. A non-Ok reply returns true and keeps
@@ -69,26 +69,26 @@ namespace TelbeLia
                 base._NACKErrorCode = this._SendMsgResult.NackErrorCode;
                 this._RunTimeException = this._SendMsgResult.RunTimeException;
                 this._CmdExecuted = this._SendMsgResult.eResult == VelvoVex.E_MessageResult.Ok;
-                flag = true;
+                ok = true;
                 if (pReadAreaResult.eResult == VelvoVex.E_MessageResult.Ok)
                 {
                     switch (pReadAreaResult.CommunicationType)
                     {
                         case E_TelrevexGardeniaCommunicationType.GARDENIA_ModBus:
-                            flag = this.FromMemoryWordList(pReadAreaResult.WordList);
+                            ok = this.FromMemoryWordList(pReadAreaResult.WordList);
                             break;
 
                         case E_TelrevexGardeniaCommunicationType.TELREVEX_MPUSB:
-                            flag = this.FromMPUSBByteArray(pReadAreaResult.TelrevexResult);
+                            ok = this.FromMPUSBByteArray(pReadAreaResult.TelrevexResult);
                             break;
                     }
                 }
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public int ModBusStartingAddress

@@ -155,17 +155,17 @@ namespace TelbeLia
         {
             get
             {
-                int num;
+                int i;
                 if (!this.HasChilds)
                 {
                     return base.CmdExecuted;
                 }
-                bool flag = true;
+                bool allExecuted = true;
                 // All boards must have executed. The loop stops at the first false.
-                for (num = 0; (num < this._Boards.Count) && flag; flag = this._Boards[num].CmdExecuted, num++)
+                for (i = 0; (i < this._Boards.Count) && allExecuted; allExecuted = this._Boards[i].CmdExecuted, i++)
                 {
                 }
-                return flag;
+                return allExecuted;
             }
             set
             {
@@ -426,19 +426,19 @@ namespace TelbeLia
         {
             get
             {
-                bool flag = false;
+                bool hasChilds = false;
                 try
                 {
                     if (( this._Boards != null) && ( this._Boards.Count > 0))
                     {
-                        flag = true;
+                        hasChilds = true;
                     }
                 }
                 catch
                 {
-                    flag = false;
+                    hasChilds = false;
                 }
-                return flag;
+                return hasChilds;
             }
         }
 
@@ -484,7 +484,7 @@ namespace TelbeLia
 
         public bool FromMemoryWordList(MemoryWordList pWordList)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 this._Boards.Clear();
@@ -492,36 +492,36 @@ namespace TelbeLia
                 // Keeps only the low 24 bits of the Modbus value. For example, 0x12345678 becomes
                 // 0x345678.
                 this.StatusWord = pValue & 0xffffff;
-                flag = true;
+                ok = true;
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromMPUSBByteArray(MPUSBReadAreaResult pMPUSBResult)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 this._Boards.Clear();
                 int pValue = pMPUSBResult.GetIntFromSubByteArray(0, pMPUSBResult.ByteArray.Length);
                 // USB replies always have bit 0x800 set before they are decoded.
                 this.StatusWord = pValue | 0x800;
-                flag = true;
+                ok = true;
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromTelrevexGardeniaReadAreaResult(TelrevexGardeniaReadAreaResult pReadAreaResult)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 this._Boards.Clear();
@@ -533,34 +533,34 @@ namespace TelbeLia
                 base._NACKErrorCode = this._SendMsgResult.NackErrorCode;
                 this._RunTimeException = this._SendMsgResult.RunTimeException;
                 this._CmdExecuted = this._SendMsgResult.eResult == VelvoVex.E_MessageResult.Ok;
-                flag = true;
+                ok = true;
                 if (pReadAreaResult.eResult == VelvoVex.E_MessageResult.Ok)
                 {
                     switch (pReadAreaResult.CommunicationType)
                     {
                         case E_TelrevexGardeniaCommunicationType.GARDENIA_ModBus:
-                            flag = this.FromMemoryWordList(pReadAreaResult.WordList);
+                            ok = this.FromMemoryWordList(pReadAreaResult.WordList);
                             break;
 
                         case E_TelrevexGardeniaCommunicationType.TELREVEX_MPUSB:
-                            flag = this.FromMPUSBByteArray(pReadAreaResult.TelrevexResult);
+                            ok = this.FromMPUSBByteArray(pReadAreaResult.TelrevexResult);
                             break;
                     }
                 }
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromTelrevexGardeniaReadAreaResultList(TelrevexGardeniaReadAreaResultList pReadAreaResultList)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
-                flag = true;
+                ok = true;
                 this._Boards.Clear();
                 // One child is added per reply, even when decoding fails, so child indices match
                 // the list. The return value is false if any reply failed to decode.
@@ -569,37 +569,37 @@ namespace TelbeLia
                     GARDENIAGetStatusResult item = new GARDENIAGetStatusResult();
                     if (!item.FromTelrevexGardeniaReadAreaResult(pReadAreaResultList[i]))
                     {
-                        flag = false;
+                        ok = false;
                     }
                     this._Boards.Add(item);
                 }
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public static bool IsANDStatusWordFlag(E_GARDENIAStatusWordFlags pFlagIndex)
         {
-            bool flag = false;
+            bool isAND = false;
             try
             {
                 if ((((pFlagIndex == E_GARDENIAStatusWordFlags.AutomaticAgitationEnabled) || (pFlagIndex == E_GARDENIAStatusWordFlags.CanSensor)) || ((pFlagIndex == E_GARDENIAStatusWordFlags.CupSensor) || (pFlagIndex == E_GARDENIAStatusWordFlags.Presence24Vdc))) || (pFlagIndex == E_GARDENIAStatusWordFlags.CupOpenedSensor))
                 {
-                    flag = true;
+                    isAND = true;
                 }
                 else
                 {
-                    flag = false;
+                    isAND = false;
                 }
             }
             catch (Exception exception)
             {
                 throw exception;
             }
-            return flag;
+            return isAND;
         }
 
         /// <summary>
@@ -619,23 +619,23 @@ namespace TelbeLia
 
         public static bool IsFirstBoardStatusWordFlag(E_GARDENIAStatusWordFlags pFlagIndex)
         {
-            bool flag = false;
+            bool isFirstBoard = false;
             try
             {
                 if ((((pFlagIndex == E_GARDENIAStatusWordFlags.TimeOutClosingCupAlarm) || (pFlagIndex == E_GARDENIAStatusWordFlags.TimeOutElevatorDownAlarm)) || ((pFlagIndex == E_GARDENIAStatusWordFlags.TimeOutElevatorUpAlarm) || (pFlagIndex == E_GARDENIAStatusWordFlags.TimeOutOpeningCupAlarm))) || pFlagIndex == E_GARDENIAStatusWordFlags.TemperatureSensorDetected)
                 {
-                    flag = true;
+                    isFirstBoard = true;
                 }
                 else
                 {
-                    flag = false;
+                    isFirstBoard = false;
                 }
             }
             catch (Exception exception)
             {
                 throw exception;
             }
-            return flag;
+            return isFirstBoard;
         }
 
         public static bool IsFirstBoardStatusWordFlag(int pFlagIndex)

@@ -196,17 +196,17 @@ using System.Globalization;
         {
             get
             {
-                int num;
+                int i;
                 if (!this.HasChilds)
                 {
                     return base.CmdExecuted;
                 }
-                bool flag = true;
+                bool allExecuted = true;
                 // All boards must have executed. The loop stops at the first false.
-                for (num = 0; (num < this._Boards.Count) && flag; flag = this._Boards[num].CmdExecuted, num++)
+                for (i = 0; (i < this._Boards.Count) && allExecuted; allExecuted = this._Boards[i].CmdExecuted, i++)
                 {
                 }
-                return flag;
+                return allExecuted;
             }
             set
             {
@@ -348,30 +348,30 @@ using System.Globalization;
         {
             get
             {
-                bool flag;
+                bool sameVersion;
                 try
                 {
                     if (!this.HasChilds)
                     {
-                        flag = true;
+                        sameVersion = true;
                     }
                     else
                     {
-                        bool flag2 = true;
+                        bool allSame = true;
                         // Compares each later board with this object's getters, which read board
                         // 0. Board type, firmware version and date are checked; hardware version
                         // is not.
-                        for (int i = 1; (i < this._Boards.Count) && flag2; flag2 = ((((this.BoardType == this._Boards[i].BoardType) && (this.VersionDay == this._Boards[i].VersionDay)) && ((this.VersionMonth == this._Boards[i].VersionMonth) && (this.VersionNumber == this._Boards[i].VersionNumber))) && (this.VersionRelease == this._Boards[i].VersionRelease)) && (this.VersionYear == this._Boards[i].VersionYear), i++)
+                        for (int i = 1; (i < this._Boards.Count) && allSame; allSame = ((((this.BoardType == this._Boards[i].BoardType) && (this.VersionDay == this._Boards[i].VersionDay)) && ((this.VersionMonth == this._Boards[i].VersionMonth) && (this.VersionNumber == this._Boards[i].VersionNumber))) && (this.VersionRelease == this._Boards[i].VersionRelease)) && (this.VersionYear == this._Boards[i].VersionYear), i++)
                         {
                         }
-                        flag = flag2;
+                        sameVersion = allSame;
                     }
                 }
                 catch (Exception exception)
                 {
                     throw exception;
                 }
-                return flag;
+                return sameVersion;
             }
         }
 
@@ -407,19 +407,19 @@ using System.Globalization;
         {
             get
             {
-                bool flag = false;
+                bool hasChilds = false;
                 try
                 {
                     if (( this._Boards != null) && ( this._Boards.Count > 0))
                     {
-                        flag = true;
+                        hasChilds = true;
                     }
                 }
                 catch
                 {
-                    flag = false;
+                    hasChilds = false;
                 }
-                return flag;
+                return hasChilds;
             }
         }
 
@@ -485,7 +485,7 @@ using System.Globalization;
 
         public bool FromMemoryWordList(MemoryWordList pWordList)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 this._Boards.Clear();
@@ -512,18 +512,18 @@ using System.Globalization;
                 // The firmware number is the high byte of word 0, and the release is the low byte.
                 this._VersionNumber = pWordList[0].GetMSB();
                 this._VersionRelease = pWordList[0].GetLSB();
-                flag = true;
+                ok = true;
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromMPUSBByteArray(MPUSBReadAreaResult pMPUSBResult)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 this._Boards.Clear();
@@ -548,18 +548,18 @@ using System.Globalization;
                 // and the method returns false.
                 this._VersionNumber = pMPUSBResult.ByteArray[2];
                 this._VersionRelease = pMPUSBResult.ByteArray[3];
-                flag = true;
+                ok = true;
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromTelrevexGardeniaReadAreaResult(TelrevexGardeniaReadAreaResult pReadAreaResult)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
                 this._Boards.Clear();
@@ -570,34 +570,34 @@ using System.Globalization;
                 base._NACKErrorCode = this._SendMsgResult.NackErrorCode;
                 this._RunTimeException = this._SendMsgResult.RunTimeException;
                 this._CmdExecuted = this._SendMsgResult.eResult == VelvoVex.E_MessageResult.Ok;
-                flag = true;
+                ok = true;
                 if (pReadAreaResult.eResult == VelvoVex.E_MessageResult.Ok)
                 {
                     switch (pReadAreaResult.CommunicationType)
                     {
                         case E_TelrevexGardeniaCommunicationType.GARDENIA_ModBus:
-                            flag = this.FromMemoryWordList(pReadAreaResult.WordList);
+                            ok = this.FromMemoryWordList(pReadAreaResult.WordList);
                             break;
 
                         case E_TelrevexGardeniaCommunicationType.TELREVEX_MPUSB:
-                            flag = this.FromMPUSBByteArray(pReadAreaResult.TelrevexResult);
+                            ok = this.FromMPUSBByteArray(pReadAreaResult.TelrevexResult);
                             break;
                     }
                 }
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public bool FromTelrevexGardeniaReadAreaResultList(TelrevexGardeniaReadAreaResultList pReadAreaResultList)
         {
-            bool flag = false;
+            bool ok = false;
             try
             {
-                flag = true;
+                ok = true;
                 this._Boards.Clear();
                 // One child is added per reply, even when decoding fails, so indices match the
                 // list. The return value is false if any decode failed.
@@ -606,16 +606,16 @@ using System.Globalization;
                     GARDENIAGetVersionResult item = new GARDENIAGetVersionResult();
                     if (!item.FromTelrevexGardeniaReadAreaResult(pReadAreaResultList[i]))
                     {
-                        flag = false;
+                        ok = false;
                     }
                     this._Boards.Add(item);
                 }
             }
             catch
             {
-                flag = false;
+                ok = false;
             }
-            return flag;
+            return ok;
         }
 
         public override string ToString()

@@ -50,24 +50,24 @@ namespace TelbeLia
 
         public bool FromTelrevexGardeniaReadAreaResult(TelrevexGardeniaReadAreaResult pReadAreaResult)
         {
-            bool flag = FromSendMessageResult(pReadAreaResult);
-            if (flag && pReadAreaResult.eResult == E_MessageResult.Ok)
-                flag = pReadAreaResult.CommunicationType == E_TelrevexGardeniaCommunicationType.GARDENIA_ModBus
+            bool ok = FromSendMessageResult(pReadAreaResult);
+            if (ok && pReadAreaResult.eResult == E_MessageResult.Ok)
+                ok = pReadAreaResult.CommunicationType == E_TelrevexGardeniaCommunicationType.GARDENIA_ModBus
                     ? FromMemoryWordList(pReadAreaResult.WordList) : FromMPUSBByteArray(pReadAreaResult.TelrevexResult);
-            return flag;
+            return ok;
         }
 
         /// <summary>Each board's words are kept in BoardWords; the value read is the first board's.</summary>
         public bool FromTelrevexGardeniaReadAreaResultList(TelrevexGardeniaReadAreaResultList pList)
         {
             _BoardWords.Clear();
-            bool flag = pList.Count > 0;
-            for (int i = pList.Count - 1; i >= 0 && flag; i--)
+            bool ok = pList.Count > 0;
+            for (int i = pList.Count - 1; i >= 0 && ok; i--)
             {
-                flag = FromTelrevexGardeniaReadAreaResult(pList[i]);
+                ok = FromTelrevexGardeniaReadAreaResult(pList[i]);
                 _BoardWords.Insert(0, _Words.Count > 0 ? _Words : BytesToWords(_Bytes));
             }
-            return flag;
+            return ok;
         }
 
         static MemoryWordList BytesToWords(byte[] pBytes)
