@@ -347,9 +347,9 @@ namespace VelvoVex
                                         // Walks back from the newest entry and stops at the first
                                         // entry that is Off or ResettedNotRecognized, treating
                                         // older entries as already handled.
-                                        bool som = false;
+                                        bool handled = false;
 
-                                        for (int ip = ig; ip >= 0 && !som; ip--)
+                                        for (int ip = ig; ip >= 0 && !handled; ip--)
                                         {
                                             if (_GridItems[ip].ItemType == E_AlarmGridItemType.CanisterStatusAlarm && i == _GridItems[ip].AlarmID && _GridItems[ip].DispenserIndex == _DispenserIndex)
                                             {
@@ -357,14 +357,14 @@ namespace VelvoVex
                                                 {
                                                     case E_AlarmStatus.Off:
                                                     case E_AlarmStatus.ResettedNotRecognized:
-                                                        som = true;
+                                                        handled = true;
                                                         break;
                                                     case E_AlarmStatus.OnRecognized:
                                                         // An acknowledged level alarm that has cleared
                                                         // disappears; this removes every entry for the
                                                         // canister.
                                                         ManageNewGridItem(i, E_AlarmGridItemType.CanisterStatusAlarm, E_AlarmStatus.Off, E_AlarmStatus.Off, _DispenserIndex);
-                                                        som = true;
+                                                        handled = true;
                                                         break;
                                                     case E_AlarmStatus.On:
                                                         // An unacknowledged level alarm that has cleared
