@@ -52,7 +52,7 @@ namespace TelbeLia
 				GravimetricDispenseData.BoardIndex = GARDENIABoardIndex.BoardIndex;
 				SuckBackData.BoardIndex = GARDENIABoardIndex.BoardIndex;
 				List<GARDENIABoardIndexCircuits> SecondaryPumps = null;
-				int num = 1;
+				int pumpsOnBoard = 1;
 				// A zero or negative Sw is treated as 1, so ml-to-gram conversions never give
 				// zero.
 				if (FormulaComp.Sw <= 0.0)
@@ -66,7 +66,7 @@ namespace TelbeLia
 						GARDENIABoardIndexCircuits GARDENIABoardIndexCandidate = new GARDENIABoardIndexCircuits(((List<DispensingCanister>)FormulaComp.CanisterList)[i].Circuit);
 						if (GARDENIABoardIndexCandidate.BoardIndex == GARDENIABoardIndex.BoardIndex && GARDENIABoardIndexCandidate.Circuit != FormulaComp.Circuit)
 						{
-							num++;
+							pumpsOnBoard++;
 							if (SecondaryPumps == null)
 							{
 								SecondaryPumps = new List<GARDENIABoardIndexCircuits>();
@@ -131,7 +131,7 @@ namespace TelbeLia
 					// Every secondary pump on the same board adds its own tail at this volume, so
 					// several canisters switch to the ramp earlier. Example: tails 0.4 g and 0.3 g
 					// with factor 1.5 give 1.05 g, so ReqG 5 g ramps from 3.95 g.
-					if (num > 1)
+					if (pumpsOnBoard > 1)
 					{
 						for (int i = 0; i < SecondaryPumps.Count; i++)
 						{
@@ -192,7 +192,7 @@ namespace TelbeLia
 					{
 						// The ramp end uses the low-speed tail scaled by the ramp security factor
 						// and by the number of pumps on this board.
-						GravimetricDispenseData.StopRampWeight = (uint)GARDENIADefault.ConvertGramsToTELREVEXDeviceWeight(TotalWeight - VolumetricThresholdData2.GravimetricCalibrationData.Tail * VolumetricThresholdData2.GravimetricCalibrationData.RampSecurityFactor * (double)num);
+						GravimetricDispenseData.StopRampWeight = (uint)GARDENIADefault.ConvertGramsToTELREVEXDeviceWeight(TotalWeight - VolumetricThresholdData2.GravimetricCalibrationData.Tail * VolumetricThresholdData2.GravimetricCalibrationData.RampSecurityFactor * (double)pumpsOnBoard);
 					}
 				}
 				GravimetricDispenseData.DropSpeed = (int)Math.Round((double)GARDENIADefault.MaxSpeed * Calibration.GravimetricCalibrationData.SpeedPerc / 100.0);
