@@ -55,8 +55,7 @@ namespace TelbeLia
         {
             try
             {
-                E_GARDENIAStatus status = this.StatusEnum;
-                return status.ToString();
+                return this.StatusEnum.ToString();
             }
             catch (Exception exception)
             {
