@@ -712,8 +712,7 @@ namespace VelvoVex
         {
             try
             {
-                TimeSpan _Span = TimeToFull();
-                return (int)_Span.TotalMilliseconds;
+                return (int)TimeToFull().TotalMilliseconds;
             }
             catch (Exception ex)
             {
