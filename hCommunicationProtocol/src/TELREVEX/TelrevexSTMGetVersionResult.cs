@@ -310,7 +310,7 @@ namespace hCommunicationProtocol.TELREVEX
                 // check reports false.
                 BoardTypeInt = pTELREVEXResult.GetIntFromSubByteArray(5, 1);
                 _MACAddress = pTELREVEXResult.GetSubByteArray(6, 6);
-                _FPGARevision = (Int16)pTELREVEXResult.GetInt16FromSubByteArray(12, 2);
+                _FPGARevision = pTELREVEXResult.GetInt16FromSubByteArray(12, 2);
                 IsOk = true;
             }
             catch
