@@ -133,7 +133,7 @@ namespace hDispenserInterfaces
                 {
                     // If the element itself is missing, this line throws too, and the whole load
                     // then fails through the outer catch.
-                    _Log.WarnFormat("DefaultAmountBehaviour: {0}", (string)lContentForLocalName.Element("DefaultAmountBehaviour").Value);
+                    _Log.WarnFormat("DefaultAmountBehaviour: {0}", lContentForLocalName.Element("DefaultAmountBehaviour").Value);
                 }
                 // The explicit XElement-to-double casts throw on a missing element and parse the
                 // text with invariant-culture XML rules.

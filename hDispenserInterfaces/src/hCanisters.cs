@@ -532,7 +532,7 @@ namespace hDispenserInterfaces
                 {
                     // Goes through Add so each cloned canister is initialised with the clone as
                     // its list and fires the add handling.
-                    _Return.Add((ICanister)_OneItem.Clone());
+                    _Return.Add(_OneItem.Clone());
                 }
             }
             catch (Exception ex)
