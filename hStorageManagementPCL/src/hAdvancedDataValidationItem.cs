@@ -188,8 +188,8 @@ namespace hStorageManagementPCL
                             for (int i = 0; (i < _Childs.Count) && (_Return == null); i++)
                             {
                                 var _AdvancedItem = _Childs[i];
-                                var _TVminValue = (uint)((!string.IsNullOrEmpty(_AdvancedItem.MinValue)) ? Convert.ToUInt32(_AdvancedItem.MinValue) : Convert.ToUInt32(UInt32.MinValue));
-                                var _TVmaxValue = (uint)((!string.IsNullOrEmpty(_AdvancedItem.MaxValue)) ? Convert.ToUInt32(_AdvancedItem.MaxValue) : Convert.ToUInt32(UInt32.MaxValue));
+                                var _TVminValue = (!string.IsNullOrEmpty(_AdvancedItem.MinValue)) ? Convert.ToUInt32(_AdvancedItem.MinValue) : Convert.ToUInt32(UInt32.MinValue);
+                                var _TVmaxValue = (!string.IsNullOrEmpty(_AdvancedItem.MaxValue)) ? Convert.ToUInt32(_AdvancedItem.MaxValue) : Convert.ToUInt32(UInt32.MaxValue);
                                 if (_TVminValue != UInt32.MinValue)
                                 {
                                     if (_TVmaxValue != UInt32.MaxValue)
@@ -220,8 +220,8 @@ namespace hStorageManagementPCL
                             for (int i = 0; (i < _Childs.Count) && (_Return == null); i++)
                             {
                                 var _AdvancedItem = _Childs[i];
-                                var _TVminValue = (ulong)((!string.IsNullOrEmpty(_AdvancedItem.MinValue)) ? Convert.ToUInt64(_AdvancedItem.MinValue) : Convert.ToUInt64(UInt64.MinValue));
-                                var _TVmaxValue = (ulong)((!string.IsNullOrEmpty(_AdvancedItem.MaxValue)) ? Convert.ToUInt64(_AdvancedItem.MaxValue) : Convert.ToUInt64(UInt64.MaxValue));
+                                var _TVminValue = (!string.IsNullOrEmpty(_AdvancedItem.MinValue)) ? Convert.ToUInt64(_AdvancedItem.MinValue) : Convert.ToUInt64(UInt64.MinValue);
+                                var _TVmaxValue = (!string.IsNullOrEmpty(_AdvancedItem.MaxValue)) ? Convert.ToUInt64(_AdvancedItem.MaxValue) : Convert.ToUInt64(UInt64.MaxValue);
                                 if (_TVminValue != UInt64.MinValue)
                                 {
                                     if (_TVmaxValue != UInt64.MaxValue)

@@ -79,7 +79,7 @@ namespace hStorageManagementPCL
                 ResetChilds();
                 // A missing Enabled element means disabled, unlike the constructor default of
                 // true.
-                Enabled = _T.Element("Enabled") != null ? (bool)_T.Element("Enabled") : (bool)false;
+                Enabled = _T.Element("Enabled") != null ? (bool)_T.Element("Enabled") : false;
                 // => Si la validación está activada cargamos el resto, dejaremos el hijo sin nada y gestionaremos eso mirando si esta "Enabled"
                 if (Enabled)
                 {
