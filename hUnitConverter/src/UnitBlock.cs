@@ -624,7 +624,7 @@ namespace hUnitConverter
 								// remainder equals its current Number.
 								if (Parent.Blocks.ElementAt(parentBlockIndex + 1) is UnitBlock)
 								{
-									((UnitBlock)(((IUnitBlock)(Parent.Blocks.ElementAt(parentBlockIndex + 1))))).NeedRefresh = true;
+									((UnitBlock)(Parent.Blocks.ElementAt(parentBlockIndex + 1))).NeedRefresh = true;
 								}
 
 								// A remainder whose sign is opposite to the total comes only from
