@@ -133,7 +133,7 @@ namespace hWPFControls
         {
             get
             {
-                return (Object)GetValue(LabelContentProperty);
+                return GetValue(LabelContentProperty);
             }
             set
             {

@@ -281,7 +281,7 @@ namespace hWPFControls
             try
             {
                 // Empty text input is never rejected.
-                if (string.IsNullOrEmpty((string)e.Text) == false && IsAddingStringAllowed(e.Text) == false)
+                if (string.IsNullOrEmpty(e.Text) == false && IsAddingStringAllowed(e.Text) == false)
                 {
                     e.Handled = true;
                     this.RaiseInvalidCharDetectedEvent();
