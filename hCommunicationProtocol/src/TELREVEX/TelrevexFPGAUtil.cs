@@ -131,7 +131,7 @@ using System;
                      {
                          // Example: a 256-byte page gives packets of 56, 56, 56, 56 and 32 bytes,
                          // with IDs 0 to 4.
-                         List<byte> myData = PageData.GetRange(res.Count * 56, Math.Min(length, 56));
+                         List<byte> myData = PageData.GetRange(res.Count * TelrevexSTMSendPacketArgs.MaxDataBytes, Math.Min(length, TelrevexSTMSendPacketArgs.MaxDataBytes));
                          length -= myData.Count;
                          res.Add(new TelrevexWriteFPGADataPacketArgs(myData, (short)res.Count));
                      }

@@ -85,19 +85,19 @@ namespace hCommunicationProtocol.TELREVEX
 
                     // Packets are laid out back to back, so packet 2 starts 112 bytes past the
                     // area start.
-                    xPAAD.TELREVEXAddress = TELREVEXAddress + pIndex * 56;
+                    xPAAD.TELREVEXAddress = TELREVEXAddress + pIndex * TelrevexSTMSendPacketArgs.MaxDataBytes;
 
 
                     if (pIndex < xSendPacketCount - 1)
                     {
-                        xPAAD.SAETNOfBytes = 56;
+                        xPAAD.SAETNOfBytes = TelrevexSTMSendPacketArgs.MaxDataBytes;
                     }
                     else
                     {
                         // The last packet carries the remainder: for 130 bytes (3 packets) it gets
                         // 130 - 2*56 = 18 bytes. If the passed count differs from SendPacketCount
                         // this value can be zero, negative or above 56.
-                        xPAAD.SAETNOfBytes = SAETNOfBytes - (xSendPacketCount - 1) * 56;
+                        xPAAD.SAETNOfBytes = SAETNOfBytes - (xSendPacketCount - 1) * TelrevexSTMSendPacketArgs.MaxDataBytes;
                     }
 
                     return xPAAD;

@@ -28,7 +28,7 @@ namespace hCommunicationProtocol.TELREVEX
         {
             TelrevexSTMAreaPacketElements l_Ret = new TelrevexSTMAreaPacketElements();
             l_Ret.Address = GetPacketAreaAddressDefinition(pIndex, pSendPacketCount);
-            l_Ret.Data = GetSubByteArray(pIndex * 56, l_Ret.Address.SAETNOfBytes);
+            l_Ret.Data = GetSubByteArray(pIndex * TelrevexSTMSendPacketArgs.MaxDataBytes, l_Ret.Address.SAETNOfBytes);
             return l_Ret;
         }
 
