@@ -80,8 +80,8 @@ namespace hCommunicationProtocol.TELREVEX
                 {
                     // Data[0] is skipped. Data[1] and Data[2] form the low and high flag bytes,
                     // padded with zeros to make a four-byte int in machine byte order.
-                    byte[] bfort = { pReceivedPacket.Data[1], pReceivedPacket.Data[2], 0, 0 };
-                    FlagsWord = BitConverter.ToInt32(bfort, 0);
+                    byte[] flagBytes = { pReceivedPacket.Data[1], pReceivedPacket.Data[2], 0, 0 };
+                    FlagsWord = BitConverter.ToInt32(flagBytes, 0);
                 }
             }
             catch
