@@ -97,8 +97,8 @@ namespace hStorageManagementPCL
         //
         public static bool ExistsDirectory(string pDirectoryPath)
         {
-            // Unlike the other members, this one throws when no manager is set instead of
-            // returning a fallback value.
+            // Like MoveFile, and unlike the other members, this one throws when no manager is
+            // set instead of returning a fallback value.
             if (_StreamManager == null)
             {
                 throw new System.NullReferenceException();
