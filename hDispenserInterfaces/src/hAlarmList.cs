@@ -23,8 +23,8 @@ namespace hDispenserInterfaces
         {
             try
             {
-                // An item that is not an IBaseAlarm makes the cast yield null and throws; the
-                // error is logged and rethrown, and alarms already switched off stay off.
+                // A null item throws; the error is logged and rethrown, and alarms already
+                // switched off stay off.
                 foreach (var myBaseAlm in this.Where(myBaseAlm => (myBaseAlm as IBaseAlarm).SourceType == E_AlarmSourceType.Volatile))
                     (myBaseAlm as IBaseAlarm).IsOn = false;
             }
