@@ -16,24 +16,21 @@ namespace hTintwiseStarter
             {
                 // Resolves to HERODataPath\Starter\Log. The replacement paths in
                 // UpdateLogFileFullPathOnConfig are built the same way.
-                string retValue = Path.Combine(Path.Combine(GalraTo.HERODataPath, "Starter"), "Log");
-                return retValue;
+                return Path.Combine(Path.Combine(GalraTo.HERODataPath, "Starter"), "Log");
             }
         }
         internal static string LogConfigFolderPath
         {
             get
             {
-                string retValue = Path.Combine(LogFolderPath, "Config");
-                return retValue;
+                return Path.Combine(LogFolderPath, "Config");
             }
         }
         internal static string LogConfigFullFilePath
         {
             get
             {
-                string retValue = Path.Combine(LogConfigFolderPath, "LogConfig.xml");
-                return retValue;
+                return Path.Combine(LogConfigFolderPath, "LogConfig.xml");
             }
         }
 
