@@ -958,21 +958,21 @@ namespace hTintwiseStarter
                 }
                 if (StatisticsDllUpdatePath != "" && Directory.Exists(StatisticsDllUpdatePath))
                 {
-                    Version _LocalPath = null;
+                    Version _LocalVersion = null;
                     bool _UpdateActionNeeded = false;
-                    List<SelbeBex.Statics.PluginServices.AvailablePlugin> _Plugins1 = null;
-                    DirectoryInfo _Local1 = null;
+                    List<SelbeBex.Statics.PluginServices.AvailablePlugin> _UpdatePlugins = null;
+                    DirectoryInfo _UpdateFolder = null;
                     string _ParentName = "";
                     
                     _ParentName = new DirectoryInfo(StatisticsDllUpdatePath).Name;
                     foreach (var actPath in Directory.GetDirectories(StatisticsDllUpdatePath))
                     {
-                        _Local1 = new DirectoryInfo(actPath);
-                        string _XmlPath = Path.Combine(_ParentName, _Local1.Name);
-                        _Plugins1 = FindPluginsNoFileBlock(_Local1.FullName, "IRemoteStatisticsUploader");
-                        if (_Plugins1.Count > 0)
+                        _UpdateFolder = new DirectoryInfo(actPath);
+                        string _XmlPath = Path.Combine(_ParentName, _UpdateFolder.Name);
+                        _UpdatePlugins = FindPluginsNoFileBlock(_UpdateFolder.FullName, "IRemoteStatisticsUploader");
+                        if (_UpdatePlugins.Count > 0)
                         {
-                            foreach (var actPlugin in _Plugins1)
+                            foreach (var actPlugin in _UpdatePlugins)
                             {
                                 // Classes whose name contains "hRemote" are skipped when looking
                                 // for update candidates.
@@ -983,11 +983,11 @@ namespace hTintwiseStarter
                                 // loaded yet.
                                 if (_StatisticsDllVersion != new Version(0,0,0))
                                 {
-                                    Version _NewPath = new Version(FileVersionInfo.GetVersionInfo(Path.Combine(_Local1.FullName, actPlugin.PluginFileName)).FileVersion);
-                                    _LocalPath = StatisticsDllVersion;
+                                    Version _NewVersion = new Version(FileVersionInfo.GetVersionInfo(Path.Combine(_UpdateFolder.FullName, actPlugin.PluginFileName)).FileVersion);
+                                    _LocalVersion = StatisticsDllVersion;
                                     // Only a strictly newer file version triggers the copy. An
                                     // equal or older version leaves the local files alone.
-                                    if (_NewPath > _LocalPath)
+                                    if (_NewVersion > _LocalVersion)
                                     {
                                         _UpdateActionNeeded = true;
                                         break;
@@ -998,7 +998,7 @@ namespace hTintwiseStarter
                                     if (RemoteStatisticsUploader == null)
                                     {
                                         Directory.CreateDirectory(StatisticsDllPath);
-                                        foreach (var file in Directory.GetFiles(_Local1.FullName))
+                                        foreach (var file in Directory.GetFiles(_UpdateFolder.FullName))
                                         {
                                             System.IO.File.Copy(file, Path.Combine(StatisticsDllPath, new System.IO.FileInfo(file).Name), true);
                                         }
@@ -1011,8 +1011,8 @@ namespace hTintwiseStarter
                         if (_UpdateActionNeeded)
                         {
                             _UpdateActionNeeded = false;
-                            _Plugins1 = null;
-                            foreach (var file in Directory.GetFiles(_Local1.FullName))
+                            _UpdatePlugins = null;
+                            foreach (var file in Directory.GetFiles(_UpdateFolder.FullName))
                             {
                                 System.IO.File.Copy(file, Path.Combine(StatisticsDllPath, new System.IO.FileInfo(file).Name), true);
                             }
