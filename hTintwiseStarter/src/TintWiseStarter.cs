@@ -1473,7 +1473,7 @@ namespace hTintwiseStarter
 
                 _BaloonInformation.Info = E_BaloonInformation.CloseForUpdate;
                 _BaloonInformation.InstanceIndex = 0;
-                _Icon.ShowBalloonTip(3000, Program._Translater.GetString("Information"), cClosingBaloonMsg, ToolTipIcon.Info);
+                _Icon.ShowBalloonTip(Utilities.BaloonTimeout, Program._Translater.GetString("Information"), cClosingBaloonMsg, ToolTipIcon.Info);
             }
             catch (Exception cExcErr)
             {
