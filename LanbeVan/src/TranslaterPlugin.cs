@@ -47,9 +47,7 @@ namespace LanbeVan
 			try
 			{
 				// defaultCulture로 지원되는지 체크함 (unload 방지)
-				ResourceSet		lRS		= _RM.GetResourceSet(pCulture, true, true);
-
-				return lRS.GetEnumerator();
+				return _RM.GetResourceSet(pCulture, true, true).GetEnumerator();
 			}
 			catch (Exception e)
 			{
