@@ -26,20 +26,20 @@ namespace HERO_CTXTranslations
             {
                 _Translater.PluginPath = Path.Combine(Statics.GalraTo.HERODataPath, @"Translation\CTX");
 
-                string vTmp = "";
+                string vLanguageCode = "";
                 try
                 {
                     string vIniFile = Path.Combine(Statics.GalraTo.HERODataPath, @"CTX\Language.INI");
-                    vTmp = Statics.INIFile.ReadINIValue(vIniFile, "Language", "Code", "");
+                    vLanguageCode = Statics.INIFile.ReadINIValue(vIniFile, "Language", "Code", "");
                 }
                 catch
                 {
                 }
                 // An empty code means no saved language or an unreadable settings file, so the
                 // default culture stays.
-                if (vTmp != "")
+                if (vLanguageCode != "")
                 {
-                    _Translater.SetCurrentCulture(vTmp);
+                    _Translater.SetCurrentCulture(vLanguageCode);
                 }
 
             }
