@@ -140,24 +140,18 @@ namespace EvsaBex
         /// <remarks>Must to be override by the calling class</remarks> 
         public virtual ExportStatisticsResult ExportStatistics(string pFullPath, UseStatisticCollection pUseStatistics, LogPeriod pStatisticsPeriod)
         {
-            ExportStatisticsResult _Result;
-
             // The base class exports nothing and returns null, which callers see the same as a
             // cancelled export.
-            _Result = null;
-            return _Result;
+            return null;
         }
 
         public virtual ExportStatisticsResult ExportMaintenance(string pFullPath,
             LogPeriod pExportPeriod,
             EvsaBex.Query.LogDispenserUseMaintenanceQuery pMaintenanceQuery)
         {
-            ExportStatisticsResult _Result;
-
             // Same as ExportStatistics: the base returns null and does not export maintenance
             // data.
-            _Result = null;
-            return _Result;
+            return null;
         }
 
         /// <summary> Opens a select path dialog and return the selected full path </summary> 
