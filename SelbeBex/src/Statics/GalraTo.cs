@@ -1073,23 +1073,23 @@ namespace SelbeBex.Statics
                 {
                     if (unitlist[i].ID == idResult.ComponentsID)
                     {
-                        result.ComponentsUnit = (HERO_UnitText.Unit)unitlist[i];
+                        result.ComponentsUnit = unitlist[i];
                     }
                     if (unitlist[i].ID == idResult.BasesID)
                     {
-                        result.BasesUnit = (HERO_UnitText.Unit)unitlist[i];
+                        result.BasesUnit = unitlist[i];
                     }
                     if (unitlist[i].ID == idResult.CanisterLevelID)
                     {
-                        result.CanisterLevelUnit = (HERO_UnitText.Unit)unitlist[i];
+                        result.CanisterLevelUnit = unitlist[i];
                     }
                     if (unitlist[i].ID == idResult.CanisterFillUpID)
                     {
-                        result.CanisterFillUpUnit = (HERO_UnitText.Unit)unitlist[i];
+                        result.CanisterFillUpUnit = unitlist[i];
                     }
                     if (unitlist[i].ID == idResult.CanisterCapacityID)
                     {
-                        result.CanisterCapacityUnit = (HERO_UnitText.Unit)unitlist[i];
+                        result.CanisterCapacityUnit = unitlist[i];
                     }
                 }
                 return result;
