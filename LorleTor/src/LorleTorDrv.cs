@@ -543,8 +543,7 @@ namespace LorleTor
         {
             try
             {
-                // The plugin is disposed only when it is loaded. A plugin that does not implement
-                // IDisposable makes the cast throw, and the catch swallows it.
+                // The plugin is disposed only when it is loaded.
                 if (IsPluginReady)
                 {
                     ((IDisposable)_TranslaterPlugin).Dispose();
