@@ -76,8 +76,7 @@ namespace syriRo.UserControls
                         lUC = new CanistersSettingsUC(lVM);
                         break;
 
-                    // The label mode is set on the driver before the control exists, and the
-                    // driver must be an hVirtualDispenser or the cast throws. Production starts as
+                    // The label mode is set on the driver before the control exists. Production starts as
                     // soon as the control is built, before the caller shows it, so its DataContext
                     // must be a TELREVEXDispenseProductionPageHostVM.
                     case SAETPCPRev1Dispenser.E_TELREVEXViewModels.Dispense:
