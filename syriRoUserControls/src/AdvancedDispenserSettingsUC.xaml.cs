@@ -403,7 +403,6 @@ namespace syriRo.UserControls
             try
             {
                 // The canisters view model is built from the dispenser cast to hVirtualDispenser.
-                // A failed cast throws and is logged.
                 var vUC = new CanistersSettingsUC(new TELREVEXCanistersSettingsVM((hVirtualDispenser)DispenseParent));
                 SetContentPresenterUC(vUC);
             }
