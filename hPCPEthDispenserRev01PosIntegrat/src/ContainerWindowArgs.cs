@@ -26,6 +26,21 @@ namespace hPCPEthDispenserRev01PosIntegrator
         /// </summary>
         private bool _IsIntegratorInvisible;
 
+        public ContainerWindowArgs()
+        {
+        }
+
+        /// <summary>
+        /// pUserControl is required by wContainerWindow. pDrv may be null unless the control is
+        /// DispenserStatusUC, whose setup uses the driver directly.
+        /// </summary>
+        public ContainerWindowArgs(UserControl pUserControl, SAETPCPRev1Dispenser pDrv, bool pIsIntegratorInvisible = false)
+        {
+            UserControl = pUserControl;
+            Drv = pDrv;
+            IsIntegratorInvisible = pIsIntegratorInvisible;
+        }
+
         /// <summary>
         /// Ссылка на пользовательский контрол-заставку демоверсии
         /// </summary>
