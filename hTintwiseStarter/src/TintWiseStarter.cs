@@ -1797,10 +1797,9 @@ namespace hTintwiseStarter
                 DispensingFormula cFormula = _Converter.GetDispensingFormula(cArgs);
                 foreach (IRequiredFormulaComponent item in cFormula.Components)
                 {
-                    // A canister whose Association is null throws here. The failure is logged, and
-                    // the result fields keep their incoming values.
+                    // A canister whose Association is null holds no colorant and is skipped.
                     if (!(_TwDrv.AvailableColorants.Any(c => c.ColorantCode.Equals(item.ColorantCode))
-                        && _TwDrv.Canisters.Any(d => d.Association.ColorantCode.Equals(item.ColorantCode))))
+                        && _TwDrv.Canisters.Any(d => d.Association != null && d.Association.ColorantCode.Equals(item.ColorantCode))))
                     {
                         cAllColorantsAreAssociated = false;
                         cNotAssociatedString += string.Format("{0}; ", item.ColorantCode);

@@ -180,6 +180,7 @@ namespace Hero_TintWiseCL
 
         // What the host raises on its own; a test asks for it here.
         public void RaiseConfigurationChanged() { ConfigurationChanged?.Invoke(); }
+        public void RaiseCheckAssociationRequest(ref TWCheckAssociationsArgs pArgs) { CheckAssociationRequest?.Invoke(ref pArgs); }
         public void RaiseDispenseFormulaRequest(ref TWDispenseRequestArgs pFormula) { DispenseFormulaRequest?.Invoke(ref pFormula); }
         public void RaiseIsDriverConnectedRequest(ref TWBooleanRequestArgs pArgs) { IsDriverConnectedRequest?.Invoke(ref pArgs); }
         public void RaiseLoginChanged(ref NIT_PrjLogin.NIT_Login pLogin) { LoginChanged?.Invoke(ref pLogin); }

@@ -201,7 +201,7 @@ public class TestDriver : CyleLia
     public E_DriverUnitMode UnitMode { get { return default(E_DriverUnitMode); } }
     public ILoginInfo CurrentLoginAvailableOptions { get; set; }
     public ICollection<IAvailableColorant> AvailableColorants { get; set; }
-    public ICollection<ICanister> Canisters { get { return new List<ICanister>(); } }
+    public ICollection<ICanister> Canisters { get { return new List<ICanister>() { new Canister(), new Canister() { Association = new CanisterAssociation() { ColorantCode = ""W1"" } } }; } }
     public IPOSSharedSettings POSSharedSettings { get; set; }
     public string FirmwareVersion { get { return """"; } }
     public bool HasAutoDiagnosticPage { get { return false; } }
@@ -299,6 +299,23 @@ public class TestDriver : CyleLia
             Assert.True(tintWise.Closed);
             WaitUntil(() => tintWise.UIStarted, "instance started again");
             Assert.Equal(new[] { "Initialize", "OpenConnection True", "Dispense W1 12.5", "Dispense R2 3", "CloseConnection", "Dispose", "Initialize", "OpenConnection True" }, calls);
+        }
+
+        [Fact]
+        public void TheAssociationCheckPassesOverACanisterWithNoColorantAndNamesTheColorantInNone()
+        {
+            BuildTestDriverPlugin();
+            SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPEthernetDriver, new Random().Next(1, int.MaxValue));
+            _Starter = new TintWiseStarter(new[] { "/I", "ONLYDEMO:1" });
+            // The driver's first canister holds no colorant, its second W1; R2 is a known colorant in no canister.
+            Field<BelvaNo.CyleLia>("_TwDrv").AvailableColorants = new[] { "W1", "R2" }.Select(c => (BelvaNo.IAvailableColorant)new BelvaNo.AvailableColorant() { ColorantCode = c }).ToList();
+
+            TWCheckAssociationsArgs request = new TWCheckAssociationsArgs();
+            request.pFormula = "[FORMULA]\r\nCANS=1\r\n[COMPONENTS]\r\nNUMBER=2\r\n01_CODE=W1\r\n01_ML=12.5\r\n02_CODE=R2\r\n02_ML=3\r\n";
+            Field<TintWiseCL>("_TintWiseCL").RaiseCheckAssociationRequest(ref request);
+
+            Assert.False(request.rIsOk);
+            Assert.Equal("R2; ", request.rNotAssociatedString);
         }
 
         [Fact]
