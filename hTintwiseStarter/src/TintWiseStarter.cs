@@ -827,6 +827,8 @@ namespace hTintwiseStarter
 
                 DeleteInstanceExitFile();
 
+                if (_TintWiseDatFSW != null)
+                    _TintWiseDatFSW.Dispose();
                 _TintWiseDatFSW = new FileSystemWatcher(Statics.GalraTo.TintWiseInstanceTempPath, "*" + Statics.GalraTo.TintWiseInstanceDatFileExtension);
                 _TintWiseDatFSW.Renamed += _LoginFSW_Renamed;
                 _TintWiseDatFSW.EnableRaisingEvents = true;
