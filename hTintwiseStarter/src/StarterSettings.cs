@@ -532,6 +532,7 @@ namespace hTintwiseStarter
                 InstancesCount = lToClone.InstancesCount;
 
                 _UpdateInfo = lToClone._UpdateInfo;
+                _UpdateSettings = lToClone._UpdateSettings;
                 _UpdateEnable = lToClone._UpdateEnable;
 
                 _ExternalDriverPluginPath = lToClone._ExternalDriverPluginPath;

@@ -168,6 +168,20 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void TheStarterRunsWithItsSavedSoftwareUpdateSettings()
+        {
+            StarterSettings settings = SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
+            settings.UpdateSettings.CheckForUpdateMode = HERO_UpgradeUtilities.E_CheckForUpdateMode.Scheduled;
+            settings.UpdateSettings.CheckIntervalHours = 6;
+            Assert.True(settings.Save());
+
+            _Starter = new TintWiseStarter(new[] { "/I" });
+
+            Assert.Equal(HERO_UpgradeUtilities.E_CheckForUpdateMode.Scheduled, _Starter.Settings.UpdateSettings.CheckForUpdateMode);
+            Assert.Equal(6, _Starter.Settings.UpdateSettings.CheckIntervalHours);
+        }
+
+        [Fact]
         public void ATrialWithFewDaysLeftShowsItsBalloonAndOpensTheLicenceDialog()
         {
             StarterSettings settings = SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
