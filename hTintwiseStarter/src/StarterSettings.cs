@@ -234,8 +234,7 @@ namespace hTintwiseStarter
             {
                 try
                 {
-                    // Any assignment, true or false, sets the command line to /SILENT.
-                    _UpdateSettings.UpdateCommandLine = "/SILENT";
+                    _UpdateSettings.UpdateCommandLine = value ? "/SILENT" : "";
                 }
                 catch (Exception ex) { throw ex; }
             } 

@@ -182,6 +182,33 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void SilentSoftwareUpdatesTurnedOffInTheSettingsDialogStayOff()
+        {
+            StarterSettings settings = SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
+            settings.SilentUpdate = true;
+            Assert.True(settings.Save());
+            WriteTintWiseLanguages();
+            _Starter = new TintWiseStarter(new[] { "/I" });
+
+            // Software Update > Settings...: the user turns silent updates off in the grid and confirms.
+            Timer editor = new Timer { Interval = 200 };
+            editor.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "frmUpdateSettings");
+                if (dialog == null) return;
+                editor.Stop();
+                PropertyGrid grid = dialog.Controls.OfType<PropertyGrid>().Single();
+                System.ComponentModel.TypeDescriptor.GetProperties(grid.SelectedObject)["SilentUpdate"].SetValue(grid.SelectedObject, false);
+                dialog.Controls.OfType<Button>().Single().PerformClick();
+            };
+            editor.Start();
+            Field<ContextMenu>("_Menu").MenuItems.Cast<MenuItem>().Single(m => m.Text == "Software Update").MenuItems[1].PerformClick();
+            editor.Dispose();
+
+            Assert.False(new StarterSettings(true).SilentUpdate);
+        }
+
+        [Fact]
         public void ATrialWithFewDaysLeftShowsItsBalloonAndOpensTheLicenceDialog()
         {
             StarterSettings settings = SaveSettings((int)BelvaNo.E_POSDevelopedDrivers.PCPInternalDriver, new Random().Next(1, int.MaxValue));
