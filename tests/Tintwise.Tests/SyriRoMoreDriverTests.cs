@@ -239,8 +239,8 @@ namespace Tintwise.Tests
         {
             hDispensingCan can = ConnectWithACan();
             ICanister canister = _Drv.Canisters[0];
-            // Recirculation runs on a canister going to finish.
-            canister.LocalData.CurrentLevel = canister.Settings.WarningLevel - 1;
+            // Recirculation runs on a canister at a normal level.
+            Assert.Equal(E_CanisterLevelStatus.Ok, canister.LevelStatus);
             TELREVEXCircuitRecirculationSettings recirculation = ((TELREVEXDispenserSpecificCircuitSettings)_Drv.Circuits[0].Settings.DispenserSpecificSettings).RecirculationSettings;
             recirculation.IsEnable = true;
             recirculation.RecirculationValveCommand = E_TELREVEXAgitationFlags.CmdManualAgitationExtOut1;

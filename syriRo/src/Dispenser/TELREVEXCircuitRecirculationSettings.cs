@@ -713,10 +713,10 @@ namespace syriRo.Dispenser
                         mCmykSw = mCanister.Association.ColorantSW;
                     }
 
-                    // Recirculation items are built only while the canister level status is
-                    // Error_NotEnough or Warning_GoingToFinish. For any other level status the
+                    // No recirculation items are built while the canister level status is
+                    // Error_NotEnough or Warning_GoingToFinish. For those level statuses the
                     // method returns null, the same as when recirculation is disabled.
-                    if ((mCanister != null) && ((mCanister.LevelStatus == hDispenserInterfaces.E_CanisterLevelStatus.Error_NotEnough) || (mCanister.LevelStatus == hDispenserInterfaces.E_CanisterLevelStatus.Warning_GoingToFinish)))
+                    if ((mCanister != null) && (mCanister.LevelStatus != hDispenserInterfaces.E_CanisterLevelStatus.Error_NotEnough) && (mCanister.LevelStatus != hDispenserInterfaces.E_CanisterLevelStatus.Warning_GoingToFinish))
                     {
                         t = new List<TELREVEXPurgeDispensingCanItemCircuit>();
 
