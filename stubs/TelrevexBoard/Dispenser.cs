@@ -182,8 +182,8 @@ namespace TelrevexBoardStandIn
         /// high, then low speed, then drop by drop, as the scale weight the driver writes to it grows;
         /// what it pours goes to PouredFile. When the weight is steady at the tolerated weight it fills
         /// the report and the pump counters (suck-back included) and flags the dispense terminated. A
-        /// weight that does not grow by the data's minimum increase within its time-out raises the
-        /// no-weight-increase alarm.
+        /// weight that does not grow by the data's minimum increase within its time-out (a zero one:
+        /// none) raises the no-weight-increase alarm.
         /// </summary>
         private void OnGravimetricRamWritten(int pAddress)
         {
@@ -265,7 +265,7 @@ namespace TelrevexBoardStandIn
                         lastIncrease = weight;
                         lastIncreaseDT = DateTime.Now;
                     }
-                    else if (!drop && (DateTime.Now - lastIncreaseDT).TotalMilliseconds > (weight >= startRamp ? lowMSec : highMSec))
+                    else if (!drop && (weight >= startRamp ? lowMSec : highMSec) > 0 && (DateTime.Now - lastIncreaseDT).TotalMilliseconds > (weight >= startRamp ? lowMSec : highMSec))
                     {
                         SetBit(Alarms, AlarmNoWeightIncrease, true);
                         SetBit(LogicalStatus, StCumulativeBlockingAlarms, true);

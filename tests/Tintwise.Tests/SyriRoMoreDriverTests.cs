@@ -39,6 +39,25 @@ namespace Tintwise.Tests
             }
         }
 
+        [Fact]
+        public void AGravimetricDispenseStartedOnItsBeginningDataGetsItsFullDataOnTheBoardOnceUnderWay()
+        {
+            using (ScaleStandIn standIn = new ScaleStandIn("mettler"))
+            {
+                // A suck-back long enough (4.8 s at full speed) for the dispense to start on beginning data.
+                hDispensingCan can = PreparedGravimetricCan(standIn, true, 8000);
+                TELREVEXGravimetricDispensingItem data = (TELREVEXGravimetricDispensingItem)can[0].DispenserCalibrationInfo;
+
+                _Drv.Commands.DispenseCanAsync(can).Wait(60000);
+
+                Assert.Equal(E_DispensingCanStatus.eSuccess, can.Status);
+                Assert.Equal(0, data.BeginningDispenseData.HighSpeedIncreaseTimeOutDsec);
+                // The board holds the full data's time-out, not the beginning data's zero.
+                Assert.NotEqual(0, data.DispenseData.HighSpeedIncreaseTimeOutDsec);
+                Assert.Equal(data.DispenseData.HighSpeedIncreaseTimeOutDsec, _Boards[0].Ram[TelrevexBoard.GravimetricData + 12] | _Boards[0].Ram[TelrevexBoard.GravimetricData + 13] << 8);
+            }
+        }
+
         /// <summary>
         /// The dispense scale, a Mettler on the stand-in, following what the board pours or not.
         /// </summary>
@@ -51,8 +70,8 @@ namespace Tintwise.Tests
             _Drv.DispenseScaleDrv = scale;
         }
 
-        /// <summary>Connects one board with the cap open and the dispense scale on pStandIn (none if null); returns a prepared gravimetric can.</summary>
-        private hDispensingCan PreparedGravimetricCan(ScaleStandIn pStandIn, bool pFollowsTheBoard)
+        /// <summary>Connects one board with the cap open and the dispense scale on pStandIn (none if null); a suck-back of pSuckBackSteps steps if given; returns a prepared gravimetric can.</summary>
+        private hDispensingCan PreparedGravimetricCan(ScaleStandIn pStandIn, bool pFollowsTheBoard, uint pSuckBackSteps = 0)
         {
             MakeDriver(1);
             Assert.True(Connect());
@@ -63,6 +82,11 @@ namespace Tintwise.Tests
             TELREVEXGravimetricCalibrationData calibration = ((TELREVEXCircuit)_Drv.Circuits[0]).CastedCalibration.GravimetricCalibration;
             calibration.MinSpeed.SpeedPerc = 30;
             calibration.MaxSpeed.TailMl = 1;
+            if (pSuckBackSteps > 0)
+            {
+                ((TELREVEXCircuit)_Drv.Circuits[0]).CastedCalibration.SuckBack.AmountType = E_SuckbackAmountType.Steps;
+                ((TELREVEXCircuit)_Drv.Circuits[0]).CastedCalibration.SuckBack.Steps = pSuckBackSteps;
+            }
             hDispensingCan can = OneItemCan(7, "W1", E_DispensingType.GravimetricLimitedToCan, 5, 6);
             Assert.Equal(E_PrepareCanToDispenseResult.Ok, _Drv.PrepareCanToDispense(can));
             Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));

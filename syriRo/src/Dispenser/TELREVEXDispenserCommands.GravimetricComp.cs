@@ -114,8 +114,8 @@ namespace syriRo.Dispenser {
 												// Parameters are rewritten on the board at most
 												// once, and only when a separate
 												// BeginningDispenseData was written first. The flag
-												// is cleared after the first refresh that gets this
-												// far, whether or not the write happened.
+												// is cleared at the first refresh that finds the
+												// update conditions met, once the write is tried.
 												Boolean pDispensing = pArgs.BeginningDispenseData != null;
 												while( pRet == E_DispenserOperationResult.Generic ) {
 													// Each status refresh must arrive within three
@@ -138,8 +138,8 @@ namespace syriRo.Dispenser {
 																if( !_Parent.BoardCmdDrv.WriteArea( pArgs.DispenseData ).CmdExecuted ) {
 																	_Log.WarnFormat( "Unable to update IncreaseTimeOutDsec values on board {0}", pArgs.DispenseData.BoardIndex );
 																}
+																pDispensing = false;
 															}
-															pDispensing = false;
 														}
 													}
 													else {
