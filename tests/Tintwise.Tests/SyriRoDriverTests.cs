@@ -287,6 +287,25 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void ALostConnectionNotRestoredIsReportedAgainOnceReopened()
+        {
+            MakeDriver(1);
+            Assert.True(Connect());
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            int lost = 0;
+            _Drv.ConnectionLostDetected += (sender, args) => { lost++; args.TryToRestore = false; };
+            lock (_Boards[0].Sync) _Boards[0].MuteNextRequests = int.MaxValue;
+            Assert.True(WaitUntil(() => lost == 1 && _Drv.DispenserMode == E_DispenserMode.Offline));
+
+            lock (_Boards[0].Sync) _Boards[0].MuteNextRequests = 0;
+            Assert.True(Connect());
+            Assert.True(_Drv.ChangeDispenserMode(E_DispenserMode.Automatic));
+            lock (_Boards[0].Sync) _Boards[0].MuteNextRequests = int.MaxValue;
+
+            Assert.True(WaitUntil(() => lost == 2));
+        }
+
+        [Fact]
         public void TheConnectionPageConnectsTheDriver()
         {
             MakeDriver(1);

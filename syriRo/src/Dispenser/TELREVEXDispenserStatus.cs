@@ -409,8 +409,9 @@ namespace syriRo.Dispenser
                         {
                             if (_IsManagingConnectionLost == false)
                             {
-                                // The flag is cleared only after a successful restore. After a
-                                // failed attempt it stays set and automatic refresh stays off.
+                                // The flag is cleared once the attempt ends. After a failed
+                                // attempt automatic refresh stays off until the connection is
+                                // opened again.
                                 _IsManagingConnectionLost = true;
 
                                 //devo fermare il refresh delle stato altrigenti il comando sotto va in timeout e ci manca solo il sorpasso
@@ -428,9 +429,9 @@ namespace syriRo.Dispenser
                                         _Parent.ChangeDispenserMode(E_DispenserMode.Free);
                                         _Parent.ChangeDispenserMode(E_DispenserMode.Authorized);
                                     }
-
-                                    _IsManagingConnectionLost = false;
                                 }
+
+                                _IsManagingConnectionLost = false;
                             }
                         }
                     }
