@@ -94,8 +94,8 @@ namespace syriRo.Dispenser
         }
 
         /// <summary>
-        /// Runs as async void, so the constructor returns before the areas have been refreshed, and
-        /// an exception rethrown here cannot be awaited or caught by the caller.
+        /// Runs as async void, so the constructor returns before the areas have been refreshed; an
+        /// exception is only logged here, as no caller can await or catch it.
         /// </summary>
         internal async void Initialize(SAETPCPRev1Dispenser pParent)
         {
@@ -127,11 +127,9 @@ namespace syriRo.Dispenser
             }
             catch (Exception exc)
             {
+                // The catch block logs through _Log, which is still null if the failure happened
+                // before it was assigned.
                 this._Log?.Error("Runtime error", exc);
-                // "throw exc" resets the stack trace of the original exception; the catch block
-                // logs through _Log, which is still null if the failure happened before it was
-                // assigned.
-                throw exc;
             }
         }
         #region private helpers
