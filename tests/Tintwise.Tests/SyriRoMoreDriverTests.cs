@@ -259,6 +259,19 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void TheElevatorTargetIsWrittenToEveryBoard()
+        {
+            MakeDriver(2);
+            Assert.True(Connect());
+            TELREVEXWriteElevatorGoToPositionArgs goTo = _Drv.CastedDispenserCommands.ElevatorGoToPosition;
+
+            goTo.Steps = 1234;
+
+            Assert.True(goTo.WriteOnDevice().CmdExecuted);
+            Assert.All(_Boards, board => Assert.Equal(1234, board.Ram[823] | board.Ram[824] << 8));
+        }
+
+        [Fact]
         public void ACircuitIsRecirculatedBeforeADispenseOnceItsPipeHasSeparatedPastTheThreshold()
         {
             hDispensingCan can = ConnectWithACan();

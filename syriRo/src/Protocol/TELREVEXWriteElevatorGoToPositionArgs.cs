@@ -41,11 +41,11 @@ namespace syriRo.Protocol
 				if (_Steps != value)
 				{
 					_Steps = value;
-					// Only a single child is kept in step; with several children, only this
-					// instance's field changes.
-					if (HasChilds && Childs.Count == 1)
+					// The new target is pushed to every child board.
+					if (HasChilds)
 					{
-						((TELREVEXWriteElevatorGoToPositionArgs)Childs[0]).Steps = value;
+						foreach (ISAETCmdResult child in Childs)
+							((TELREVEXWriteElevatorGoToPositionArgs)child).Steps = value;
 					}
 					OnPropertyChanged("Steps");
 					if (!IsRefreshingVariablesAfterReadDevice)
