@@ -300,13 +300,13 @@ namespace syriRoUC
         {
             ILog _Log = LogManager.GetLogger(this.GetType().Name);
 
-            ///We receive the alarm status as a string. We need to parse it.
-            E_AlarmStatus status = (E_AlarmStatus)Enum.Parse(typeof(E_AlarmStatus), value.ToString());
-
             object returnValue = null;
 
             try
             {
+                ///We receive the alarm status as a string. We need to parse it.
+                E_AlarmStatus status = (E_AlarmStatus)Enum.Parse(typeof(E_AlarmStatus), value.ToString());
+
                 // Parsing value.ToString() lets the binding pass either the enum or its name.
                 // Disactivated and WaitingPickup share the reset icon, and any status not listed
                 // returns null.
