@@ -679,9 +679,9 @@ namespace syriRo.Protocol
             try
             {
                 // Only changes to real settings mark the area as NotInSync; bookkeeping properties
-                // are ignored so they do not trigger each other again. When the status is already
-                // Sync, this handler leaves it unchanged.
-                if (!Status.Equals(E_SynchronizableItemStatus.Sync) &&
+                // are ignored so they do not trigger each other again. While Loading, this handler
+                // leaves the status unchanged.
+                if (!Status.Equals(E_SynchronizableItemStatus.Loading) &&
                     e.PropertyName != null &&
                     !e.PropertyName.Equals("") &&
                     !e.PropertyName.Equals("SaveNeeded") &&
