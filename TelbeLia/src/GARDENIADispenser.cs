@@ -2673,9 +2673,9 @@ namespace TelbeLia
                                 RefreshActualVolumetricQty(disosReaded);
                             }
 
-                            // EndOfDispense is sent to every started board only while no error has
-                            // been flagged.
-                            for (int i = 0; i < startDispensingCommands.Count && !disosReaded; i++)
+                            // EndOfDispense is sent to every started board; after a failure that
+                            // was not an abort, the abort is sent first.
+                            for (int i = 0; i < startDispensingCommands.Count; i++)
                             {
                                 if (disosReaded && !_AbortSent)
                                 {

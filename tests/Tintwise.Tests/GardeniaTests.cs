@@ -21,8 +21,10 @@ namespace Tintwise.Tests
         public readonly int PortNumber;
         public readonly string EEPromFile = Path.Combine(Path.GetTempPath(), "gardenia" + Guid.NewGuid().ToString("N") + ".eep");
 
-        public GardeniaBoardStandIn()
+        /// <summary>A board reporting pBoardIndex (AECV 3), the second of a two-board dispenser when 1.</summary>
+        public GardeniaBoardStandIn(int pBoardIndex = 0)
         {
+            if (pBoardIndex != 0) File.WriteAllText(EEPromFile, "{\"1007\": " + pBoardIndex + "}");
             string script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/GardeniaBoard/gardeniaboard.py"));
             for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null && !File.Exists(script); d = d.Parent)
                 script = Path.Combine(d.FullName, "stubs/GardeniaBoard/gardeniaboard.py");
@@ -272,6 +274,36 @@ namespace Tintwise.Tests
                     Assert.Equal(E_DispenseResult.Aborted, r.eResult);
                     Assert.Equal(0, board.Reg(1));
                     Assert.InRange(d.BoardCmdDrv.GetPumpSteps(0).PumpSteps(3) - before, 1, 172800 - 1);
+                }
+                finally { d.CloseConnection(); }
+            }
+        }
+
+        [Fact]
+        public void Dispenser_stops_the_other_board_when_one_board_alarms_during_a_volumetric_round()
+        {
+            using (GardeniaBoardStandIn board = new GardeniaBoardStandIn())
+            using (GardeniaBoardStandIn board2 = new GardeniaBoardStandIn(1))
+            {
+                GARDENIADispenser d = new GARDENIADispenser();
+                d.DataPath = NewDataPath();
+                Assert.True(d.OpenConnection(new List<int> { board.PortNumber, board2.PortNumber }, false));
+                try
+                {
+                    Assert.True(d.Canisters.InitCanisters(32));
+                    d.Mode = E_DispenserMode.Dispensing;
+                    DispensingFormula f = new DispensingFormula();
+                    f.Add(new DispensingFormulaComp(3, 300.0, false));    // board 0
+                    f.Add(new DispensingFormulaComp(19, 300.0, false));   // board 1; about 9 s of pumping each
+                    DispensingFormulaReport r = null;
+                    Thread t = new Thread(() => r = d.DispenseFormula(f));
+                    t.Start();
+                    for (int i = 0; i < 100 && (board.Reg(1) == 0 || board2.Reg(1) == 0); i++) Thread.Sleep(100);   // both pumps run
+                    board.Command("alarm");
+                    t.Join();
+                    Assert.NotEqual(E_DispenseResult.NoError, r.eResult);
+                    for (int i = 0; i < 20 && board2.Reg(1) != 0; i++) Thread.Sleep(100);
+                    Assert.Equal(0, board2.Reg(1));   // the second board's pump stopped too
                 }
                 finally { d.CloseConnection(); }
             }
