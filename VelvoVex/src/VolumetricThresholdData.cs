@@ -196,13 +196,12 @@ namespace VelvoVex
                         }
                     }
 
-                    // This swap writes to the list's point objects, not to copies, so stored
-                    // points can change.
+                    // The swap works on copies, so the stored points keep their steps.
                     if (pt1.Steps > pt2.Steps)
                     {
-                        double temp = pt1.Steps;
-                        pt1.Steps = pt2.Steps;
-                        pt2.Steps = temp;
+                        VolumetricCalibrationPoint temp = new VolumetricCalibrationPoint(pt1.ML, pt2.Steps);
+                        pt2 = new VolumetricCalibrationPoint(pt2.ML, pt1.Steps);
+                        pt1 = temp;
                     }
 
 

@@ -549,6 +549,16 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void Threshold_steps_between_points_of_falling_steps_leave_the_points_as_they_are()
+        {
+            VolumetricThresholdData thr = new VolumetricThresholdData(50, 80, 1, 1.0, true);
+            thr.Points.Add(new VolumetricCalibrationPoint(10, 2000));
+            thr.Points.Add(new VolumetricCalibrationPoint(20, 1000));
+            Assert.Equal(1500, thr.CalculateSteps(15));
+            Assert.Equal(new[] { 2000.0, 1000.0 }, thr.Points.Select(p => p.Steps));
+        }
+
+        [Fact]
         public void Purge_settings_put_a_still_canister_in_purge_alarm_and_the_formula_check_reports_it()
         {
             TestDispenser d = Dispenser();
