@@ -364,6 +364,7 @@ namespace VelvoVex
             set
             {
                 _SPStringMode = value;
+                GetCRCLenght();
                 try
                 {
                     // Keeps the framing messages in the driver's string mode.
@@ -752,10 +753,11 @@ namespace VelvoVex
             {
                 case E_CrcType.Sum16:
                 case E_CrcType.CRC16:
-                case E_CrcType.CRCXor:
-                    // CRCXor is given 2 bytes, which matches the two hex digits GetCRCXor formats
-                    // into a string.
                     _CRCLenght = 2;
+                    break;
+                case E_CrcType.CRCXor:
+                    // The two hex digits GetCRCXor formats are 2 bytes as text, 1 byte in hex mode.
+                    _CRCLenght = _SPStringMode == E_SPMessageStringMode.Normal ? 2 : 1;
                     break;
                 default:
                     _CRCLenght = 0;

@@ -25,6 +25,7 @@ namespace Tintwise.Tests
     {
         public const byte Start = 0x02;
         private readonly E_CrcType _Crc;
+        private readonly E_SPMessageStringMode _Mode;
         private readonly byte _Address;
         private readonly byte[] _Memory = new byte[256];
         private readonly BlockingCollection<byte> _In = new BlockingCollection<byte>();
@@ -46,17 +47,18 @@ namespace Tintwise.Tests
 
         public byte this[int pReg] { get { return _Memory[pReg]; } }
 
-        private FrameSlave(E_CrcType pCrc, byte pAddress)
+        private FrameSlave(E_CrcType pCrc, byte pAddress, E_SPMessageStringMode pMode = E_SPMessageStringMode.HexView)
         {
             _Crc = pCrc;
+            _Mode = pMode;
             _Address = pAddress;
             _Dir = Path.Combine(Path.GetTempPath(), "vvslave" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_Dir);
         }
 
-        public static FrameSlave OnPty(E_CrcType pCrc, byte pAddress)
+        public static FrameSlave OnPty(E_CrcType pCrc, byte pAddress, E_SPMessageStringMode pMode = E_SPMessageStringMode.HexView)
         {
-            FrameSlave s = new FrameSlave(pCrc, pAddress);
+            FrameSlave s = new FrameSlave(pCrc, pAddress, pMode);
             string m = Path.Combine(s._Dir, "master"), sl = Path.Combine(s._Dir, "slave");
             s._Socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + m + " pty,raw,echo=0,link=" + sl) { UseShellExecute = false });
             for (int i = 0; i < 100 && !(File.Exists(m) && File.Exists(sl)); i++) Thread.Sleep(50);
@@ -104,9 +106,9 @@ namespace Tintwise.Tests
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
-        private int CheckLength { get { return _Crc == E_CrcType.NoCRC ? 0 : 2; } }
+        private int CheckLength { get { return _Crc == E_CrcType.NoCRC ? 0 : _Crc == E_CrcType.CRCXor && _Mode != E_SPMessageStringMode.Normal ? 1 : 2; } }
 
-        /// <summary>Frame check over the bytes after the start byte (XOR also folds in the start byte).</summary>
+        /// <summary>Frame check over the bytes after the start byte (XOR also folds in the start byte; as text in Normal mode).</summary>
         public byte[] Check(IList<byte> pBody)
         {
             switch (_Crc)
@@ -125,7 +127,7 @@ namespace Tintwise.Tests
                 case E_CrcType.CRCXor:
                     byte xor = Start;
                     foreach (byte x in pBody) xor ^= x;
-                    return System.Text.Encoding.ASCII.GetBytes(xor.ToString("X2"));
+                    return _Mode == E_SPMessageStringMode.Normal ? System.Text.Encoding.ASCII.GetBytes(xor.ToString("X2")) : new[] { xor };
                 default:
                     return new byte[0];
             }
@@ -265,9 +267,10 @@ namespace Tintwise.Tests
         [InlineData(E_CrcType.ModBus, E_SPMessageStringMode.HexView)]
         [InlineData(E_CrcType.Sum16, E_SPMessageStringMode.HexView)]
         [InlineData(E_CrcType.CRCXor, E_SPMessageStringMode.Normal)]
+        [InlineData(E_CrcType.CRCXor, E_SPMessageStringMode.HexView)]
         public void SerialMaster_writes_and_reads_back_a_register_with_each_frame_check(E_CrcType pCrc, E_SPMessageStringMode pMode)
         {
-            using (FrameSlave slave = FrameSlave.OnPty(pCrc, 7))
+            using (FrameSlave slave = FrameSlave.OnPty(pCrc, 7, pMode))
             using (SerialMasterDrv m = Master(pCrc, pMode))
             {
                 Assert.True(m.OpenConnection(slave.MasterPort));
