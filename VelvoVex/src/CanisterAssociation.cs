@@ -375,9 +375,11 @@ namespace VelvoVex
                         // The serializer builds a new instance with no parent, so only the data
                         // fields are copied across through CloneInfoFrom.
                         XmlSerializer Serializer = new XmlSerializer(typeof(VelvoVex.CanisterAssociation));
-                        TextReader _TextReader = new StreamReader(_Parent.GetXmlFullFileName(E_CanisterDataType.CanisterAssociation));
-                        VelvoVex.CanisterAssociation _Info = (VelvoVex.CanisterAssociation)Serializer.Deserialize(_TextReader);
-                        _TextReader.Close();
+                        VelvoVex.CanisterAssociation _Info;
+                        using (TextReader _TextReader = new StreamReader(_Parent.GetXmlFullFileName(E_CanisterDataType.CanisterAssociation)))
+                        {
+                            _Info = (VelvoVex.CanisterAssociation)Serializer.Deserialize(_TextReader);
+                        }
                         CloneInfoFrom(_Info);
                         _Info = null;
                         reval = true;

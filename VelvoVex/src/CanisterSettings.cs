@@ -723,9 +723,11 @@ namespace VelvoVex
                     if (System.IO.File.Exists(_Parent.GetXmlFullFileName(E_CanisterDataType.CanisterSettings)) == true)
                     {
                         XmlSerializer Serializer = new XmlSerializer(typeof(VelvoVex.CanisterSettings));
-                        TextReader _TextReader = new StreamReader(_Parent.GetXmlFullFileName(E_CanisterDataType.CanisterSettings));
-                        VelvoVex.CanisterSettings _Info = (VelvoVex.CanisterSettings)Serializer.Deserialize(_TextReader);
-                        _TextReader.Close();
+                        VelvoVex.CanisterSettings _Info;
+                        using (TextReader _TextReader = new StreamReader(_Parent.GetXmlFullFileName(E_CanisterDataType.CanisterSettings)))
+                        {
+                            _Info = (VelvoVex.CanisterSettings)Serializer.Deserialize(_TextReader);
+                        }
                         CloneInfoFrom(_Info);
                         _Info = null;
                         reval = true;

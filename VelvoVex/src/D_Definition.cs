@@ -383,12 +383,10 @@ namespace VelvoVex
                 if (File.Exists(DataPath + @"\Settings\Settings.xml"))
                 {
                     XmlSerializer _XMLSerializer = new XmlSerializer(typeof(int));
-                    // If deserializing throws, the reader is not closed before the exception is
-                    // thrown again.
-                    TextReader _Reader = new StreamReader(DataPath + @"\Settings\Settings.xml");
-
-                    _NumberOfCanister = (int)_XMLSerializer.Deserialize(_Reader);
-                    _Reader.Close();
+                    using (TextReader _Reader = new StreamReader(DataPath + @"\Settings\Settings.xml"))
+                    {
+                        _NumberOfCanister = (int)_XMLSerializer.Deserialize(_Reader);
+                    }
                 }
                 //DEFAULT
                 if (_NumberOfCanister <= 0)

@@ -531,6 +531,27 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void Canister_files_that_do_not_load_are_let_go_to_be_put_right()
+        {
+            TestDispenser d = Dispenser();
+            Assert.True(d.Canisters.SaveAll());
+            Canister c = d.Canisters.GetItemFromCircuit(1);
+            string[] files = { c.GetXmlFullFileName(E_CanisterDataType.CanisterSettings), c.GetXmlFullFileName(E_CanisterDataType.CanisterAssociation) };
+            string[] good = files.Select(File.ReadAllText).ToArray();
+            foreach (string f in files) File.WriteAllText(f, "<Canister");   // cut short
+            File.WriteAllText(Path.Combine(_Data, "Settings", "Settings.xml"), "<int>");
+            Assert.False(c.Settings.Load());
+            Assert.False(c.Association.Load());
+            Assert.False(d.Canisters.InitCanisters());
+
+            // Put right, the files read again, and the count saves over its file.
+            for (int i = 0; i < files.Length; i++) File.WriteAllText(files[i], good[i]);
+            Assert.True(c.Settings.Load());
+            Assert.True(c.Association.Load());
+            Assert.True(d.Canisters.SaveAll());
+        }
+
+        [Fact]
         public void Calibration_list_saves_thresholds_and_tolerances_per_circuit_and_loads_them_back()
         {
             TestDispenser d = Dispenser();
