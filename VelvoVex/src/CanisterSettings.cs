@@ -930,9 +930,9 @@ namespace VelvoVex
             try
             {
                 CanisterSettings reval = (CanisterSettings)MemberwiseClone();
-                // Deep-copies ExtData so the clone does not share it. This goes through the
-                // ExtData setter, so on a linked secondary the copy is written to the primary.
-                reval.ExtData = (CanisterExternalData)_ExtData.Clone();
+                // Deep-copies ExtData so the clone does not share it. The field is set, not the
+                // ExtData setter, which on a linked secondary writes to the primary.
+                reval._ExtData = (CanisterExternalData)_ExtData.Clone();
                 return reval;
             }
             catch (Exception ex)

@@ -552,6 +552,16 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void Cloning_a_linked_canister_leaves_the_primary_its_external_data()
+        {
+            TestDispenser d = Dispenser();
+            CanisterExternalData primary = d.Canisters[0].Settings.ExtData;
+            d.Canisters[1].Settings.LinkedCanisterIndex = 0;
+            d.Canisters[1].Clone();
+            Assert.Same(primary, d.Canisters[0].Settings.ExtData);
+        }
+
+        [Fact]
         public void Calibration_list_saves_thresholds_and_tolerances_per_circuit_and_loads_them_back()
         {
             TestDispenser d = Dispenser();
