@@ -106,7 +106,21 @@ namespace VelvoVex
         #region Métodos & propriedades
         public bool ShouldBeOpened { get { return _ShouldBeOpened; } set { _ShouldBeOpened = value; } }
         /// <summary>Objeto que controla a porta serial</summary>
-        public virtual SerialPort SP { get { return _SP; } set { _SP = value; } }
+        public virtual SerialPort SP
+        {
+            get { return _SP; }
+            set
+            {
+                // The handlers attached through the Raise* properties move to the new port.
+                bool vDisposed = _RaiseSPDisposedEvent, vDataReceived = _RaiseSPDataReceivedEvent, vError = _RaiseSPError, vPinChanged = _RaiseSPPinChangedEvent;
+                RaiseSPDisposedEvent = RaiseSPDataReceivedEvent = RaiseSPError = RaiseSPPinChangedEvent = false;
+                _SP = value;
+                RaiseSPDisposedEvent = vDisposed;
+                RaiseSPDataReceivedEvent = vDataReceived;
+                RaiseSPError = vError;
+                RaiseSPPinChangedEvent = vPinChanged;
+            }
+        }
         /// <summary>
         /// Indica o status da linha CTS. Se true, indica que o periférico está conectado.
         /// </summary>
@@ -1485,9 +1499,9 @@ namespace VelvoVex
                 if (pSP != null)
                     if (_CommunicationMode == E_CommunicationMode.SerialPort)
                     {
-                        // The given port replaces _SP, but handlers attached through the Raise*
-                        // properties stay on the previous instance.
-                        _SP = pSP;
+                        // The given port replaces _SP, and the handlers attached through the
+                        // Raise* properties move to it.
+                        SP = pSP;
                         if (!_SP.IsOpen)
                         {
                             _SP.Open();
