@@ -346,6 +346,31 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void SocketServerKeepsAcceptingWhenAClientConnectedHandlerThrows()
+        {
+            int vPort = FreePort();
+            SocketCommunicationServer vServer = NewServer(vPort);
+            vServer.ClientConnected += (s, e) => { if (e.ClientListIndex == 0) throw new InvalidOperationException("handler failed"); };
+            SocketCommunicationClient vFirst = NewClient(vPort);
+            SocketCommunicationClient vSecond = NewClient(vPort);
+            try
+            {
+                Assert.True(vServer.Connect());
+                Assert.True(vFirst.Connect());
+                WaitFor(() => vServer.Clients.Count == 1);
+                Assert.True(vSecond.Connect());
+                WaitFor(() => vServer.Clients.Count == 2);
+                Assert.True(vFirst.IsAlive());
+            }
+            finally
+            {
+                vFirst.Disconnect();
+                vSecond.Disconnect();
+                vServer.Disconnect();
+            }
+        }
+
+        [Fact]
         public void SocketServerLearnsThatAClientClosedItsConnection()
         {
             int vPort = FreePort();

@@ -397,7 +397,11 @@ namespace SelbeBex.HeroSocket
 				        _Clients.Add(clientSocket);
 				        myClientIndex = _Clients.Count - 1;
 			        }
-			        OnClientConnected(new SocketClientConnectionEventArgs(clientSocket, myClientIndex));
+			        try
+			        {
+				        OnClientConnected(new SocketClientConnectionEventArgs(clientSocket, myClientIndex));
+			        }
+			        catch {}
 
 			        // And wait for further data
 			        WaitForData(clientSocket);
@@ -420,7 +424,12 @@ namespace SelbeBex.HeroSocket
 	        }
 	        catch
 	        {
-		        // Nothing to do here ...
+		        // Accepting this client failed: wait for a next one
+		        try
+		        {
+			        _ServerSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
+		        }
+		        catch {}
 	        }
         }
         #endregion
