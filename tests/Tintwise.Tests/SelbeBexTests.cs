@@ -371,6 +371,41 @@ namespace Tintwise.Tests
         }
 
         [Fact]
+        public void SocketServerKeepingLeftClientSlotsAcceptsAgainIntoThem()
+        {
+            int vPort = FreePort();
+            SocketCommunicationServer vServer = NewServer(vPort);
+            vServer.MaxConnectedClientAccepted = 2;
+            vServer.RemoveClientsAutomaticallyWhenDisconnected = false;
+            int vConnected = 0, vDisconnected = 0;
+            vServer.ClientConnected += (s, e) => Interlocked.Increment(ref vConnected);
+            vServer.ClientDisconnected += (s, e) => Interlocked.Increment(ref vDisconnected);
+            SocketCommunicationClient[] vClients = { NewClient(vPort), NewClient(vPort), NewClient(vPort), NewClient(vPort) };
+            try
+            {
+                Assert.True(vServer.Connect());
+                Assert.True(vClients[0].Connect());
+                WaitFor(() => vConnected == 1);
+                Assert.True(vClients[1].Connect());
+                WaitFor(() => !vServer.AcceptingNewClients);
+
+                Assert.True(vClients[0].Disconnect());
+                Assert.True(vClients[1].Disconnect());
+                WaitFor(() => vDisconnected == 2);
+                WaitFor(() => vClients[2].IsConnected || vClients[2].Connect());
+                WaitFor(() => vConnected == 3);
+                WaitFor(() => vClients[3].IsConnected || vClients[3].Connect());
+                Assert.True(vClients[3].IsAlive());
+                Assert.Equal(2, vServer.Clients.Count);
+            }
+            finally
+            {
+                foreach (SocketCommunicationClient vClient in vClients) vClient.Disconnect();
+                vServer.Disconnect();
+            }
+        }
+
+        [Fact]
         public void SocketServerLearnsThatAClientClosedItsConnection()
         {
             int vPort = FreePort();

@@ -407,7 +407,7 @@ namespace SelbeBex.HeroSocket
 			        WaitForData(clientSocket);
 
 			        // Now wait for a next client if not set otherwise
-			        if (_MaxConnectedClientAccepted <= 0 || _Clients.Count < _MaxConnectedClientAccepted)
+			        if (_MaxConnectedClientAccepted <= 0 || _Clients.FindAll(c => c != null).Count < _MaxConnectedClientAccepted)
 			        {
 				        _ServerSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
 			        }
@@ -532,7 +532,7 @@ namespace SelbeBex.HeroSocket
 		        {
 			        if (!this._AcceptingNewClients)
 			        {
-				        if (_MaxConnectedClientAccepted <= 0 || _Clients.Count < _MaxConnectedClientAccepted)
+				        if (_MaxConnectedClientAccepted <= 0 || _Clients.FindAll(c => c != null).Count < _MaxConnectedClientAccepted)
 				        {
                             _AcceptingNewClients = true;
 					        _ServerSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
