@@ -19,8 +19,9 @@ namespace hWPFControls
 		// ***************** PRIVATE FIELDS
 		private static ILog						_Log				= null;
 		/// <summary>
-		/// Set once a binder has been built. While it is true, BindedValue changes no longer
-		/// rebuild the binder, but changes to Unit, SpecificWeight and AssociationType still do.
+		/// Set once a binder has been built, cleared when Unloaded disposes it. While it is true,
+		/// BindedValue changes no longer rebuild the binder, but changes to Unit, SpecificWeight
+		/// and AssociationType still do.
 		/// </summary>
 		private bool							_IsBinderCreated;
 		private ListView						_FromStyleListView;
@@ -326,6 +327,9 @@ namespace hWPFControls
 		{
 			try
 			{
+				// Rebuilds the binder that Unloaded disposed.
+				if(!_IsBinderCreated)
+					CreatePropertyBinder(this);
 				// The list is found only when this control sits in a ContentPresenter inside a
 				// ScrollViewer inside a ListView template. In any other host no list events are
 				// attached.
@@ -364,6 +368,7 @@ namespace hWPFControls
 				{
 					_Binder.Dispose();
 					_Binder						= null;
+					_IsBinderCreated			= false;
 				}
 				// Rimuove la gestione della lista
 				if(_FromStyleListView != null)
