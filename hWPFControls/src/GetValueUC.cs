@@ -89,6 +89,10 @@ namespace hWPFControls
 		{
 			try
 			{
+				// A SpecificWeight given to the control, even before any unit, goes into each new
+				// unit before the binder is rebuilt.
+				if(e.NewValue != null && d.ReadLocalValue(SpecificWeightProperty) != DependencyProperty.UnsetValue)
+					((IUnit)e.NewValue).NumberSpecificWeight = ((GetValueUC)d).SpecificWeight;
 				CreatePropertyBinder((GetValueUC)d);
 			}
 			catch(Exception ex)
@@ -155,9 +159,11 @@ namespace hWPFControls
 			{
 				GetValueUC myControl		= (GetValueUC)d;
 
-				// Expects Unit to be set. The weight goes into the unit before the binder is
-				// rebuilt, so the new link starts from the updated unit.
-				myControl.Unit.NumberSpecificWeight = myControl.SpecificWeight;
+				// With no Unit yet, UnitPropertyChanged applies the weight to the unit set later.
+				// The weight goes into the unit before the binder is rebuilt, so the new link
+				// starts from the updated unit.
+				if(myControl.Unit != null)
+					myControl.Unit.NumberSpecificWeight = myControl.SpecificWeight;
 				CreatePropertyBinder(myControl);
 			}
 			catch(Exception ex)
