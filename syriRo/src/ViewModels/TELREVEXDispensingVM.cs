@@ -124,8 +124,8 @@ namespace syriRo.ViewModels
                     // Check to see if there was a problem dispensing.
                     if (this.Can.Status == E_DispensingCanStatus.CanEmpty)
                     {
-                        // CanEmpty after dispensing is the success status; any other status,
-                        // including Completed, ends as Failed.
+                        // CanEmpty, the same value as Completed, is the success status; any other
+                        // status ends as Failed.
                         this.Result = E_TELREVEXDispensingVMResult.Ok;
                         return;
                     }
