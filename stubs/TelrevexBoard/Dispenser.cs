@@ -260,12 +260,13 @@ namespace TelrevexBoardStandIn
                         return;
                     }
                     drop = weight >= startDrops;
+                    int timeOutMSec = weight >= startRamp ? lowMSec : highMSec;
                     if (weight >= lastIncrease + (weight >= startRamp ? lowIncrease : highIncrease))
                     {
                         lastIncrease = weight;
                         lastIncreaseDT = DateTime.Now;
                     }
-                    else if (!drop && (weight >= startRamp ? lowMSec : highMSec) > 0 && (DateTime.Now - lastIncreaseDT).TotalMilliseconds > (weight >= startRamp ? lowMSec : highMSec))
+                    else if (!drop && timeOutMSec > 0 && (DateTime.Now - lastIncreaseDT).TotalMilliseconds > timeOutMSec)
                     {
                         SetBit(Alarms, AlarmNoWeightIncrease, true);
                         SetBit(LogicalStatus, StCumulativeBlockingAlarms, true);
